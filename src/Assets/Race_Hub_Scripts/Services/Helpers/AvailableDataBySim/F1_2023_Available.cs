@@ -1,0 +1,205 @@
+using System.Collections.Generic;
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+
+namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim
+{
+    /// <summary>
+    /// Availability tables for one game, split into three maps by key type: telemetry values, LED
+    /// events and race flags. Each entry is On, CarDepending or SessionDepending.
+    /// </summary>
+    public static class F1_2023_Available
+    {
+        /// <summary>
+        /// Returns a new dictionary on every call, so a caller may add, remove or change entries
+        /// without affecting other callers or later calls. This map covers telemetry values only;
+        /// LED events and race flags are in the two methods below.
+        /// </summary>
+        public static Dictionary<KeyShort, availableNew> GetDataDictionary()
+        {
+            // Indexer-style initializers assign rather than call Add, so a key listed twice does
+            // not throw; the later entry silently replaces the earlier one.
+            var temp = new Dictionary<KeyShort, availableNew>
+            {
+                [KeyShort.OrigRevPercent] = availableNew.On,
+                [KeyShort.SPD] = availableNew.On,
+                [KeyShort.Gear] = availableNew.On,
+                [KeyShort.RPM] = availableNew.On,
+                [KeyShort.Pos] = availableNew.On,
+                [KeyShort.Sect] = availableNew.On,
+                [KeyShort.Laps] = availableNew.On,
+                [KeyShort.ABS] = availableNew.On,
+                [KeyShort.BBias] = availableNew.On,
+                [KeyShort.TC] = availableNew.On,
+                [KeyShort.FuelMap] = availableNew.On,
+                [KeyShort.RPM_Bar] = availableNew.On,
+                [KeyShort.Fuel] = availableNew.On,
+                [KeyShort.FlConsAVG] = availableNew.On,
+                [KeyShort.FlLpsLeft] = availableNew.On,
+                [KeyShort.FlLpsDelt] = availableNew.On,
+                [KeyShort.Fuel_Bar] = availableNew.On,
+                [KeyShort.FlLpsD_D_Bar] = availableNew.On,
+                [KeyShort.DffLast] = availableNew.On,
+                [KeyShort.DffBest] = availableNew.On,
+                [KeyShort.DffPB] = availableNew.On,
+                [KeyShort.RTDLead] = availableNew.On,
+                [KeyShort.RTDAhead] = availableNew.On,
+                [KeyShort.RTDBehind] = availableNew.On,
+                [KeyShort.RTDPlayer] = availableNew.On,
+                [KeyShort.DffBest_D_Bar] = availableNew.On,
+                [KeyShort.DffPB_D_Bar] = availableNew.On,
+                [KeyShort.DffSB] = availableNew.On,
+                [KeyShort.DffSB_D_Bar] = availableNew.On,
+                [KeyShort.CurLpt] = availableNew.On,
+                [KeyShort.LastLpt] = availableNew.On,
+                [KeyShort.BestLpt] = availableNew.On,
+                [KeyShort.SBlpt] = availableNew.On,
+                [KeyShort.PBlpt] = availableNew.On,
+                [KeyShort.CurS1] = availableNew.On,
+                [KeyShort.CurS2] = availableNew.On,
+                [KeyShort.CurS3] = availableNew.On,
+                [KeyShort.LastS1] = availableNew.On,
+                [KeyShort.LastS2] = availableNew.On,
+                [KeyShort.LastS3] = availableNew.On,
+                [KeyShort.BestS1] = availableNew.On,
+                [KeyShort.BestS2] = availableNew.On,
+                [KeyShort.BestS3] = availableNew.On,
+                [KeyShort.SBS1] = availableNew.On,
+                [KeyShort.SBS2] = availableNew.On,
+                [KeyShort.SBS3] = availableNew.On,
+                [KeyShort.PBS1] = availableNew.On,
+                [KeyShort.PBS2] = availableNew.On,
+                [KeyShort.PBS3] = availableNew.On,
+                [KeyShort.RaceTime] = availableNew.On,
+                [KeyShort.Elapsedtime] = availableNew.On,
+                [KeyShort.TimeLeft] = availableNew.On,
+                [KeyShort.SysTime] = availableNew.On,
+                [KeyShort.SC_Dlta] = availableNew.On,
+                [KeyShort.Unit_Temp] = availableNew.On,
+                [KeyShort.Unit_SPD] = availableNew.On,
+                [KeyShort.Unit_Fuel] = availableNew.On,
+
+                [KeyShort.Session] = availableNew.On,
+                [KeyShort.Track] = availableNew.On,
+                [KeyShort.Car] = availableNew.On,
+                [KeyShort.Name] = availableNew.On,
+                [KeyShort.CarClass] = availableNew.On,
+                [KeyShort.LpsOnTrk] = availableNew.On,
+                [KeyShort.LpsInGame] = availableNew.On,
+                [KeyShort.Compound] = availableNew.On,
+                [KeyShort.Wear_FL] = availableNew.On,
+                [KeyShort.Wear_FR] = availableNew.On,
+                [KeyShort.Wear_RL] = availableNew.On,
+                [KeyShort.Wear_RR] = availableNew.On,
+                [KeyShort.Wear_FL_Bar] = availableNew.On,
+                [KeyShort.Wear_FR_Bar] = availableNew.On,
+                [KeyShort.Wear_RL_Bar] = availableNew.On,
+                [KeyShort.Wear_RR_Bar] = availableNew.On,
+                [KeyShort.FLTyretemp] = availableNew.On,
+                [KeyShort.FRTyretemp] = availableNew.On,
+                [KeyShort.RLTyretemp] = availableNew.On,
+                [KeyShort.RRTyretemp] = availableNew.On,
+                [KeyShort.FLBrakeTemp] = availableNew.On,
+                [KeyShort.FRBrakeTemp] = availableNew.On,
+                [KeyShort.RLBrakeTemp] = availableNew.On,
+                [KeyShort.RRBrakeTemp] = availableNew.On,
+                [KeyShort.OilTemp] = availableNew.On,
+                [KeyShort.AirTemp] = availableNew.On,
+                [KeyShort.TrackTemp] = availableNew.On,
+                [KeyShort.FLTyrePress] = availableNew.On,
+                [KeyShort.FRTyrePress] = availableNew.On,
+                [KeyShort.RLTyrePress] = availableNew.On,
+                [KeyShort.RRTyrePress] = availableNew.On,
+                [KeyShort.ARB_F] = availableNew.On,
+                [KeyShort.ARB_R] = availableNew.On,
+                [KeyShort.Diff_1] = availableNew.On,
+                [KeyShort.Diff_2] = availableNew.On,
+                [KeyShort.PenaltyTime] = availableNew.On,
+
+                [KeyShort.Throttle_Bar] = availableNew.On,
+                [KeyShort.Brake_Bar] = availableNew.On,
+                [KeyShort.Clutch_Bar] = availableNew.On,
+                [KeyShort.Steering_D_Bar] = availableNew.On,
+                [KeyShort.InvalidCurrentLap] = availableNew.On,
+                [KeyShort.InvalidCurrentS1] = availableNew.On,
+                [KeyShort.InvalidCurrentS2] = availableNew.On,
+                [KeyShort.InvalidCurrentS3] = availableNew.On,
+                [KeyShort.InvalidLastLap] = availableNew.On,
+                [KeyShort.InvalidLastS1] = availableNew.On,
+                [KeyShort.InvalidLastS2] = availableNew.On,
+                [KeyShort.InvalidLastS3] = availableNew.On,
+                [KeyShort.DrsAllowed] = availableNew.CarDepending,
+                [KeyShort.DRS] = availableNew.CarDepending,
+
+                [KeyShort.E_DeployMode] = availableNew.CarDepending,
+                [KeyShort.Kers] = availableNew.CarDepending,
+                [KeyShort.Kers_Bar] = availableNew.CarDepending,
+                [KeyShort.E_LapLeft] = availableNew.CarDepending,
+                [KeyShort.E_LapUsed] = availableNew.CarDepending,
+                [KeyShort.Bat_Lvl] = availableNew.CarDepending,
+                [KeyShort.Bat_Lvl_Bar] = availableNew.CarDepending,
+                [KeyShort.E_LapLeft_Bar] = availableNew.CarDepending,
+                [KeyShort.E_LapUsed_Bar] = availableNew.CarDepending,
+                [KeyShort.FlTargDelt] = availableNew.SessionDepending,
+                [KeyShort.FlTargD_D_Bar] = availableNew.SessionDepending
+            };
+
+            // The map holds only the keys listed here. A KeyShort value missing from it gets no
+            // availability entry from this method, and a plain indexer lookup on such a key throws
+            // KeyNotFoundException.
+            return temp;
+        }
+
+        /// <summary>
+        /// Returns a new dictionary of LED events each time it is called, so the same rules as
+        /// GetDataDictionary apply to callers that modify the result.
+        /// </summary>
+        public static Dictionary<LED_EventNew, availableNew> GetLEDDictionary()
+        {
+            // DRS events are CarDepending, like the DrsAllowed and DRS values in
+            // GetDataDictionary. When one of these entries changes, the matching data entries
+            // should stay consistent with it.
+            var temp = new Dictionary<LED_EventNew, availableNew>
+            {
+                [LED_EventNew.OSP] = availableNew.On,
+                [LED_EventNew.PitLimiter] = availableNew.On,
+                [LED_EventNew.LockUp_FL] = availableNew.On,
+                [LED_EventNew.LockUp_FR] = availableNew.On,
+                [LED_EventNew.LockUp_RL] = availableNew.On,
+                [LED_EventNew.LockUp_RR] = availableNew.On,
+                [LED_EventNew.DRS_NextZone] = availableNew.CarDepending,
+                [LED_EventNew.DRS_Allowed] = availableNew.CarDepending,
+                [LED_EventNew.DRS_Active] = availableNew.CarDepending,
+                [LED_EventNew.Car_Left] = availableNew.On,
+                [LED_EventNew.Car_Right] = availableNew.On
+            };
+
+            // LED events missing from this map get no entry from this method.
+            return temp;
+        }
+
+        /// <summary>
+        /// Returns a new dictionary of race flags each time it is called. Every flag listed here is
+        /// On, and none depends on the car or session.
+        /// </summary>
+        public static Dictionary<FIA_Flags, availableNew> GetFlagDictionary()
+        {
+            // Duplicate flag keys overwrite each other here in the same way as in the other maps.
+            var temp = new Dictionary<FIA_Flags, availableNew>
+            {
+                [FIA_Flags.GreenFlag] = availableNew.On,
+                [FIA_Flags.BlueFlag] = availableNew.On,
+                [FIA_Flags.YellowFlag] = availableNew.On,
+                [FIA_Flags.DoubleYellow] = availableNew.On,
+                [FIA_Flags.SafetyCar] = availableNew.On,
+                [FIA_Flags.VSC] = availableNew.On,
+                [FIA_Flags.BlackFlag] = availableNew.On,
+                [FIA_Flags.WhiteFlag] = availableNew.On,
+                [FIA_Flags.ChequeredFlag] = availableNew.On
+            };
+
+            // Flags missing from this map get no entry from this method.
+            return temp;
+        }
+    }
+}

@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+
+namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim
+{
+    /// <summary>
+    /// Static, stateless lookup tables for a single sim. The class holds no fields, and each method
+    /// returns a fresh, independent dictionary.
+    /// </summary>
+    public static class F1_2025_Available
+    {
+        /// <summary>
+        /// Maps each telemetry key this sim can fill to how far it can be relied on. A KeyShort
+        /// missing from the map has no entry at all. Reading it with the indexer throws
+        /// KeyNotFoundException, while TryGetValue returns false. The DRS, deploy-mode, Kers,
+        /// battery and per-lap energy items are CarDepending. The fuel-target delta and its bar are
+        /// SessionDepending. Everything else listed is On.
+        /// </summary>
+        public static Dictionary<KeyShort, availableNew> GetDataDictionary()
+        {
+            // A new dictionary is built on every call, so a caller may add, remove or change
+            // entries without affecting what later callers get. The collection initializer calls
+            // Add for each pair, so listing a key twice makes this method throw ArgumentException
+            // on every call rather than keeping the later value. Keys are grouped by state (On,
+            // then CarDepending, then SessionDepending) only for reading. Order has no effect on
+            // lookups.
+            return new Dictionary<KeyShort, availableNew>
+            {
+                { KeyShort.OrigRevPercent, availableNew.On },
+                { KeyShort.SPD, availableNew.On },
+                { KeyShort.Gear, availableNew.On },
+                { KeyShort.RPM, availableNew.On },
+                { KeyShort.Pos, availableNew.On },
+                { KeyShort.Sect, availableNew.On },
+                { KeyShort.Laps, availableNew.On },
+                { KeyShort.ABS, availableNew.On },
+                { KeyShort.BBias, availableNew.On },
+                { KeyShort.TC, availableNew.On },
+                { KeyShort.FuelMap, availableNew.On },
+                { KeyShort.RPM_Bar, availableNew.On },
+                { KeyShort.Fuel, availableNew.On },
+                { KeyShort.FlConsAVG, availableNew.On },
+                { KeyShort.FlLpsLeft, availableNew.On },
+                { KeyShort.FlLpsDelt, availableNew.On },
+                { KeyShort.Fuel_Bar, availableNew.On },
+                { KeyShort.FlLpsD_D_Bar, availableNew.On },
+                { KeyShort.DffLast, availableNew.On },
+                { KeyShort.DffBest, availableNew.On },
+                { KeyShort.DffPB, availableNew.On },
+                { KeyShort.RTDLead, availableNew.On },
+                { KeyShort.RTDAhead, availableNew.On },
+                { KeyShort.RTDBehind, availableNew.On },
+                { KeyShort.RTDPlayer, availableNew.On },
+                { KeyShort.DffBest_D_Bar, availableNew.On },
+                { KeyShort.DffPB_D_Bar, availableNew.On },
+                { KeyShort.DffSB, availableNew.On },
+                { KeyShort.DffSB_D_Bar, availableNew.On },
+                { KeyShort.CurLpt, availableNew.On },
+                { KeyShort.LastLpt, availableNew.On },
+                { KeyShort.BestLpt, availableNew.On },
+                { KeyShort.SBlpt, availableNew.On },
+                { KeyShort.PBlpt, availableNew.On },
+                { KeyShort.CurS1, availableNew.On },
+                { KeyShort.CurS2, availableNew.On },
+                { KeyShort.CurS3, availableNew.On },
+                { KeyShort.LastS1, availableNew.On },
+                { KeyShort.LastS2, availableNew.On },
+                { KeyShort.LastS3, availableNew.On },
+                { KeyShort.BestS1, availableNew.On },
+                { KeyShort.BestS2, availableNew.On },
+                { KeyShort.BestS3, availableNew.On },
+                { KeyShort.SBS1, availableNew.On },
+                { KeyShort.SBS2, availableNew.On },
+                { KeyShort.SBS3, availableNew.On },
+                { KeyShort.PBS1, availableNew.On },
+                { KeyShort.PBS2, availableNew.On },
+                { KeyShort.PBS3, availableNew.On },
+                { KeyShort.RaceTime, availableNew.On },
+                { KeyShort.Elapsedtime, availableNew.On },
+                { KeyShort.TimeLeft, availableNew.On },
+                { KeyShort.SysTime, availableNew.On },
+                { KeyShort.SC_Dlta, availableNew.On },
+                { KeyShort.Unit_Temp, availableNew.On },
+                { KeyShort.Unit_SPD, availableNew.On },
+                { KeyShort.Unit_Fuel, availableNew.On },
+                { KeyShort.Session, availableNew.On },
+                { KeyShort.Track, availableNew.On },
+                { KeyShort.Car, availableNew.On },
+                { KeyShort.Name, availableNew.On },
+                { KeyShort.CarClass, availableNew.On },
+                { KeyShort.LpsOnTrk, availableNew.On },
+                { KeyShort.LpsInGame, availableNew.On },
+                { KeyShort.Compound, availableNew.On },
+                { KeyShort.Wear_FL, availableNew.On },
+                { KeyShort.Wear_FR, availableNew.On },
+                { KeyShort.Wear_RL, availableNew.On },
+                { KeyShort.Wear_RR, availableNew.On },
+                { KeyShort.Wear_FL_Bar, availableNew.On },
+                { KeyShort.Wear_FR_Bar, availableNew.On },
+                { KeyShort.Wear_RL_Bar, availableNew.On },
+                { KeyShort.Wear_RR_Bar, availableNew.On },
+                { KeyShort.FLTyretemp, availableNew.On },
+                { KeyShort.FRTyretemp, availableNew.On },
+                { KeyShort.RLTyretemp, availableNew.On },
+                { KeyShort.RRTyretemp, availableNew.On },
+                { KeyShort.FLBrakeTemp, availableNew.On },
+                { KeyShort.FRBrakeTemp, availableNew.On },
+                { KeyShort.RLBrakeTemp, availableNew.On },
+                { KeyShort.RRBrakeTemp, availableNew.On },
+                { KeyShort.OilTemp, availableNew.On },
+                { KeyShort.AirTemp, availableNew.On },
+                { KeyShort.TrackTemp, availableNew.On },
+                { KeyShort.FLTyrePress, availableNew.On },
+                { KeyShort.FRTyrePress, availableNew.On },
+                { KeyShort.RLTyrePress, availableNew.On },
+                { KeyShort.RRTyrePress, availableNew.On },
+                { KeyShort.ARB_F, availableNew.On },
+                { KeyShort.ARB_R, availableNew.On },
+                { KeyShort.Diff_1, availableNew.On },
+                { KeyShort.Diff_2, availableNew.On },
+                { KeyShort.PenaltyTime, availableNew.On },
+                { KeyShort.Throttle_Bar, availableNew.On },
+                { KeyShort.Brake_Bar, availableNew.On },
+                { KeyShort.Clutch_Bar, availableNew.On },
+                { KeyShort.Steering_D_Bar, availableNew.On },
+                { KeyShort.InvalidCurrentLap, availableNew.On },
+                { KeyShort.InvalidCurrentS1, availableNew.On },
+                { KeyShort.InvalidCurrentS2, availableNew.On },
+                { KeyShort.InvalidCurrentS3, availableNew.On },
+                { KeyShort.InvalidLastLap, availableNew.On },
+                { KeyShort.InvalidLastS1, availableNew.On },
+                { KeyShort.InvalidLastS2, availableNew.On },
+                { KeyShort.InvalidLastS3, availableNew.On },
+
+                { KeyShort.DrsAllowed, availableNew.CarDepending },
+                { KeyShort.DRS, availableNew.CarDepending },
+                { KeyShort.E_DeployMode, availableNew.CarDepending },
+                { KeyShort.Kers, availableNew.CarDepending },
+                { KeyShort.Kers_Bar, availableNew.CarDepending },
+                { KeyShort.E_LapLeft, availableNew.CarDepending },
+                { KeyShort.E_LapUsed, availableNew.CarDepending },
+                { KeyShort.Bat_Lvl, availableNew.CarDepending },
+                { KeyShort.Bat_Lvl_Bar, availableNew.CarDepending },
+                { KeyShort.E_LapLeft_Bar, availableNew.CarDepending },
+                { KeyShort.E_LapUsed_Bar, availableNew.CarDepending },
+
+                { KeyShort.FlTargDelt, availableNew.SessionDepending },
+                { KeyShort.FlTargD_D_Bar, availableNew.SessionDepending },
+            };
+        }
+
+        /// <summary>
+        /// Maps the LED events this sim can trigger to their availability. The lock-up events are
+        /// listed per wheel, and Car_Left and Car_Right are separate entries.
+        /// </summary>
+        public static Dictionary<LED_EventNew, availableNew> GetLEDDictionary()
+        {
+            // DRS_NextZone, DRS_Allowed and DRS_Active are CarDepending, the same state given to
+            // DrsAllowed and DRS in GetDataDictionary. If one of these pairs changes, the other
+            // should be changed with it, or the LED and data lists will disagree about DRS. As
+            // with the data map, a duplicate key throws when this method is called.
+            return new Dictionary<LED_EventNew, availableNew>
+            {
+                { LED_EventNew.OSP, availableNew.On },
+                { LED_EventNew.PitLimiter, availableNew.On },
+                { LED_EventNew.LockUp_FL, availableNew.On },
+                { LED_EventNew.LockUp_FR, availableNew.On },
+                { LED_EventNew.LockUp_RL, availableNew.On },
+                { LED_EventNew.LockUp_RR, availableNew.On },
+                { LED_EventNew.DRS_NextZone, availableNew.CarDepending },
+                { LED_EventNew.DRS_Allowed, availableNew.CarDepending },
+                { LED_EventNew.DRS_Active, availableNew.CarDepending },
+                { LED_EventNew.Car_Left, availableNew.On },
+                { LED_EventNew.Car_Right, availableNew.On },
+            };
+        }
+
+        /// <summary>
+        /// Maps the race flags this sim reports to their availability. The returned dictionary is
+        /// new on each call.
+        /// </summary>
+        public static Dictionary<FIA_Flags, availableNew> GetFlagDictionary()
+        {
+            // Every listed flag is On, so no flag here depends on the car or session. A FIA_Flags
+            // value missing from this list has no entry, which is not the same as one marked with
+            // a weaker state.
+            return new Dictionary<FIA_Flags, availableNew>
+            {
+                { FIA_Flags.GreenFlag, availableNew.On },
+                { FIA_Flags.BlueFlag, availableNew.On },
+                { FIA_Flags.YellowFlag, availableNew.On },
+                { FIA_Flags.DoubleYellow, availableNew.On },
+                { FIA_Flags.SafetyCar, availableNew.On },
+                { FIA_Flags.VSC, availableNew.On },
+                { FIA_Flags.BlackFlag, availableNew.On },
+                { FIA_Flags.RedFlag, availableNew.On },
+                { FIA_Flags.WhiteFlag, availableNew.On },
+                { FIA_Flags.ChequeredFlag, availableNew.On },
+            };
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Assets.Race_Hub_Scripts.Models.Presets;
+
+namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
+{
+    /// <summary>
+    /// Empty class with no members or behaviour.
+    /// </summary>
+    class UDPFormat
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+public enum DisplayLayoutColorDataType
+{
+    Bool,
+    Float,
+    String,
+    BackendControl
+}
+public enum DisplayLayoutColorInterpType
+{
+    DEFAULT,
+    NORMALIZEDLINEAR,
+    COLORSTRINGMATCH,
+    COLORFLOATMATCH
+}

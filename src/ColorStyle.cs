@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ColorStyle
+{
+    public UnityEngine.Color color;
+    public ColorStyleNames colorStyle;
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ColorStyleDisplay
+{
+    public UnityEngine.Color color;
+    public ColorStyleNamesDisplay colorStyle;
+}

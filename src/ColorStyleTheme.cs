@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ColorStyleTheme
+{
+    public ColorStyleThemeType ThemeType;
+    public ColorStyle[] colorStyles;
+}

@@ -1,0 +1,8 @@
+public enum DisplayLayoutMediatorState
+{
+    IDLE,
+    READY,
+    GAME,
+    OVERRIDE,
+    EDITOR
+}

@@ -1,0 +1,10 @@
+public enum DisplayNotificationType
+{
+    FLAG,
+    CARASSIST
+}
+public enum DisplayNotificationDataType
+{
+    BOOL,
+    STRING
+}

@@ -1,0 +1,6 @@
+public enum GraphMathType
+{
+    Linear,
+    Exponential,
+    ExponentialInverse
+}

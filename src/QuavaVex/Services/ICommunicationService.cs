@@ -1,0 +1,11 @@
+using System;
+
+namespace QuavaVex.Services
+{
+    public interface ICommunicationService : IDisposable
+    {
+        void GetDeviceInfoAndStatus();
+
+        void EnterBootloaderDirectly();
+    }
+}

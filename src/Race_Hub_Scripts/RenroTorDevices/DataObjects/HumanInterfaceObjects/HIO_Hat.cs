@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
+using Race_Hub_Scripts.Utils;
+using UnityEngine;
+
+namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+{
+    /// <summary>
+    /// Hat read either from a HID hat or from a set of direction buttons, per HatType.
+    /// </summary>
+    public class HIO_Hat : HumanInterfaceCompositeInput
+    {
+        public HIO_HIDHat Hat { get; }
+        /// <summary>
+        /// Buttons are required to be in Index order from low to high
+        /// </summary>
+        public List<HIO_HIDButton> HatButtons { get; }
+        public HIOHatType HatType { get; }
+        public HatDirectionType HatDirection { get; private set; }
+
+        /// <summary>
+        /// No LEDs are passed, so a hat has none of its own.
+        /// </summary>
+        public HIO_Hat(float orientation, Vector3 position, SimDeviceInputMapping inputMapping, HIO_HIDHat hat, HIOHatType hatType, List<HIO_HIDButton> hatButtons) : base(orientation, position, inputMapping, null)
+        {
+            Hat = hat;
+            HatType = hatType;
+            HatButtons = hatButtons;
+        }
+
+        public override void RefreshCompositeInput()
+        {
+            switch (HatType)
+            {
+                case HIOHatType.HIDHat:
+                    HatDirection = Hat.HatDirection;
+                    break;
+                case HIOHatType.HIDButtons:
+                    // Get the two orientations of the first two pressed buttons
+                    List<float> orientations = new List<float>();
+                    foreach (HIO_HIDButton hioHatButton in HatButtons)
+                    {
+                        if (hioHatButton.Pressed)
+                        {
+                            orientations.Add(hioHatButton.Orientation);
+                            if (orientations.Count == 2) break;
+                        }
+                    }
+
+                    // Nothing direction -> Set to None
+                    if (orientations.Count == 0)
+                    {
+                        HatDirection = HatDirectionType.None;
+                        break;
+                    }
+
+                    // Get the average of the orientations
+                    float totalOrientation = 0;
+                    foreach (float orientation in orientations)
+                    {
+                        totalOrientation += orientation;
+                    }
+                    // Plain mean of angles, e.g. 0 and 90 give 45. Angles that wrap round, such as
+                    // 315 and 45, average to 180, not 0.
+                    totalOrientation /= orientations.Count;
+                    
+                    HatDirection = DirectionUtil.AngleToHatDirection(totalOrientation);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Only the HID hat is claimed here; the hat buttons keep whatever parent they have.
+        /// </summary>
+        public override void SetParentOnHIOs()
+        {
+            Hat.SetParentComposite(this);
+        } 
+
+        public override Color GetCurrentColor()
+        {
+            return Color.black;
+        }
+    }
+}
