@@ -11,7 +11,7 @@ public static class ActionUtil // Util used to execute list of actions
     /// Execute list of actions.
     /// </summary>
     /// <param name="actions">List of actions to execute. </param>
-    public static void RunActionList(List<System.Action> actions)
+    public static void RunActionList(this List<System.Action> actions)
     {
         // An exception thrown by any action stops the loop, and the remaining actions do not run.
         foreach (var action in actions)
@@ -25,7 +25,7 @@ public static class ActionUtil // Util used to execute list of actions
     /// </summary>
     /// <param name="actions">List of actions to execute. </param>
     /// <returns>True if an error occurred.</returns>
-    public static bool TryRunActionList(List<System.Action> actions)
+    public static bool TryRunActionList(this List<System.Action> actions)
     {
         // Every action runs even after one fails; each exception goes to ErrorInformer and is not
         // rethrown.
@@ -51,7 +51,7 @@ public static class ActionUtil // Util used to execute list of actions
     /// </summary>
     /// <param name="actions">List of actions to execute. </param>
     /// <param name="variable">Variable sent to the action methods. </param>
-    public static void RunActionListWithArguments<T>(List<System.Action<T>> actions,
+    public static void RunActionListWithArguments<T>(this List<System.Action<T>> actions,
                                                      T variable)
     {
         foreach (var action in actions)
@@ -67,7 +67,7 @@ public static class ActionUtil // Util used to execute list of actions
     /// <param name="actions">List of actions to execute. </param>
     /// <param name="variableT">Variable sent to the action methods. </param>
     /// <param name="variableT2">Variable sent to the action methods. </param>
-    public static void RunActionListWithArguments<T, T2>(List<System.Action<T, T2>> actions,
+    public static void RunActionListWithArguments<T, T2>(this List<System.Action<T, T2>> actions,
                                                          T variableT,
                                                          T2 variableT2)
     {
@@ -84,7 +84,7 @@ public static class ActionUtil // Util used to execute list of actions
     /// <param name="variableT">Variable sent to the action methods.</param> 
     /// <param name="variableT2">Variable sent to the action methods .</param> 
     /// <param name="variableT3">Variable sent to the action methods. </param> 
-    public static void RunActionListWithArguments<T, T2, T3>(List<System.Action<T, T2, T3>> actions,
+    public static void RunActionListWithArguments<T, T2, T3>(this List<System.Action<T, T2, T3>> actions,
                                                            T variableT,
                                                            T2 variableT2,
                                                            T3 variableT3)
@@ -101,7 +101,7 @@ public static class ActionUtil // Util used to execute list of actions
     /// <param name="actions">List of actions to execute. </param>
     /// <param name="variable">Variable sent to the action methods. </param>
     /// <returns>An error occured</returns>
-    public static bool TryRunActionListWithT<T>(List<System.Action<T>> actions,
+    public static bool TryRunActionListWithT<T>(this List<System.Action<T>> actions,
                                                            T variable)
     {
         // Same rule as TryRunActionList: failures are reported, skipped, and reflected in the

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Utilities;
 using MenuHandling.DialogBoxes;
 using MyBox;
 using UnityEngine;

@@ -57,6 +57,10 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
         // If any directories don't exist, create them
         CreateDefaultDirectoriesIfTheyDontExist();
 
+        // SaveSettings refuses to write until this flag is set, so it is set before the import
+        // and the first save below.
+        settingsManagerReady = true;
+
         // The old XML file is imported before the JSON check. Its import saves a JSON file, so the
         // next branch then loads it instead of creating defaults.
         if (File.Exists(defaultDirectoryPath + fileNameRaceHubSettings))
@@ -69,10 +73,6 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
         //Otherwise, load and compare with file settings from exe
         else
             shouldSave = LoadExistingSettings();
-
-        // SaveSettings refuses to write until this flag is set, so the save here must come after
-        // it.
-        settingsManagerReady = true;
 
         if (shouldSave)
         {
@@ -309,8 +309,7 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
 
     private static void SaveSettings(bool useDefaults = false)
     {
-        // A save during Awake, such as the one at the end of the XML import, is skipped here.
-        // Awake saves again afterwards when shouldSave is set.
+        // A save before Awake has set the ready flag is skipped here.
         if (!Instance.settingsManagerReady)
         {
             ErrorInformer.AddErrorMessage("Trying to save settings before Settings Manager has been initialized. This is very wrong.");

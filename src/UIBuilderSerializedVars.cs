@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuavaVex.Services;
-using data.SimSportsDevices;
 using Race_Hub_Scripts.SimSportsDevices;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using ServicesAndManagers;

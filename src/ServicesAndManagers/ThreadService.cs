@@ -1,6 +1,5 @@
 using System.Threading;
 using QuavaVex.Services;
-using Race_Hub_Scripts.SingletonInterfaces;
 
 namespace ServicesAndManagers
 {

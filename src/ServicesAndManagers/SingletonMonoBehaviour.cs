@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace ServicesAndManagers
+{
+    /// <summary>
+    /// Base of the scene services: one instance of T lives in the loaded scene, reached through
+    /// Instance. The instance is looked up on first use, so it is found even before its own Awake.
+    /// </summary>
+    public class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
+    {
+        private static T _instance;
+
+        public static T Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = FindObjectOfType<T>(true);
+                }
+                return _instance;
+            }
+        }
+    }
+}
