@@ -18,7 +18,7 @@ namespace Start
     /// The host's part of a start: the player settings, a builder for each scene (what the scene
     /// files hold), the boot scene loaded first, then the player loop until quit.
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         public const string BootSceneName = "BootUp";
         public const string MainSceneName = "Main";
@@ -76,6 +76,9 @@ namespace Start
             Set(startUp, "setStartupErrorText", new LocalizedString("UI", "Couldn't change the start with Windows setting. Code {0}"));
 
             BuildDialogPrefabs(Add<UIBuilderSerializedVars>(services));
+
+            // Each area of the main scene is built by its own file (MainScene.<Area>.cs).
+            // [main scene parts]
         }
 
         private static GameObject Blackout(Transform parent)
