@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using QuavaVex.Services;
-using data;
-using data.RaceControl.Input;
-using EasyFileSave;
 using Race_Hub_Scripts.SimSportsDevices;
 using ServicesAndManagers;
 using TMPro;
@@ -10,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using MenuHandling.DialogBoxes;
-using RaceControl.Controls;
 
 /// <summary>
 /// Test screen that wires each serialized button to one sample dialog, so every dialog variant can

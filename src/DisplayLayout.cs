@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using UnityEngine;
 using UnityEngine.Localization;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 public class DisplayLayout : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ColorStylingSpace;
 using MyBox;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.SimSportsDevices.XML;

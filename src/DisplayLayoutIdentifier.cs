@@ -8,6 +8,7 @@ using QuavaVex.SimSportsDevices;
 
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using UnityEngine.UI;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 
 

@@ -11,7 +11,6 @@ using UnityEngine.Localization;
 using Object = UnityEngine.Object;
 using TMPro;
 using Vector3 = UnityEngine.Vector3;
-using Race_Hub_Scripts.DFU.Hub.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using ServicesAndManagers;
 using UnityEngine.InputSystem.Controls;

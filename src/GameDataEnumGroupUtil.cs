@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using ServicesAndManagers;
 using UnityEngine;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 /// <summary>
 /// Classifies telemetry identifiers as current, last or best sector times. Lookups go through

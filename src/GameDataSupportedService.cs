@@ -16,6 +16,7 @@ using System.Linq;
 
 using UnityEngine;
 using UnityEngine.Localization;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 public class GameDataSupportedService : ServicesAndManagers.SingletonMonoBehaviour<GameDataSupportedService>
 {
@@ -162,7 +163,7 @@ public class GameDataSupportedService : ServicesAndManagers.SingletonMonoBehavio
 
         foreach (KeyValuePair<T, availableNew> pair in originalDict)
         {
-            var identifier = GameDataMediator.GetGameDataIdentifier(pair.Key, forward: true);
+            var identifier = GameDataMediator.GetGameDataIdentifier(pair.Key, suppressErrors: true);
             // Keys with no matching game data identifier are skipped.
             if (identifier != GameDataWrapper.GameDataIdentifier.None)
             {

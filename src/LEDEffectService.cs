@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using static Race_Hub_Scripts.Utils.UnityUtil;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 /// <summary>
 /// A service for managing LEDs, and tracking all the effects.

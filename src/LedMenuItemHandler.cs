@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using QuavaVex.SimSportsDevices;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects;
 using Race_Hub_Scripts.SimSportsDevices.XML;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 
 /// <summary>

@@ -12,6 +12,7 @@ using Assets.Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine.Localization;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 /// <summary>
 /// Builds LED menu entries, one entry per gameDataIdentifier. Entries that share an identifier are

@@ -51,21 +51,21 @@ public static class NotifyIconWrapper
     }
 
     /// <summary>
-    /// This attaches RunClickActions and stores the action in clickActions, the same list left
-    /// clicks use.
+    /// Stores the action in clickActionsRight, the list right clicks run.
     /// </summary>
     public static void AddNotifyRightClickEventAction(Action action)
     {
         if (!clickActionsAdded)
         {
-            notifyIcon.RightClick += RunClickActions;
+            notifyIcon.Click += RunClickActions;
+            notifyIcon.RightClick += RunRightClickActions;
             clickActionsAdded = true;
         }
 
         // Duplicate delegates are skipped so one action runs once per click.
-        if (!clickActions.Contains(action))
+        if (!clickActionsRight.Contains(action))
         {
-            clickActions.Add(action);
+            clickActionsRight.Add(action);
         }
     }
 

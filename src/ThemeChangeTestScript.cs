@@ -2,8 +2,6 @@ using System;
 using Race_Hub_Scripts.SimSportsDevices.Services;
 using TMPro;
 using UnityEngine;
-using ColorStylingSpace;
-using ColorStyleSpace;
 
 public class ThemeChangeTestScript : MonoBehaviour
 {

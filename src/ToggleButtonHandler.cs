@@ -19,8 +19,9 @@ public class ToggleButtonHandler : MonoBehaviour
     public LocalizedString textOnStringLocalized;
     public LocalizedString textOffStringLocalized;
     public bool textLeftSide;
+    public Button button;
+    public CanvasGroup canvasGroup;
 
-    [SerializeField] private Button toggleButton;
     [SerializeField] private GameObject stateOnObject;
     [SerializeField] private GameObject stateOffObject;
     [SerializeField] private bool buttonState;
@@ -58,7 +59,7 @@ public class ToggleButtonHandler : MonoBehaviour
             textOffLeft.text = textOff.text;
         }
 
-        toggleButton.onClick.AddListener(ToggleState);
+        button.onClick.AddListener(ToggleState);
         UpdateVisuals();
     }
 
@@ -72,11 +73,47 @@ public class ToggleButtonHandler : MonoBehaviour
         return buttonState;
     }
 
+    /// <summary>
+    /// Sets the state as a press would; the actions are told only of a real change and only
+    /// without withoutNotify.
+    /// </summary>
+    public void SetButtonState(bool state, bool withoutNotify = false)
+    {
+        bool changed = state != buttonState;
+        buttonState = state;
+        UpdateVisuals();
+        if (changed && !withoutNotify)
+        {
+            toggleButtonDelegates.TryRunActionListWithT(buttonState);
+        }
+    }
+
+    public void SetInteractability(bool state)
+    {
+        button.interactable = state;
+    }
+
+    /// <summary>
+    /// Whether the toggle can be pressed; the same as SetInteractability.
+    /// </summary>
+    public void SetToggleActiveState(bool state)
+    {
+        SetInteractability(state);
+    }
+
+    public void SetVisibility(bool state)
+    {
+        gameObject.SetActive(state);
+    }
+
+    public bool GetVisibility()
+    {
+        return gameObject.activeSelf;
+    }
+
     private void ToggleState()
     {
-        buttonState = !buttonState;
-        UpdateVisuals();
-        toggleButtonDelegates.TryRunActionListWithT(buttonState);
+        SetButtonState(!buttonState);
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using UnityEngine;
 using MyBox;
 
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 /// <summary>
 /// Subclasses override DataUpdated, which runs every frame, and Setup, which runs once at Start.

@@ -1,4 +1,3 @@
-using ColorStylingSpace;
 using Race_Hub_Scripts.SimSportsDevices;
 using UnityEngine;
 

@@ -78,6 +78,10 @@ namespace Start
             BuildDialogPrefabs(Add<UIBuilderSerializedVars>(services));
 
             // Each area of the main scene is built by its own file (MainScene.<Area>.cs).
+            BuildNavigation(services, canvas);
+            BuildServices(services, canvas);
+            BuildThemes(services, canvas);
+            BuildTelemetry(services, canvas);
             // [main scene parts]
         }
 

@@ -8,9 +8,13 @@ namespace ServicesAndManagers
 {
     public class AzureConnectionManager : SingletonMonoBehaviour<AzureConnectionManager>
     {
-        public static readonly string AzureConnectionString = "BlobEndpoint=https://vendorstore.blob.example/;QueueEndpoint=https://vendorstore.queue.example/;FileEndpoint=https://vendorstore.file.example/;TableEndpoint=https://vendorstore.table.example/;SharedAccessSignature=<SAS_TOKEN>";
+        /// <summary>
+        /// The storage account: the connection string in the environment variable
+        /// CLOUD_STORAGE_CONNECTION_STRING (e.g. a storage emulator's), otherwise the account below.
+        /// </summary>
+        public static readonly string AzureConnectionString = System.Environment.GetEnvironmentVariable("CLOUD_STORAGE_CONNECTION_STRING") ?? "BlobEndpoint=https://vendorstore.blob.example/;QueueEndpoint=https://vendorstore.queue.example/;FileEndpoint=https://vendorstore.file.example/;TableEndpoint=https://vendorstore.table.example/;SharedAccessSignature=<SAS_TOKEN>";
 
-        public const string CALVELIN_BLOB_URI = "https://vendorstore.blob.example/";
+        public static readonly string CALVELIN_BLOB_URI = CloudStorageAccount.Parse(AzureConnectionString).BlobEndpoint.AbsoluteUri.TrimEnd('/') + "/";
         public const string DOWNLOAD_URL_BASE = "https://download.vendor.example/";
         public const string RACEHUB_URL_BASE_DEV = "racehubdev/";
         public const string FIRMWARE_URL_BASE_DEV = "firmwaredev/";
@@ -74,7 +78,7 @@ namespace ServicesAndManagers
             
             // Only public releases and release candidates count as release, and a GetSWVersion
             // instance must exist at this point.
-            return SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == GetSWVersion.Version.PublicRelease || SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == GetSWVersion.Version.ReleaseCandidate;
+            return SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE || SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE;
         }
     }
 }

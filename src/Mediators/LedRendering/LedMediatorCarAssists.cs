@@ -18,6 +18,7 @@ using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Serialization;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Mediators.LedRendering
 {

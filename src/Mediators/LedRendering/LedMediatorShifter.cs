@@ -19,6 +19,7 @@ using ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.UI;
 using Color = UnityEngine.Color;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Mediators.LedRendering
 {

@@ -654,7 +654,7 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
                 FIA_Flags flagIdentifier, List<Color> flagColors,
                 int priorityLevel) {
             GameDataWrapper.GameDataIdentifier gameDataId =
-                GameDataWrapper.GameDataMediator.GetGameDataIdentifier(flagIdentifier, isWorldOption: false);
+                GameDataWrapper.GameDataMediator.GetGameDataIdentifier(flagIdentifier, suppressErrors: false);
 
             if (flagColors.Count != 6) {
                 ErrorInformer.AddErrorMessage("amount of colors is not corresponding to the amount of LEDS");
@@ -714,7 +714,7 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
         /// </summary>
         /// <param name="flag"> The PRIO flag LED priority to Remove </param>
         public static void RemoveFlagLedPriority(FIA_Flags flag) {
-            var gameDataId = GameDataWrapper.GameDataMediator.GetGameDataIdentifier(flag, isWorldOption: false);
+            var gameDataId = GameDataWrapper.GameDataMediator.GetGameDataIdentifier(flag, suppressErrors: false);
 
             foreach (var composite in Instance.steeringWheel.HIODevice.LEDsFlag) {
                 var gameDataPrioritiesList = Instance._dictGameDataPriorities[composite];

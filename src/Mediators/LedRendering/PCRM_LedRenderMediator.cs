@@ -15,6 +15,7 @@ using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Mediators.LedRendering
 {

@@ -151,6 +151,7 @@ namespace UnityEngine
             RunPhase("Update");
             ResumeCoroutines(false);
             RunPhase("LateUpdate");
+            RunPhase("OnGUI");
             ResumeCoroutines(true);
 
             InputSystem.Keyboard.AdvanceFrame();
@@ -219,6 +220,37 @@ namespace UnityEngine
                 lifecycleCache[(type, method)] = found;
                 return found;
             }
+        }
+
+        /// <summary>Calls a message on one behaviour: a method taking the value, or else one taking
+        /// nothing. False when the behaviour has neither.</summary>
+        internal static bool CallMessage(MonoBehaviour mb, string method, object value)
+        {
+            MethodInfo m = null;
+            for (Type t = mb.GetType(); m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(x => x.Name == method && x.GetParameters().Length == 1 && (value == null || x.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
+                    .FirstOrDefault();
+            }
+            if (m == null)
+            {
+                if (FindLifecycle(mb.GetType(), method) == null)
+                {
+                    return false;
+                }
+                CallLifecycle(mb, method);
+                return true;
+            }
+            try
+            {
+                m.Invoke(mb, new[] { value });
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
+            return true;
         }
 
         /// <summary>Calls a message (such as OnApplicationQuit) on every live behaviour.</summary>
@@ -623,7 +655,7 @@ namespace UnityEngine
             }
         }
 
-        private static object CreateDefault(Type t, int depth)
+        internal static object CreateDefault(Type t, int depth)
         {
             if (t == typeof(string))
             {

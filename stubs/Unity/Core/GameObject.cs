@@ -229,6 +229,27 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Calls the method, with the value when it takes one, on every behaviour of this object
+        /// and of its parents; inactive objects get nothing. RequireReceiver logs an error when no
+        /// behaviour has the method.
+        /// </summary>
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            for (Transform t = activeInHierarchy ? transform : null; t != null; t = t.parent)
+            {
+                foreach (MonoBehaviour mb in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
+                {
+                    received |= Engine.CallMessage(mb, methodName, value);
+                }
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
         public static GameObject Find(string name)
         {
             return Engine.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);

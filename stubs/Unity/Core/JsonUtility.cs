@@ -30,8 +30,26 @@ namespace UnityEngine
                 JsonProperty property = base.CreateProperty(member, memberSerialization);
                 property.Readable = true;
                 property.Writable = true;
+                property.ValueProvider = new EmptyForNull(property.ValueProvider, property.PropertyType);
                 return property;
             }
+        }
+
+        /// <summary>Like the engine, writes null strings, lists, arrays and serializable classes as empty ones.</summary>
+        private sealed class EmptyForNull : IValueProvider
+        {
+            private readonly IValueProvider inner;
+            private readonly Type type;
+
+            public EmptyForNull(IValueProvider inner, Type type)
+            {
+                this.inner = inner;
+                this.type = type;
+            }
+
+            public object GetValue(object target) => inner.GetValue(target) ?? Engine.CreateDefault(type, 0);
+
+            public void SetValue(object target, object value) => inner.SetValue(target, value);
         }
 
         private static readonly JsonSerializerSettings settings = new JsonSerializerSettings

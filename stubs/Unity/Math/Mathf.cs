@@ -45,6 +45,11 @@ namespace UnityEngine
             return (float)Math.Pow(f, p);
         }
 
+        public static float Exp(float power)
+        {
+            return (float)Math.Exp(power);
+        }
+
         // Math.Round rounds halves to even, as the engine does.
         public static float Round(float f)
         {

@@ -5,7 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using static Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Assets.Race_Hub_Scripts.Utils
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using static Assets.Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+using Assets.Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 
 namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim
 {

@@ -1,9 +1,9 @@
 using Assets.Race_Hub_Scripts.Services;
 using Assets.Race_Hub_Scripts.Services.Helpers;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12021UDPFormat;
-using Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
-using Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12024UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12021UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12023UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12024UDPFormat;
 using QuavaVex.Services;
 using System;
 using System.Collections.Generic;

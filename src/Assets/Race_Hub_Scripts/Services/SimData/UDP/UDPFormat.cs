@@ -1,4 +1,3 @@
-using Assets.Race_Hub_Scripts.Models.Presets;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
 {

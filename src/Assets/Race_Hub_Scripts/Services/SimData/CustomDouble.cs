@@ -1,0 +1,27 @@
+using System.Globalization;
+
+namespace Assets.Race_Hub_Scripts.Services.SimData
+{
+    /// <summary>
+    /// A number with the sign and decimals it is shown with.
+    /// </summary>
+    public struct CustomDouble
+    {
+        public double val;
+        public bool showSign;
+        public int dec;
+
+        public CustomDouble(double val, bool showSign = false, int dec = 1)
+        {
+            this.val = val;
+            this.showSign = showSign;
+            this.dec = dec;
+        }
+
+        public override string ToString()
+        {
+            string text = val.ToString("F" + dec, CultureInfo.InvariantCulture);
+            return showSign && val > 0 ? "+" + text : text;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Assets.Race_Hub_Scripts.Services.SimData
+{
+    /// <summary>
+    /// Fuel units.
+    /// </summary>
+    public enum Unit_Fuel
+    {
+        Liters,
+        Gallons,
+        Kilo,
+        Unknown
+    }
+}

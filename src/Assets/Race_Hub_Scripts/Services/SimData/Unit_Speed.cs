@@ -1,0 +1,11 @@
+namespace Assets.Race_Hub_Scripts.Services.SimData
+{
+    /// <summary>
+    /// Speed units.
+    /// </summary>
+    public enum Unit_Speed
+    {
+        KPH,
+        MPH
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using MenuHandling.DialogBoxes;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class NavigationTests
+    {
+        private static GameObject Named(string name) => Object.FindObjectsOfType<Transform>(true).Single(t => t.name == name).gameObject;
+
+        private static Transform Dialogs => DialogBoxHandler.Instance.dialogBoxConfirmationSpawnLocation;
+
+        [Fact]
+        public void PanelButtonSwitchesTheContentPanelAndListenersSeeIt()
+        {
+            using (new ProgramRun())
+            {
+                var seen = new List<PanelTypes>();
+                SceneHandlerHelper.AddPanelChangedAction(_ => throw new System.InvalidOperationException());
+                SceneHandlerHelper.AddPanelChangedAction(panel => seen.Add(SceneHandlerHelper.currentPanel));
+
+                Named("ButtonSettingsInfo").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Named("PanelSettingsInfo").activeInHierarchy);
+                Assert.False(Named("PanelSettingsGeneral").activeSelf);
+
+                Named("ButtonDevPlaygroundButtons").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Named("PanelDevPlaygroundButtons").activeInHierarchy);
+                Assert.False(Named("ContentPanelSETTINGS").activeSelf);
+                Assert.Equal(new[] { PanelTypes.SettingsInfo, PanelTypes.DevPlaygroundButtons }, seen.ToArray());
+            }
+        }
+    }
+}
