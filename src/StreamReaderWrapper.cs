@@ -10,6 +10,11 @@ public static class StreamReaderWrapper
 {
     public static StreamReader GetStreamReader(Func<string, StreamReader> open, string path, out Exception exception, bool suppressErrorLog = false)
     {
+        return Open(open, path, out exception, suppressErrorLog);
+    }
+
+    internal static T Open<T>(Func<string, T> open, string path, out Exception exception, bool suppressErrorLog) where T : class
+    {
         exception = null;
         try
         {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using QuavaVex.Services;
 
 /// <summary>
 /// Opens a writer without throwing: a failure comes back as the exception, and is logged unless
@@ -10,19 +9,6 @@ public static class StreamWriterWrapper
 {
     public static StreamWriter GetStreamWriter(Func<string, StreamWriter> open, string path, out Exception exception, bool suppressErrorLog = false)
     {
-        exception = null;
-        try
-        {
-            return open(path);
-        }
-        catch (Exception e)
-        {
-            exception = e;
-            if (!suppressErrorLog)
-            {
-                ErrorInformer.AddException(e);
-            }
-            return null;
-        }
+        return StreamReaderWrapper.Open(open, path, out exception, suppressErrorLog);
     }
 }

@@ -19,13 +19,35 @@ namespace Start
             Add<GameDataManager>(services);
             Add<GameDataEnumGroupUtil>(services);
             var mediator = Add<GameDataMediator>(services);
-            Set(mediator, "listKeyShortMap", new List<SerializableEnumPair<GameDataIdentifier, KeyShort>>
+            var keyShortMap = new List<SerializableEnumPair<GameDataIdentifier, KeyShort>>
             {
                 Pair(GameDataIdentifier.Speed, KeyShort.SPD),
                 Pair(GameDataIdentifier.Rpm, KeyShort.RPM),
                 Pair(GameDataIdentifier.Gear, KeyShort.Gear),
                 Pair(GameDataIdentifier.SystemTime, KeyShort.SysTime),
                 Pair(GameDataIdentifier.TimeLeft, KeyShort.TimeLeft),
+                Pair(GameDataIdentifier.Fuel, KeyShort.Fuel),
+                Pair(GameDataIdentifier.Laps, KeyShort.Laps),
+                Pair(GameDataIdentifier.Position, KeyShort.Pos),
+                Pair(GameDataIdentifier.LapTimeCurrent, KeyShort.CurLpt),
+                Pair(GameDataIdentifier.LapTimeLast, KeyShort.LastLpt),
+            };
+            for (int sector = 0; sector < 15; sector++)
+            {
+                keyShortMap.Add(Pair(GameDataIdentifier.SectorCurrent1 + sector, KeyShort.CurS1 + sector));
+                keyShortMap.Add(Pair(GameDataIdentifier.SectorLast1 + sector, KeyShort.LastS1 + sector));
+                keyShortMap.Add(Pair(GameDataIdentifier.SectorBest1 + sector, KeyShort.BestS1 + sector));
+            }
+            Set(mediator, "listKeyShortMap", keyShortMap);
+            Set(mediator, "listFiaFlagMap", new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>
+            {
+                Pair(GameDataIdentifier.FlagGreen, FIA_Flags.GreenFlag),
+            });
+            Set(mediator, "listLedEventNewMap", new List<SerializableEnumPair<GameDataIdentifier, LED_EventNew>>
+            {
+                Pair(GameDataIdentifier.AbsActive, LED_EventNew.ABS_Active),
+                Pair(GameDataIdentifier.TractionControlActive, LED_EventNew.TC_Active),
+                Pair(GameDataIdentifier.PitLimiter, LED_EventNew.PitLimiter),
             });
         }
 

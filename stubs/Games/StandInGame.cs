@@ -29,6 +29,9 @@ namespace StandInGames
             target = new IPEndPoint(IPAddress.Loopback, port);
         }
 
+        /// <summary>The folder the game's executable runs from, its install folder.</summary>
+        public string Folder => folder;
+
         public bool HasExited => process.HasExited;
 
         public void Send(byte[] packet)

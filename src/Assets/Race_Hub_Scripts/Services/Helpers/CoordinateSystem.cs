@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Numerics;
 using Assets.Race_Hub_Scripts.Services.SimData;
 
 namespace Assets.Race_Hub_Scripts.Services.Helpers
@@ -50,6 +51,16 @@ namespace Assets.Race_Hub_Scripts.Services.Helpers
         public static float GetAngleOfLineBetweenTwoPoints(float x1, float y1, float x2, float y2)
         {
             return (float)(Math.Atan2(y2 - y1, x2 - x1) * 180.0 / Math.PI);
+        }
+
+        /// <summary>
+        /// The car's forward direction (its local +Z, in a world with Y up) turned by the rotation
+        /// and laid on the ground plane as (X, Z).
+        /// </summary>
+        public static Vector2 Get2DForwardVectorFromQuat(Quaternion rotation)
+        {
+            Vector3 forward = Vector3.Transform(Vector3.UnitZ, rotation);
+            return new Vector2(forward.X, forward.Z);
         }
 
         /// <summary>

@@ -47,5 +47,21 @@ namespace Assets.Race_Hub_Scripts.Services.Helpers
         {
             return path.EndsWith("\\") || path.EndsWith("/") ? path : path + "\\";
         }
+
+        /// <summary>
+        /// The text with each character a Windows file name cannot hold (when fileNameChars) and
+        /// each space (when spaces) replaced by replacement, lowered when toLower; e.g. "A/B: C"
+        /// with only fileNameChars and "" gives "AB C".
+        /// </summary>
+        public static string CustomReplaceCharacter(string text, bool spaces, string replacement, bool fileNameChars, bool toLower)
+        {
+            var result = new StringBuilder(text.Length);
+            foreach (char c in text)
+            {
+                bool replace = (spaces && c == ' ') || (fileNameChars && (c < ' ' || "<>:\"/\\|?*".IndexOf(c) >= 0));
+                result.Append(replace ? replacement : c.ToString());
+            }
+            return toLower ? result.ToString().ToLowerInvariant() : result.ToString();
+        }
     }
 }

@@ -11,11 +11,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         public bool showSign;
         public int dec;
 
-        public CustomDouble(double val, bool showSign = false, int dec = 1)
+        public CustomDouble(double val, bool showSign = false, int fixedNumOfDecimal = 1)
         {
             this.val = val;
             this.showSign = showSign;
-            this.dec = dec;
+            dec = fixedNumOfDecimal;
         }
 
         public override string ToString()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
@@ -21,6 +22,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
 
         /// <summary>
         /// One line per game that has a class: its id, the class and the game's process names.
+        /// Two classes of one id (ACEVO) are told apart by their process names.
         /// </summary>
         private static readonly SimGame[] games =
         {
@@ -29,6 +31,22 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
             new SimGame(Sim_ID.GridA, names => new GridA(names), "GridAutosport", "GridAutosport_avx"),
             new SimGame(Sim_ID.GRID19, names => new GRID_19(names), "Grid_dx12"),
             new SimGame(Sim_ID.GridL, names => new GRID_Legends(names), "gridlegends"),
+            new SimGame(Sim_ID.KartK, names => new KartK(names), "KartKraft", "KartKraft-Win64-Shipping"),
+            new SimGame(Sim_ID.PMR, names => new PMR(names), "ProjectMotorRacing"),
+            new SimGame(Sim_ID.WF_2, names => new WF_2(names), "Wreckfest2"),
+            new SimGame(Sim_ID.F1_2019, names => new F1_2019(names), "F1_2019", "F1_2019_dx12"),
+            new SimGame(Sim_ID.F1_2020, names => new F1_2020(names), "F1_2020", "F1_2020_dx12"),
+            new SimGame(Sim_ID.F1_2024, names => new F1_2024(names), "F1_24"),
+            new SimGame(Sim_ID.AC, names => new AC(names), "acs", "acs_x86"),
+            new SimGame(Sim_ID.ACC, names => new ACC(names), "AC2-Win64-Shipping"),
+            new SimGame(Sim_ID.ACEVO, names => new ACEVO(names), "AssettoCorsaEVO"),
+            new SimGame(Sim_ID.ACEVO, names => new ACEVO_EarlyAccess(names), "AssettoCorsaEVO_EarlyAccess"),
+            new SimGame(Sim_ID.ACR, names => new ACR_EarlyAccess(names), "AssettoCorsaRally"),
+            new SimGame(Sim_ID.pCARS_2, names => new pCARS_23_AMS_2(names, Sim_ID.pCARS_2), "pCARS2AVX", "pCARS2"),
+            new SimGame(Sim_ID.pCARS_3, names => new pCARS_23_AMS_2(names, Sim_ID.pCARS_3), "pCARS3"),
+            new SimGame(Sim_ID.AMS_2, names => new pCARS_23_AMS_2(names, Sim_ID.AMS_2), "AMS2AVX", "AMS2"),
+            new SimGame(Sim_ID.R3E, names => new R3E(names), "RRRE64", "RRRE"),
+            new SimGame(Sim_ID.iRace, names => new iRace(names), "iRacingSim64DX11", "iRacingSim64"),
         };
 
         /// <summary>
@@ -40,6 +58,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         private static Thread watcher;
         private static volatile bool stopRequested;
         private static volatile bool gameRunning;
+
+        /// <summary>
+        /// The folder of the running game's executable, where the game is installed; null while
+        /// none runs or when it cannot be read.
+        /// </summary>
+        public static string GameFolder { get; private set; }
 
         public static void Start()
         {
@@ -108,6 +132,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         private static void Run(SimGame game)
         {
             gameRunning = true;
+            GameFolder = FindFolder(game);
             GlobalData.SimRunning = game.Id;
             bool usesUDP = game.Id > Sim_ID.StartOfUDPRange && game.Id < Sim_ID.EndOfUDPRange;
             if (usesUDP)
@@ -128,6 +153,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
                 Receive.Stop();
             }
             GlobalData.SimRunning = Sim_ID.None;
+            GameFolder = null;
         }
 
         private static void Read(SimGame game)
@@ -161,6 +187,28 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
                 }
             }
             return false;
+        }
+
+        private static string FindFolder(SimGame game)
+        {
+            foreach (string name in game.ProcessNames)
+            {
+                foreach (Process process in Process.GetProcessesByName(name))
+                {
+                    using (process)
+                    {
+                        try
+                        {
+                            return Path.GetDirectoryName(process.MainModule.FileName);
+                        }
+                        catch (Exception)
+                        {
+                            // The process ended or its module cannot be read.
+                        }
+                    }
+                }
+            }
+            return null;
         }
 
         private sealed class SimGame

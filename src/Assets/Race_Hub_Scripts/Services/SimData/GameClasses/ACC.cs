@@ -2074,7 +2074,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Pos, new CustomInt(Grafic.Data.position));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(Elapsedtime, false, (sbyte)0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(Elapsedtime, false, 0));
             if (!Unlimited_Time)
                 GlobalSimData.UpdateTimeLeft(new CustomTimes(TimeLeft, false, (sbyte)1));
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Compound, Grafic.Data.Compound_char_x33);

@@ -5,7 +5,7 @@ using QuavaVex.Services;
 using IniParser;
 using IniParser.Model;
 using Assets.Race_Hub_Scripts.Services.Helpers;
-using IXNENORManager.RaceHub.SimData.SimClasses.AcdFile;
+using UGTManager.RaceHub.SimData.SimClasses.AcdFile;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {

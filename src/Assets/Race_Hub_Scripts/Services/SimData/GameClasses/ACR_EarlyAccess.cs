@@ -1015,7 +1015,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (IsBufferZero)
                     return false;
 
-                ACPhysics_New Datatmp = GetStructure<ACPhysics_New>(Buffer);
+                ACPhysics_New Datatmp = ByteCaster.GetStructure<ACPhysics_New>(Buffer);
                 if (Datatmp.packetId < 1)
                     return false;
 

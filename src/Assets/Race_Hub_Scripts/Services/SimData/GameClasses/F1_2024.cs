@@ -3,7 +3,6 @@ using Assets.Race_Hub_Scripts.Services.Helpers;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.SimClasses;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
-using Assets.Race_Hub_Scripts.Services.SimData.UDP.SimClasses;
 using System;
 using System.Collections.Generic;
 using System.Threading;

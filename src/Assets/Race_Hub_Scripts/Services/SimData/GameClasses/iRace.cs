@@ -1559,7 +1559,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // Cutting happens only when the error span is non-empty and inside the text.
                     // Otherwise the loop stops.
                     if (e.Start.Index < e.End.Index && e.End.Index < sessInfo.Length){
-                        sessInfo = sessInfo.Remove(e.Start.Index, e.End.Index - e.Start.Index);
+                        sessInfo = sessInfo.Remove((int)e.Start.Index, (int)(e.End.Index - e.Start.Index));
                         _str = new System.IO.StringReader(sessInfo);
                     }else{
                         break;

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses
@@ -21,6 +22,18 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses
             Lobby_Info,
             Car_Damage,
             Session_History
+        }
+
+        /// <summary>
+        /// Bits of a lap history's m_lapValidBitFlags: which of the lap and its sectors are valid.
+        /// </summary>
+        [Flags]
+        public enum ValidFlag : byte
+        {
+            Lap = 0x01,
+            Sector_1 = 0x02,
+            Sector_2 = 0x04,
+            Sector_3 = 0x08
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

@@ -102,6 +102,11 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
         DeltaInvalidS12,
         DeltaInvalidS13,
         DeltaInvalidS14,
-        DeltaInvalidS15
+        DeltaInvalidS15,
+        Fuel,
+        Laps,
+        Position,
+        LapTimeCurrent,
+        LapTimeLast
     }
 }

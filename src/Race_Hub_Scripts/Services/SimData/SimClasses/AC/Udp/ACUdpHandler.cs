@@ -73,7 +73,7 @@ namespace Race_Hub_Scripts.Services.SimData.SimClasses.AC.Udp
                 // Operation id 1 subscribes to the car update stream with the identifier the
                 // server returned.
                 handshaker.OperationId = 1;
-                handshaker.Identifier = resp.Identifier;
+                handshaker.Identifier = (int)resp.Identifier;
                 _udpClient.Send(StructUtil.Serialize<ACUdpHandshaker>(handshaker, 0U), sizeof(ACUdpHandshaker));
             }
             catch (Exception ex)
