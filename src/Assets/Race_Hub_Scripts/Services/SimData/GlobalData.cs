@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.Helpers;
+using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using EndPoint = Assets.Race_Hub_Scripts.Services.SimData.UDP.EndPoint;
 
@@ -11,7 +12,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
 {
     /// <summary>
     /// Program-wide telemetry state: which sim runs, the state of its connection, the UDP ports of
-    /// each UDP sim and their forwarding targets, and the Test sim's generated data.
+    /// each UDP sim and their forwarding targets (saved through UDPConfig), and the Test sim's
+    /// generated data.
     /// </summary>
     public static class GlobalData
     {
@@ -57,6 +59,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         private static Sim_ID simRunning = Sim_ID.None;
 
         /// <summary>
+        /// Known only here, so UDPConfig changes the saved UDP settings for GlobalData alone.
+        /// </summary>
+        private static readonly int identifyer = new Random().Next(1, int.MaxValue);
+        private static bool initialized;
+
+        /// <summary>
         /// Raised with the new sim whenever SimRunning changes, including the change back to None.
         /// </summary>
         public static event EventHandler<Sim_ID> SimRunningChangedEvent;
@@ -89,19 +97,35 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         public static bool GenerateData { get; set; }
 
         /// <summary>
-        /// Sets every UDP sim to its standard port and empties the receive buffers.
+        /// Sets every UDP sim to its saved port, or its standard port when none is saved, takes
+        /// its saved forwarding targets and empties the receive buffers.
         /// </summary>
         public static void Initialize()
         {
+            initialized = false;
+            Dictionary<Sim_ID, int> savedPorts = UDPConfig.GetUDPReceiveConfig(identifyer);
             lock (udpInfos)
             {
                 udpInfos.Clear();
                 foreach (KeyValuePair<Sim_ID, int> port in standardUDPPorts)
                 {
-                    udpInfos[port.Key] = new UDPInfo { Standard_UDP_Port = port.Value, UDP_Port = port.Value, receiveDataFormat = port.Key.ToString() };
+                    int udpPort = savedPorts.TryGetValue(port.Key, out int saved) ? saved : port.Value;
+                    UDPInfo info = new UDPInfo { Standard_UDP_Port = port.Value, UDP_Port = udpPort, receiveDataFormat = port.Key.ToString() };
+                    udpInfos[port.Key] = info;
+                    Forward.Set(port.Key, UDPConfig.GetSimUDPForwardConfig(port.Key, info));
                 }
             }
             Receive.Initialize();
+            initialized = true;
+        }
+
+        /// <summary>
+        /// True for GlobalData's own identifyer once it is initialized; reading the saved ports
+        /// (whileInitializing) is allowed during Initialize too.
+        /// </summary>
+        internal static bool CompareIdentifyer(int controlNum, bool whileInitializing)
+        {
+            return controlNum == identifyer && (initialized || whileInitializing);
         }
 
         public static void SetConnectionState(ConnectionState state)
@@ -122,8 +146,21 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         }
 
         /// <summary>
-        /// Adds a target that every packet of the sim is re-sent to; the result is set on the
-        /// returned forwarding.
+        /// Saves the port the sim is received on, which it is received on from its next start.
+        /// </summary>
+        public static PortResult SetUDPReceivePort(Sim_ID id, int port)
+        {
+            PortResult result = UDPConfig.SetUDPReceivePort(identifyer, id, port);
+            if (result == PortResult.Success)
+            {
+                GetUDPinfo(id).UDP_Port = port;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Adds and saves a target that every packet of the sim is re-sent to; the result is set
+        /// on the returned forwarding.
         /// </summary>
         public static UDPForwarding AddUDPForwarding(Sim_ID id, UDPForwarding forwarding)
         {
@@ -144,8 +181,34 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
             {
                 EndPoint endPoint = new EndPoint { IpEndPoint = new IPEndPoint(address, forwarding.port), Active = forwarding.active, Format = forwarding.format };
                 forwarding.result = Forward.Add(id, endPoint) ? PortResult.Success : PortResult.AlreadySet;
+                if (forwarding.result == PortResult.Success)
+                {
+                    UDPConfig.AddSimUDPForward(identifyer, id, forwarding);
+                }
             }
             return forwarding;
+        }
+
+        /// <summary>
+        /// Stops re-sending the sim's packets to the forwarding's address and port, and removes
+        /// that target from the saved settings.
+        /// </summary>
+        public static void RemoveUDPForwarding(Sim_ID id, UDPForwarding forwarding)
+        {
+            UDPConfig.RemoveSimUDPForward(identifyer, id, forwarding);
+            IPAddress address = Network.GetValid_IP(forwarding?.IP_Str);
+            if (address != null && forwarding.port >= IPEndPoint.MinPort && forwarding.port <= IPEndPoint.MaxPort)
+            {
+                Forward.Remove(id, new IPEndPoint(address, forwarding.port));
+            }
+        }
+
+        /// <summary>
+        /// Ends the replay of a recorded session; PlaybackUDP calls it when its replay ends.
+        /// </summary>
+        public static void StopUDPPlayBack()
+        {
+            PlaybackUDP.Stop();
         }
 
         /// <summary>

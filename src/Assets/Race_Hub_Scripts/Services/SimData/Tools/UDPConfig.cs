@@ -7,11 +7,8 @@ using IniParser.Model;
 using System.Net;
 using QuavaVex.Services;
 using QuavaVex.Services.SoftwareUpdate;
-using Assets.Race_Hub_Scripts.Menu;
-using Assets.Race_Hub_Scripts.Menu.Popups;
 using Assets.Race_Hub_Scripts.Services.Helpers;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
-using Assets.Race_Hub_Scripts.Services.SoftwareUpdate;
 using EndPoint = Assets.Race_Hub_Scripts.Services.SimData.UDP.EndPoint;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.Tools

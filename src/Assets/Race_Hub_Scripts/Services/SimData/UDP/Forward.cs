@@ -66,5 +66,46 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
                 return true;
             }
         }
+
+        /// <summary>
+        /// Replaces the sim's targets, as when they are read from its saved settings.
+        /// </summary>
+        internal static void Set(Sim_ID id, List<EndPoint> targets)
+        {
+            lock (endPoints)
+            {
+                endPoints[id] = new List<EndPoint>(targets);
+            }
+        }
+
+        internal static void Remove(Sim_ID id, IPEndPoint target)
+        {
+            lock (endPoints)
+            {
+                if (endPoints.TryGetValue(id, out List<EndPoint> targets))
+                {
+                    targets.RemoveAll(endPoint => endPoint.IpEndPoint.Equals(target));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A copy of the sim's targets; empty when it has none.
+        /// </summary>
+        public static List<UDPForwarding> GetUDPForwardingList(Sim_ID id)
+        {
+            List<UDPForwarding> list = new List<UDPForwarding>();
+            lock (endPoints)
+            {
+                if (endPoints.TryGetValue(id, out List<EndPoint> targets))
+                {
+                    foreach (EndPoint target in targets)
+                    {
+                        list.Add(new UDPForwarding { IP_Str = target.IpEndPoint.Address.ToString(), port = target.IpEndPoint.Port, format = target.Format, active = target.Active });
+                    }
+                }
+            }
+            return list;
+        }
     }
 }
