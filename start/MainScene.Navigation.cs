@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Localization;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using static Start.SceneWiring;
@@ -11,7 +10,7 @@ namespace Start
     {
         /// <summary>
         /// The background video, two content panels with two panels each and a menu button per
-        /// panel, and the dev playground's dropdown (its own demo items and actions).
+        /// panel.
         /// </summary>
         private static void BuildNavigation(GameObject services, GameObject canvas)
         {
@@ -26,7 +25,6 @@ namespace Start
                 ContentPanel(canvas.transform, menu.transform, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo),
                 playground
             });
-
         }
 
         private static SceneHandlerPanelAssociation ContentPanel(Transform canvas, Transform menu, ContentPanelType type, params PanelTypes[] panels)

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MenuHandling.DialogBoxes;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -12,8 +10,6 @@ namespace Tests
     public class NavigationTests
     {
         private static GameObject Named(string name) => Object.FindObjectsOfType<Transform>(true).Single(t => t.name == name).gameObject;
-
-        private static Transform Dialogs => DialogBoxHandler.Instance.dialogBoxConfirmationSpawnLocation;
 
         [Fact]
         public void PanelButtonSwitchesTheContentPanelAndListenersSeeIt()
