@@ -71,7 +71,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
             {
                 if (watcher != null && watcher.IsAlive)
                 {
-                    return;
+                    if (!stopRequested)
+                    {
+                        return;
+                    }
+                    // A watcher still ending after the last Stop is waited for, so only one runs.
+                    watcher.Join();
                 }
                 stopRequested = false;
                 watcher = new Thread(Watch) { IsBackground = true, Name = "SimConnect" };
@@ -89,7 +94,6 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
             {
                 stopRequested = true;
                 stopping = watcher;
-                watcher = null;
             }
             stopping?.Join(StopTimeout);
         }
