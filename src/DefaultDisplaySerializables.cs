@@ -1,5 +1,4 @@
 using System;
-using Race_Hub_Scripts.SimSportsDevices.Display;
 
 /// <summary>
 /// Defaults for saved display settings. A freshly created instance carries these values.

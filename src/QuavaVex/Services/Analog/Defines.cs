@@ -1,4 +1,3 @@
-using OptionalGameObjectNamespace;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using System.Runtime.InteropServices;
 
