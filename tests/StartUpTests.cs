@@ -100,10 +100,15 @@ namespace Tests
                 };
                 using (var second = Process.Start(info))
                 {
-                    string output = second.StandardOutput.ReadToEnd();
-                    Assert.True(second.WaitForExit(30000));
-                    Assert.Contains("Loading scene BootUp", output);
-                    Assert.DoesNotContain("Loading scene Main", output);
+                    var output = second.StandardOutput.ReadToEndAsync();
+                    bool exited = second.WaitForExit(30000);
+                    if (!exited)
+                    {
+                        second.Kill();
+                    }
+                    Assert.True(exited);
+                    Assert.Contains("Loading scene BootUp", output.Result);
+                    Assert.DoesNotContain("Loading scene Main", output.Result);
                 }
             }
         }
