@@ -3,7 +3,6 @@ using Mediators;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
 using UnityEngine.UI;
-using Utilities;
 
 /// <summary>
 /// Switches between sub-panels and reports panel and sub-panel enable and disable to a mediator

@@ -21,7 +21,9 @@ public enum DevicePropertyEventType
     FirmwareVersion,
     FlashReload,
     TouchInput,
-    Mode
+    Mode,
+    CurrentProfileLoaded,
+    PanelState
 }
 public enum PedalPin
 {

@@ -1,4 +1,3 @@
-using QuavaVex.Settings;
 using Race_Hub_Scripts.Events;
 using ServicesAndManagers;
 using System;

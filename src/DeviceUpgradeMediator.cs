@@ -15,7 +15,6 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using Color = System.Drawing.Color;
-using Device = QuavaVex.SimSportsDevices.Device;
 using SimSportsWheelbase = Assets.Race_Hub_Scripts.SimSportsDevices.SimSportsWheelbase;
 using SimSportsPedal = QuavaVex.SimSportsDevices.Devices.Pedals.SimSportsPedal;
 using Manager = QuavaVex.SimSportsDevices.Manager;

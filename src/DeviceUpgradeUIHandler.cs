@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.Services;
-using Race_Hub_Scripts.Device_Handling;
 using MenuHandling.DialogBoxes;
 using ServicesAndManagers;
 using UnityEngine;

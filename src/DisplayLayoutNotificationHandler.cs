@@ -3,7 +3,6 @@ using QuavaVex.Services;
 using MyBox;
 using Race_Hub_Scripts.Utils;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
-using Race_Hub_Scripts.SimSportsDevices.Display;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
 using Color = UnityEngine.Color;

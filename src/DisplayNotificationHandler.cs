@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using QuavaVex.MenuObjectProfile;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using MyBox;
 using Race_Hub_Scripts.Utils;
-using Race_Hub_Scripts.SimSportsDevices.Display;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
-using Race_Hub_Scripts.Services.SimData.Utility;
 using ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -300,7 +300,7 @@ public class FPSTarget : SingletonMonoBehaviour<FPSTarget>
         bool graphicsModeToCheck = desiredGraphicsMode == GraphicsMode.normal || desiredGraphicsMode == GraphicsMode.offscreen;
         if (!lowestImpactModeActive && graphicsModeToCheck &&        //Check that lifx, leds and display are off AND we are in normal mode
             !GlobalData.IsASimRunning &&                             //Dont do this if there is a sim running
-        LedMediatorMaster.GetCurrentIdleEffect() == CurrentIdleEffect.SideColors
+        LedMediatorMaster.GetCurrentIdleEffect() == DeviceIdleModeEffect.SideColors
         && !LedMediatorMaster.RenderIdleMode
         && !RaceHubWindowHandler.CheckIfTopWindow())
         {            

@@ -116,10 +116,9 @@ public class GameSettingMediator : SingletonMonoBehaviour<GameSettingMediator>
 
     void Start()
     {
-        // This loop has no yield or wait, so it only ends if GlobalData becomes initialised from
-        // within AddMessage. The coroutine below waits for initialisation without blocking the
+        // Only logged here: the coroutine below waits for initialisation without blocking the
         // frame.
-        while (!GlobalData.IsInitialized())
+        if (!GlobalData.IsInitialized())
         {
             ErrorInformer.AddMessage("Global Data not initialized!!");
         }
@@ -149,8 +148,8 @@ public class GameSettingMediator : SingletonMonoBehaviour<GameSettingMediator>
         {
             // Runs every frame while a wheelbase is present. "state" means the wheelbase can run
             // at 360 Hz and "activeState" means it is running at that rate.
-            iRacing360HzState.state = wheelbase[WheelbaseSimucubeStatusBits2.COMPATIBLE_360].Status;
-            iRacing360HzState.activeState = wheelbase[WheelbaseSimucubeStatusBits2.ACTIVE_360].Status;
+            iRacing360HzState.state = wheelbase[WheelbaseValravoStatusBits2.COMPATIBLE_360].Status;
+            iRacing360HzState.activeState = wheelbase[WheelbaseValravoStatusBits2.ACTIVE_360].Status;
             HandleNew360HzStateInUI(iRacing360HzState, wheelbase);
         }
     }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using QuavaVex.Services;
-using QuavaVex.Services.SettingsManager;
 using QuavaVex.Services.SoftwareUpdate;
 using MenuHandling.DialogBoxes;
 using ServicesAndManagers;

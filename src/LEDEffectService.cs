@@ -1,4 +1,3 @@
-using InputManager;
 using Mediators.LedRendering;
 using ProfileManagement;
 using Race_Hub_Scripts.Services.SimData;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static Race_Hub_Scripts.Utils.UnityUtil;
 using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 /// <summary>

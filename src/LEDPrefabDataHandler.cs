@@ -194,7 +194,7 @@ public class LedPrefabDataHandler
             foreach (var toggle in masterToggle.Val.listOfToggles)
             {
                 //by default all toggle types are allowed
-                masterToggle.Val.SetToggleAllowedState(toggle.Key);
+                masterToggle.Val.SetToggleAllowedState(toggle.Key, true);
 
                 toggle.Val.AddToToggleButtonDelegate(state =>
                 {
@@ -283,7 +283,7 @@ public class LedPrefabDataHandler
     private void SetStateOfAllEffectsOfType(DisplayLayoutElementType displayLayoutElementType, bool toggleState)
     {
         //Execute all subscribers
-        List<DisplayLayoutElementIdentifier> displayLayoutElementIdentifiers = LEDEffectService.GetLEDEffectIdentifiers();
+        List<DisplayLayoutElementIdentifier> displayLayoutElementIdentifiers = LEDEffectService.GetLEDEffectIdentifiers().ToList();
 
         foreach (var toggleID in displayLayoutElementIdentifiers)
         {
@@ -338,7 +338,7 @@ public class LedPrefabDataHandler
         }
         
         //Execute all subscribers
-        List<DisplayLayoutElementIdentifier> displayLayoutElementIdentifiers = LEDEffectService.GetLEDEffectIdentifiers();
+        List<DisplayLayoutElementIdentifier> displayLayoutElementIdentifiers = LEDEffectService.GetLEDEffectIdentifiers().ToList();
 
         foreach (var toggleID in displayLayoutElementIdentifiers)
         {

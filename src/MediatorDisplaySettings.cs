@@ -78,7 +78,7 @@ public class MediatorDisplaySettings : SubPanelMediatorBase
 
             foreach (var item in items)
             {
-                pair.Val.AddDropDownMenuItem(item);
+                pair.Val.AddDropDownMenuItem(item, false, false);
             }
         }
     }

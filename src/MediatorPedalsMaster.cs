@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using ActionPanel.PanelProductGraphics;
-using QuavaVex.Main.Diagnostic_Mode;
 using QuavaVex.Services;
 using QuavaVex.Services.SoftwareUpdate;
 using QuavaVex.SimSportsDevices;
@@ -11,14 +9,10 @@ using QuavaVex.SimSportsDevices.Devices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using QuavaVex.SimSportsDevices.Manager;
 using AwesomeCharts;
-using Assets.Race_Hub_Scripts.PedalsV1.SettingsHandling;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects;
-using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Pedals;
-using Menus.DeviceMenu.MenuScreenDevicePedals;
 using MenuHandling.DialogBoxes;
 using Mediators;
 using Mediators.Pedals;
-using Race_Hub_Scripts.Main.Graphics_Optimization;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.Pedals;
 using Race_Hub_Scripts.SimSportsDevices.XML;
@@ -191,8 +185,8 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
 		PedalMechOverridesContainer pedalMechLayout = CurrentPedal.ActualMechLayout;
 		// Only a non-singles pedal set of this class and manufacturer with the default brake
 		// variant opens on the showroom. All others open on calibration.
-		if (pedalIdentifier.DeviceClass == SimSportsDeviceClass.CALVELIN &&
-		    pedalIdentifier.DeviceManufacturer == SimSportsDeviceManufacturer.CALVELIN &&
+		if (pedalIdentifier.DeviceClass == SimDeviceClass.Forte &&
+		    pedalIdentifier.DeviceManufacturer == SimDeviceManufacturer.Calvelin &&
 		    pedalIdentifier.IsSingles == false &&
 		    pedalMechLayout.BrakeVariant == PedalBrakeVariant.Default)
 		{

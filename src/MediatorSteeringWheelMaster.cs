@@ -18,7 +18,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using Logger = Race_Hub_Scripts.Logging.Logger;
 using System.Linq;
 
 /// <summary>
@@ -30,7 +29,7 @@ public class MediatorSteeringWheelMaster : SingletonMonoBehaviour<MediatorSteeri
 {
     [SerializeField] private bool testMode; // show what it would look like to have warnings.
     [SerializeField] private SimSportsSteeringWheel simSportsSteeringWheel;
-    [SerializeField] private MediatorSteeringWheelButtonConfiguration mediatorButtonConfiguration;
+    [SerializeField] private Mediators.MediatorSteeringWheelButtonConfiguration mediatorButtonConfiguration;
     [SerializeField] private MediatorSteeringWheelShiftLights mediatorShiftLights;
     [SerializeField] private Text panelMenuText;
     [SerializeField] private TextMeshProUGUI panelMenuFirmwareVersionText;
@@ -699,7 +698,7 @@ public class MediatorSteeringWheelMaster : SingletonMonoBehaviour<MediatorSteeri
         saveRoutineRunning = true;
         profileIsApplying = true; //handle all the incoming requests
         
-        simSportsSteeringWheel.ApplyProfile(profileXML); 
+        simSportsSteeringWheel.ApplyProfile(profileXML, true); 
         
         //make sure the profile is applied before resuming regular code
         yield return new WaitUntil(() => profileIsApplying == false);

@@ -18,6 +18,7 @@ using UI.ProductGraphics.DeviceIdentifiers;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
+using Manager = QuavaVex.SimSportsDevices.Manager;
 
 /// <summary>
 /// Shows artwork or 3D models for each connected device type. Every device type has its own set of
@@ -59,7 +60,7 @@ public class PanelProductGraphicsHandler : SingletonMonoBehaviour<PanelProductGr
     private void Start()
     {
         // The subscription is made in Start, so Instance and the image targets are already set up
-        // by the time a Connected or Removed event is handled.
+        // by the time an Added or Removed event is handled.
         Manager.GlobalDeviceManager.MediatorDeviceChangedEvent += OnDeviceChangedEvent;
     }
 
@@ -83,10 +84,10 @@ public class PanelProductGraphicsHandler : SingletonMonoBehaviour<PanelProductGr
 
     private void OnDeviceChangedEvent(object sender, DeviceChangedEventArgs deviceChangedEventArgs)
     {
-        // Event types other than Connected and Removed are ignored.
+        // Event types other than Added and Removed are ignored.
         switch(deviceChangedEventArgs.eventType)
         {
-            case DeviceChangedEventType.Connected:
+            case DeviceChangedEventType.Added:
                 ActivateCurrentDevice(deviceChangedEventArgs.deviceIdentifier.DeviceType);
                 break;
             case DeviceChangedEventType.Removed:

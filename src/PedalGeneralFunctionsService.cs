@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using QuavaVex.Services;
+using USBHandler = QuavaVex.Services.USBHandler;
 using QuavaVex.Services.Analog;
 using QuavaVex.Services.DAO;
 using QuavaVex.SimSportsDevices.Devices.Pedals;

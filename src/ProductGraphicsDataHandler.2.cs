@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using QuavaVex.RenroTorDevices;
+using QuavaVex.SimSportsDevices;
 using UnityEngine;
 using UnityEngine.UI;
 

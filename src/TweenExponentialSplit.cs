@@ -10,7 +10,7 @@ public class TweenExponentialSplit : TweenBase
     public float exponent = 2f;
     public float split = 0.5f;
 
-    public override float TweenValue(float time)
+    protected override float Curve(float time)
     {
         time = Mathf.Clamp01(time);
         if (time < split)

@@ -10,7 +10,7 @@ public class TweenSigmoid : TweenBase
     public float steepness = 10f;
     public float midpoint = 0.5f;
 
-    public override float TweenValue(float time)
+    protected override float Curve(float time)
     {
         float start = Logistic(0f);
         return (Logistic(Mathf.Clamp01(time)) - start) / (Logistic(1f) - start);

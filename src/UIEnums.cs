@@ -191,6 +191,7 @@ public enum RadioButtonTextPosition
 /// </summary>
 public enum SelectorIndicatorIdentifierInput
 {
+    NONE = -1,
     BUTTON = 100,
     BUTTON2 = 101,
     UP = 200,
@@ -282,7 +283,8 @@ public enum TweenType
     BLINK,
     EXPONENTIALSPLIT,
     ROTATIONAL,
-    ROTATIONALSPLIT
+    ROTATIONALSPLIT,
+    CUSTOM
 }
 public enum WheelbasePanelMenuType
 {

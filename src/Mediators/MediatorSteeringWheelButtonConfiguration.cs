@@ -407,7 +407,7 @@ namespace Mediators
                 SelectColorMode(SteeringWheelColorMode.Unpressed);
                 LEDGroupButtons.DeselectAllSelectors();
                 toggleGroupHandler.toggleButtonHandlers[0].toggleButton.isOn = true;
-                LEDGroupButtons.SelectLEDSelectorWithIndex(index);
+                LEDGroupButtons.SelectLEDSelectorWithIndex(index, true);
             });
             LEDGroupButtonsPressed.AddSelectorActionToGroup((Color color, int index) => {
                 ButtonLEDColorSet(color, index, SteeringWheelColorMode.Pressed);
@@ -415,7 +415,7 @@ namespace Mediators
                 SelectColorMode(SteeringWheelColorMode.Pressed);
                 LEDGroupButtonsPressed.DeselectAllSelectors();
                 toggleGroupHandler.toggleButtonHandlers[1].toggleButton.isOn = true;
-                LEDGroupButtonsPressed.SelectLEDSelectorWithIndex(index);
+                LEDGroupButtonsPressed.SelectLEDSelectorWithIndex(index, true);
             });
             LEDGroupRotaries.AddSelectorActionToGroup(RotaryLEDColorSet);
         }
@@ -528,7 +528,7 @@ namespace Mediators
             SaveToCurrentProfile();
             SetSelectedWheelButtonsColor(color, color);
             LEDGroupRotaries.DeselectAllSelectors();
-            LEDGroupRotaries.SelectLEDSelectorWithIndex(index);
+            LEDGroupRotaries.SelectLEDSelectorWithIndex(index, true);
         }
 
         private void SetLEDSelectorGroupDefaultColors()

@@ -75,7 +75,7 @@ namespace ServicesAndManagers
 
         // Whenever device is connected or disconnected, update what device gets input from
         private void OnMediatorDeviceChangedEvent(object sender, DeviceChangedEventArgs e) {
-            if (e.eventType == DeviceChangedEventArgs.EventType.Connected) {
+            if (e.eventType == DeviceChangedEventType.Added) {
                 // The device must already be in the manager's connected list, or the connect event
                 // is ignored and the previous device of that type stays in place.
                 if (!QuavaVex.SimSportsDevices.Manager.GlobalDeviceManager.ConnectedSimSportsDevices.TryGetValue(e.deviceId, out var simDevice)) { 

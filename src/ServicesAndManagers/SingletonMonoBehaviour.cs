@@ -21,5 +21,16 @@ namespace ServicesAndManagers
                 return _instance;
             }
         }
+
+        /// <summary>
+        /// A second instance of T destroys its whole GameObject, so only the first one found stays.
+        /// </summary>
+        protected void SingletonInstanceCheck()
+        {
+            if (Instance != this)
+            {
+                Destroy(gameObject);
+            }
+        }
     }
 }

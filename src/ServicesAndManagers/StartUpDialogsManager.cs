@@ -3,10 +3,8 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using QuavaVex.Services;
-using AzureConnectionHandling;
 using MenuHandling.DialogBoxes;
 using Newtonsoft.Json;
-using Race_Hub_Scripts.SingletonInterfaces;
 using UnityEngine;
 using UnityEngine.Localization;
 

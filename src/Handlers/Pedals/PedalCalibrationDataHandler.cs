@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Calvelin.BusinessLogicLayer;
-using QuavaVex.Scripts.SimSportsDevices.DeviceTypes;
 using QuavaVex.SimSportsDevices.DataObjects;
 using QuavaVex.Utils;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects;
@@ -32,7 +30,7 @@ namespace Handlers.Pedals
         /// Keyed by PedalCalibration; Init fills every missing enum key with a default, so later
         /// indexer reads never hit a missing key.
         /// </summary>
-        private Dictionary<PedalCalibration, float> _normalizedCalibrationDict =
+        protected Dictionary<PedalCalibration, float> _normalizedCalibrationDict =
             new Dictionary<PedalCalibration, float>();
 
         private List<Action<PedalCalibration, PedalPin, ushort>> _deadzoneSliderChangedActionList =
@@ -50,7 +48,7 @@ namespace Handlers.Pedals
         private CalibrationBarHandler calibrationBarHandler;
 
         private bool initialized;
-        private PedalPin pedalPin;
+        protected PedalPin pedalPin;
 
         /// <summary>
         /// Maps each logical area to the index the bar handler returned for it; Primary is fixed at
@@ -59,8 +57,8 @@ namespace Handlers.Pedals
         private Dictionary<PedalInputArea, int> dictInputAreaIndex =
             new Dictionary<PedalInputArea, int>();
 
-        private float _calibrationRangeMin;
-        private float _calibrationRangeMax;
+        protected float _calibrationRangeMin;
+        protected float _calibrationRangeMax;
         private float _calibrationRangeMinForExtendedArea;
         private float _calibrationRangeNeeded;
 

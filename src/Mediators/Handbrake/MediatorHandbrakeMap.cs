@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using AwesomeCharts;
 using Handlers.Pedals;
-using Menus.Racing_Hub.UtilityPanels.MapPanels;
 using Race_Hub_Scripts.SimSportsDevices.XML.Handbrake;
 using UnityEngine;
 

@@ -370,8 +370,7 @@ namespace Mediators.Handbrake
         {
             DialogBoxHandler.SpawnUserAskDialog(fileBrowserImportTitleText.GetLocalizedString(), userDialogAskWarningText.GetLocalizedString(), () =>
             {
-                // Imports with the pedal device type, not the handbrake type.
-                XMLImportExportService.ImportXML(SimDeviceType.Pedal, XmlImportExportType.Profile);
+                XMLImportExportService.ImportXML(SimDeviceType.Handbrake, XmlImportExportType.Profile);
             }, userDialogAskAcceptText, userDialogAskCancelText);
         }
 

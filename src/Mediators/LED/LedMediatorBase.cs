@@ -7,7 +7,6 @@ using QuavaVex.SimSportsDevices.Manager;
 using Mediators.Handbrake;
 using Mediators.LedRendering;
 using Mediators.Pedals;
-using Mediators.RaceHub;
 using Mediators.Shifter;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using ServicesAndManagers;

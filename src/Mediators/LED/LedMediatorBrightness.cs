@@ -73,7 +73,7 @@ namespace Mediators.LED
             // The LED profile change subscription drives all slider reloads.
             ProfileManagerHandler.LED.AddProfileChangeAction(OnProfileChange);
 
-            AllDeviceMaster.MediatorDeviceChangedEvent += OnDeviceChangedEvent;
+            QuavaVex.SimSportsDevices.Manager.GlobalDeviceManager.MediatorDeviceChangedEvent += OnDeviceChangedEvent;
         }
 
         public override void OnSubPanelDisable()

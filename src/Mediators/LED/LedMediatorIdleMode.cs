@@ -55,7 +55,7 @@ namespace Mediators.LED
             for(int i = 0; i < idleEffectsList.Count; i++)
             {
                 SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName> serKVP = idleEffectsList[i];
-                dropDown.AddDropDownMenuItem(serKVP.Val.displayName);
+                dropDown.AddDropDownMenuItem(serKVP.Val.displayName, false, false);
                 //add to the dictionary
                 _idleDropDownEffectsDictionary.Add(i, serKVP.Key);
             }

@@ -67,7 +67,7 @@ namespace Mediators.LedRendering
             return _buffers[1];
         }
 
-        public void SetColorInfo(int index, Color color, int priorityLevel)
+        public void SetColorInfo(int index, Color color, int priorityLevel = 0)
         {
             _bufferBeingWrittenTo.SetColorInfo(index, color, priorityLevel);
         }

@@ -9,11 +9,7 @@ using QuavaVex.SimSportsDevices.Devices.Wheel;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Display.Profile;
-using LibUsbDotNet.DeviceNotify.Info;
-using PersitanceDataManager;
-using Race_Hub_Scripts.Services.RaceHub.Other.Localization;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
-using Race_Hub_Scripts.SimSportsDevices.Devices.Wheel.XML;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -69,7 +65,7 @@ namespace Mediators.LedRendering
             
             SubscribeToFlagLedModeRadioBtn();
             
-            Manager.GlobalDeviceManager.MediatorDeviceChangedEvent += OnDeviceChanged;
+            QuavaVex.SimSportsDevices.Manager.GlobalDeviceManager.MediatorDeviceChangedEvent += OnDeviceChanged;
             
             flagPageFoldoutMenuButton.Init(flagsParentLedMenuItem);
             
@@ -311,7 +307,7 @@ namespace Mediators.LedRendering
             // hold items built from the current profile.
             ledPrefabDataHandler.DestroyOldMenuItems();
             ledPrefabDataHandler.InstantiateMenuItems(ledMenuItemAttributesListCarEffect, ledMenuItemTooltips,
-                carAssistParentLedMenuItem);
+                carAssistParentLedMenuItem, true);
             ledPrefabDataHandler.InstantiateMenuItems(ledMenuItemAttributesListFlagEffect, ledMenuItemTooltips,
                 flagsParentLedMenuItem, flagPageFoldoutMenuButton.GetFoldOutState());
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using QuavaVex.Services;
 using QuavaVex.Services.SteeringWheel;
 using Display.Profile;
 using QuavaVex.SimSportsDevices;

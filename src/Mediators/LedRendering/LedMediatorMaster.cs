@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
+using QuavaVex.Services;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices;
-using QuavaVex.SimSportsDevices.XInput;
 using Display.Profile;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Mediators.LED;

@@ -197,7 +197,7 @@ namespace Mediators.LedRendering
                 MediatorShifterMaster.CurrentShifter.RGB)
             {
                 MediatorShifterMaster.CurrentShifter.LedService.SetRGB(
-                    ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? fullBrightnessBaseColor : Color.black), updateColorWhenOff: true, transition: true);
+                    ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? fullBrightnessBaseColor : Color.black), true, true);
                 MediatorShifterMaster.SaveSettingsToCurrentShifter();
             }
         }
@@ -326,7 +326,7 @@ namespace Mediators.LedRendering
 
 
             MediatorShifterMaster.CurrentShifter.LedService.SetRGB(
-                ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? BrightnessColor : Color.black), updateColorWhenOff: true, transition: true);
+                ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? BrightnessColor : Color.black), true, true);
         }
 
         private static void SetAllLEDOverlaysColor(Color color)

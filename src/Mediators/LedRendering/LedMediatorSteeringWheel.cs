@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using QuavaVex.Input;
-using QuavaVex.LowLevelIO.Usb;
 using QuavaVex.Services;
 using QuavaVex.Services.SteeringWheel;
 using QuavaVex.SimSportsDevices;
@@ -11,10 +9,9 @@ using QuavaVex.SimSportsDevices.Devices.Wheel;
 using QuavaVex.SimSportsDevices.Manager;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Display;
-using Display.LEDControl;
 using Display.Profile;
 using Mediators.Display;
-using Plugins.XMLSerializationOfDictionaries.Runtime;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
@@ -26,7 +23,6 @@ using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Serialization;
-using Utilities.ProfileManager;
 
 namespace Mediators.LedRendering
 {
@@ -244,7 +240,7 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
         /// fire for a wheel that simply has not rendered yet.
         /// </summary>
         private void OnDeviceChanged(object sender, DeviceChangedEventArgs deviceChangedEventArgs) {
-            if (deviceChangedEventArgs.deviceIdentifier.DeviceType != DeviceType.SteeringWheel) return;
+            if (deviceChangedEventArgs.deviceIdentifier.DeviceType != SimDeviceType.SteeringWheel) return;
 
             var deviceAdded = deviceChangedEventArgs.eventType == DeviceChangedEventType.Added;
 
@@ -1353,7 +1349,7 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
                                 break;
 
                             Instance._ledColorDoubleBuffer.SetColorInfo(
-                                ledIndex: ledInternal.IndexInternal,
+                                index: ledInternal.IndexInternal,
                                 colorToUse, gameDataPriority.PriorityLevel);
                         }
 

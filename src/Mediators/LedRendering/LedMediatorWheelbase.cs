@@ -1,4 +1,5 @@
 using QuavaVex.SimSportsDevices;
+using QuavaVex.Services;
 using QuavaVex.Services.SteeringWheel;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.DeviceLeds;
@@ -84,7 +85,7 @@ namespace Mediators.LedRendering
 
         private void Start()
         {
-            Manager.GlobalDeviceManager.MediatorDeviceChangedEvent +=
+            QuavaVex.SimSportsDevices.Manager.GlobalDeviceManager.MediatorDeviceChangedEvent +=
                 OnDeviceChanged;
 
             // Rendering stays off until a wheelbase is added. SetUpForNewWheelbase turns it back
@@ -462,7 +463,7 @@ namespace Mediators.LedRendering
             // LED frames are held back while a save command is queued and the device still reports
             // unsaved settings.
             if (wheelbase.SaveCommandInQueue &&
-                wheelbase[Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.WheelbaseSimucubeStatusBits.UNSAVED_SETTINGS_BIT].Status)
+                wheelbase[Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.WheelbaseValravoStatusBits.UNSAVED_SETTINGS_BIT].Status)
             {
                 return;
             }

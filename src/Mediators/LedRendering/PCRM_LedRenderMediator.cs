@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calvelin_SimSports_Asset_Management.ScriptableObjects.LED;
 using QuavaVex.Services;
-using GenericScriptableSettings;
-using Mediators.Encoder;
 using Mediators.Handlers.Shifter;
 using Mediators.Pedals;
 using MyBox;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects;
-using Race_Hub_Scripts.SimSportsDevices.XML.Led;
 using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;

@@ -6,7 +6,6 @@ using QuavaVex.Services;
 using QuavaVex.Services.Analog;
 using QuavaVex.SimSportsDevices.DataObjects;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
-using Assets.Race_Hub_Scripts.Services.ServiceResolver.Interfaces;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Handlers.Pedals;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.Pedals;

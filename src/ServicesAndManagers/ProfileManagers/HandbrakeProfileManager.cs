@@ -1,4 +1,3 @@
-using QuavaVex.Events;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using Race_Hub_Scripts.SimSportsDevices.XML.Handbrake;
 using System;

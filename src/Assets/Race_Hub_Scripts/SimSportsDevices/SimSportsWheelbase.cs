@@ -47,7 +47,7 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
         public const uint ReadOnlyProfilesCount = 2;
         public const uint MaxNumberOfProfiles = 25;
         public List<WheelbaseProfile> Profiles { get; } = new List<WheelbaseProfile>();
-        public (WheelbaseStatusReplyPacket, DateTime) latestPacket;
+        public (WheelbaseStatusReplyPacket payload, DateTime) latestPacket;
         public (WheelbaseCalvelin_StatusReplyPacket, DateTime) latestCalvelinPacket;
         public WheelbaseProfileStoreHeader ProfileStoreHeader;
         public readonly ConcurrentDictionary<WheelbaseValravoStatusBits, StatusHolderBool> statusBitsDict;
@@ -302,7 +302,7 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
             while (connected && !disposed && !disposeRunning)
             {
 
-                CommunicationService.RequestStatusUpdateSynchronously(value: 0);
+                CommunicationService.RequestStatusUpdateSynchronously();
 
                 if (systemStatus == WheelbaseSystemStatus.operational) break;
 
@@ -342,7 +342,7 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
 
             //Wait for any commands due to the adjustments above, to be sent
             deviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
-            AwaitingFirmwareDataAfterUpdate = ServicesAndManagers.SoftwareUpdateManager.IsDeviceUpdateDataApplicationNeeded(this, checkAndCommunicateWithPossibleCanDevice: true);
+            AwaitingFirmwareDataAfterUpdate = ServicesAndManagers.SoftwareUpdateManager.IsDeviceUpdateDataApplicationNeeded(this);
             if (UsesCan)
             {
                 //can device update check is done when manually check for device updates is called
@@ -380,7 +380,7 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
                 {
                     profile.Dirty = false;
                     profile.hasNewGuid = false;
-                    CommunicationService.SendProfileWithAction(i, sendAndAwaitReply: false);
+                    CommunicationService.SendProfileWithAction(i);
                 }
             }
 
@@ -406,13 +406,14 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
         {
             // Each poll sleeps 2000 ms, so while a save runs, status requests go out about every
             // two seconds.
-            CommunicationService.RequestStatusUpdateSynchronously(value: 0, sleepTime: 2000);
+            CommunicationService.RequestStatusUpdateSynchronously();
+            Thread.Sleep(2000);
         }
 
         public void ResetSettings()
         {
             CommunicationService.SendUsbCommandWithAction(WheelbaseUsbCommand.reload_from_flash, (byte)0, (byte)0, 0);
-            CommunicationService.RequestStatusUpdateWithAction(sendAndAwaitReply: false, sleepTime: 100);
+            CommunicationService.RequestStatusUpdateWithAction(timeout: 100);
 
             //Re-initialize after the reload.
             CommunicationService.AddDummyCommandToQueue(new System.Action(() => { OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.FlashReload, 0, null)); Initialize(false); }));
@@ -759,6 +760,11 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
         public override bool HasLeds()
         {
             return Leds.Count > 0;
+        }
+
+        public override string GetFirmwareString()
+        {
+            return FirmwareVersion?.PresentableString;
         }
 
         public virtual void OnProfileChangedEvent(int e)

@@ -4,7 +4,6 @@ using QuavaVex.SimSportsDevices.DataObjects;
 using QuavaVex.Services.DAO;
 using QuavaVex.Utils;
 using MenuHandling.DialogBoxes;
-using Race_Hub_Scripts.DataObjects.HID_Communication;
 using Race_Hub_Scripts.Utils;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using static QuavaVex.Utils.AnalogUtilPIC;

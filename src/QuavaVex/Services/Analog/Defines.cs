@@ -3,10 +3,18 @@ using System.Runtime.InteropServices;
 
 namespace QuavaVex.Services.Analog
 {
+    /// <summary>
+    /// The report ID a packet travels on: the gamepad collections report on 1, commands and
+    /// their replies on 2 (Pedals is the name the analog commands use for it).
+    /// </summary>
     public enum DeviceCollection : byte
     {
         GamepadPrimary = 1,
-        General = 2
+        Gamepad = 1,
+        Handbrake = 1,
+        HandbrakeGamepad = 1,
+        General = 2,
+        Pedals = 2
     }
     /// <summary>
     /// The pin ids skip from 9 to 16, so Pin10 to Pin12 are 16 to 18. Never treat a pin as its

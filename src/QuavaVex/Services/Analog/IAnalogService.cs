@@ -1,5 +1,4 @@
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects;
-using OptionalGameObjectNamespace;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using System;
 

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using QuavaVex.Services.SoftwareUpdate;
 using QuavaVex.Services.USBHandler;
-using QuavaVex.RenroTorDevices.Devices;
+using RenroTorDevice = QuavaVex.SimSportsDevices.Devices.SimSportsDevice;
 using Microsoft.Win32.SafeHandles;
 
 namespace QuavaVex.Services.DAO {

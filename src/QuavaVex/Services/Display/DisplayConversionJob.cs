@@ -2,8 +2,8 @@ using System.Runtime.InteropServices;
 using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
-using QuavaVex.Mediators.Display;
-using static QuavaVex.Mediators.Display.MediatorDisplayMaster;
+using Mediators.Display;
+using static Mediators.Display.MediatorDisplayMaster;
 
 namespace QuavaVex.Services.Display
 {

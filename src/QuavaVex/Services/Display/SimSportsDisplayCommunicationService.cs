@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using QuavaVex.Mediators.Display;
+using Mediators.Display;
 using QuavaVex.Services.Analog;
 using QuavaVex.Services.DAO;
 using QuavaVex.Services.DAO.DataObjects;

@@ -7,7 +7,6 @@ using QuavaVex.Services.Analog;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Shifter;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
-using QuavaVex.Mediators.Shifter;
 using QuavaVex.Services.DAO;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
@@ -258,7 +257,7 @@ namespace QuavaVex.Services.GeneralFunctions
         public void SetShifterInputModeWithAction(ShifterInputModes mode)
             => deviceUsbCommunicator.AddToQueue(() => SetShifterInputMode(mode));
 
-        private void SetShifterInputMode(ShifterInputModes mode)
+        private unsafe void SetShifterInputMode(ShifterInputModes mode)
         {
             var analogOptionsStruct = new UsbCommandPacketHid
             {
@@ -267,7 +266,7 @@ namespace QuavaVex.Services.GeneralFunctions
                 subCommand = (byte)SetAnalogOptions.Set_Input_Mode
             };
             // The requested mode travels as the only payload byte.
-            analogOptionsStruct.data.FixedElementField = (byte)mode;
+            analogOptionsStruct.data[0] = (byte)mode;
 
 
             var setAnalogOptions = StructUtil.Serialize(analogOptionsStruct, 4);
@@ -296,7 +295,7 @@ namespace QuavaVex.Services.GeneralFunctions
 
             {
                 var returnObject = StructUtil.Deserialize<UsbCommandPacketHid>(resultByteArray, 1);
-                var newMode = (ShifterInputModes)returnObject.data.FixedElementField;
+                var newMode = (ShifterInputModes)returnObject.data[0];
 
                 // The device echoes the mode it applied, and the shifter is only updated when that
                 // echo matches the request.
@@ -312,7 +311,7 @@ namespace QuavaVex.Services.GeneralFunctions
         public void GetShifterInputModeWithAction()
            => deviceUsbCommunicator.AddToQueue(GetShifterInputMode);
 
-        private void GetShifterInputMode()
+        private unsafe void GetShifterInputMode()
         {
             var analogOptionsStruct = new UsbCommandPacketHid
             {
@@ -322,7 +321,7 @@ namespace QuavaVex.Services.GeneralFunctions
             };
 
 
-            var setAnalogOptions = StructUtil.Serialize(analogOptionsStruct, paddingBytes: 4);
+            var setAnalogOptions = StructUtil.Serialize(analogOptionsStruct, 4);
 
             var validationCriteria = Race_Hub_Scripts.Utils.FuncUtil.CreateUsbValidationFunc(
                 DeviceCollection.General,
@@ -346,7 +345,7 @@ namespace QuavaVex.Services.GeneralFunctions
 
             {
                 var returnObject = StructUtil.Deserialize<UsbCommandPacketHid>(resultByteArray, 1);
-                var mode = (ShifterInputModes)returnObject.data.FixedElementField;
+                var mode = (ShifterInputModes)returnObject.data[0];
                 shifter.SetInputMode(mode);
             }
         }

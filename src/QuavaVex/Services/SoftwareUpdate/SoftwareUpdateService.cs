@@ -5,7 +5,7 @@ namespace QuavaVex.Services.SoftwareUpdate
     /// <summary>
     /// The program's software and firmware updates.
     /// </summary>
-    public static class SoftwareUpdateService
+    public static partial class SoftwareUpdateService
     {
         /// <summary>
         /// The program's folder of user data in the Windows user's local application data, ending
@@ -14,6 +14,14 @@ namespace QuavaVex.Services.SoftwareUpdate
         public static string GetWinUserDataPath()
         {
             return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Calvelin SimSports\\RaceHub\\";
+        }
+
+        /// <summary>
+        /// The program's folder of data shared by all Windows users, ending with a separator.
+        /// </summary>
+        public static string GetCommonDataPath()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Calvelin SimSports\\RaceHub\\";
         }
     }
 }

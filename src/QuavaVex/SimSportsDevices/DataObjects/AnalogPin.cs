@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuavaVex.Services.Analog;
-using QuavaVex.SimSportsDevices.DataObjects.ProBuffClasses;
-using QuavaVex.SimSportsDevices.DataObjects.StatusHolders;
 using QuavaVex.SimSportsDevices.Devices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using AwesomeCharts;

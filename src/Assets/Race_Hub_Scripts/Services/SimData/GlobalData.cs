@@ -15,7 +15,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
     /// each UDP sim and their forwarding targets (saved through UDPConfig), and the Test sim's
     /// generated data.
     /// </summary>
-    public static class GlobalData
+    public static partial class GlobalData
     {
         /// <summary>
         /// Silence after which a connected sim counts as paused; the game classes use the same two

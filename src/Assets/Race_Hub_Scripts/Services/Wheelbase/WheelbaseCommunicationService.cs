@@ -6,24 +6,18 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Assets.Race_Hub_Scripts.Mediators.LedRendering;
+using Mediators.LedRendering;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
-using Assets.Race_Hub_Scripts.SimSportsDevices.BaseStationDevices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects.Wheelbase;
 using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase;
-using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.SMP.SMPOperation;
-using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.SMP;
-using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.SMP.SystemOperationalSettings;
 using QuavaVex.Services;
 using QuavaVex.Services.DAO;
 using QuavaVex.Services.DAO.DataObjects;
-using Race_Hub_Scripts.Extension;
+using USBHandler = QuavaVex.Services.USBHandler;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.DevicePackets;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.DevicePackets.PacketPayloads;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.DeviceLeds;
-using Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.SMP.SMPOperation.MotorController;
-using Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase.SMP.SystemOperationalSettings.SpeedSensor;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
 
@@ -374,7 +368,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 {
                     try
                     {
-                        _wheelbase.ParseCalvelinStatusReplyPacket(StructUtil.Deserialize<WheelbaseCalvelin_StatusReplyPacket>(result, 1));
+                        _wheelbase.latestCalvelinPacket = (StructUtil.Deserialize<WheelbaseCalvelin_StatusReplyPacket>(result, 1), DateTime.Now);
                     }
                     catch (Exception e)
                     {

@@ -2,7 +2,6 @@ using QuavaVex.Services;
 using Microsoft.Azure.Storage.Blob;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using Race_Hub_Scripts.Process_Managers.Services;
-using Race_Hub_Scripts.Services.WebSockets;
 using ServicesAndManagers;
 using SFB;
 using System;
@@ -103,7 +102,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 // Only the top-level preset parent folder matches; its address is rebuilt from the
                 // race hub path on every loop pass, since the path is delivered through a
                 // callback.
-                if (blob.Uri == new Uri("https://blobstore.example/" + raceHubUrlBase + PRESET_FOLDER_PARENT_BASE))
+                if (blob.Uri == new Uri(AzureConnectionManager.CALVELIN_BLOB_URI + raceHubUrlBase + PRESET_FOLDER_PARENT_BASE))
                 {
                     if (blob is CloudBlobDirectory dir)
                     {

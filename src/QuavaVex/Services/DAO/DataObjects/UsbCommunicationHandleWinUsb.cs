@@ -1,5 +1,6 @@
 using System;
 using MadWizard.WinUSBNet;
+using QuavaVex.Services.USBHandler;
 
 namespace QuavaVex.Services.DAO.DataObjects
 {

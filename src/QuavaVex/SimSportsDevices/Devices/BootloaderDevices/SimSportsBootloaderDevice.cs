@@ -4,15 +4,9 @@ using System.Linq;
 using MadWizard.WinUSBNet;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using QuavaVex.Services.DAO;
-using QuavaVex.Log;
 using QuavaVex.SimSportsDevices.Manager;
-using USBInterface;
 
 using QuavaVex.Services.SoftwareUpdate;
-using LibUsbDotNet;
-using LibUsbDotNet.Main;
-using static QuavaVex.SimSportsDevices.USBDeviceUtility;
-using static QuavaVex.Scripts.SimSportsDeviceCommunicationData.Constant;
 using System.Security.Cryptography;
 using QuavaVex.Services;
 

@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
-using QuavaVex.SimSportsDevices.DeviceCommunication;
-using QuavaVex.SimSportsDevices.DeviceCommunication.EndpointCommands.Bootloader;
 using QuavaVex.Services;
-using Cysharp.Threading.Tasks;
-using Race_Hub_Scripts.Ui.FirmwareUpgradeUi._FirmwareUpgradeUtilities;
-using Race_Hub_Scripts.Ui.FirmwareUpgradeUi.FirmwareUpgradeComponents;
-using Race_Hub_Scripts.Ui.FirmwareUpgradeUi.FirmwareUpgradeComponents.Components;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using UnityEngine;
 

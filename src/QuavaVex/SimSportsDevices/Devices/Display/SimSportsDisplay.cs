@@ -5,15 +5,11 @@ using System.Linq;
 using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
-using QuavaVex.Log;
-using QuavaVex.Scripts.SimSportsDevices.DataObjects;
 using QuavaVex.Services;
 using QuavaVex.Services.DAO;
 using QuavaVex.Services.Display;
-using QuavaVex.SimSportsDevices.Devices.Pedal;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
 using QuavaVex.SimSportsDevices.Manager;
-using DataObjects.UsbData;
 using MadWizard.WinUSBNet;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
@@ -102,7 +98,7 @@ namespace QuavaVex.SimSportsDevices.Devices.Display
 
                     // The serial number is read first and the queue drained so the start log and
                     // later messages can include it.
-                    _ = DisplayCommunicationService.GetSerialNumberWithAction();
+                    DisplayCommunicationService.GetSerialNumberWithAction();
         
                     DeviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
                     LogInitializationStart();
@@ -111,9 +107,9 @@ namespace QuavaVex.SimSportsDevices.Devices.Display
                     Initialized = true;
                     initializingCurrently = false;
 
-                    _ = DisplayCommunicationService.GetFrameSkipCountWithAction();
-                    _ = DisplayCommunicationService.GetDisplayBrightnessWithAction();
-                    _ = DisplayCommunicationService.GetDisplayTouchInputWithAction();
+                    DisplayCommunicationService.GetFrameSkipCountWithAction();
+                    DisplayCommunicationService.GetDisplayBrightnessWithAction();
+                    DisplayCommunicationService.GetDisplayTouchInputWithAction();
 
                     // Brightness must have arrived before the backlight state is derived from it
                     // below.
@@ -131,7 +127,7 @@ namespace QuavaVex.SimSportsDevices.Devices.Display
                         var watch = DateTime.Now;
                         while (SteeringWheelWithDisplay == null && (DateTime.Now - watch).TotalSeconds < 5)
                         {
-                            _ = DisplayCommunicationService.GetSerialNumberWithAction();
+                            DisplayCommunicationService.GetSerialNumberWithAction();
                             Thread.Sleep(100);
                         }
 

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using QuavaVex.Log;
-using QuavaVex.Scripts.SimSportsDevices.DataObjects;
 using QuavaVex.Services;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.Display;
-using USBInterface;
 using MadWizard.WinUSBNet;
 
 namespace QuavaVex.SimSportsDevices.Devices.Display

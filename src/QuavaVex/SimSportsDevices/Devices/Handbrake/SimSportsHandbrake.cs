@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using QuavaVex.Services;
 using QuavaVex.Services.Analog;
-using QuavaVex.Services.Communication;
 using QuavaVex.Services.DAO;
-using QuavaVex.Services.Filewriting.xml;
 using QuavaVex.Services.GeneralFunctions;
 using QuavaVex.SimSportsDevices.DataObjects;
-using QuavaVex.SimSportsDevices.DataObjects.Devices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using QuavaVex.SimSportsDevices.Manager;
-using QuavaVex.SimSportsDevices.XML;
-using QuavaVex.SimSportsDevices.XML.Includes;
 using QuavaVex.Utils;
 using AwesomeCharts;
 using Microsoft.Win32.SafeHandles;
@@ -27,6 +22,7 @@ using Race_Hub_Scripts.SimSportsDevices.XML.Pedals;
 using System.Threading;
 using System.Linq;
 using QuavaVex.Services.SoftwareUpdate;
+using DeviceLeds = Race_Hub_Scripts.SimSportsDevices.DataObjects.DeviceLeds;
 
 namespace QuavaVex.SimSportsDevices.Devices.Handbrake
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuavaVex.Services.DAO;
 using QuavaVex.SimSportsDevices.DataObjects;
-using QuavaVex.SimSportsDevices.DataObjects.Devices;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 

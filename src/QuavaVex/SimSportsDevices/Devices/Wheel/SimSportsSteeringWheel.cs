@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using QuavaVex.Services;
 using QuavaVex.Services.DAO;
 using QuavaVex.Services.DAO.DataObjects;
-using QuavaVex.Services.DAO.StructDataBuild;
 using QuavaVex.Services.SoftwareUpdate;
 using QuavaVex.Services.SteeringWheel;
 using QuavaVex.SimSportsDevices;
@@ -15,19 +14,12 @@ using QuavaVex.SimSportsDevices.Manager;
 using QuavaVex.Utils;
 using Assets.Race_Hub_Scripts.Utils;
 using Microsoft.Win32.SafeHandles;
-using Race_Hub_Scripts.Communication.Steering_Wheel;
-using Race_Hub_Scripts.Communication.Steering_Wheel.Profiles;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.SimSportsDevices;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.CommunicationObjects;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.ConfigurationObjects;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.ConfigurationObjects.Profiles;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.FirmwareIdentifierObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects;
 using Race_Hub_Scripts.SimSportsDevices.Devices.Wheel;
-using Race_Hub_Scripts.SimSportsDevices.ErrorCodeObjects;
 using Race_Hub_Scripts.SimSportsDevices.XML.SteeringWheel;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
@@ -436,7 +428,7 @@ namespace QuavaVex.SimSportsDevices.Devices.Wheel
                 clutchPaddles[0].SetMode(profileXML.clutchModeLeft);
                 clutchPaddles[0].SetBitePointRaw(profileXML.clutchBitepointLeft);
                 clutchPaddles[1].SetMode(profileXML.clutchModeRight);
-                clutchPaddles[1].SetBitePointRaw(profileXML.clutchBitepointLeft);
+                clutchPaddles[1].SetBitePointRaw(profileXML.clutchBitepointRight);
             }
 
             try

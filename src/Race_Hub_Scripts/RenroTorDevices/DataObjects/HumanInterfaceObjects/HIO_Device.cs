@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using QuavaVex.Services;
-using QuavaVex.RenroTorDevices.Devices;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
+using QuavaVex.SimSportsDevices.Devices;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
 {
     /// <summary>
     /// Root of the control tree; it sorts its children into typed lists and feeds raw HID input to
@@ -28,7 +28,7 @@ namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
             ErrorInformer.AddErrorMessage("HIO devices can't have parents");
         }
 
-        public RenroTorDevice Device { get; private set; }
+        public SimSportsDevice Device { get; private set; }
         public Vector3 Size { get; }
         public List<IHumanInterfaceObject> Children { get; }
 
@@ -65,7 +65,7 @@ namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
             FillHIOLists();
         }
 
-        public void SetRenroTorDevice(RenroTorDevice device)
+        public void SetRenroTorDevice(SimSportsDevice device)
         {
             Device = device;
         }

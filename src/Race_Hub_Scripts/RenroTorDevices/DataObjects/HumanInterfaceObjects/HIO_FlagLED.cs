@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
 {
     /// <summary>
     /// Group of LEDs used for flag lights; it only claims its LEDs as their parent.

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.DataTypes;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
 {
     /// <summary>
     /// Hat read either from a HID hat or from a set of direction buttons, per HatType.

@@ -1,10 +1,10 @@
 using System;
-using QuavaVex.RenroTorDevices.Devices;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.DataTypes;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
+using Wheel = QuavaVex.SimSportsDevices.Devices.Wheel;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
 {
     /// <summary>
     /// Shift paddle read from an axis, a button, or both; the axis may be null.
@@ -45,7 +45,7 @@ namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
             if (Axis != null)
                 Value = Mode switch
                 {
-                    PaddleMode.Analog or PaddleMode.Digital => Axis.ValueNorm,
+                    PaddleMode.Range or PaddleMode.Split => Axis.ValueNorm,
                     PaddleMode.Button => Button.Pressed ? 1f : 0f,
                     _ => throw new ArgumentOutOfRangeException()
                 };

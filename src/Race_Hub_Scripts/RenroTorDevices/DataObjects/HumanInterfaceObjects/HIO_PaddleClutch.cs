@@ -1,9 +1,8 @@
-using QuavaVex.RenroTorDevices.Devices;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.DataTypes;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
 {
     /// <summary>
     /// Paddle that also holds a clutch bite point, kept both as 0..1 and as a whole percent.

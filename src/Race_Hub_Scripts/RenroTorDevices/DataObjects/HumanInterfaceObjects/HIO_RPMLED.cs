@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.HumanInterfaceObjects
+namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
 {
     /// <summary>
     /// One RPM light with the limits at which it turns on and blinks, and its colours.

@@ -1,3 +1,4 @@
+using System;
 using System.Numerics;
 using QuavaVex.SimSportsDevices.Devices.Display;
 
@@ -45,6 +46,17 @@ namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.Display
             TouchInputNormalized.Y = TouchInputRaw.Y / DisplayResolution.Y;
 
             return dataWasUpdated;
+        }
+
+        /// <summary>
+        /// Takes a touch report from the display; true when anything in it changed.
+        /// </summary>
+        public bool SetDataFromTouchStatus(USB_DISPLAY_TOUCH_STATUS_TYPE touchStatus)
+        {
+            ReportId = touchStatus.ReportId;
+            BitConverter.GetBytes(touchStatus.AuxData).CopyTo(auxData, 0);
+            var statusUpdated = ParseStatusUnion(touchStatus.TouchStatusUnion);
+            return SetTouchCoordinates(touchStatus.X, touchStatus.Y) | statusUpdated;
         }
 
         /// <summary>

@@ -7,6 +7,10 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects.StatusHolders
     {
         public bool Status;
 
+        public StatusHolderBool()
+        {
+        }
+
         public StatusHolderBool(bool status)
         {
             Status = status;

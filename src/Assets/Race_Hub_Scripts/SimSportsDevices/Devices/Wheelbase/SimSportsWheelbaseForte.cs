@@ -5,8 +5,6 @@ using Mediators.LedRendering;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.DeviceLeds;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.IdentifiableFeatures;
-using Race_Hub_Scripts.Wheelbase;
 using QuavaVex;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.Services;

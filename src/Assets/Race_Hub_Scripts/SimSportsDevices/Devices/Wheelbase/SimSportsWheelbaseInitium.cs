@@ -5,7 +5,6 @@ using Mediators.LedRendering;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects.Wheelbase;
-using Race_Hub_Scripts.Wheelbase;
 using QuavaVex;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.Services;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using DeviceProgramming;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.IdentifiableFeatures;
-using Race_Hub_Scripts.Wheelbase;
 using QuavaVex;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.Services;

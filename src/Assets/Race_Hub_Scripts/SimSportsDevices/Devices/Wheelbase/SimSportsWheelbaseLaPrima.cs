@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
-using Race_Hub_Scripts.SimSportsDevices.DataObjects.IdentifiableFeatures;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects.Wheelbase;
-using Race_Hub_Scripts.Wheelbase;
 using QuavaVex;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.Services;

@@ -1,5 +1,4 @@
 using System;
-using CommandTerminal;
 using UnityEngine;
 
 namespace Mediators.Display

@@ -1,0 +1,10 @@
+namespace Mediators.LedRendering
+{
+    /// <summary>The layers an RPM LED is coloured from, keyed in its priority handler.</summary>
+    public enum RpmLedDataPriorityIndex
+    {
+        RpmNormActive,
+        RpmNormBlink,
+        PitLimiter
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuavaVex.SimSportsDevices
+{
+    /// <summary>
+    /// A device the communicators talk for.
+    /// </summary>
+    public interface ISimSportsDevice
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ServicesAndManagers
+{
+    /// <summary>
+    /// A program feature that FeatureManagementService can switch on or off.
+    /// </summary>
+    public enum RaceHubFeatureType
+    {
+        PedalAutocalibrationMode
+    }
+}
