@@ -181,9 +181,9 @@ public static class NotifyIconWrapper
             return;
         }
 
-        // notifyIcon is not set back to null, so a later SetNotifyIconIcon reuses the disposed
-        // object.
         notifyIcon.Dispose();
+        notifyIcon = null;
+        clickActionsAdded = false;
     }
 
     static void RunexitActions(object sender, EventArgs args)

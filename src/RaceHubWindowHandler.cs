@@ -1,14 +1,20 @@
 using System;
+using System.IO;
 using UnityEngine;
 using WindowsNative;
 
 /// <summary>
 /// Places, sizes, minimizes and restores the program's window and shows or hides its borders,
-/// through the Windows window API.
+/// through the Windows window API. The main scene's handler (the one given a tray icon file) also
+/// keeps the tray icon: with HideWhenMinimized on, a minimized window leaves the task bar for the
+/// tray, and the icon's click or menu shows it again.
 /// </summary>
 public class RaceHubWindowHandler : MonoBehaviour
 {
     private static IntPtr windowHandle;
+
+    /// <summary>The tray icon's file in the streaming assets; empty for no tray icon.</summary>
+    [SerializeField] private string trayIconFile;
 
     private int windowPosX;
     private int windowPosY;
@@ -52,6 +58,48 @@ public class RaceHubWindowHandler : MonoBehaviour
         ResolutionChangeUtil.resolutionChangeHappening = false;
     }
 
+    private void Start()
+    {
+        if (string.IsNullOrEmpty(trayIconFile))
+        {
+            return;
+        }
+        NotifyIconWrapper.SetNotifyIconIcon(Path.Combine(Application.streamingAssetsPath, trayIconFile));
+        NotifyIconWrapper.SetNotifyIconTooltip(Application.productName);
+        NotifyIconWrapper.SetWindowPointer(windowHandle);
+        NotifyIconWrapper.AddNotifyClickEventAction(ShowWindow);
+        NotifyIconWrapper.AddContextMenuExitAction(Application.Quit);
+        NotifyIconWrapper.EnableContextMenuStrip();
+    }
+
+    private void Update()
+    {
+        if (!string.IsNullOrEmpty(trayIconFile) && User32.IsIconic(windowHandle) && User32.IsWindowVisible(windowHandle) &&
+            SettingsManager.GetBoolSetting(RaceHubSettingsBool.HideWhenMinimized))
+        {
+            User32.ShowWindow(windowHandle, User32.SW_HIDE);
+            NotifyIconWrapper.SetNotifyIconVisible(true);
+        }
+    }
+
+    private void OnApplicationQuit()
+    {
+        if (!string.IsNullOrEmpty(trayIconFile))
+        {
+            NotifyIconWrapper.DisposeNotifyIcon();
+        }
+    }
+
+    /// <summary>
+    /// Shows the window where it was, in front, and takes the icon out of the tray.
+    /// </summary>
+    public static void ShowWindow()
+    {
+        User32.ShowWindow(windowHandle, User32.SW_RESTORE);
+        User32.SetForegroundWindow(windowHandle);
+        NotifyIconWrapper.SetNotifyIconVisible(false);
+    }
+
     public static void MinimizeWindow()
     {
         User32.ShowWindow(windowHandle, User32.SW_MINIMIZE);
@@ -67,7 +115,7 @@ public class RaceHubWindowHandler : MonoBehaviour
     /// </summary>
     public static void ResetWindow()
     {
-        User32.ShowWindow(windowHandle, User32.SW_RESTORE);
+        ShowWindow();
         User32.GetWindowRect(windowHandle, out User32.RECT rect);
         int width = rect.Right - rect.Left;
         int height = rect.Bottom - rect.Top;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QuavaVex.SimSportsDevices;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
@@ -9,8 +10,9 @@ namespace Start
     public static partial class Program
     {
         /// <summary>
-        /// The background video, two content panels with two panels each and a menu button per
-        /// panel.
+        /// The background video, two content panels with two panels each and a menu of buttons
+        /// per content panel, the content panel handler that switches them, and the left panel
+        /// with a button per content panel and per device type (the settings button always on).
         /// </summary>
         private static void BuildNavigation(GameObject services, GameObject canvas)
         {
@@ -19,19 +21,52 @@ namespace Start
 
             var menu = new GameObject("PanelMenu", typeof(RectTransform));
             menu.transform.SetParent(canvas.transform, false);
-            var playground = ContentPanel(canvas.transform, menu.transform, ContentPanelType.DEVPLAYGROUND, PanelTypes.DevPlaygroundDropdown, PanelTypes.DevPlaygroundButtons);
-            Set(services.GetComponent<SceneHandlerHelper>(), "PanelAssociations", new List<SceneHandlerPanelAssociation>
+            var entries = new List<ContentPanelActivatableObjectArray>();
+            var settings = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo);
+            var playground = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.DEVPLAYGROUND, PanelTypes.DevPlaygroundDropdown, PanelTypes.DevPlaygroundButtons);
+            Set(services.GetComponent<SceneHandlerHelper>(), "PanelAssociations", new List<SceneHandlerPanelAssociation> { settings, playground });
+
+            var leftPanel = AddObject<LeftPanelHandler>("LeftPanel", canvas.transform);
+            var content = new GameObject("ContentPanelHandler", typeof(RectTransform));
+            content.transform.SetParent(canvas.transform, false);
+            var contentHandler = content.AddComponent<ContentPanelHandler>();
+            contentHandler.leftPanelHandler = leftPanel;
+            contentHandler.activateableObjects = entries.ToArray();
+            Add<ContentPanelHandler>(content);
+
+            leftPanel.leftPanelButtons = new[]
             {
-                ContentPanel(canvas.transform, menu.transform, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo),
-                playground
-            });
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.DEVICEWHEELBASE, SimDeviceType.Wheelbase),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.DEVICESTEERINGWHEEL, SimDeviceType.SteeringWheel),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.DEVICEPEDAL, SimDeviceType.Pedal),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.HANDBRAKE, SimDeviceType.Handbrake),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.GEARSHIFTER, SimDeviceType.GearShifter),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.DISPLAY, SimDeviceType.Display),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.SETTINGS, SimDeviceType.None)
+            };
+            Set(leftPanel, "alwaysActiveButtons", new List<ContentPanelType> { ContentPanelType.SETTINGS });
         }
 
-        private static SceneHandlerPanelAssociation ContentPanel(Transform canvas, Transform menu, ContentPanelType type, params PanelTypes[] panels)
+        /// <summary>A left panel button that opens its content panel.</summary>
+        private static LeftPanelButton LeftButton(Transform parent, ContentPanelHandler contentHandler, ContentPanelType type, SimDeviceType device)
+        {
+            var go = new GameObject("LeftButton" + type, typeof(RectTransform), typeof(Image), typeof(Button));
+            go.transform.SetParent(parent, false);
+            var button = Add<LeftPanelButton>(go);
+            button.panelType = type;
+            button.deviceType = new List<SimDeviceType> { device };
+            button.toggleButton = true;
+            button.button.onClick.AddListener(() => contentHandler.PanelActivateWithEnum(type));
+            return button;
+        }
+
+        private static SceneHandlerPanelAssociation ContentPanel(Transform canvas, Transform menu, List<ContentPanelActivatableObjectArray> entries, ContentPanelType type, params PanelTypes[] panels)
         {
             var content = new GameObject("ContentPanel" + type, typeof(RectTransform));
             content.transform.SetParent(canvas, false);
             content.SetActive(false);
+            var panelMenu = AddObject<PanelMenuHandler>("PanelMenu" + type, menu);
+            var menuButtons = new List<LeftPanelButton>();
             var association = new SceneHandlerPanelAssociation { contentPanelType = type, contentPanel = content, associations = new List<SceneHandlerPanelAssociationType>() };
             foreach (PanelTypes panelType in panels)
             {
@@ -41,10 +76,16 @@ namespace Start
                 association.associations.Add(new SceneHandlerPanelAssociationType { panelType = panelType, panelObject = panel });
 
                 var button = new GameObject("Button" + panelType, typeof(RectTransform), typeof(Image), typeof(Button));
-                button.transform.SetParent(menu, false);
+                button.transform.SetParent(panelMenu.transform, false);
                 Set(Add<PanelSelectButton>(button), "panelType", panelType);
                 Add<PanelMenuButtonHandler>(button);
+                var menuButton = Add<LeftPanelButton>(button);
+                menuButton.activated = true;
+                menuButton.toggleButton = true;
+                menuButtons.Add(menuButton);
             }
+            panelMenu.panelMenuButtons = menuButtons.ToArray();
+            entries.Add(new ContentPanelActivatableObjectArray { panelType = type, panelMenuHandler = panelMenu, ObjectsToActivate = new[] { content } });
             return association;
         }
     }

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
+using UnityEngine.Localization;
 using static Start.SceneWiring;
 
 namespace Start
@@ -49,6 +51,13 @@ namespace Start
                 Pair(GameDataIdentifier.TractionControlActive, LED_EventNew.TC_Active),
                 Pair(GameDataIdentifier.PitLimiter, LED_EventNew.PitLimiter),
             });
+            // The name the UI shows for each value: its identifier's name.
+            var names = new List<SerializableKeyValuePair<GameDataIdentifier, LocalizedString>>();
+            foreach (GameDataIdentifier id in Enum.GetValues(typeof(GameDataIdentifier)))
+            {
+                names.Add(new SerializableKeyValuePair<GameDataIdentifier, LocalizedString>(id, new LocalizedString("GameData", id.ToString())));
+            }
+            Set(mediator, "listGameDataNames", names);
         }
 
         private static SerializableEnumPair<GameDataIdentifier, T> Pair<T>(GameDataIdentifier id, T backend) where T : Enum

@@ -82,6 +82,10 @@ namespace Start
             BuildServices(services, canvas);
             BuildThemes(services, canvas);
             BuildTelemetry(services, canvas);
+            BuildGames(services, canvas);
+            BuildProfiles(services, canvas);
+            BuildInput(services, canvas);
+            BuildTray(services, canvas);
             // [main scene parts]
         }
 

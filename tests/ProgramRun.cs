@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WindowsNative;
@@ -20,16 +22,50 @@ namespace Tests
 
         public static readonly string SettingsFile = Path.Combine(SettingsDirectory, "RaceHub Settings.json");
 
-        public ProgramRun(bool waitForMainScene = true)
+        /// <summary>
+        /// The cloud storage is out of reach in tests (a closed port on 127.0.0.1) unless the
+        /// environment names one.
+        /// </summary>
+        static ProgramRun()
+        {
+            if (Environment.GetEnvironmentVariable("CLOUD_STORAGE_CONNECTION_STRING") == null)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                Environment.SetEnvironmentVariable("CLOUD_STORAGE_CONNECTION_STRING", $"BlobEndpoint=http://127.0.0.1:{port}/devstoreaccount1;SharedAccessSignature=sv=2019-12-12&sig=none");
+            }
+        }
+
+        /// <param name="warningAnswered">The user has answered the photosensitivity warning before
+        /// ("don't show again"), so it does not cover other dialogs; false leaves the saved
+        /// settings as they are.</param>
+        public ProgramRun(bool waitForMainScene = true, bool warningAnswered = true)
         {
             Engine.Reset();
             User32.Window.Minimized = false;
+            SceneManager.sceneLoaded -= AnswerWarning;
+            if (warningAnswered)
+            {
+                SceneManager.sceneLoaded += AnswerWarning;
+            }
             Start.Program.RegisterScenes();
             SceneManager.LoadScene(Start.Program.BootSceneName);
             if (waitForMainScene)
             {
                 Assert.True(Engine.StepUntil(() => SceneManager.GetActiveScene().name == Start.Program.MainSceneName, 30), "the main scene did not load");
                 Engine.Step(5);
+            }
+        }
+
+        private static void AnswerWarning(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name == Start.Program.MainSceneName)
+            {
+                SceneManager.sceneLoaded -= AnswerWarning;
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningDontShowAgain, true);
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
             }
         }
 

@@ -22,7 +22,7 @@ namespace Tests
         public void FirstStartWritesDefaultsAndSettersSaveRaiseAndPersist()
         {
             DeleteSettings();
-            using (new ProgramRun())
+            using (new ProgramRun(warningAnswered: false))
             {
                 var saved = BoolSettings();
                 Assert.Equal(Enum.GetValues(typeof(RaceHubSettingsBool)).Length, saved.Count);

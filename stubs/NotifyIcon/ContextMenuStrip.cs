@@ -11,6 +11,11 @@ namespace System.Windows
     {
         internal readonly Forms.ContextMenuStrip Menu = new Forms.ContextMenuStrip();
 
+        static ContextMenuStrip()
+        {
+            Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+
         public ContextMenuStrip()
         {
             Items = new MenuItemCollection(Menu);

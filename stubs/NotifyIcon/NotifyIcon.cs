@@ -13,6 +13,13 @@ namespace System.Windows
     {
         private readonly Forms.NotifyIcon icon = new Forms.NotifyIcon();
 
+        /// <summary>The tray library keeps its window off the program's main thread, so WinForms must not
+        /// install its synchronization context there (nothing would pump it).</summary>
+        static NotifyIcon()
+        {
+            Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+
         private NotifyIcon()
         {
             icon.ContextMenuStrip = ContextMenuStrip.Menu;

@@ -83,6 +83,11 @@ namespace WindowsNative
             return hWnd == WindowHandle && Window.Minimized;
         }
 
+        public static bool IsWindowVisible(IntPtr hWnd)
+        {
+            return hWnd == WindowHandle && Window.Visible;
+        }
+
         public static bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint uFlags)
         {
             if (hWnd != WindowHandle)

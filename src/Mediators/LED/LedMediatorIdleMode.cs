@@ -78,8 +78,9 @@ namespace Mediators.LED
             {
                 if(idlesetting == kvp.Value)
                 {
-                    //select this setting
-                    dropDown.SelectDropDownMenuItem(kvp.Key);
+                    //select this setting; without the selected action, which would save the LED
+                    //profile from values not loaded yet at start
+                    dropDown.SelectDropDownMenuItem(kvp.Key, true);
                     return;
                 }
             }

@@ -25,8 +25,8 @@ namespace QuavaVex.Services.SoftwareUpdate
     /// the program container holds a folder per version ("1.4.0/") with the installer (.exe) and
     /// changelog.txt; the firmware container holds "&lt;firmware identifiers joined by /&gt;/&lt;version&gt;.bin"
     /// (e.g. "SteeringWheel/Display/Invicta/2.1.0.bin"), bootloaders likewise under ".../bootloader/".
-    /// The online lists are read once, when this class is first used; until then, and when they
-    /// cannot be read, no version is known.
+    /// The online lists are read once, when this class is first used; until then, offline, and when
+    /// they cannot be read, no version is known.
     /// </summary>
     public static partial class SoftwareUpdateService
     {
@@ -82,6 +82,12 @@ namespace QuavaVex.Services.SoftwareUpdate
                     Thread.Sleep(100);
                 }
 
+                // Offline the storage client would only retry until it gives up.
+                if (!InternetConnectionService.IsConnectedToInternet)
+                {
+                    ErrorInformer.AddMessage("Cloud storage out of reach: online versions not checked");
+                    return;
+                }
                 var client = CloudStorageAccount.Parse(AzureConnectionManager.AzureConnectionString).CreateCloudBlobClient();
                 _firmwareOnline = ListBlobs(client, AzureConnectionManager.FIRMWARE_URL_BASE)
                     .Select(blob => (blob, folder: Path.GetDirectoryName(blob.Name)?.Replace('\\', '/'), version: ParseVersion(Path.GetFileNameWithoutExtension(blob.Name))))

@@ -298,6 +298,17 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         }
 
         /// <summary>
+        /// The Steam libraries are read again at the next look-up (a start reads them afresh).
+        /// </summary>
+        private static void ForgetSteamLibraries()
+        {
+            lock (gameConfigLock)
+            {
+                steamLibraries = null;
+            }
+        }
+
+        /// <summary>
         /// The game's folder in a Steam library, or null when Steam has not installed it. The
         /// libraries are read again when the last reading is older than half a minute.
         /// </summary>

@@ -103,6 +103,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         public static void Initialize()
         {
             initialized = false;
+            ForgetSteamLibraries();
             Dictionary<Sim_ID, int> savedPorts = UDPConfig.GetUDPReceiveConfig(identifyer);
             lock (udpInfos)
             {

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Display.Profile;
+using Mediators;
+using Mediators.Display;
+using Mediators.LedRendering;
+using QuavaVex.SimSportsDevices;
+using Race_Hub_Scripts.SimSportsDevices.XML;
+using UnityEngine;
+using UnityEngine.UI;
+using static Start.SceneWiring;
+
+namespace Start
+{
+    public static partial class Program
+    {
+        /// <summary>
+        /// The LED and display profile store with its two profile builders, the device rendering
+        /// (director, camera renderer and its cameras), the display master and the LED and display
+        /// layout screens with their sub-panels, dropdowns and layouts.
+        /// </summary>
+        private static void BuildProfiles(GameObject services, GameObject canvas)
+        {
+            var store = new GameObject("ProfileManager");
+            Add<LEDEffectService>(store);
+            Add<DisplayLayoutService>(store);
+            var handler = Add<ProfileManagerHandler>(store);
+            Set(Field(handler, "_LED"), "_profileSubFolderName", "LED");
+            Set(Field(handler, "_display"), "_profileSubFolderName", "Display");
+
+            var rendering = new GameObject("DeviceRendering");
+            Add<DeviceRenderingDirector>(rendering);
+            Set(Add<CameraRenderer>(rendering), "cameras", RenderCameras(rendering.transform));
+            Add<MediatorDisplayMaster>(new GameObject("MediatorDisplayMaster"));
+            AddObject<MediatorSteeringWheelMaster>("MediatorSteeringWheelMaster");
+
+            var prefabs = new GameObject("ProfilePrefabs");
+            prefabs.SetActive(false);
+            BuildLedPanel(canvas.transform, prefabs.transform);
+            BuildDisplayPanel(canvas.transform, prefabs.transform);
+        }
+
+        private static object Field(object target, string field)
+        {
+            return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>A camera with its texture for each device LED strip and for the display.</summary>
+        private static List<CameraRendererCamera> RenderCameras(Transform parent)
+        {
+            var sizes = new Dictionary<CameraRendererCameraIdentifier, Vector2Int>
+            {
+                { CameraRendererCameraIdentifier.RTTPedals, new Vector2Int(64, 1) },
+                { CameraRendererCameraIdentifier.RTTWheel, new Vector2Int(64, 8) },
+                { CameraRendererCameraIdentifier.RTTWheelbaseTop, new Vector2Int(64, 1) },
+                { CameraRendererCameraIdentifier.RTTWheelbaseLeft, new Vector2Int(64, 1) },
+                { CameraRendererCameraIdentifier.RTTWheelbaseRight, new Vector2Int(64, 1) },
+                { CameraRendererCameraIdentifier.RTTShifter, new Vector2Int(64, 1) },
+                { CameraRendererCameraIdentifier.RTTHandbrake, new Vector2Int(64, 1) },
+                { CameraRendererCameraIdentifier.RTTDisplay, new Vector2Int(800, 480) }
+            };
+            return sizes.Select(size => new CameraRendererCamera
+            {
+                identifier = size.Key,
+                camera = AddObject<Camera>("Camera" + size.Key, parent),
+                renderTexture = new RenderTexture { width = size.Value.x, height = size.Value.y }
+            }).ToList();
+        }
+
+        private static readonly CameraRendererCameraIdentifier[] LedCameras =
+        {
+            CameraRendererCameraIdentifier.RTTPedals, CameraRendererCameraIdentifier.RTTWheel,
+            CameraRendererCameraIdentifier.RTTWheelbaseTop, CameraRendererCameraIdentifier.RTTWheelbaseLeft,
+            CameraRendererCameraIdentifier.RTTWheelbaseRight, CameraRendererCameraIdentifier.RTTShifter,
+            CameraRendererCameraIdentifier.RTTHandbrake
+        };
+
+        /// <summary>The LED screen: its master mediator, the four sub-panels and the idle effects.</summary>
+        private static void BuildLedPanel(Transform canvas, Transform prefabs)
+        {
+            var panel = new GameObject("LedPanel", typeof(RectTransform));
+            panel.transform.SetParent(canvas, false);
+            panel.SetActive(false);
+            var master = new GameObject("LedMediatorMaster").AddComponent<LedMediatorMaster>();
+            Set(master, "_contentPanelHandler", UnityEngine.Object.FindObjectOfType<ContentPanelHandler>(true) ?? AddObject<ContentPanelHandler>("ContentPanelHandler"));
+            Set(master, "ledRenderCameras", LedCameras.ToList());
+            var effects = new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>();
+            foreach (DeviceIdleModeEffect effect in Enum.GetValues(typeof(DeviceIdleModeEffect)))
+            {
+                var effectObject = new GameObject("IdleEffect" + effect);
+                effectObject.transform.SetParent(master.transform, false);
+                effects.Add(new SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>(effect, new GameObjectAndName { gameObject = effectObject, displayName = effect.ToString() }));
+            }
+            Set(master, "idleEffects", effects);
+            WireFields(master, master.gameObject);
+
+            WireSubPanel(master, "ledMediatorBase", panel.transform, (ledBase, subPanel) =>
+            {
+                var toggles = AddObject<ToggleGroupHandler>("DeviceToggles", subPanel);
+                var buttons = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
+                var panels = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
+                foreach (var device in new[] { SimDeviceType.Wheelbase, SimDeviceType.Pedal, SimDeviceType.GearShifter, SimDeviceType.Handbrake })
+                {
+                    toggles.toggleButtonHandlers.Add(AddObject<ToggleButtonDataHandler>("Toggle" + device, toggles.transform));
+                    buttons.Add(new SerializableKeyValuePair<SimDeviceType, GameObject>(device, AddObject<RectTransform>("Button" + device, subPanel).gameObject));
+                    panels.Add(new SerializableKeyValuePair<SimDeviceType, GameObject>(device, AddObject<RectTransform>("Panel" + device, subPanel).gameObject));
+                }
+                Set(ledBase, "_toggleGroupHandler", toggles);
+                Set(ledBase, "toggleButtonHandlers", buttons);
+                Set(ledBase, "objectHandlers", panels);
+            });
+            WireSubPanel(master, "ledMediatorBrightness", panel.transform);
+            WireSubPanel(master, "ledMediatorCarAssists", panel.transform, (carAssists, subPanel) =>
+            {
+                var colors = new GameObject("ColorSelectorShifterOSP", typeof(RectTransform)).AddComponent<LEDSelectorGroup>();
+                colors.transform.SetParent(subPanel, false);
+                Set(colors, "layoutGroup", colors.gameObject.AddComponent<GridLayoutGroup>());
+                Set(colors, "groupSelectable", true);
+                Set(colors, "selectorHandlerPrefab", LedSelectorPrefab(prefabs));
+                WireFields(colors, colors.gameObject);
+                Set(carAssists, "colorSelectorShifterOSP", colors);
+            });
+            WireSubPanel(master, "ledMediatorIdleMode", panel.transform, (idle, subPanel) =>
+            {
+                var explainer = new GameObject("IdleExplainer").AddComponent<SettingExplainerHandler>();
+                explainer.transform.SetParent(subPanel, false);
+                explainer.dropdownObject = Dropdown("IdleDropdown", explainer.transform, prefabs);
+                WireFields(explainer, explainer.gameObject);
+                Set(idle, "idlePanelSettingsExplainer", explainer);
+            });
+        }
+
+        private static GameObject LedSelectorPrefab(Transform prefabs)
+        {
+            var selector = new GameObject("LEDSelector", typeof(RectTransform), typeof(Image), typeof(Button)).AddComponent<LEDSelectorHandler>();
+            selector.transform.SetParent(prefabs, false);
+            var button = selector.GetComponent<Button>();
+            Set(selector, "button", button);
+            Set(selector, "colorButtonSelected", new ColorButton { button = button });
+            Set(selector, "colorButtonNormal", new ColorButton { button = button });
+            WireFields(selector, selector.gameObject);
+            return selector.gameObject;
+        }
+
+        /// <summary>Gives a sub-panel mediator its panel object and the UI its fields name.</summary>
+        private static void WireSubPanel(MonoBehaviour master, string field, Transform parent, Action<SubPanelMediatorBase, Transform> values = null)
+        {
+            var subPanel = (SubPanelMediatorBase)Field(master, field);
+            var panel = new GameObject(field, typeof(RectTransform));
+            panel.transform.SetParent(parent, false);
+            subPanel.subPanel = panel;
+            values?.Invoke(subPanel, panel.transform);
+            WireFields(subPanel, panel);
+        }
+
+        /// <summary>The display screen: the layout mediator with its layouts, selector and unit settings.</summary>
+        private static void BuildDisplayPanel(Transform canvas, Transform prefabs)
+        {
+            var panel = new GameObject("DisplayPanel", typeof(RectTransform));
+            panel.transform.SetParent(canvas, false);
+            panel.SetActive(false);
+            var mediator = new GameObject("MediatorDisplayLayout").AddComponent<MediatorDisplayLayout>();
+            Add<DisplayNotificationHandler>(mediator.gameObject);
+
+            var selector = AddObject<DisplayLayoutSelector>("DisplayLayoutSelector", panel.transform);
+            Set(selector, "dropDownMenuHandler", Dropdown("DisplayLayoutDropdown", selector.transform, prefabs));
+            Set(mediator, "displayLayoutSelector", selector);
+            Set(mediator, "displayLayoutIdle", Layout("Idle", prefabs));
+            Set(mediator, "displayLayoutReady", Layout("Ready", prefabs));
+            Set(mediator, "displayLayoutOff", Layout("Off", prefabs));
+            Set(mediator, "displayLayoutSimhub", Layout("SimHub", prefabs));
+            Set(mediator, "displayLayouts", new List<DisplayLayout> { Layout("Race", prefabs), Layout("Practice", prefabs), Layout("Endurance", prefabs) });
+            Set(mediator, "brightnessSliders", new List<SliderHandler> { AddObject<SliderHandler>("Brightness", panel.transform) });
+            WireFields(mediator, mediator.gameObject);
+
+            var settings = (MediatorDisplaySettings)Field(mediator, "mediatorDisplaySettings");
+            settings.subPanel = panel;
+        }
+
+        private static DisplayLayout Layout(string name, Transform prefabs)
+        {
+            var layout = AddObject<DisplayLayout>("Layout" + name, prefabs);
+            Set(layout, "layoutName", name);
+            return layout;
+        }
+
+        /// <summary>A dropdown with its closed item list, buttons and item prefab.</summary>
+        private static DropDownMenuHandler Dropdown(string name, Transform parent, Transform prefabs)
+        {
+            var dropdown = new GameObject(name, typeof(RectTransform)).AddComponent<DropDownMenuHandler>();
+            dropdown.transform.SetParent(parent, false);
+            var selector = new GameObject("Items", typeof(RectTransform), typeof(VerticalLayoutGroup));
+            selector.transform.SetParent(dropdown.transform, false);
+            selector.SetActive(false);
+            dropdown.dropDownItemSelector = (RectTransform)selector.transform;
+
+            var item = AddObject<DropDownMenuItem>("DropDownMenuItem" + name, prefabs);
+            item.gameObject.AddComponent<RectTransform>();
+            item.button.gameObject.AddComponent<ToolTipInstantiator>();
+            dropdown.dropDownMenuItemPrefab = item.gameObject;
+            WireFields(dropdown, dropdown.gameObject);
+            return dropdown;
+        }
+    }
+}
