@@ -33,7 +33,11 @@ namespace Start
             Add<DeviceRenderingDirector>(rendering);
             Set(Add<CameraRenderer>(rendering), "cameras", RenderCameras(rendering.transform));
             Add<MediatorDisplayMaster>(new GameObject("MediatorDisplayMaster"));
-            AddObject<MediatorSteeringWheelMaster>("MediatorSteeringWheelMaster");
+            // The steering wheel screen is not joined yet: its master sits in its inactive panel,
+            // where the LED mediators find it.
+            var wheelPanel = new GameObject("SteeringWheelPanel");
+            wheelPanel.SetActive(false);
+            AddObject<MediatorSteeringWheelMaster>("MediatorSteeringWheelMaster", wheelPanel.transform);
 
             var prefabs = new GameObject("ProfilePrefabs");
             prefabs.SetActive(false);
