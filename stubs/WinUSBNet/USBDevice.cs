@@ -46,14 +46,6 @@ namespace MadWizard.WinUSBNet
                 list.Add(deviceInfo);
         }
 
-        public static void Unplug(Guid guid, USBDeviceInfo deviceInfo)
-        {
-            if (!PluggedDevices.TryGetValue(guid, out var list))
-                return;
-            lock (list)
-                list.Remove(deviceInfo);
-        }
-
         internal void Transfer(byte[] data)
         {
             if (_disposed)

@@ -15,6 +15,7 @@ using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTy
 using Race_Hub_Scripts.SimSportsDevices.Devices.Wheel;
 using Race_Hub_Scripts.Utils;
 using CommunicationResult = QuavaVex.Services.USBHandler.CommunicationResult;
+using AbsoluteEncoderMode = Race_Hub_Scripts.SimSportsDevices.Devices.Wheel.AbsoluteEncoder.AbsoluteEncoderMode;
 
 namespace QuavaVex.Services
 {

@@ -8,6 +8,7 @@ using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.SimSportsDevices.Devices.Wheel;
 using UnityEngine;
+using AbsoluteEncoderMode = Race_Hub_Scripts.SimSportsDevices.Devices.Wheel.AbsoluteEncoder.AbsoluteEncoderMode;
 
 namespace Race_Hub_Scripts.SimSportsDevices.XML.SteeringWheel
 {
