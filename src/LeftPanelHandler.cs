@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -18,7 +19,7 @@ public class LeftPanelHandler : MonoBehaviour
     public bool alwaysActiveButtonsOnlyInDevAndEditor = false;
     public bool testAllDevices = false;
     public SimDeviceType testDevice = SimDeviceType.None;
-
+    private readonly ConcurrentQueue<DeviceChangedEventArgs> deviceChanges = new ConcurrentQueue<DeviceChangedEventArgs>();
 
     void Start()
     {
@@ -29,6 +30,39 @@ public class LeftPanelHandler : MonoBehaviour
         if (Debug.isDebugBuild || Application.isEditor)
         {
             DeviceTest();
+        }
+        GlobalDeviceManager.DeviceChangedEvent += OnDeviceChangedEvent;
+        foreach (var device in GlobalDeviceManager.ConnectedSimSportsDevices.Values)
+        {
+            DeviceActivate(device.GetDeviceIdentifier().DeviceType);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        GlobalDeviceManager.DeviceChangedEvent -= OnDeviceChangedEvent;
+    }
+
+    /// <summary>
+    /// Device events come from the device threads, so the buttons change in Update.
+    /// </summary>
+    private void OnDeviceChangedEvent(object sender, DeviceChangedEventArgs args)
+    {
+        deviceChanges.Enqueue(args);
+    }
+
+    void Update()
+    {
+        while (deviceChanges.TryDequeue(out var args))
+        {
+            if (args.eventType == DeviceChangedEventType.Added)
+            {
+                DeviceActivate(args.deviceIdentifier.DeviceType);
+            }
+            else
+            {
+                DeviceDeactivate(args.deviceIdentifier.DeviceType);
+            }
         }
     }
 

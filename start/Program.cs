@@ -86,6 +86,7 @@ namespace Start
             BuildProfiles(services, canvas);
             BuildInput(services, canvas);
             BuildTray(services, canvas);
+            BuildDevices(services, canvas);
             // [main scene parts]
         }
 

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using QuavaVex.Services.USBHandler;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -29,6 +31,40 @@ namespace Tests
                 Assert.False(Named("ContentPanelSETTINGS").activeSelf);
                 Assert.Equal(new[] { PanelTypes.SettingsInfo, PanelTypes.DevPlaygroundButtons }, seen.ToArray());
             }
+        }
+
+        [Fact]
+        public void ADeviceButtonIsEnabledWhileADeviceOfItsTypeIsConnected()
+        {
+            using (new ProgramRun())
+            {
+                var button = Named("LeftButtonDEVICEPEDAL").GetComponent<LeftPanelButton>();
+                Assert.False(button.activated);
+                Assert.True(Named("LeftButtonSETTINGS").GetComponent<LeftPanelButton>().activated);
+
+                var pedals = new FakePedals("NAVTEST001");
+                pedals.Plug();
+                try
+                {
+                    Assert.True(Until(() => button.activated), "the pedals did not connect");
+                    Assert.False(Named("LeftButtonHANDBRAKE").GetComponent<LeftPanelButton>().activated);
+                }
+                finally
+                {
+                    pedals.Unplug();
+                }
+                Assert.True(Until(() => !button.activated), "the pedals did not disconnect");
+            }
+        }
+
+        /// <summary>Steps frames, about 50 a second, until the condition holds or 10 seconds passed.</summary>
+        private static bool Until(System.Func<bool> condition)
+        {
+            return Engine.StepUntil(() =>
+            {
+                Thread.Sleep(20);
+                return condition();
+            }, 500);
         }
     }
 }

@@ -24,10 +24,11 @@ namespace Tests
 
         /// <summary>
         /// The cloud storage is out of reach in tests (a closed port on 127.0.0.1) unless the
-        /// environment names one.
+        /// environment names one; no fake device is plugged in unless a test plugs one.
         /// </summary>
         static ProgramRun()
         {
+            Environment.SetEnvironmentVariable("FAKE_DEVICES", Environment.GetEnvironmentVariable("FAKE_DEVICES") ?? "none");
             if (Environment.GetEnvironmentVariable("CLOUD_STORAGE_CONNECTION_STRING") == null)
             {
                 var listener = new TcpListener(IPAddress.Loopback, 0);

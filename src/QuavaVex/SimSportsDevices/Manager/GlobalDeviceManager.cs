@@ -149,7 +149,7 @@ namespace QuavaVex.SimSportsDevices.Manager
 
         private static void ScanLoop()
         {
-            while (!ApplicationQuitManager.IsQuitting)
+            while (true)
             {
                 if (DebugManager.IsPlaying)
                 {
