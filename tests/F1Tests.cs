@@ -6,6 +6,7 @@ using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using StandInGames;
 using UnityEngine;
 using Xunit;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -129,16 +130,6 @@ namespace Tests
         private static int Time(GameDataIdentifier id)
         {
             return GameDataMediator.GetGameDataTime(id).totalTimeInMS;
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 5 seconds passed.</summary>
-        private static bool Until(Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 250);
         }
     }
 }

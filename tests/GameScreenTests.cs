@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using MenuHandling.DialogBoxes;
@@ -14,6 +13,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -326,16 +326,6 @@ namespace Tests
             {
                 Directory.Delete(folder, true);
             }
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 5 seconds passed.</summary>
-        private static bool Until(Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 250);
         }
     }
 }

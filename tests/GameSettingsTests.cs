@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
@@ -11,6 +10,7 @@ using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using StandInGames;
 using UnityEngine;
 using Xunit;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -179,16 +179,6 @@ namespace Tests
             {
                 Directory.Delete(ConfigFolder, true);
             }
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 5 seconds passed.</summary>
-        private static bool Until(Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 250);
         }
     }
 }

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using QuavaVex.Services.USBHandler;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -46,25 +46,15 @@ namespace Tests
                 pedals.Plug();
                 try
                 {
-                    Assert.True(Until(() => button.activated), "the pedals did not connect");
+                    Assert.True(Until(() => button.activated, 500), "the pedals did not connect");
                     Assert.False(Named("LeftButtonHANDBRAKE").GetComponent<LeftPanelButton>().activated);
                 }
                 finally
                 {
                     pedals.Unplug();
                 }
-                Assert.True(Until(() => !button.activated), "the pedals did not disconnect");
+                Assert.True(Until(() => !button.activated, 500), "the pedals did not disconnect");
             }
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 10 seconds passed.</summary>
-        private static bool Until(System.Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 500);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WindowsNative;
@@ -68,6 +69,16 @@ namespace Tests
                 SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningDontShowAgain, true);
                 SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
             }
+        }
+
+        /// <summary>Steps frames, about 50 a second, until the condition holds or the frames (5 seconds by default) passed.</summary>
+        public static bool Until(Func<bool> condition, int frames = 250)
+        {
+            return Engine.StepUntil(() =>
+            {
+                Thread.Sleep(20);
+                return condition();
+            }, frames);
         }
 
         public void Dispose()

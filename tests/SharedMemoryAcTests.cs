@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using QuavaVex.Services;
@@ -11,6 +10,7 @@ using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using StandInGames;
 using UnityEngine;
 using Xunit;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -177,16 +177,6 @@ namespace Tests
         private static void Put(byte[] bytes, int offset, int value)
         {
             BitConverter.GetBytes(value).CopyTo(bytes, offset);
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 5 seconds passed.</summary>
-        private static bool Until(Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 250);
         }
     }
 }

@@ -9,6 +9,7 @@ using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using StandInGames;
 using UnityEngine;
 using Xunit;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -110,16 +111,6 @@ namespace Tests
         private static PortResult Add(Sim_ID id, string ip, int port)
         {
             return GlobalData.AddUDPForwarding(id, new UDPForwarding { IP_Str = ip, port = port, active = true }).result;
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 5 seconds passed.</summary>
-        private static bool Until(Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 250);
         }
     }
 }

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using StandInGames;
 using UnityEngine;
 using Xunit;
+using static Tests.ProgramRun;
 
 namespace Tests
 {
@@ -100,16 +100,6 @@ namespace Tests
             {
                 game.Send(packet);
             }
-        }
-
-        /// <summary>Steps frames, about 50 a second, until the condition holds or 5 seconds passed.</summary>
-        private static bool Until(Func<bool> condition)
-        {
-            return Engine.StepUntil(() =>
-            {
-                Thread.Sleep(20);
-                return condition();
-            }, 250);
         }
     }
 }
