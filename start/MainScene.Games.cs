@@ -11,7 +11,7 @@ namespace Start
     public static partial class Program
     {
         /// <summary>
-        /// The game settings screen (a row per game SimConnect knows, from the row prefab), the
+        /// The game settings screen in the settings' game-setup panel (a row per game SimConnect knows, from the row prefab), the
         /// supported-data dialog's service and the wheelbase mediator the screen asks for the
         /// iRacing 360 Hz option.
         /// </summary>
@@ -37,7 +37,7 @@ namespace Start
             Set(itemPrefab, "gamePathDialogText", new LocalizedString("UI", "Game folder"));
 
             var screen = new GameObject("GameSettings", typeof(RectTransform));
-            screen.transform.SetParent(canvas.transform, false);
+            screen.transform.SetParent(canvas.transform.Find("ContentPanelSETTINGS/PanelSettingsGameSetup"), false);
             var gameHandler = Prewired<GameSettingGameHandler>("Games", screen.transform, "itemPrefab", itemPrefab);
             foreach (Sim_ID id in SimConnectGames)
             {

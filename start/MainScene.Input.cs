@@ -34,7 +34,7 @@ namespace Start
         }
 
         /// <summary>
-        /// A dropdown as a screen holds it: its item prefab, the add, edit and trash buttons wired
+        /// A dropdown as a screen holds it: its item prefab, its own button and the add, edit and trash buttons wired
         /// to the handler, and the dialog texts.
         /// </summary>
         private static DropDownMenuHandler EditableDropdown(string name, Transform parent, int maxItems)
@@ -54,6 +54,7 @@ namespace Start
             dropdown.dropDownAddButton.onClick.AddListener(dropdown.MenuItemAddStart);
             dropdown.dropDownEditButton.onClick.AddListener(() => dropdown.MenuItemRenameStart(-1));
             dropdown.dropDownTrashButton.onClick.AddListener(dropdown.MenuItemTrash);
+            OpenButton(dropdown);
             go.SetActive(true);
             return dropdown;
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using QuavaVex.SimSportsDevices;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
@@ -22,8 +23,8 @@ namespace Start
             var menu = new GameObject("PanelMenu", typeof(RectTransform));
             menu.transform.SetParent(canvas.transform, false);
             var entries = new List<ContentPanelActivatableObjectArray>();
-            var settings = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo);
-            var playground = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.DEVPLAYGROUND, PanelTypes.DevPlaygroundDropdown, PanelTypes.DevPlaygroundButtons);
+            var settings = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo, PanelTypes.SettingsGameSetup);
+            var playground = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.DEVPLAYGROUND, PanelTypes.DevPlaygroundDropdown, PanelTypes.DevPlaygroundButtons, PanelTypes.DevPlaygroundGameDataTest);
             Set(services.GetComponent<SceneHandlerHelper>(), "PanelAssociations", new List<SceneHandlerPanelAssociation> { settings, playground });
 
             var leftPanel = AddObject<LeftPanelHandler>("LeftPanel", canvas.transform);
@@ -53,11 +54,33 @@ namespace Start
             var go = new GameObject("LeftButton" + type, typeof(RectTransform), typeof(Image), typeof(Button));
             go.transform.SetParent(parent, false);
             var button = Add<LeftPanelButton>(go);
+            ButtonColors(button);
             button.panelType = type;
             button.deviceType = new List<SimDeviceType> { device };
             button.toggleButton = true;
             button.button.onClick.AddListener(() => contentHandler.PanelActivateWithEnum(type));
             return button;
+        }
+
+        /// <summary>
+        /// A button's colour per state over its own image and a label: the accent when selected,
+        /// lighter styles on hover, subtle ones when deactivated.
+        /// </summary>
+        private static void ButtonColors(LeftPanelButton button)
+        {
+            var label = AddObject<TextMeshProUGUI>("Label", button.transform);
+            label.text = button.name;
+            var image = button.GetComponent<Image>();
+            ColorObject Colors(ColorStyleNames imageStyle, ColorStyleNames textStyle) => new ColorObject
+            {
+                colorImages = new[] { new ColorImage { color = imageStyle, image = image } },
+                colorTexts = new[] { new ColorText { color = textStyle, textMesh = label } }
+            };
+            button.colorActiveObj = Colors(ColorStyleNames.PRIMARY, ColorStyleNames.TEXTNORMAL);
+            button.colorActiveSelectObj = Colors(ColorStyleNames.ACCENT, ColorStyleNames.TEXTHIGHLIGHT);
+            button.colorActiveHoverObj = Colors(ColorStyleNames.SECONDARY, ColorStyleNames.TEXTHIGHLIGHT);
+            button.colorActiveHoverSelectObj = Colors(ColorStyleNames.ACCENTBACKGROUND, ColorStyleNames.TEXTHIGHLIGHT);
+            button.colorDeactivatedObj = Colors(ColorStyleNames.BACKGROUNDSECONDARY, ColorStyleNames.TEXTSUBTLE);
         }
 
         private static SceneHandlerPanelAssociation ContentPanel(Transform canvas, Transform menu, List<ContentPanelActivatableObjectArray> entries, ContentPanelType type, params PanelTypes[] panels)
@@ -80,6 +103,7 @@ namespace Start
                 Set(Add<PanelSelectButton>(button), "panelType", panelType);
                 Add<PanelMenuButtonHandler>(button);
                 var menuButton = Add<LeftPanelButton>(button);
+                ButtonColors(menuButton);
                 menuButton.activated = true;
                 menuButton.toggleButton = true;
                 menuButtons.Add(menuButton);

@@ -204,7 +204,16 @@ namespace Start
             item.button.gameObject.AddComponent<ToolTipInstantiator>();
             dropdown.dropDownMenuItemPrefab = item.gameObject;
             WireFields(dropdown, dropdown.gameObject);
+            OpenButton(dropdown);
             return dropdown;
+        }
+
+        /// <summary>The dropdown's own button, which opens and closes its item list.</summary>
+        private static void OpenButton(DropDownMenuHandler dropdown)
+        {
+            var button = new GameObject("DropDownButton", typeof(RectTransform), typeof(Image), typeof(Button));
+            button.transform.SetParent(dropdown.transform, false);
+            button.GetComponent<Button>().onClick.AddListener(dropdown.DropDownSelectorStateToggle);
         }
     }
 }

@@ -26,13 +26,15 @@ namespace Start
             };
             Set(colors, "themes", new[]
             {
-                Theme(ColorStyleThemeType.Calvelin, 0.08f),
+                Theme(ColorStyleThemeType.Calvelin, CalvelinHue),
                 Theme(ColorStyleThemeType.Tellaza, 0.58f),
                 Theme(ColorStyleThemeType.DorbeNix, 0.33f)
             });
 
             Add<ColorUnityColorToLEDConversionUtil>(services);
         }
+
+        private const float CalvelinHue = 0.08f;
 
         private static ColorStyleOffset Offset(ColorStyleOffsets offset, float rgb)
         {

@@ -32,7 +32,7 @@ namespace Start
 
         public static void RegisterScenes()
         {
-            Application.Configure("Start", "Sim Racing", "1.0.0");
+            Application.Configure("Start", "Sim Racing", "1.0.0.1");
             SceneManager.RegisterSceneBuilder(BootSceneName, BuildBootScene);
             SceneManager.RegisterSceneBuilder(MainSceneName, BuildMainScene);
         }
@@ -71,7 +71,8 @@ namespace Start
             dialogs.notificationSpawnLocation.SetParent(canvas.transform, false);
 
             var startUp = AddObject<StartUpHandler>("StartUpHandler", canvas.transform);
-            Set(startUp, "blackOutObject", Blackout(canvas.transform));
+            var startUpBlackout = Blackout(canvas.transform);
+            Set(startUp, "blackOutObject", startUpBlackout);
             Set(startUp, "setStartupErrorTitle", new LocalizedString("UI", "Start with Windows"));
             Set(startUp, "setStartupErrorText", new LocalizedString("UI", "Couldn't change the start with Windows setting. Code {0}"));
 
@@ -88,6 +89,12 @@ namespace Start
             BuildTray(services, canvas);
             BuildDevices(services, canvas);
             // [main scene parts]
+
+            // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
+            canvas.transform.Find("InputLockerManager").SetAsLastSibling();
+            startUpBlackout.transform.SetAsLastSibling();
+            dialogs.dialogBoxConfirmationSpawnLocation.SetAsLastSibling();
+            dialogs.notificationSpawnLocation.SetAsLastSibling();
         }
 
         private static GameObject Blackout(Transform parent)
@@ -99,15 +106,10 @@ namespace Start
             return blackout;
         }
 
-        /// <summary>One colour per style; the palette's own colours are art this machine lacks.</summary>
+        /// <summary>The palette the program starts with: the Calvelin theme's colours.</summary>
         private static ColorStyle[] Palette()
         {
-            var styles = new List<ColorStyle>();
-            foreach (ColorStyleNames name in Enum.GetValues(typeof(ColorStyleNames)))
-            {
-                styles.Add(new ColorStyle { colorStyle = name, color = Color.white });
-            }
-            return styles.ToArray();
+            return Theme(ColorStyleThemeType.Calvelin, CalvelinHue).colorStyles;
         }
 
         /// <summary>The prefabs the dialog builder instantiates, kept under an inactive holder as assets.</summary>

@@ -47,6 +47,9 @@ namespace Tests
                     Assert.Contains("UsedForForwarding", DialogTexts());
                     Assert.Contains("gameErrorTitleInput", DialogTexts());
                     Assert.Equal("20932", Item(Sim_ID.GridL).inputFieldPortIn.text);
+
+                    Named("ButtonSettingsInfo").GetComponent<Button>().onClick.Invoke();
+                    Assert.False(Named("GameSettings").activeInHierarchy);
                 }
                 using (new ProgramRun())
                 using (var game = new StandInGame("gridlegends", 20932))
@@ -282,7 +285,19 @@ namespace Tests
             return file;
         }
 
-        private static GameSettingGameHandler Handler() => UnityEngine.Object.FindObjectOfType<GameSettingGameHandler>();
+        private static GameObject Named(string name) => UnityEngine.Object.FindObjectsOfType<Transform>(true).Single(t => t.name == name).gameObject;
+
+        /// <summary>The screen, opened as a user does: the settings button, then the game-setup menu button.</summary>
+        private static GameSettingGameHandler Handler()
+        {
+            if (UnityEngine.Object.FindObjectOfType<GameSettingGameHandler>() == null)
+            {
+                Named("LeftButtonSETTINGS").GetComponent<Button>().onClick.Invoke();
+                Named("ButtonSettingsGameSetup").GetComponent<Button>().onClick.Invoke();
+                Engine.Step(2);
+            }
+            return UnityEngine.Object.FindObjectOfType<GameSettingGameHandler>();
+        }
 
         private static GameSettingItemHandler Item(Sim_ID id) => Handler().GameSettingItemHandlers.Single(i => i.game.simID == id);
 

@@ -62,6 +62,12 @@ namespace Tests
             {
                 var dropdown = ShowTestDropdown();
                 Assert.Equal(new[] { "Uneditable 1", "Uneditable 2", "Uneditable 3", "Uneditable 4", "Editable 1", "Editable 2", "Editable 3", "Editable 4" }, Items(dropdown));
+                var open = dropdown.transform.Find("DropDownButton").GetComponent<Button>();
+                Assert.False(dropdown.dropDownItemSelector.gameObject.activeSelf);
+                open.onClick.Invoke();
+                Assert.True(dropdown.dropDownItemSelector.gameObject.activeSelf);
+                open.onClick.Invoke();
+                Assert.False(dropdown.dropDownItemSelector.gameObject.activeSelf);
                 var log = new List<string>();
                 dropdown.AddDropdownActionsAll(i => log.Add("selected " + i), i => log.Add("trashed " + i), (i, name) => log.Add("renamed " + i + " " + name), name => log.Add("added " + name));
 
@@ -117,16 +123,18 @@ namespace Tests
         }
 
         [Fact]
-        public void VersionLabelShowsTheVersionAndF11CopiesIt()
+        public void VersionLabelShowsTheVersionWhileF11CopiesItAndF12TheBuildNumber()
         {
             using (new ProgramRun())
             {
                 var label = Object.FindObjectOfType<GetSWVersion>().versionLabel;
-                Assert.Equal(Application.version, label.text);
+                Assert.Equal("1.0.0", label.text);
 
                 Clipboard.SetText("nothing");
                 Tap(Key.F11);
-                Assert.Equal(Application.version, Clipboard.GetText());
+                Assert.Equal("1.0.0.1", Clipboard.GetText());
+                Tap(Key.F12);
+                Assert.Equal("1", Clipboard.GetText());
             }
         }
 

@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using Humanizer;
 using StandInGames;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Tests.ProgramRun;
 
@@ -81,24 +85,57 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The dev playground's game-data page lists every value the mediator has a handler for
+        /// and the event values; its RPM row follows a running game, and with no game its toggle
+        /// runs the test sim, whose values change frame by frame, and stops it.
+        /// </summary>
         [Fact]
-        public void WithGenerateDataOnTheTestSimRunsAndTheMediatorsValuesChangeFrameByFrame()
+        public void TheGameDataPageListsEveryValueFollowsTheGameAndItsToggleRunsTheTestSim()
         {
             using (new ProgramRun())
             {
                 try
                 {
-                    GlobalData.GenerateData = true;
-                    Assert.True(Until(() => GlobalData.SimRunning == Sim_ID.Test && GlobalData.ConnectionInfo == ConnectionState.Connected
-                                            && GameDataMediator.GetGameDataFloat(GameDataIdentifier.Rpm) > 0));
-                    var rpms = new HashSet<float>();
-                    for (int frame = 0; frame < 5; frame++)
+                    using (var game = new StandInGame("dirt4", GlobalData.GetUDPinfo(Sim_ID.Dirt4).UDP_Port))
                     {
-                        Thread.Sleep(40);
-                        Engine.Step();
-                        rpms.Add(GameDataMediator.GetGameDataFloat(GameDataIdentifier.Rpm));
+                        var packet = new CodemastersPacket { Speed = 30, Rpm = 6500, Gear = 3 };
+                        Assert.True(Until(() =>
+                        {
+                            game.Send(packet.ToBytes());
+                            return GlobalData.SimRunning == Sim_ID.Dirt4;
+                        }));
+                        UnityEngine.Object.FindObjectsOfType<Transform>(true).Single(t => t.name == "ButtonDevPlaygroundGameDataTest").GetComponent<Button>().onClick.Invoke();
+                        Engine.Step(2);
+                        var page = UnityEngine.Object.FindObjectOfType<GameDataWrapperTest>();
+                        Dictionary<string, TMP_Text> rows = page.GridLayout.GetComponentsInChildren<Transform>().Where(t => t.parent == page.GridLayout.transform)
+                            .Select(t => t.GetComponentsInChildren<TMP_Text>()).GroupBy(texts => texts[0].text).ToDictionary(g => g.Key, g => g.Last()[1]);
+                        foreach (GameDataIdentifier id in Enum.GetValues(typeof(GameDataIdentifier)))
+                        {
+                            Assert.True(id == GameDataIdentifier.None || rows.ContainsKey(id.Humanize() + ":"), id.ToString());
+                        }
+                        Assert.Equal("TEST", rows["Flag green:"].text);
+                        Assert.True(Until(() =>
+                        {
+                            game.Send(packet.ToBytes());
+                            return rows["Rpm:"].text == "6500";
+                        }));
+                        game.Exit();
+                        Assert.True(Until(() => GlobalData.SimRunning == Sim_ID.None));
+
+                        page.toggle.button.onClick.Invoke();
+                        Assert.True(Until(() => GlobalData.SimRunning == Sim_ID.Test && GlobalData.ConnectionInfo == ConnectionState.Connected
+                                                && GameDataMediator.GetGameDataFloat(GameDataIdentifier.Rpm) > 0));
+                        var rpms = new HashSet<string>();
+                        for (int frame = 0; frame < 5; frame++)
+                        {
+                            Thread.Sleep(40);
+                            Engine.Step();
+                            rpms.Add(rows["Rpm:"].text);
+                        }
+                        Assert.Equal(5, rpms.Count);
+                        page.toggle.button.onClick.Invoke();
                     }
-                    Assert.Equal(5, rpms.Count);
                 }
                 finally
                 {

@@ -15,7 +15,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SwitchingThemesRecoloursTheColorComponents()
+        public void SwitchingThemesRecoloursTheColorComponentsAndTheLeftPanelButtons()
         {
             using (new ProgramRun())
             {
@@ -34,6 +34,9 @@ namespace Tests
                 ColorStyleUtil.SetTheme(ColorStyleThemeType.Tellaza);
                 Color primary = util.GetColorFromStyle(ColorStyleNames.PRIMARY);
                 Assert.NotEqual(before, primary);
+                var settingsButton = GameObject.Find("LeftButtonSETTINGS");
+                Close(primary, settingsButton.GetComponent<Image>().color);
+                Close(util.GetColorFromStyle(ColorStyleNames.TEXTNORMAL), settingsButton.GetComponentInChildren<TextMeshProUGUI>().color);
                 Close(primary, slider.colors.normalColor);
                 Close(primary, slider.colors.highlightedColor);
 
