@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using QuavaVex.SimSportsDevices;
 using TMPro;
 using UnityEngine;
@@ -81,6 +82,47 @@ namespace Start
             button.colorActiveHoverObj = Colors(ColorStyleNames.SECONDARY, ColorStyleNames.TEXTHIGHLIGHT);
             button.colorActiveHoverSelectObj = Colors(ColorStyleNames.ACCENTBACKGROUND, ColorStyleNames.TEXTHIGHLIGHT);
             button.colorDeactivatedObj = Colors(ColorStyleNames.BACKGROUNDSECONDARY, ColorStyleNames.TEXTSUBTLE);
+        }
+
+        /// <summary>
+        /// A device's content panel, entered in the content panel handler's list: its panel
+        /// handler tells the master, which stays on its own active object, of the panel and the
+        /// sub-panels, one per name, that its menu's buttons select. Returns the sub-panels.
+        /// </summary>
+        private static Transform[] DeviceContentPanel(Transform canvas, ContentPanelType type, GameObject master, params string[] subPanels)
+        {
+            var contentHandler = canvas.GetComponentInChildren<ContentPanelHandler>(true);
+            var content = new GameObject("ContentPanel" + type, typeof(RectTransform));
+            content.transform.SetParent(canvas, false);
+            content.SetActive(false);
+            var handler = content.AddComponent<ContentPanelPedalsHandler>();
+            handler.masterMediatorObject = master;
+            var panelMenu = AddObject<PanelMenuHandler>("PanelMenu" + type, canvas.Find("PanelMenu"));
+            var panels = new List<GameObject>();
+            var menuButtons = new List<LeftPanelButton>();
+            foreach (string name in subPanels)
+            {
+                int index = panels.Count;
+                var panel = new GameObject(name, typeof(RectTransform));
+                panel.transform.SetParent(content.transform, false);
+                panel.SetActive(index == 0);
+                panels.Add(panel);
+
+                var button = new GameObject("Button" + name, typeof(RectTransform), typeof(Image), typeof(Button));
+                button.transform.SetParent(panelMenu.transform, false);
+                button.GetComponent<Button>().onClick.AddListener(() => handler.SelectPanel(index));
+                Add<PanelMenuButtonHandler>(button);
+                var menuButton = Add<LeftPanelButton>(button);
+                ButtonColors(menuButton);
+                menuButton.activated = true;
+                menuButton.toggleButton = true;
+                menuButtons.Add(menuButton);
+            }
+            handler.panels = panels.ToArray();
+            panelMenu.panelMenuButtons = menuButtons.ToArray();
+            contentHandler.activateableObjects = contentHandler.activateableObjects
+                .Append(new ContentPanelActivatableObjectArray { panelType = type, panelMenuHandler = panelMenu, ObjectsToActivate = new[] { content } }).ToArray();
+            return panels.Select(p => p.transform).ToArray();
         }
 
         private static SceneHandlerPanelAssociation ContentPanel(Transform canvas, Transform menu, List<ContentPanelActivatableObjectArray> entries, ContentPanelType type, params PanelTypes[] panels)

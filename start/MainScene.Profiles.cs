@@ -4,6 +4,7 @@ using System.Linq;
 using Display.Profile;
 using Mediators;
 using Mediators.Display;
+using Mediators.LED;
 using Mediators.LedRendering;
 using QuavaVex.SimSportsDevices;
 using Race_Hub_Scripts.SimSportsDevices.XML;
@@ -114,7 +115,19 @@ namespace Start
                 Set(ledBase, "toggleButtonHandlers", buttons);
                 Set(ledBase, "objectHandlers", panels);
             });
-            WireSubPanel(master, "ledMediatorBrightness", panel.transform);
+            WireSubPanel(master, "ledMediatorBrightness", panel.transform, (brightness, subPanel) =>
+            {
+                var explainers = new List<SerializableKeyValuePair<BrightnessZone, SettingExplainerHandler>>();
+                foreach (BrightnessZone zone in Enum.GetValues(typeof(BrightnessZone)))
+                {
+                    var explainer = new GameObject("Brightness" + zone, typeof(RectTransform)).AddComponent<SettingExplainerHandler>();
+                    explainer.transform.SetParent(subPanel, false);
+                    explainer.sliderObject = AddObject<SliderHandler>("Slider", explainer.transform).gameObject;
+                    WireFields(explainer, explainer.gameObject);
+                    explainers.Add(new SerializableKeyValuePair<BrightnessZone, SettingExplainerHandler>(zone, explainer));
+                }
+                Set(brightness, "settingExplainerHandlers", explainers);
+            });
             WireSubPanel(master, "ledMediatorCarAssists", panel.transform, (carAssists, subPanel) =>
             {
                 var colors = new GameObject("ColorSelectorShifterOSP", typeof(RectTransform)).AddComponent<LEDSelectorGroup>();
