@@ -38,7 +38,10 @@ namespace Start
             // where the LED mediators find it.
             var wheelPanel = new GameObject("SteeringWheelPanel");
             wheelPanel.SetActive(false);
-            AddObject<MediatorSteeringWheelMaster>("MediatorSteeringWheelMaster", wheelPanel.transform);
+            var wheelMaster = AddObject<MediatorSteeringWheelMaster>("MediatorSteeringWheelMaster", wheelPanel.transform);
+            // The LED brightness screen sets the wheel's button and shift-light brightness sliders.
+            Set(Field(wheelMaster, "mediatorButtonConfiguration"), "sliderBrightness", AddObject<SliderHandler>("ButtonBrightness", wheelPanel.transform));
+            Set(Field(wheelMaster, "mediatorShiftLights"), "sliderBrightness", AddObject<SliderHandler>("ShiftLightBrightness", wheelPanel.transform));
 
             var prefabs = new GameObject("ProfilePrefabs");
             prefabs.SetActive(false);
