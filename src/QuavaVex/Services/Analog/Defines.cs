@@ -5,14 +5,16 @@ namespace QuavaVex.Services.Analog
 {
     /// <summary>
     /// The report ID a packet travels on: the gamepad collections report on 1, commands and
-    /// their replies on 2 (Pedals is the name the analog commands use for it).
+    /// their replies on 2 (Pedals is the name the analog commands use for it). HandbrakeGamepad
+    /// is what byte 0 of a handbrake's or shifter's gamepad read holds when it succeeded: the
+    /// result code 2.
     /// </summary>
     public enum DeviceCollection : byte
     {
         GamepadPrimary = 1,
         Gamepad = 1,
         Handbrake = 1,
-        HandbrakeGamepad = 1,
+        HandbrakeGamepad = 2,
         General = 2,
         Pedals = 2
     }

@@ -1,10 +1,11 @@
 namespace QuavaVex.Services.Analog
 {
     /// <summary>
-    /// Report IDs of the HID collections a pedal set sends input on.
+    /// What byte 0 of a pedal set's gamepad read holds when it succeeded: the result code 2, as
+    /// for every read (the report id follows in byte 1).
     /// </summary>
     public enum DeviceCollectionReportId : byte
     {
-        Gamepad = 1
+        Gamepad = 2
     }
 }
