@@ -87,11 +87,6 @@ namespace QuavaVex.SimSportsDevices.Devices.Handbrake
                 (ISimSportsDevice) this, deviceUsbCommunicatorCanHost, pidVidHolder, deviceUsbCommunicatorCanHost.UBufferSize);
         }
         
-        public override void Initialize(bool setup = true)
-        {
-            
-        }
-
         private void CreateServicesAndInitMembers()
         {
             SetSupportedFeatures();
