@@ -7,25 +7,21 @@ using QuavaVex.SimSportsDevices.DataObjects;
 namespace Handlers.Handbrake
 {
     /// <summary>
-    /// The calibration bar of the handbrake: the pedal calibration bar, with its padding taken
-    /// from the handbrake's calibration ranges.
+    /// The calibration bar of the handbrake: the pedal calibration bar, reading the current
+    /// handbrake and its calibration ranges from the handbrake's master mediator.
     /// </summary>
     [Serializable]
     public class HandbrakeCalibrationDataHandler : PedalCalibrationDataHandler
     {
+        protected override AnalogSettings CurrentAnalogSettings => MediatorHandbrakeMaster.CurrentHandbrake.AnalogSettings;
+
+        protected override bool CurrentDeviceUsesBar => MediatorHandbrakeMaster.CurrentHandbrake?.UsesBar() ?? false;
+
+        protected override PedalCalibrationRangeInfo GetPinRangeInfo(PedalPin pin) => MediatorHandbrakeMaster.Instance.GetHandbrakePinRangeInfo(pin);
+
         /// <summary>
         /// Loads the stored pin calibration, as SetPedalCalibrationValues does for pedals.
         /// </summary>
-        public void SetHandbrakeCalibrationValues(AnalogPin pin)
-        {
-            var rangeInfo = MediatorHandbrakeMaster.Instance.GetHandbrakePinRangeInfo(pedalPin);
-
-            _calibrationRangeMin = NormalizationUtil.GetNormalizedValue(pin.CalibrationMin, 0, 65535);
-            _calibrationRangeMax = NormalizationUtil.GetNormalizedValue(pin.CalibrationMax, 0, 65535);
-            _normalizedCalibrationDict[PedalCalibration.MinCalibration] =
-                NormalizationUtil.GetNormalizedValue(pin.CalibrationMin - rangeInfo.CalibrationPaddingMinVal, 0, 65535);
-            _normalizedCalibrationDict[PedalCalibration.MaxCalibration] =
-                NormalizationUtil.GetNormalizedValue(pin.CalibrationMax + rangeInfo.CalibrationPaddingMaxVal, 0, 65535);
-        }
+        public void SetHandbrakeCalibrationValues(AnalogPin pin) => SetPedalCalibrationValues(pin);
     }
 }

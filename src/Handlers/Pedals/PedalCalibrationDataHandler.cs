@@ -30,7 +30,7 @@ namespace Handlers.Pedals
         /// Keyed by PedalCalibration; Init fills every missing enum key with a default, so later
         /// indexer reads never hit a missing key.
         /// </summary>
-        protected Dictionary<PedalCalibration, float> _normalizedCalibrationDict =
+        private Dictionary<PedalCalibration, float> _normalizedCalibrationDict =
             new Dictionary<PedalCalibration, float>();
 
         private List<Action<PedalCalibration, PedalPin, ushort>> _deadzoneSliderChangedActionList =
@@ -48,7 +48,7 @@ namespace Handlers.Pedals
         private CalibrationBarHandler calibrationBarHandler;
 
         private bool initialized;
-        protected PedalPin pedalPin;
+        private PedalPin pedalPin;
 
         /// <summary>
         /// Maps each logical area to the index the bar handler returned for it; Primary is fixed at
@@ -57,8 +57,8 @@ namespace Handlers.Pedals
         private Dictionary<PedalInputArea, int> dictInputAreaIndex =
             new Dictionary<PedalInputArea, int>();
 
-        protected float _calibrationRangeMin;
-        protected float _calibrationRangeMax;
+        private float _calibrationRangeMin;
+        private float _calibrationRangeMax;
         private float _calibrationRangeMinForExtendedArea;
         private float _calibrationRangeNeeded;
 
@@ -106,7 +106,7 @@ namespace Handlers.Pedals
         /// </summary>
         public void SetPedalCalibrationValues(AnalogPin pin)
         {
-            var rangeInfo = MediatorPedalsMaster.Instance.GetPedalPinRangeInfo(pedalPin);
+            var rangeInfo = GetPinRangeInfo(pedalPin);
 
             _calibrationRangeMin = NormalizationUtil.GetNormalizedValue(pin.CalibrationMin, 0, 65535);
             _calibrationRangeMax = NormalizationUtil.GetNormalizedValue(pin.CalibrationMax, 0, 65535);
@@ -117,6 +117,16 @@ namespace Handlers.Pedals
                 NormalizationUtil.GetNormalizedValue(pin.CalibrationMax + rangeInfo.CalibrationPaddingMaxVal, 0, 65535);
 
         }
+
+        /// <summary>
+        /// The device this bar shows, read from its master mediator: the pedals' here, another
+        /// device's in a twin of this handler.
+        /// </summary>
+        protected virtual AnalogSettings CurrentAnalogSettings => MediatorPedalsMaster.CurrentPedal.AnalogSettings;
+
+        protected virtual bool CurrentDeviceUsesBar => MediatorPedalsMaster.CurrentPedal?.UsesBar() ?? false;
+
+        protected virtual PedalCalibrationRangeInfo GetPinRangeInfo(PedalPin pin) => MediatorPedalsMaster.Instance.GetPedalPinRangeInfo(pin);
 
         private void SubscribeToCalibrationBarHandlerEvents()
         {
@@ -492,7 +502,7 @@ namespace Handlers.Pedals
         /// </summary>
         private string GetInputValueString(float normalizedInput)
         {
-            var rangeInfo = MediatorPedalsMaster.Instance.GetPedalPinRangeInfo(PedalPin.Brake);
+            var rangeInfo = GetPinRangeInfo(PedalPin.Brake);
             float paddingPart = 0f;
             if (_calibrationRangeMin < rangeInfo.CalibrationRangeMin)
             {
@@ -502,7 +512,7 @@ namespace Handlers.Pedals
 
             rangeInfo.CalibrationRangeMax -= paddingPart;
 
-            bool usesUnit = MediatorPedalsMaster.CurrentPedal?.UsesBar() ?? false;
+            bool usesUnit = CurrentDeviceUsesBar;
 
             return string.Format("{0}",
                 GetNormalizedValueOfRange(normalizedInput, PedalPin.Brake, rangeInfo)) +
@@ -515,8 +525,8 @@ namespace Handlers.Pedals
         /// </summary>
         public void CheckPedalMapWarning(int pedalPin)
         {
-            var responseCurveActive = MediatorPedalsMaster.CurrentPedal.AnalogSettings.AnalogPins[pedalPin].ResponseCurveActive;
-            var lastPedalMapValue = MediatorPedalsMaster.CurrentPedal.AnalogSettings.AnalogPins[pedalPin].ResponseCurve.Last();
+            var responseCurveActive = CurrentAnalogSettings.AnalogPins[pedalPin].ResponseCurveActive;
+            var lastPedalMapValue = CurrentAnalogSettings.AnalogPins[pedalPin].ResponseCurve.Last();
 
             if (responseCurveActive && lastPedalMapValue < ushort.MaxValue)
             {
