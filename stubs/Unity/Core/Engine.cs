@@ -35,29 +35,31 @@ namespace UnityEngine
         /// <summary>The thread that runs the frames.</summary>
         public static Thread MainThread { get; private set; } = Thread.CurrentThread;
 
+        // The object lists are read from other threads too (a device's initialization finds the
+        // scene's singletons), so they are changed and read under their own locks, as snapshots.
         internal static void Register(GameObject go)
         {
-            gameObjects.Add(go);
+            lock (gameObjects) gameObjects.Add(go);
         }
 
         internal static void RegisterLoose(Object o)
         {
-            looseObjects.Add(o);
+            lock (looseObjects) looseObjects.Add(o);
         }
 
         internal static IEnumerable<GameObject> LiveGameObjects()
         {
-            return gameObjects.Where(g => !g.destroyed).ToArray();
+            lock (gameObjects) return gameObjects.Where(g => !g.destroyed).ToArray();
         }
 
         internal static IEnumerable<Object> LooseObjects()
         {
-            return looseObjects.Where(o => !o.destroyed).ToArray();
+            lock (looseObjects) return looseObjects.Where(o => !o.destroyed).ToArray();
         }
 
         private static IEnumerable<MonoBehaviour> Behaviours()
         {
-            return gameObjects.ToArray().Where(g => !g.destroyed).SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray());
+            return LiveGameObjects().SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray());
         }
 
         // ---- Player loop -------------------------------------------------------------------
@@ -110,15 +112,15 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the loop's state, as a new process would have it.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            foreach (GameObject go in LiveGameObjects())
             {
                 if (!go.destroyed && go.transform.parent == null)
                 {
                     DestroyNow(go);
                 }
             }
-            gameObjects.Clear();
-            looseObjects.Clear();
+            lock (gameObjects) gameObjects.Clear();
+            lock (looseObjects) looseObjects.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
             delayedDestroy.Clear();
@@ -537,7 +539,7 @@ namespace UnityEngine
                     }
                     go.transform.parent?.children.Remove(go.transform);
                     go.destroyed = true;
-                    gameObjects.Remove(go);
+                    lock (gameObjects) gameObjects.Remove(go);
                     break;
                 case Transform t:
                     DestroyNow(t.gameObject);
@@ -548,7 +550,7 @@ namespace UnityEngine
                     break;
                 default:
                     obj.destroyed = true;
-                    looseObjects.Remove(obj);
+                    lock (looseObjects) looseObjects.Remove(obj);
                     break;
             }
         }

@@ -161,7 +161,7 @@ namespace UnityEngine
                 {
                     found.Add(go);
                 }
-                foreach (Component c in go.components)
+                foreach (Component c in go.components.ToArray())
                 {
                     if (type.IsInstanceOfType(c) && !c.destroyed)
                     {
