@@ -53,6 +53,10 @@ namespace QuavaVex.SimSportsDevices.Devices.Shifter
         };
 
         private static readonly List<int> _gamepadCollectionNumbers = new List<int> { 1 };
+        /// <summary>
+        /// The HID collection of the gamepad reports, read by the device manager.
+        /// </summary>
+        protected static List<int> GamepadCollectionNumbers => _gamepadCollectionNumbers;
 
         public override Color DefaultSolidColor => Color.FromArgb(255, 123, 0);
 
