@@ -2,12 +2,16 @@ using System;
 using System.Collections.Generic;
 using AwesomeCharts;
 using Handlers.Pedals;
+using Mediators.Handbrake;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
+using QuavaVex.Utility.XML.Handbrake;
 using QuavaVex.Utility.XML.Pedals;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
 using Race_Hub_Scripts.SimSportsDevices.XML;
+using Race_Hub_Scripts.SimSportsDevices.XML.Handbrake;
 using Race_Hub_Scripts.SimSportsDevices.XML.Pedals;
+using Race_Hub_Scripts.SimSportsDevices.XML.Shifter;
 using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
@@ -19,9 +23,10 @@ namespace Start
     {
         /// <summary>
         /// What a connecting device needs from the scene: the feature settings (every feature on,
-        /// as the scene holds them) and the pedal profile manager, which imports the stored
-        /// profiles and holds the shipped default profile of the Forte pedals. The pedal screen is
-        /// not joined yet: its master sits in its inactive panel, where applying a profile finds it.
+        /// as the scene holds them) and the pedal, handbrake and shifter profile managers, which
+        /// import the stored profiles and hold the shipped default profile of the Forte pedals, the
+        /// Forte handbrake and the stand-in shifter. The pedal and handbrake screens are not joined
+        /// yet: their masters sit in inactive panels, where applying a profile finds them.
         /// </summary>
         private static void BuildDevices(GameObject services, GameObject canvas)
         {
@@ -33,11 +38,9 @@ namespace Start
             });
             features.SetActive(true);
 
-            var pedalProfiles = AddObject<PedalProfileManager>("PedalProfileManager");
-            // The scene keeps the default profile's guid, so it stays the same across starts.
+            // The scene keeps the default profiles' guids, so they stay the same across starts.
             var guid = Guid.Parse("5f0c7b3e-8c1d-4f57-9b7e-2a6f1d4c9e01");
-            Set(pedalProfiles, "_autoImport", true);
-            Set(pedalProfiles, "_defaultProfiles", new[]
+            AddProfileManager<PedalProfileManager>(new[]
             {
                 new PedalDefaultProfileXmlContainer
                 {
@@ -46,6 +49,29 @@ namespace Start
                     guidStr = guid.ToString()
                 }
             });
+            var handbrakeGuid = Guid.Parse("0b6f2d8e-3c5a-4e1f-a7d9-6e2c8b4f1a02");
+            AddProfileManager<HandbrakeProfileManager>(new[]
+            {
+                new HandbrakeDefaultProfileXmlContainer
+                {
+                    Identifier = new SimSportsDeviceIdentifier(SimDeviceType.Handbrake, SimDeviceClass.Forte, SimDeviceManufacturer.Calvelin),
+                    ProfileXML = new SimSportsHandbrakeProfileXML { guid = handbrakeGuid, DeviceClass = SimDeviceClass.Forte, throttle = new PedalAxisXML() },
+                    guidStr = handbrakeGuid.ToString()
+                }
+            });
+            var shifterGuid = Guid.Parse("8d3e1f6a-2b7c-4d90-b5e8-1c4a7f2e9d03");
+            AddProfileManager<ShifterProfileManager>(new[]
+            {
+                new ShifterDefaultProfileXmlContainer
+                {
+                    Identifier = new SimSportsDeviceIdentifier(SimDeviceType.GearShifter, SimDeviceClass.None, SimDeviceManufacturer.Calvelin),
+                    ProfileXML = new SimSportsShifterProfileXML { guid = shifterGuid },
+                    guidStr = shifterGuid.ToString()
+                }
+            });
+            var handbrakePanel = new GameObject("HandbrakePanel");
+            handbrakePanel.SetActive(false);
+            AddObject<MediatorHandbrakeMaster>("MediatorHandbrakeMaster", handbrakePanel.transform);
             var pedalPanel = new GameObject("PedalPanel");
             pedalPanel.SetActive(false);
             var pedalsMaster = AddObject<MediatorPedalsMaster>("MediatorPedalsMaster", pedalPanel.transform);
@@ -60,6 +86,14 @@ namespace Start
                 Set(data, "pedalMapComponentHandler", component);
                 pedalMaps.Add(new SerializableKeyValuePair<PedalPin, PedalMapDataHandler>(pin, data));
             }
+        }
+
+        /// <summary>A profile manager that imports the stored profiles at start and holds the given shipped defaults.</summary>
+        private static void AddProfileManager<T>(object defaultProfiles) where T : Component
+        {
+            var manager = AddObject<T>(typeof(T).Name);
+            Set(manager, "_autoImport", true);
+            Set(manager, "_defaultProfiles", defaultProfiles);
         }
     }
 }
