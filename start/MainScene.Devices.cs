@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AwesomeCharts;
-using Handlers.Pedals;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using QuavaVex.Utility.XML.Pedals;
@@ -20,8 +18,7 @@ namespace Start
         /// <summary>
         /// What a connecting device needs from the scene: the feature settings (every feature on,
         /// as the scene holds them) and the pedal profile manager, which imports the stored
-        /// profiles and holds the shipped default profile of the Forte pedals. The pedal screen is
-        /// not joined yet: its master sits in its inactive panel, where applying a profile finds it.
+        /// profiles and holds the shipped default profile of the Forte pedals.
         /// </summary>
         private static void BuildDevices(GameObject services, GameObject canvas)
         {
@@ -46,20 +43,6 @@ namespace Start
                     guidStr = guid.ToString()
                 }
             });
-            var pedalPanel = new GameObject("PedalPanel");
-            pedalPanel.SetActive(false);
-            var pedalsMaster = AddObject<MediatorPedalsMaster>("MediatorPedalsMaster", pedalPanel.transform);
-            var pedalMaps = (List<SerializableKeyValuePair<PedalPin, PedalMapDataHandler>>)Field(Field(pedalsMaster, "mediatorPedalMaps"), "listPedalMaps");
-            foreach (PedalPin pin in Enum.GetValues(typeof(PedalPin)))
-            {
-                var map = new GameObject("PedalMap" + pin, typeof(RectTransform));
-                map.transform.SetParent(pedalPanel.transform, false);
-                var component = Add<PedalMapComponentHandler>(map);
-                Set(component, "graphEditor", Add<LineChartWrapper>(map));
-                var data = Add<PedalMapDataHandler>(map);
-                Set(data, "pedalMapComponentHandler", component);
-                pedalMaps.Add(new SerializableKeyValuePair<PedalPin, PedalMapDataHandler>(pin, data));
-            }
         }
     }
 }

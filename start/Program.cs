@@ -88,6 +88,7 @@ namespace Start
             BuildInput(services, canvas);
             BuildTray(services, canvas);
             BuildDevices(services, canvas);
+            BuildPedals(services, canvas);
             // [main scene parts]
 
             // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
