@@ -19,7 +19,8 @@ namespace Start
         /// <summary>
         /// The pedal screen: its master on its own active object (its Start finds the pedals), the
         /// device content panel with the showroom, calibration, pedal-map and debug sub-panels and
-        /// their mediators, the title and the profile import and export buttons.
+        /// their mediators, the title, the profile import and export buttons and the 3D model's
+        /// render cameras.
         /// </summary>
         private static void BuildPedals(GameObject services, GameObject canvas)
         {
@@ -44,6 +45,8 @@ namespace Start
             PedalCalibrationPanel((MediatorPedalsCalibration)Field(master, "mediatorPedalsCalibration"), panels[(int)PedalPanels.CALIBRATION]);
             PedalMapsPanel((MediatorPedalMaps)Field(master, "mediatorPedalMaps"), panels[(int)PedalPanels.PEDAL_MAPS]);
             Set(panels[(int)PedalPanels.DEBUG].gameObject.AddComponent<PanelPedalDebugHandler>(), "pedalModelHandler", Field(master, "PedalsModel"));
+            // The 3D cameras that render the pedal model, one frame after a profile is applied.
+            AddObject<RTT3DCameraUtil>("RTT3DCameraUtil");
         }
 
         /// <summary>

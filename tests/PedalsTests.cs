@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AwesomeCharts;
+using QuavaVex.Services.USBHandler;
+using QuavaVex.SimSportsDevices;
+using Race_Hub_Scripts.SimSportsDevices.XML;
+using SFB;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+using static Tests.ProgramRun;
+
+namespace Tests
+{
+    public class PedalsTests
+    {
+        private static Transform Named(string name) => Object.FindObjectsOfType<Transform>(true).Single(t => t.name == name);
+
+        /// <summary>A part of a named object, by the name the scene gives it.</summary>
+        private static T Part<T>(string owner, string part) where T : Component => Named(owner).Find(part).GetComponent<T>();
+
+        private static void Click(string owner, string button) => Part<Button>(owner, button).onClick.Invoke();
+
+        private static void Click(string button) => Named(button).GetComponent<Button>().onClick.Invoke();
+
+        private static string Text(string owner, string part) => Part<TMP_Text>(owner, part).text;
+
+        /// <summary>Sets a pedal's input and waits until the program has read and shown it.</summary>
+        private static void Press(FakePedals fake, PedalPin pin, ushort value)
+        {
+            fake.Pin((int)pin).Input = value;
+            Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal.GetPedalInputHolder(pin).raw == value), "the input did not arrive");
+            Engine.Step(3);
+        }
+
+        /// <summary>
+        /// The settings reach the pedals' memory a minute (of fixed updates) after a change; the
+        /// save ends before the run does, as its flag outlives the run.
+        /// </summary>
+        private static void AssertSaved(FakePedals fake, int before)
+        {
+            Assert.True(Engine.StepUntil(() => fake.SaveCount > before && !MediatorPedalsMaster.IsSaving, 4000), "the settings were not saved on the pedals");
+        }
+
+        /// <summary>
+        /// The program started with the fake plugged in (its stored pedal profiles deleted first
+        /// unless kept), the pedals found and their screen opened from the left panel.
+        /// </summary>
+        private sealed class PedalsRun : IDisposable
+        {
+            private readonly ProgramRun run;
+            private readonly FakePedals fake;
+
+            public PedalsRun(FakePedals fake, bool keepProfiles = false)
+            {
+                string profiles = XMLImportExportService.GetDefaultBaseDirectoryForDeviceType(SimDeviceType.Pedal);
+                if (!keepProfiles && Directory.Exists(profiles))
+                {
+                    Directory.Delete(profiles, true);
+                }
+                var before = MediatorPedalsMaster.CurrentPedal;
+                run = new ProgramRun();
+                FPSTarget.Instance.graphicsModeChangeNotAllowedTime = 0;
+                this.fake = fake;
+                fake.Plug();
+                Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal != before && MediatorPedalsMaster.CurrentPedal != null
+                    && Named("LeftButtonDEVICEPEDAL").GetComponent<LeftPanelButton>().activated, 500), "the pedals did not connect");
+                Click("LeftButtonDEVICEPEDAL");
+                Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("PedalTitle").GetComponent<Text>().text == "Forte"), "the pedal screen did not open");
+            }
+
+            public void Dispose()
+            {
+                fake.Unplug();
+                run.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TheBarsFollowThePedalsAndAnUnpluggedClutchHidesItsBarAndMap()
+        {
+            var fake = new FakePedals("PEDALS0001");
+            using (new PedalsRun(fake))
+            {
+                Click("ButtonCALIBRATION");
+                fake.Pin(0).Input = 16384;
+                fake.Pin(1).Input = 32768;
+                Assert.True(Until(() => Text("CalibrationBarThrottle", "inputValueText") == "25%" && Text("CalibrationBarBrake", "inputValueText") == "50%"),
+                    "the bars did not follow the pedals");
+                Assert.Equal(0.5f, Part<RectTransform>("CalibrationBarBrake", "Area").anchorMax.x, 2);
+
+                Assert.True(Named("CalibrationBarClutch").gameObject.activeSelf && Named("PedalMapClutch").gameObject.activeSelf);
+                fake.ClutchConnected = false;
+                Assert.True(Until(() => !Named("CalibrationBarClutch").gameObject.activeSelf && !Named("PedalMapClutch").gameObject.activeSelf),
+                    "the clutch's bar and map stayed");
+            }
+        }
+
+        [Fact]
+        public void CalibratingTheBrakeSetsAndSavesItsRangeWhileCancelChangesNothing()
+        {
+            var fake = new FakePedals("PEDALS0002");
+            using (new PedalsRun(fake))
+            {
+                var brake = fake.Pin((int)PedalPin.Brake);
+                Click("ButtonCALIBRATION");
+                Press(fake, PedalPin.Brake, 10000);
+                Click("CalibrationBarBrake", "calibrationButton");
+                Press(fake, PedalPin.Brake, 50000);
+                Click("CalibrationBarBrake", "cancelButton");
+                Engine.Step(10);
+                Assert.Equal((0, 65535), (brake.CalibrationMin, brake.CalibrationMax));
+                Assert.Equal("Calibrate", Text("CalibrationBarBrake", "calibrationButtonText"));
+
+                int saves = fake.SaveCount;
+                Press(fake, PedalPin.Brake, 5000);
+                Click("CalibrationBarBrake", "calibrationButton");
+                Assert.Equal("Complete", Text("CalibrationBarBrake", "calibrationButtonText"));
+                Press(fake, PedalPin.Brake, 5000);
+                Press(fake, PedalPin.Brake, 60000);
+                Assert.True(Part<Button>("CalibrationBarBrake", "calibrationButton").interactable, "the sweep did not complete");
+                Click("CalibrationBarBrake", "calibrationButton");
+                Assert.True(Until(() => brake.CalibrationMin == 5065 && brake.CalibrationMax == 59935), $"calibrated {brake.CalibrationMin}..{brake.CalibrationMax}");
+                AssertSaved(fake, saves);
+            }
+        }
+
+        [Fact]
+        public void ADeadzoneSliderDragSetsAtMost45PercentAndSaves()
+        {
+            var fake = new FakePedals("PEDALS0003");
+            using (new PedalsRun(fake))
+            {
+                Click("ButtonCALIBRATION");
+                int saves = fake.SaveCount;
+                var slider = Part<SliderHandler>("CalibrationBarThrottle", "valueSlider");
+                slider.slider.value = 0.6f;
+                slider.OnSliderValueChangedPointerUp();
+                Assert.True(Until(() => fake.Pin(0).DeadzoneMin == 45), "the deadzone was not set");
+                Assert.Equal(0.45f, slider.sliderValue, 2);
+                AssertSaved(fake, saves);
+            }
+        }
+
+        [Fact]
+        public void AnEditedCurveAndTheMapsToggleSetThePedalsAndSurviveARestart()
+        {
+            var fake = new FakePedals("PEDALS0004");
+            var throttle = fake.Pin((int)PedalPin.Throttle);
+            using (new PedalsRun(fake))
+            {
+                int saves = fake.SaveCount;
+                Click("ButtonPEDAL_MAPS");
+                Engine.Step();
+                Click("PEDAL_MAPS", "toggleButton/button");
+                Assert.True(Until(() => throttle.ResponseCurveActive), "the toggle did not turn the maps on");
+
+                // The curve's last point (100% in, 100% out) is dragged down to 50% out.
+                var chart = Named("PedalMapThrottle").GetComponent<LineChartWrapper>();
+                chart.GraphPointSetterStart(5);
+                Input.SetMousePosition(Part<RectTransform>("PedalMapThrottle", "ChartArea").position + new Vector3(100, 0));
+                Engine.Step(2);
+                chart.ResetDataPointsState();
+                Assert.True(Until(() => throttle.ResponseCurve[100] == 50 && throttle.ResponseCurve[90] == 65), "the curve was not set");
+                AssertSaved(fake, saves);
+            }
+            using (new PedalsRun(fake, keepProfiles: true))
+            {
+                Click("ButtonPEDAL_MAPS");
+                Engine.Step(10);
+                Assert.True(throttle.ResponseCurveActive && throttle.ResponseCurve[100] == 50, "the pedals lost the map");
+                Assert.True(Part<ToggleButtonHandler>("PEDAL_MAPS", "toggleButton").GetButtonState());
+                Assert.Equal(0.5f, Named("PedalMapThrottle").GetComponent<LineChartWrapper>().GetLineChartEntries().Last().Value, 2);
+            }
+        }
+
+        [Fact]
+        public void AnExportedProfileEditedAndImportedIsAppliedToThePedalsAndTheScreen()
+        {
+            var fake = new FakePedals("PEDALS0005");
+            string exported = Path.Combine(Path.GetTempPath(), "exported pedals.xml");
+            string edited = Path.Combine(Path.GetTempPath(), "edited pedals.xml");
+            using (new PedalsRun(fake))
+            {
+                StandaloneFileBrowser.NextSavePath = exported;
+                Click("ButtonExportProfile");
+                var profile = XDocument.Load(exported);
+                Assert.Equal("RaceHubPedalProfile", profile.Root.Name.LocalName);
+                Assert.Equal("0", profile.Root.Element("Brake").Element("DeadzoneMinimum").Value);
+
+                profile.Root.Element("Brake").Element("DeadzoneMinimum").Value = "12";
+                profile.Root.Element("PedalMapToggle").Value = "true";
+                profile.Save(edited);
+                StandaloneFileBrowser.NextOpenPaths = new[] { edited };
+                Click("ButtonImportProfile");
+                Assert.True(Until(() => Object.FindObjectsOfType<ButtonSerializedValues>().Any(b => b.buttonText.text == "Import")), "no import dialog");
+                Object.FindObjectsOfType<ButtonSerializedValues>().Single(b => b.buttonText.text == "Import").GetComponent<Button>().onClick.Invoke();
+
+                Assert.True(Until(() => fake.Pin(1).DeadzoneMin == 12 && fake.Pin(0).ResponseCurveActive), "the profile was not applied to the pedals");
+                Assert.True(Until(() => Text("CalibrationBarBrake", "valueSlider/sliderValueText") == "12%"
+                    && Part<ToggleButtonHandler>("PEDAL_MAPS", "toggleButton").GetButtonState()), "the screen does not show the profile");
+            }
+        }
+    }
+}
