@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using AwesomeCharts;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Manager;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using SFB;
 using TMPro;
@@ -73,9 +74,11 @@ namespace Tests
                 Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("PedalTitle").GetComponent<Text>().text == "Forte"), "the pedal screen did not open");
             }
 
+            /// <summary>Unplugs the fake and waits until the program has let the pedals go.</summary>
             public void Dispose()
             {
                 fake.Unplug();
+                Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
                 run.Dispose();
             }
         }
