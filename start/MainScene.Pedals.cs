@@ -47,6 +47,12 @@ namespace Start
             Set(panels[(int)PedalPanels.DEBUG].gameObject.AddComponent<PanelPedalDebugHandler>(), "pedalModelHandler", Field(master, "PedalsModel"));
             // The 3D cameras that render the pedal model, one frame after a profile is applied.
             AddObject<RTT3DCameraUtil>("RTT3DCameraUtil");
+            // The device upgrade mediator, which the master asks for the hardware id of pedals
+            // with mechanical overrides; its upgrade menu is not joined.
+            var upgrade = new GameObject("DeviceUpgradeMediator");
+            upgrade.SetActive(false);
+            Add<DeviceUpgradeMediator>(upgrade);
+            upgrade.SetActive(true);
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Tests
                 Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal != before && MediatorPedalsMaster.CurrentPedal != null
                     && Named("LeftButtonDEVICEPEDAL").GetComponent<LeftPanelButton>().activated, 500), "the pedals did not connect");
                 Click("LeftButtonDEVICEPEDAL");
-                Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("PedalTitle").GetComponent<Text>().text == "Forte"), "the pedal screen did not open");
+                Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("PedalTitle").GetComponent<Text>().text.StartsWith("Forte")), "the pedal screen did not open");
             }
 
             /// <summary>Unplugs the fake and waits until the program has let the pedals go.</summary>
@@ -206,6 +206,17 @@ namespace Tests
                 Assert.True(Until(() => fake.Pin(1).DeadzoneMin == 12 && fake.Pin(0).ResponseCurveActive), "the profile was not applied to the pedals");
                 Assert.True(Until(() => Text("CalibrationBarBrake", "valueSlider/sliderValueText") == "12%"
                     && Part<ToggleButtonHandler>("PEDAL_MAPS", "toggleButton").GetButtonState()), "the screen does not show the profile");
+            }
+        }
+
+        [Fact]
+        public void PedalsWithABrakeVariantOverrideShowAPlusAndOpenOnCalibration()
+        {
+            var fake = new FakePedals("PEDALS0006") { MechOverrides = new byte[] { 0, 2, 0, 0, 0, 0 } };
+            using (new PedalsRun(fake))
+            {
+                Assert.Equal("Forte +", Named("PedalTitle").GetComponent<Text>().text);
+                Assert.True(Named("CALIBRATION").gameObject.activeSelf && !Named("SHOWROOM").gameObject.activeSelf, "the screen did not open on calibration");
             }
         }
     }
