@@ -71,7 +71,8 @@ namespace Tests
                 Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal != before && MediatorPedalsMaster.CurrentPedal != null
                     && Named("LeftButtonDEVICEPEDAL").GetComponent<LeftPanelButton>().activated, 500), "the pedals did not connect");
                 Click("LeftButtonDEVICEPEDAL");
-                Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("PedalTitle").GetComponent<Text>().text.StartsWith("Forte")), "the pedal screen did not open");
+                Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("ContentPanelDEVICEPEDAL").gameObject.activeInHierarchy
+                    && Named("PedalTitle").GetComponent<Text>().text.StartsWith("Forte")), "the pedal screen did not open");
             }
 
             /// <summary>Unplugs the fake and waits until the program has let the pedals go.</summary>
