@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using AwesomeCharts;
 using Handlers.Pedals;
 using Mediators.Pedals;
@@ -19,8 +18,8 @@ namespace Start
         /// <summary>
         /// The pedal screen: its master on its own active object (its Start finds the pedals), the
         /// device content panel with the showroom, calibration, pedal-map and debug sub-panels and
-        /// their mediators, the title, the profile import and export buttons and the 3D model's
-        /// render cameras.
+        /// their mediators, the title, the profile import and export buttons, the 3D model's
+        /// render cameras and the device upgrade mediator.
         /// </summary>
         private static void BuildPedals(GameObject services, GameObject canvas)
         {
