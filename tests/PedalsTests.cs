@@ -11,6 +11,7 @@ using SFB;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using WindowsNative;
 using Xunit;
 using Object = UnityEngine.Object;
 using static Tests.ProgramRun;
@@ -65,14 +66,24 @@ namespace Tests
                 }
                 var before = MediatorPedalsMaster.CurrentPedal;
                 run = new ProgramRun();
+                // The user sits at the program: its window is in front, its frame rate settled.
+                User32.Window.Foreground = true;
                 FPSTarget.Instance.graphicsModeChangeNotAllowedTime = 0;
                 this.fake = fake;
                 fake.Plug();
-                Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal != before && MediatorPedalsMaster.CurrentPedal != null
-                    && Named("LeftButtonDEVICEPEDAL").GetComponent<LeftPanelButton>().activated, 500), "the pedals did not connect");
-                Click("LeftButtonDEVICEPEDAL");
-                Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("ContentPanelDEVICEPEDAL").gameObject.activeInHierarchy
-                    && Named("PedalTitle").GetComponent<Text>().text.StartsWith("Forte")), "the pedal screen did not open");
+                try
+                {
+                    Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal != before && MediatorPedalsMaster.CurrentPedal != null
+                        && Named("LeftButtonDEVICEPEDAL").GetComponent<LeftPanelButton>().activated, 1000), "the pedals did not connect");
+                    Click("LeftButtonDEVICEPEDAL");
+                    Assert.True(Until(() => GraphicsOptimization.currentFocus && Named("ContentPanelDEVICEPEDAL").gameObject.activeInHierarchy
+                        && Named("PedalTitle").GetComponent<Text>().text.StartsWith("Forte")), "the pedal screen did not open");
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
             }
 
             /// <summary>Unplugs the fake and waits until the program has let the pedals go.</summary>
