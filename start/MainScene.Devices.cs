@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AwesomeCharts;
-using Handlers.Pedals;
 using Mediators.Handbrake;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
@@ -25,8 +23,8 @@ namespace Start
         /// What a connecting device needs from the scene: the feature settings (every feature on,
         /// as the scene holds them) and the pedal, handbrake and shifter profile managers, which
         /// import the stored profiles and hold the shipped default profile of the Forte pedals, the
-        /// Forte handbrake and the stand-in shifter. The pedal and handbrake screens are not joined
-        /// yet: their masters sit in inactive panels, where applying a profile finds them.
+        /// Forte handbrake and the stand-in shifter. The handbrake screen is not joined yet: its
+        /// master sits in an inactive panel, where applying a profile finds it.
         /// </summary>
         private static void BuildDevices(GameObject services, GameObject canvas)
         {
@@ -72,20 +70,6 @@ namespace Start
             var handbrakePanel = new GameObject("HandbrakePanel");
             handbrakePanel.SetActive(false);
             AddObject<MediatorHandbrakeMaster>("MediatorHandbrakeMaster", handbrakePanel.transform);
-            var pedalPanel = new GameObject("PedalPanel");
-            pedalPanel.SetActive(false);
-            var pedalsMaster = AddObject<MediatorPedalsMaster>("MediatorPedalsMaster", pedalPanel.transform);
-            var pedalMaps = (List<SerializableKeyValuePair<PedalPin, PedalMapDataHandler>>)Field(Field(pedalsMaster, "mediatorPedalMaps"), "listPedalMaps");
-            foreach (PedalPin pin in Enum.GetValues(typeof(PedalPin)))
-            {
-                var map = new GameObject("PedalMap" + pin, typeof(RectTransform));
-                map.transform.SetParent(pedalPanel.transform, false);
-                var component = Add<PedalMapComponentHandler>(map);
-                Set(component, "graphEditor", Add<LineChartWrapper>(map));
-                var data = Add<PedalMapDataHandler>(map);
-                Set(data, "pedalMapComponentHandler", component);
-                pedalMaps.Add(new SerializableKeyValuePair<PedalPin, PedalMapDataHandler>(pin, data));
-            }
         }
 
         /// <summary>A profile manager that imports the stored profiles at start and holds the given shipped defaults.</summary>
