@@ -5,6 +5,7 @@ using QuavaVex.SimSportsDevices.Devices.Handbrake;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using QuavaVex.SimSportsDevices.Devices.Shifter;
 using QuavaVex.SimSportsDevices.Manager;
+using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using Xunit;
 using static Tests.ProgramRun;
@@ -44,6 +45,7 @@ namespace Tests
                     handbrake.Pin(0).Input = 30000;
                     handbrake.Buttons = 1;
                     Assert.True(Until(() => pedal.GetPedalInputHolder(PedalPin.Brake).gamepad == 40000), "the brake axis did not reach the pedals");
+                    Assert.True(Until(() => DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake) > 0.6f), "the brake did not reach the device input service");
                     Assert.True(Until(() => handbrakeDevice.GetHandbrakeInputHolder(PedalPin.Throttle).gamepad == 30000 &&
                                             handbrakeDevice.GetHandbrakeInputHolder(PedalPin.Throttle).button == 1), "the axis and button did not reach the handbrake");
                 }
