@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// One clickable control on the wheel picture of the button configuration panel. It shows the
-/// control's idle or pressed colour, its selection and whether it latches.
+/// control's idle or pressed colour, its selection, whether it latches and whether it is pressed.
 /// </summary>
 public class SelectorButtonHandler : MonoBehaviour
 {
@@ -22,6 +22,7 @@ public class SelectorButtonHandler : MonoBehaviour
     [SerializeField] private Image colorImage;
     [SerializeField] private GameObject selectedIndicator;
     [SerializeField] private GameObject latchedIndicator;
+    [SerializeField] private GameObject pressedIndicator;
 
     private Color colorUnpressed = Color.black;
     private Color colorPressed = Color.black;
@@ -89,6 +90,8 @@ public class SelectorButtonHandler : MonoBehaviour
     {
         if (selectedIndicator != null)
             selectedIndicator.SetActive(Selected);
+        if (pressedIndicator != null)
+            pressedIndicator.SetActive(inputPressed);
         if (!noColor && colorImage != null)
             colorImage.color = showPressed || inputPressed ? colorPressed : colorUnpressed;
     }

@@ -34,14 +34,6 @@ namespace Start
             Add<DeviceRenderingDirector>(rendering);
             Set(Add<CameraRenderer>(rendering), "cameras", RenderCameras(rendering.transform));
             Add<MediatorDisplayMaster>(new GameObject("MediatorDisplayMaster"));
-            // The steering wheel screen is not joined yet: its master sits in its inactive panel,
-            // where the LED mediators find it.
-            var wheelPanel = new GameObject("SteeringWheelPanel");
-            wheelPanel.SetActive(false);
-            var wheelMaster = AddObject<MediatorSteeringWheelMaster>("MediatorSteeringWheelMaster", wheelPanel.transform);
-            // The LED brightness screen sets the wheel's button and shift-light brightness sliders.
-            Set(Field(wheelMaster, "mediatorButtonConfiguration"), "sliderBrightness", AddObject<SliderHandler>("ButtonBrightness", wheelPanel.transform));
-            Set(Field(wheelMaster, "mediatorShiftLights"), "sliderBrightness", AddObject<SliderHandler>("ShiftLightBrightness", wheelPanel.transform));
 
             var prefabs = new GameObject("ProfilePrefabs");
             prefabs.SetActive(false);

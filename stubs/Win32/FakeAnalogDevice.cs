@@ -97,14 +97,14 @@ namespace QuavaVex.Services.USBHandler
         /// <summary>The gamepad report of the current inputs, report id first.</summary>
         protected abstract byte[] GamepadReport();
 
-        /// <summary>Makes both collections present under their interface paths.</summary>
+        /// <summary>Makes both collections present under their interface paths, the command collection last.</summary>
         public void Plug()
         {
             while (_replies.TryTake(out _))
             {
             }
-            Win32Native.Devices[Path(2)] = _command;
             Win32Native.Devices[Path(1)] = _gamepad;
+            Win32Native.Devices[Path(2)] = _command;
         }
 
         /// <summary>Takes both collections away; their open handles fail from then on.</summary>

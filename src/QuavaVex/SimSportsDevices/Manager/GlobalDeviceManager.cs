@@ -25,7 +25,8 @@ namespace QuavaVex.SimSportsDevices.Manager
     /// Devices are matched by the static id tables of their classes. HID devices by DeviceIds,
     /// on the VID, PID and, where the ids give one, interface number (mi_XX) in the HID path; such
     /// a device has one path per top-level collection (col_XX): its gamepad reports come on the
-    /// class's GamepadCollectionNumbers, its commands on the other collection (or the only path).
+    /// class's GamepadCollectionNumbers that are present (a wheel in one-gamepad mode has only the
+    /// first), its commands on the other collection (or the only path).
     /// WinUSB displays by PidVidHolders, under their device GUID; bootloaders by BootloaderIds,
     /// among all USB devices.
     /// </summary>
@@ -198,7 +199,7 @@ namespace QuavaVex.SimSportsDevices.Manager
                     continue;
                 var commandPath = collections.FirstOrDefault(x => !match.gamepadCollections.Contains(x.col)).path;
                 if (commandPath != null && !knownPaths.Contains(commandPath))
-                    OpenHidDevice(match.type, commandPath, match.gamepadCollections.ToDictionary(number => number, number => collections.FirstOrDefault(x => x.col == number).path));
+                    OpenHidDevice(match.type, commandPath, match.gamepadCollections.Where(number => collections.Any(x => x.col == number)).ToDictionary(number => number, number => collections.FirstOrDefault(x => x.col == number).path));
             }
             foreach (var info in winUsbDevices.Where(x => !knownPaths.Contains(x.DevicePath)))
             {

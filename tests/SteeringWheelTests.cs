@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using QuavaVex.Services.USBHandler;
+using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Devices.Wheel;
+using QuavaVex.SimSportsDevices.Manager;
+using Race_Hub_Scripts.SimSportsDevices.XML;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+using static Tests.ProgramRun;
+
+namespace Tests
+{
+    public class SteeringWheelTests
+    {
+        private static string ProfilePath => XMLImportExportService.GetDefaultBaseDirectoryForDeviceType(SimDeviceType.SteeringWheel)
+                                                     .Replace('\\', Path.DirectorySeparatorChar) + "/Forte Formula Steering Wheel Profile.xml";
+
+        private static GameObject Named(string name) => Object.FindObjectsOfType<Transform>(true).First(t => t.name == name).gameObject;
+
+        private static void Click(string name) => Named(name).GetComponent<Button>().onClick.Invoke();
+
+        private static SimSportsSteeringWheel Connected() => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<SimSportsSteeringWheel>().FirstOrDefault();
+
+        /// <summary>Starts the program, plugs the wheel and waits until it is connected and the master has it, then runs the test and unplugs it.</summary>
+        private static void WithWheel(FakeSteeringWheel fake, Action test, bool openScreen = true)
+        {
+            using (new ProgramRun())
+            {
+                fake.Plug();
+                try
+                {
+                    Assert.True(Until(() => Connected() != null && MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel() != null, 500), "the wheel did not connect");
+                    if (openScreen)
+                    {
+                        Click("LeftButtonDEVICESTEERINGWHEEL");
+                        Until(() => false, 5);
+                    }
+                    test();
+                }
+                finally
+                {
+                    fake.Unplug();
+                }
+                Assert.True(Until(() => Connected() == null, 500), "the wheel did not disconnect");
+            }
+        }
+
+        [Fact]
+        public void TheWheelConnectsShowsItsScreenAndKeepsItsDefaultProfile()
+        {
+            Start.Program.RegisterScenes(); // the profile folder is under the product's data path
+            File.Delete(ProfilePath);
+            WithWheel(new FakeSteeringWheel("WHEELTEST1"), () =>
+            {
+                Assert.True(Named("ContentPanelDEVICESTEERINGWHEEL").activeSelf);
+                Assert.Equal("Forte Formula", Named("panelMenuText").GetComponent<Text>().text);
+                Assert.Contains("2.1.0", Named("panelMenuFirmwareVersionText").GetComponent<TMP_Text>().text);
+                Assert.True(File.Exists(ProfilePath));
+            });
+
+            File.WriteAllText(ProfilePath, File.ReadAllText(ProfilePath).Replace("<ClutchBitepointLeft>75<", "<ClutchBitepointLeft>40<"));
+            var fake = new FakeSteeringWheel("WHEELTEST1");
+            WithWheel(fake, () => Assert.True(Until(() => fake.BitePoints[0] == 40), "the profile was not applied"), false);
+        }
+    }
+}
