@@ -6,6 +6,7 @@ using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
 using QuavaVex.SimSportsDevices.Manager;
 using Race_Hub_Scripts.SimSportsDevices.XML;
+using ServicesAndManagers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,6 +24,12 @@ namespace Tests
         private static GameObject Named(string name) => Object.FindObjectsOfType<Transform>(true).First(t => t.name == name).gameObject;
 
         private static void Click(string name) => Named(name).GetComponent<Button>().onClick.Invoke();
+
+        /// <summary>The selector of the shown wheel picture for a control.</summary>
+        private static SelectorButtonHandler Selector(WheelButtonType type, int index) => Object.FindObjectsOfType<SelectorButtonHandler>()
+            .First(x => x.gameObject.activeInHierarchy && x.selectorType == type && x.buttonIndex == index);
+
+        private static bool ShowsPressed(WheelButtonType type, int index) => Selector(type, index).transform.Find("pressedIndicator").gameObject.activeSelf;
 
         private static SimSportsSteeringWheel Connected() => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<SimSportsSteeringWheel>().FirstOrDefault();
 
@@ -66,6 +73,24 @@ namespace Tests
             File.WriteAllText(ProfilePath, File.ReadAllText(ProfilePath).Replace("<ClutchBitepointLeft>75<", "<ClutchBitepointLeft>40<"));
             var fake = new FakeSteeringWheel("WHEELTEST1");
             WithWheel(fake, () => Assert.True(Until(() => fake.BitePoints[0] == 40), "the profile was not applied"), false);
+        }
+    
+        [Fact]
+        public void PressedControlsShowOnTheWheelPictureAndReachTheInputService()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST2");
+            WithWheel(fake, () =>
+            {
+                Assert.False(ShowsPressed(WheelButtonType.BUTTON, 3));
+                foreach (int bit in new[] { 3, 12, 17, 65 }) // button 3, a rocker's minus side, rotary 0's second position, the left paddle
+                    fake.Press(bit);
+                fake.Paddles[0] = ushort.MaxValue;
+                Assert.True(Until(() => ShowsPressed(WheelButtonType.BUTTON, 3) && ShowsPressed(WheelButtonType.ROCKERSWITCH, 0)
+                                        && ShowsPressed(WheelButtonType.ROTARY, 0) && ShowsPressed(WheelButtonType.PADDLE, 0)), "the picture did not show the inputs");
+                Assert.False(ShowsPressed(WheelButtonType.BUTTON, 2));
+                Assert.Equal(1f, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 3));
+                Assert.Equal(1f, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelClutch, 0));
+            });
         }
     }
 }
