@@ -5,6 +5,7 @@ using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
 using QuavaVex.SimSportsDevices.Manager;
+using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using ServicesAndManagers;
 using TMPro;
@@ -13,6 +14,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 using static Tests.ProgramRun;
+using AbsoluteEncoderMode = Race_Hub_Scripts.SimSportsDevices.Devices.Wheel.AbsoluteEncoder.AbsoluteEncoderMode;
 
 namespace Tests
 {
@@ -30,6 +32,14 @@ namespace Tests
             .First(x => x.gameObject.activeInHierarchy && x.selectorType == type && x.buttonIndex == index);
 
         private static bool ShowsPressed(WheelButtonType type, int index) => Selector(type, index).transform.Find("pressedIndicator").gameObject.activeSelf;
+
+        /// <summary>Selects a control on the wheel picture, then presses a radio button of a mode group.</summary>
+        private static void SetMode(WheelButtonType type, int index, string group, int mode)
+        {
+            Selector(type, index).GetComponent<Button>().onClick.Invoke();
+            Named(group).GetComponent<RadioButtonGroup>().radioButtons[mode].button.onClick.Invoke();
+            Selector(type, index).GetComponent<Button>().onClick.Invoke();
+        }
 
         private static SimSportsSteeringWheel Connected() => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<SimSportsSteeringWheel>().FirstOrDefault();
 
@@ -90,6 +100,43 @@ namespace Tests
                 Assert.False(ShowsPressed(WheelButtonType.BUTTON, 2));
                 Assert.Equal(1f, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 3));
                 Assert.Equal(1f, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelClutch, 0));
+            });
+        }
+    
+        [Fact]
+        public void ButtonAndRockerModesReachTheWheelAndItsProfile()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST3");
+            WithWheel(fake, () =>
+            {
+                SetMode(WheelButtonType.BUTTON, 0, "ButtonModes", (int)SteeringWheelButtonModes.Constant);
+                Assert.True(Until(() => fake.ButtonModes[0] == 1), "button 0 did not become a toggle");
+                Assert.True(Until(() => File.ReadAllText(ProfilePath).Contains("<Mode>Toggle</Mode>")), "the profile did not keep button 0's mode");
+                SetMode(WheelButtonType.ROCKERSWITCH, 0, "ButtonModes", (int)SteeringWheelButtonModes.Constant);
+                Assert.True(Until(() => fake.RockerModes[0] == 1), "the rocker did not become a toggle");
+                Assert.True(Until(() => File.ReadAllText(ProfilePath).Contains("<ModeMinus>Toggle</ModeMinus>")), "the profile did not keep the rocker's mode");
+            });
+
+            var replugged = new FakeSteeringWheel("WHEELTEST3");
+            WithWheel(replugged, () => Assert.True(Until(() => replugged.ButtonModes[0] == 1 && replugged.RockerModes[0] == 1), "the modes were not applied again"), false);
+        }
+
+        [Fact]
+        public void RotaryAndPaddleModesAndTheBitePointReachTheWheel()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST4");
+            WithWheel(fake, () =>
+            {
+                SetMode(WheelButtonType.ROTARY, 1, "RotaryModes", (int)AbsoluteEncoderMode.Absolute);
+                Assert.True(Until(() => fake.RotaryModes[1] == (byte)AbsoluteEncoderMode.Absolute), "the rotary mode was not set");
+                SetMode(WheelButtonType.PADDLE, 0, "PaddleModes", (int)PaddleMode.Split);
+                Assert.True(Until(() => fake.ClutchModes.All(x => x == (byte)PaddleMode.Split)), "the paddle mode was not set");
+
+                var bitePoint = Named("calibrationBarHandler").transform.Find("valueSlider").GetComponent<SliderHandler>();
+                bitePoint.SetSliderValue(0.4f);
+                bitePoint.OnPointerUp(null);
+                Assert.True(Until(() => fake.BitePoints.All(x => x == 40)), "the bite point was not set");
+                Assert.Equal((byte)PaddleMode.Split, fake.ClutchModes[1]);
             });
         }
     }
