@@ -70,6 +70,7 @@ namespace Start
                 var colors = new GameObject(group, typeof(RectTransform)).AddComponent<LEDSelectorGroup>();
                 colors.transform.SetParent(panel, false);
                 colors.numberOfSelectors = palette.Count;
+                colors.rebuildOnStart = false; // the mediator builds and colours them
                 Set(colors, "layoutGroup", colors.gameObject.AddComponent<GridLayoutGroup>());
                 Set(colors, "selectorHandlerPrefab", LedSelectorPrefab(prefabs.transform));
                 WireFields(colors, colors.gameObject);

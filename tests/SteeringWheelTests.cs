@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
@@ -138,6 +139,39 @@ namespace Tests
                 Assert.True(Until(() => fake.BitePoints.All(x => x == 40)), "the bite point was not set");
                 Assert.Equal((byte)PaddleMode.Split, fake.ClutchModes[1]);
             });
+        }
+    
+        [Fact]
+        public void AButtonColourReachesItsLedAndTheBrightnessSliderDimsIt()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST5");
+            WithWheel(fake, () =>
+            {
+                Selector(WheelButtonType.BUTTON, 0).GetComponent<Button>().onClick.Invoke();
+                Named("LEDGroupButtons").GetComponentsInChildren<LEDSelectorHandler>()[0].GetComponent<Button>().onClick.Invoke(); // red
+                Assert.True(Until(() => fake.LedState == 1 && fake.Leds[21].R > 200 && fake.Leds[21].G == 0), "button 0's LED did not turn red");
+                Assert.Equal(0, fake.Leds[22].R);
+
+                Named("ButtonBrightness").GetComponent<SliderHandler>().SetSliderValue(0f);
+                Assert.True(Until(() => fake.Leds[21].R > 0 && fake.Leds[21].R < 150), "the LED was not dimmed");
+            });
+        }
+
+        [Fact]
+        public void TheShiftLightBrightnessSliderRunsThePreviewOnTheRpmLeds()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST6");
+            if (!File.Exists(ProfilePath))
+                WithWheel(fake, () => { }, false);
+            // The default profile's shift lights are black: the first colour of each (its active colour) becomes red.
+            File.WriteAllText(ProfilePath, Regex.Replace(File.ReadAllText(ProfilePath), "(<RpmLeds>.*?<r>)0(</r>.*?<a>)0(</a>)", "${1}1${2}1${3}", RegexOptions.Singleline));
+            WithWheel(fake, () =>
+            {
+                Named("BrightnessSTEERINGWHEEL_SHIFTLIGHTS").transform.Find("Slider").GetComponent<SliderHandler>().SetSliderValue(0.5f);
+                int Lit() => fake.Leds.Take(15).Count(x => x.R + x.G + x.B > 0);
+                Assert.True(Until(() => Lit() > 0 && Lit() < 5), "the preview did not light the first RPM LEDs");
+                Assert.True(Until(() => Lit() > 10), "the preview did not light the later RPM LEDs");
+            }, false);
         }
     }
 }
