@@ -39,6 +39,8 @@ namespace Start
             import.onClick.AddListener(master.ImportSettings);
             var export = AddObject<Button>("ExportButton", content);
             export.onClick.AddListener(master.ExportCurrentSettings);
+            Set(master, "userDialogAskAcceptText", new UnityEngine.Localization.LocalizedString("UI", "Accept"));
+            Set(master, "userDialogAskCancelText", new UnityEngine.Localization.LocalizedString("UI", "Cancel"));
             WireFields(master, content.gameObject);
 
             var buttons = (MediatorSteeringWheelButtonConfiguration)Field(master, "mediatorButtonConfiguration");

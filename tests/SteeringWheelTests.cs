@@ -42,6 +42,14 @@ namespace Tests
             Selector(type, index).GetComponent<Button>().onClick.Invoke();
         }
 
+        /// <summary>Answers the dialog shown with its Accept button.</summary>
+        private static void Accept()
+        {
+            Func<ButtonSerializedValues> accept = () => Object.FindObjectsOfType<ButtonSerializedValues>().FirstOrDefault(b => b.buttonText.text == "Accept");
+            Assert.True(Until(() => accept() != null, 50), "no dialog to accept");
+            accept().GetComponent<Button>().onClick.Invoke();
+        }
+
         private static SimSportsSteeringWheel Connected() => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<SimSportsSteeringWheel>().FirstOrDefault();
 
         /// <summary>Starts the program, plugs the wheel and waits until it is connected and the master has it, then runs the test and unplugs it.</summary>
@@ -171,6 +179,48 @@ namespace Tests
                 int Lit() => fake.Leds.Take(15).Count(x => x.R + x.G + x.B > 0);
                 Assert.True(Until(() => Lit() > 0 && Lit() < 5), "the preview did not light the first RPM LEDs");
                 Assert.True(Until(() => Lit() > 10), "the preview did not light the later RPM LEDs");
+            }, false);
+        }
+    
+        [Fact]
+        public void TheHidModeToggleReplugsTheWheelWithOneGamepad()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST7");
+            WithWheel(fake, () =>
+            {
+                var toggle = Named("wheelButtonModeToggle").GetComponent<ToggleButtonHandler>();
+                Assert.True(toggle.GetButtonState());
+                toggle.button.onClick.Invoke();
+                Accept();
+                Assert.True(Until(() => fake.OneGamepad && Connected()?.HidDescriptorType == SteeringWheelDescriptorType.OneGamepad
+                                        && MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel() == Connected(), 500), "the wheel did not come back with one gamepad");
+                Assert.True(Until(() => !toggle.GetButtonState()), "the toggle does not show one gamepad");
+                fake.Press(3);
+                Assert.True(Until(() => DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 3) == 1f), "the input did not arrive");
+            });
+        }
+
+        [Fact]
+        public void ExportWritesTheSettingsAndImportAppliesOtherModes()
+        {
+            var fake = new FakeSteeringWheel("WHEELTEST8");
+            string path = Path.Combine(Path.GetTempPath(), "exported wheel profile.xml");
+            File.Delete(path);
+            WithWheel(fake, () =>
+            {
+                SFB.StandaloneFileBrowser.NextSavePath = path;
+                Click("ExportButton");
+                Assert.True(Until(() => File.Exists(path)), "nothing was exported");
+                string xml = File.ReadAllText(path);
+                Assert.Contains("<RaceHubSteeringWheelProfile", xml);
+                Assert.Contains("<ClutchModeLeft>Range</ClutchModeLeft>", xml);
+
+                File.WriteAllText(path, xml.Replace("<RotaryModes>Incremental</RotaryModes>", "<RotaryModes>Absolute</RotaryModes>")
+                    .Replace("<ClutchModeLeft>Range</ClutchModeLeft>", "<ClutchModeLeft>Split</ClutchModeLeft>"));
+                SFB.StandaloneFileBrowser.NextOpenPaths = new[] { path };
+                Click("ImportButton");
+                Accept();
+                Assert.True(Until(() => fake.RotaryModes.All(x => x == 1) && fake.ClutchModes[0] == (byte)PaddleMode.Split), "the imported modes were not applied");
             }, false);
         }
     }
