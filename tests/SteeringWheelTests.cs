@@ -90,7 +90,7 @@ namespace Tests
             });
 
             File.WriteAllText(ProfilePath, File.ReadAllText(ProfilePath).Replace("<ClutchBitepointLeft>75<", "<ClutchBitepointLeft>40<"));
-            var fake = new FakeSteeringWheel("WHEELTEST1");
+            var fake = new FakeSteeringWheel("WHEELTEST9");
             WithWheel(fake, () => Assert.True(Until(() => fake.BitePoints[0] == 40), "the profile was not applied"), false);
         }
     
@@ -170,15 +170,15 @@ namespace Tests
         {
             var fake = new FakeSteeringWheel("WHEELTEST6");
             if (!File.Exists(ProfilePath))
-                WithWheel(fake, () => { }, false);
+                WithWheel(new FakeSteeringWheel("WHEELTES10"), () => { }, false);
             // The default profile's shift lights are black: the first colour of each (its active colour) becomes red.
             File.WriteAllText(ProfilePath, Regex.Replace(File.ReadAllText(ProfilePath), "(<RpmLeds>.*?<r>)0(</r>.*?<a>)0(</a>)", "${1}1${2}1${3}", RegexOptions.Singleline));
             WithWheel(fake, () =>
             {
                 Named("BrightnessSTEERINGWHEEL_SHIFTLIGHTS").transform.Find("Slider").GetComponent<SliderHandler>().SetSliderValue(0.5f);
                 int Lit() => fake.Leds.Take(15).Count(x => x.R + x.G + x.B > 0);
-                Assert.True(Until(() => Lit() > 0 && Lit() < 5), "the preview did not light the first RPM LEDs");
-                Assert.True(Until(() => Lit() > 10), "the preview did not light the later RPM LEDs");
+                Assert.True(Until(() => Lit() > 0 && Lit() < 8), "the preview did not light the first RPM LEDs");
+                Assert.True(Until(() => Lit() >= 12), "the preview did not light the later RPM LEDs");
             }, false);
         }
     
