@@ -90,6 +90,7 @@ namespace Start
             BuildDevices(services, canvas);
             BuildDeviceServices(services, canvas);
             BuildPedals(services, canvas);
+            BuildSteeringWheel(services, canvas);
             // [main scene parts]
 
             // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
