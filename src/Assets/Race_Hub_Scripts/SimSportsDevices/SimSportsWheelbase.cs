@@ -30,6 +30,7 @@ using Assets.Race_Hub_Scripts.Utils;
 using System.Diagnostics;
 using System.Threading;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 namespace Assets.Race_Hub_Scripts.SimSportsDevices
 {
@@ -562,6 +563,19 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
             // during the next parse.
             latestPacket = packetAndTime;
 
+        }
+
+        /// <summary>
+        /// Takes the firmware and bootloader versions and the serial number from the Calvelin
+        /// status reply.
+        /// </summary>
+        public unsafe void ParseCalvelinStatusReplyPacket(WheelbaseCalvelin_StatusReplyPacket packet)
+        {
+            latestCalvelinPacket = (packet, DateTime.Now);
+            ParseFirmwareVersionStruct(packet.firmwareVersion);
+            var serial = new byte[WheelbaseCalvelin_StatusReplyPacket.SerialNumberLength];
+            Marshal.Copy((IntPtr)packet.serialNumber, serial, 0, serial.Length);
+            SetSerialNumber(System.Text.Encoding.ASCII.GetString(serial));
         }
 
         private void CheckAndLogStatusPacketErrors(WheelbaseStatusReplyPacket packet, WheelbaseSystemStatus packetValraVoStatus)

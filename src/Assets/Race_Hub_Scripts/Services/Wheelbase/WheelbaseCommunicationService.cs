@@ -368,7 +368,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 {
                     try
                     {
-                        _wheelbase.latestCalvelinPacket = (StructUtil.Deserialize<WheelbaseCalvelin_StatusReplyPacket>(result, 1), DateTime.Now);
+                        _wheelbase.ParseCalvelinStatusReplyPacket(StructUtil.Deserialize<WheelbaseCalvelin_StatusReplyPacket>(result, 1));
                     }
                     catch (Exception e)
                     {
