@@ -11,14 +11,12 @@ namespace Start
     public static partial class Program
     {
         /// <summary>
-        /// The game settings screen in the settings' game-setup panel (a row per game SimConnect knows, from the row prefab), the
-        /// supported-data dialog's service and the wheelbase mediator the screen asks for the
-        /// iRacing 360 Hz option.
+        /// The game settings screen in the settings' game-setup panel (a row per game SimConnect knows, from the row prefab) and the
+        /// supported-data dialog's service; the wheelbase mediator the screen asks for the iRacing
+        /// 360 Hz option is the wheelbase screen's (MainScene.Wheelbase.cs).
         /// </summary>
         private static void BuildGames(GameObject services, GameObject canvas)
         {
-            AddObject<WheelbaseDataMediator>("WheelbaseDataMediator", canvas.transform);
-
             var supported = Add<GameDataSupportedService>(services);
             Set(supported, "dialogTitle", new LocalizedString("UI", "Supported data: "));
             Set(supported, "dialogText", new LocalizedString("UI", "What the game sends"));

@@ -89,6 +89,7 @@ namespace Start
             BuildTray(services, canvas);
             BuildDevices(services, canvas);
             BuildDeviceServices(services, canvas);
+            BuildWheelbase(services, canvas);
             // [main scene parts]
 
             // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
