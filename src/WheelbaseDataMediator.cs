@@ -1340,9 +1340,8 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
                 // The last accepted value is updated only for non-minimum values. After a
                 // cancelled drop to the minimum, the value restored is the one from before that
                 // drop.
-                int minValue = (int)dataHandlerHolder.GetRawMinValueFromDataHandler(SafetySliderSetting.HandsOffSensitivity);
                 if (setting == SafetySliderSetting.HandsOffSensitivity &&
-                    rawValue != minValue)
+                    rawValue != (int)dataHandlerHolder.GetRawMinValueFromDataHandler(SafetySliderSetting.HandsOffSensitivity))
                 {
                     prevRawValue = rawValue;
                 }

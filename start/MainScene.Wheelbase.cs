@@ -61,6 +61,7 @@ namespace Start
                     backEndEnum = setting,
                     normalizationRange = ProfileSliderRanges[setting]
                 }).ToArray();
+            mediator.toggleButtonHighTorque = Toggle("ToggleHighTorque", torque);
             var advanced = AddObject<ToggleGroupHandler>("AdvancedTorqueToggle", torque);
             advanced.toggleButtonHandlers = new List<ToggleButtonDataHandler>
             {
@@ -97,10 +98,10 @@ namespace Start
                 }).ToArray());
 
             // The notification toggles in the audio panel.
-            mediator.toggleButtonNotificationAll = AddObject<ToggleButtonDataHandler>("ToggleNotificationAll", audio);
-            mediator.toggleButtonNotificationDeviceStart = AddObject<ToggleButtonDataHandler>("ToggleNotificationDeviceStart", audio);
-            mediator.toggleButtonNotificationTorqueClipping = AddObject<ToggleButtonDataHandler>("ToggleNotificationTorqueClipping", audio);
-            mediator.toggleButtonNotificationResonanceReduction = AddObject<ToggleButtonDataHandler>("ToggleNotificationResonanceReduction", audio);
+            mediator.toggleButtonNotificationAll = Toggle("ToggleNotificationAll", audio);
+            mediator.toggleButtonNotificationDeviceStart = Toggle("ToggleNotificationDeviceStart", audio);
+            mediator.toggleButtonNotificationTorqueClipping = Toggle("ToggleNotificationTorqueClipping", audio);
+            mediator.toggleButtonNotificationResonanceReduction = Toggle("ToggleNotificationResonanceReduction", audio);
 
             // The centre calibration: the wheel graphic, its degree texts and the centre button.
             var calibration = mediator.centerCalibrationHandler;
@@ -143,6 +144,14 @@ namespace Start
         private static WarningUIObject<T> Warning<T>(T identifier) where T : Enum
         {
             return new WarningUIObject<T> { warningIdentifier = identifier, warningText = new LocalizedString("UI", identifier.ToString()), errorIdsToIgnore = new List<uint>() };
+        }
+
+        /// <summary>An on/off toggle of its own, in no toggle group.</summary>
+        private static ToggleButtonDataHandler Toggle(string name, Transform parent)
+        {
+            var toggle = AddObject<ToggleButtonDataHandler>(name, parent);
+            toggle.toggleButton.group = null;
+            return toggle;
         }
 
         /// <summary>A button whose click calls the action, as the scene's click events do.</summary>

@@ -4,6 +4,7 @@ using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices.Manager;
+using ServicesAndManagers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,14 +22,15 @@ namespace Tests
         private static DropDownMenuItem[] Presets() =>
             Find<DropDownMenuHandler>("WheelbasePresets").GetComponentsInChildren<DropDownMenuItem>(true).OrderBy(i => i.buttonIndex).ToArray();
 
-        /// <summary>Enters the text in the open text dialog and presses its OK button.</summary>
-        private static void Answer(string text)
+        /// <summary>Presses the button of the dialog shown last, after entering the text in its input field.</summary>
+        private static void Answer(string button, string text = null)
         {
             Engine.Step(2);
             Transform dialogs = UnityEngine.Object.FindObjectOfType<MenuHandling.DialogBoxes.DialogBoxHandler>().dialogBoxConfirmationSpawnLocation;
-            var dialog = dialogs.GetComponentsInChildren<UIBuilderFrame>(true).Last(f => f.transform.parent == dialogs && f.GetComponentInChildren<TMP_InputField>(true) != null);
-            dialog.GetComponentInChildren<TMP_InputField>(true).text = text;
-            dialog.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<ButtonSerializedValues>().buttonText.text == "OK").onClick.Invoke();
+            var dialog = dialogs.GetComponentsInChildren<UIBuilderFrame>(true).Last(f => f.transform.parent == dialogs);
+            if (text != null)
+                dialog.GetComponentInChildren<TMP_InputField>(true).text = text;
+            dialog.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<ButtonSerializedValues>()?.buttonText.text == button).onClick.Invoke();
             Engine.Step(2);
         }
 
@@ -104,7 +106,7 @@ namespace Tests
                 Find<DropDownMenuHandler>("WheelbasePresets").MenuItemRename(2, "Wet");
                 Assert.True(Until(() => fake.Profiles[2].Name == "Wet"));
                 Find<Button>("ButtonSaveAs").onClick.Invoke();
-                Answer("Dry");
+                Answer("OK", "Dry");
                 Assert.True(Until(() => fake.ProfileCount == 4 && fake.Profiles[3].Name == "Dry" && fake.ActiveProfile == 3 && Presets().Length == 4));
 
                 Find<DropDownMenuHandler>("WheelbasePresets").SelectDropDownMenuItem(1);
@@ -135,6 +137,83 @@ namespace Tests
                 Assert.True(Until(() => fake.Profiles[2].MaxAngle == 810 && wheelbase.Profiles[2].Settings[WheelbaseProfileSettings.addr_max_angle] == 810
                                         && Find<SliderHandler>("Slideraddr_max_angle").sliderValue == 0.5f, 500));
             });
+        }
+    
+        [Fact]
+        public void SafetySlidersAndNotificationTogglesReachTheBaseRegisters()
+        {
+            Run((fake, wheelbase) =>
+            {
+                Show(PanelTypes.WheelbaseSafety);
+                Drag("SliderHandsOffSensitivity", 1 / 3f);
+                Drag("SliderAutomaticCenteringStrength", 0.2f);
+                Drag("SliderSafeMode", 1f);
+                Assert.True(Until(() => (fake.Registers[6002] & 3) == 1 && fake.Registers[6005] == 20 && fake.Registers[6006] == 100));
+
+                Show(PanelTypes.WheelbaseAudio);
+                Find<ToggleButtonDataHandler>("ToggleNotificationDeviceStart").toggleButton.isOn = false;
+                Assert.True(Until(() => fake.Registers[6004] == 0));
+                Find<ToggleButtonDataHandler>("ToggleNotificationDeviceStart").toggleButton.isOn = true;
+                Find<ToggleButtonDataHandler>("ToggleNotificationTorqueClipping").toggleButton.isOn = true;
+                Find<ToggleButtonDataHandler>("ToggleNotificationResonanceReduction").toggleButton.isOn = true;
+                Assert.True(Until(() => fake.Registers[6004] == 1 && (fake.Registers[6002] & 0b1100) == 0b1100 && fake.Sounds.SequenceEqual(new[] { 1 })));
+            });
+        }
+
+        [Fact]
+        public void HighTorqueIsTurnedOnThroughItsDialogOffWithItsAutoEnableAndOnAgainByAutoEnableAtConnect()
+        {
+            Run((fake, wheelbase) =>
+            {
+                Show(PanelTypes.WheelbaseTorque);
+                Mediator.toggleButtonHighTorque.toggleButton.isOn = true;
+                Engine.Step(2);
+                UnityEngine.Object.FindObjectOfType<MenuHandling.DialogBoxes.DialogBoxHandler>().dialogBoxConfirmationSpawnLocation
+                    .GetComponentsInChildren<ToggleButtonHandler>(true).Last().button.onClick.Invoke();
+                Answer("Yes");
+                Assert.True(Until(() => fake.HighTorque && Mediator.leftPanelStatusText.text == "High torque"));
+                Assert.True(SettingsManager.GetBoolSetting(RaceHubSettingsBool.WheelbaseAutoEnableHighTorque));
+
+                Mediator.toggleButtonHighTorque.toggleButton.isOn = false;
+                Assert.True(Until(() => !fake.HighTorque && Mediator.leftPanelStatusText.text == "Low torque"));
+                Assert.False(SettingsManager.GetBoolSetting(RaceHubSettingsBool.WheelbaseAutoEnableHighTorque));
+
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.WheelbaseAutoEnableHighTorque, true);
+                fake.Unplug();
+                Assert.True(Until(() => WheelbaseDataMediator.GetCurrentSimSportsWheelbase() == null, 500));
+                fake.Plug();
+                Assert.True(Until(() => fake.HighTorque, 500));
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.WheelbaseAutoEnableHighTorque, false);
+            });
+        }
+
+        [Fact]
+        public void TurningTheBaseMovesTheWheelGraphicAndTheCentreButtonCentresIt()
+        {
+            Run((fake, wheelbase) =>
+            {
+                fake.Angle = 90;
+                Assert.True(Until(() => Find<TextMeshProUGUI>("Degrees").text == "90"));
+                Assert.Equal(270, (int)Math.Round((Find<Image>("WheelGraphic").transform.eulerAngles.z + 360) % 360));
+
+                Find<Button>("ButtonCenterCalibration").onClick.Invoke();
+                Assert.True(Until(() => fake.Angle == 0 && Find<TextMeshProUGUI>("Degrees").text == "0"));
+            });
+        }
+
+        [Fact]
+        public void AColourPickedInTheLedPanelReachesTheBaseLedsAndTheToggleDarkensThem()
+        {
+            Run((fake, wheelbase) =>
+            {
+                Mediators.LedRendering.LedMediatorMaster.Instance.OnPanelEnable();
+                Find<LEDColorPickerHSV>("WheelbaseColorPicker").SetColorAndPickerPositionFromRGB(Color.blue, false, 1);
+                Assert.True(Until(() => fake.Leds.All(c => c.R == 0 && c.G == 0 && c.B > 200)));
+
+                Find<ToggleButtonHandler>("WheelbaseLedToggle").SetButtonState(false);
+                Assert.True(Until(() => fake.Leds.All(c => c.R == 0 && c.G == 0 && c.B == 0)));
+                Find<ToggleButtonHandler>("WheelbaseLedToggle").SetButtonState(true);
+            }, false);
         }
     }
 }
