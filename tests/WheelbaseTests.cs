@@ -5,6 +5,7 @@ using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices.Manager;
 using ServicesAndManagers;
+using SFB;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -214,6 +215,31 @@ namespace Tests
                 Assert.True(Until(() => fake.Leds.All(c => c.R == 0 && c.G == 0 && c.B == 0)));
                 Find<ToggleButtonHandler>("WheelbaseLedToggle").SetButtonState(true);
             }, false);
+        }
+    
+        [Fact]
+        public void ThePresetIsExportedAsXmlAndImportedAsANewPresetOrOverTheCurrentOne()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wheelbase-preset.xml");
+            Run((fake, wheelbase) =>
+            {
+                StandaloneFileBrowser.NextSavePath = file;
+                Find<Button>("ButtonExport").onClick.Invoke();
+                Assert.Contains("<Name>My preset</Name>", System.IO.File.ReadAllText(file));
+
+                StandaloneFileBrowser.NextOpenPaths = new[] { file };
+                Find<Button>("ButtonImportAsNew").onClick.Invoke();
+                Assert.True(Until(() => fake.ProfileCount == 4 && fake.Profiles[3].Name == "My preset" && fake.ActiveProfile == 3));
+
+                Find<DropDownMenuHandler>("WheelbasePresets").SelectDropDownMenuItem(2);
+                Assert.True(Until(() => wheelbase.CurrentProfile == 2));
+                Drag("Slideraddr_max_angle", 0.5f);
+                Assert.True(Until(() => fake.Profiles[2].MaxAngle == 810));
+                StandaloneFileBrowser.NextOpenPaths = new[] { file };
+                Find<Button>("ButtonImportAsOverride").onClick.Invoke();
+                Answer("userDialogAskAcceptText");
+                Assert.True(Until(() => fake.Profiles[2].MaxAngle == 900 && fake.ProfileCount == 4));
+            });
         }
     }
 }
