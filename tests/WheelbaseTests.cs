@@ -4,6 +4,9 @@ using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices.Manager;
+using Assets.Race_Hub_Scripts.Services.Wheelbase;
+using Microsoft.Azure.Storage;
+using Microsoft.Azure.Storage.Blob;
 using ServicesAndManagers;
 using SFB;
 using TMPro;
@@ -240,6 +243,28 @@ namespace Tests
                 Answer("userDialogAskAcceptText");
                 Assert.True(Until(() => fake.Profiles[2].MaxAngle == 900 && fake.ProfileCount == 4));
             });
+        }
+    
+        /// <summary>Runs in .ci/run's pass against the storage emulator, which the cloud storage setting names.</summary>
+        [Fact, Trait("Storage", "Emulator")]
+        public void ThePresetDownloadZipsTheBlobsOfTheBaseTypesPresetFolder()
+        {
+            string zip = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wheelbase-presets.zip");
+            System.IO.File.Delete(zip);
+            Run((fake, wheelbase) =>
+            {
+                var container = CloudStorageAccount.Parse(AzureConnectionManager.AzureConnectionString).CreateCloudBlobClient()
+                    .GetContainerReference(AzureConnectionManager.RACEHUB_URL_BASE.TrimEnd('/'));
+                container.CreateIfNotExists();
+                foreach (string blob in new[] { "SimSportsWheelbaseForte/Drift.xml", "SimSportsWheelbaseForte/GT.xml", "SimSportsWheelbaseInitium/Rally.xml" })
+                    container.GetBlockBlobReference("CalvelinWheelbasePresets/" + blob).UploadText("<RaceHubWheelbaseProfile/>");
+
+                StandaloneFileBrowser.NextSavePath = zip;
+                WheelbasePresetDownloadService.DownloadWheelbasePresets(wheelbase.GetWheelbaseHardwareType());
+                Assert.True(Until(() => System.IO.File.Exists(zip)));
+                using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                    Assert.Equal(new[] { "Drift.xml", "GT.xml" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
+            }, false);
         }
     }
 }
