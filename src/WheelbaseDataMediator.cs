@@ -184,6 +184,11 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
         WheelbaseProfileManager.profileAddedEvent += OnWheelbaseProfileAdded;
     }
 
+    void OnDestroy()
+    {
+        WheelbaseProfileManager.profileAddedEvent -= OnWheelbaseProfileAdded;
+    }
+
     void Update()
     {
         // While no usable wheelbase exists, the remove actions run once per loss of the device.

@@ -76,9 +76,11 @@ namespace Tests
                 }
                 finally
                 {
+                    // The next test starts with the base gone and high torque not turned on at connect.
                     fake.Unplug();
+                    SettingsManager.SetBoolSetting(RaceHubSettingsBool.WheelbaseAutoEnableHighTorque, false);
+                    Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500), "the wheelbase did not disconnect");
                 }
-                Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500), "the wheelbase did not disconnect");
             }
         }
 
@@ -187,7 +189,6 @@ namespace Tests
                 Assert.True(Until(() => WheelbaseDataMediator.GetCurrentSimSportsWheelbase() == null, 500));
                 fake.Plug();
                 Assert.True(Until(() => fake.HighTorque, 500));
-                SettingsManager.SetBoolSetting(RaceHubSettingsBool.WheelbaseAutoEnableHighTorque, false);
             });
         }
 
