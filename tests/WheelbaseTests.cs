@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
+using Assets.Race_Hub_Scripts.Services.Wheelbase;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase;
-using QuavaVex.Services.USBHandler;
-using QuavaVex.SimSportsDevices.Manager;
-using Assets.Race_Hub_Scripts.Services.Wheelbase;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
+using QuavaVex.Services.USBHandler;
+using QuavaVex.SimSportsDevices.Manager;
 using ServicesAndManagers;
 using SFB;
 using TMPro;
