@@ -91,6 +91,7 @@ namespace Start
             BuildDeviceServices(services, canvas);
             BuildPedals(services, canvas);
             BuildSteeringWheel(services, canvas);
+            BuildWheelbase(services, canvas);
             // [main scene parts]
 
             // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
