@@ -88,6 +88,8 @@ namespace Start
             BuildInput(services, canvas);
             BuildTray(services, canvas);
             BuildDevices(services, canvas);
+            BuildHandbrake(services, canvas);
+            BuildShifter(services, canvas);
             // [main scene parts]
 
             // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
