@@ -67,19 +67,37 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// The wait starts when a coroutine yields it and ends waitTime later; then it can be yielded
+    /// again, as the engine's does.
+    /// </summary>
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        private readonly float until;
+        private float until = -1;
 
         public WaitForSecondsRealtime(float time)
         {
             waitTime = time;
-            until = Time.realtimeSinceStartup + time;
         }
 
         public float waitTime { get; set; }
 
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0)
+                {
+                    until = Time.realtimeSinceStartup + waitTime;
+                }
+                bool wait = Time.realtimeSinceStartup < until;
+                if (!wait)
+                {
+                    until = -1;
+                }
+                return wait;
+            }
+        }
     }
 
     public sealed class WaitUntil : CustomYieldInstruction
