@@ -90,6 +90,12 @@ namespace Mediators.Handbrake
             foreach (var subPanelMediatorBase in _subPanelMediators) subPanelMediatorBase.Init();
         }
 
+        private void OnDestroy()
+        {
+            GlobalDeviceManager.DeviceChangedEvent    -= OnDeviceChangedEvent;
+            HandbrakeProfileManager.profileAddedEvent -= OnProfileAddedEvent;
+        }
+
         // Update is called once per frame
         private void Update()
         {

@@ -75,6 +75,12 @@ namespace Mediators.Shifter
       }
     }
 
+    private void OnDestroy()
+    {
+      GlobalDeviceManager.DeviceChangedEvent -= OnDeviceChangedEvent;
+      ShifterProfileManager.profileAddedEvent -= OnProfileAddedEvent;
+    }
+
     private void Update()
     {
       // While the shifter is disconnected the flag stays set, so the last snapshot is delivered
