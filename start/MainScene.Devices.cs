@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AwesomeCharts;
 using Handlers.Pedals;
-using Mediators.Handbrake;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using QuavaVex.Utility.XML.Handbrake;
@@ -25,8 +24,8 @@ namespace Start
         /// What a connecting device needs from the scene: the feature settings (every feature on,
         /// as the scene holds them) and the pedal, handbrake and shifter profile managers, which
         /// import the stored profiles and hold the shipped default profile of the Forte pedals, the
-        /// Forte handbrake and the stand-in shifter. The pedal and handbrake screens are not joined
-        /// yet: their masters sit in inactive panels, where applying a profile finds them.
+        /// Forte handbrake and the stand-in shifter. The pedal screen is not joined yet: its master
+        /// sits in its inactive panel, where applying a profile finds it.
         /// </summary>
         private static void BuildDevices(GameObject services, GameObject canvas)
         {
@@ -69,9 +68,6 @@ namespace Start
                     guidStr = shifterGuid.ToString()
                 }
             });
-            var handbrakePanel = new GameObject("HandbrakePanel");
-            handbrakePanel.SetActive(false);
-            AddObject<MediatorHandbrakeMaster>("MediatorHandbrakeMaster", handbrakePanel.transform);
             var pedalPanel = new GameObject("PedalPanel");
             pedalPanel.SetActive(false);
             var pedalsMaster = AddObject<MediatorPedalsMaster>("MediatorPedalsMaster", pedalPanel.transform);

@@ -98,7 +98,10 @@ namespace Start
             var map = new GameObject(name, typeof(RectTransform));
             map.transform.SetParent(parent, false);
             var component = Add<PedalMapComponentHandler>(map);
-            Set(component, "graphEditor", Add<AwesomeCharts.LineChartWrapper>(map));
+            var editor = Add<AwesomeCharts.LineChartWrapper>(map);
+            // A dragged point's position is measured against the chart area's size.
+            ((RectTransform)Field(editor, "chartArea")).sizeDelta = new Vector2(400, 400);
+            Set(component, "graphEditor", editor);
             return Add<PedalMapDataHandler>(map);
         }
     }
