@@ -28,12 +28,14 @@ namespace Start
             WireFields(shifter, panel.gameObject);
         }
 
-        /// <summary>A shifter graphic with an object per gear, in the order of the shifter's buttons.</summary>
+        /// <summary>A shifter graphic with an object per gear, in the order of the shifter's buttons, none shown in neutral.</summary>
         private static ShifterHandler ShifterGraphic(string name, Transform parent, IEnumerable<string> gears)
         {
             var graphic = new GameObject(name, typeof(RectTransform)).AddComponent<ShifterHandler>();
             graphic.transform.SetParent(parent, false);
-            Set(graphic, "gearObjects", gears.Select(gear => AddObject<RectTransform>(gear, graphic.transform).gameObject).ToList());
+            var gearObjects = gears.Select(gear => AddObject<RectTransform>(gear, graphic.transform).gameObject).ToList();
+            gearObjects.ForEach(gear => gear.SetActive(false));
+            Set(graphic, "gearObjects", gearObjects);
             return graphic;
         }
     }
