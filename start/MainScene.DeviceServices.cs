@@ -20,7 +20,14 @@ namespace Start
         private static void BuildDeviceServices(GameObject services, GameObject canvas)
         {
             Add<DeviceInputService>(services);
-            AddObject<DeviceUpgradeMediator>("DeviceUpgradeMediator", canvas.transform);
+            // The upgrade menu is the settings' upgrade panel and its menu button.
+            var upgrade = new GameObject("DeviceUpgradeMediator").AddComponent<DeviceUpgradeMediator>();
+            upgrade.transform.SetParent(canvas.transform, false);
+            upgrade.contentPanel = canvas.transform.Find("ContentPanelSETTINGS/PanelSettingsUpgradeDevice").gameObject;
+            upgrade.menuButton = canvas.transform.Find("PanelMenu/PanelMenuSETTINGS/ButtonSettingsUpgradeDevice").gameObject;
+            Set(upgrade, "contentHolder", upgrade.contentPanel.transform);
+            Set(upgrade, "generalPanelButton", canvas.transform.Find("PanelMenu/PanelMenuSETTINGS/ButtonSettingsGeneral").GetComponent<Button>());
+            Add<DeviceUpgradeMediator>(upgrade.gameObject);
             var graphics = AddObject<PanelProductGraphicsHandler>("PanelProductGraphicsHandler", canvas.transform);
             ProductGraphics(graphics.pedalImageTargets, graphics.pedalProductGraphicsDataHandlers, graphics.transform, SimDeviceType.Pedal, SimDeviceClass.Forte);
             ProductGraphics(graphics.handbrakeImageTargets, graphics.HandbrakeProductGraphicsDataHandlers, graphics.transform, SimDeviceType.Handbrake, SimDeviceClass.Forte);

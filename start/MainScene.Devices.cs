@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mediators.Handbrake;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using QuavaVex.Utility.XML.Handbrake;
@@ -23,8 +22,7 @@ namespace Start
         /// What a connecting device needs from the scene: the feature settings (every feature on,
         /// as the scene holds them) and the pedal, handbrake and shifter profile managers, which
         /// import the stored profiles and hold the shipped default profile of the Forte pedals, the
-        /// Forte handbrake and the stand-in shifter. The handbrake screen is not joined yet: its
-        /// master sits in an inactive panel, where applying a profile finds it.
+        /// Forte handbrake and the stand-in shifter.
         /// </summary>
         private static void BuildDevices(GameObject services, GameObject canvas)
         {
@@ -67,9 +65,6 @@ namespace Start
                     guidStr = shifterGuid.ToString()
                 }
             });
-            var handbrakePanel = new GameObject("HandbrakePanel");
-            handbrakePanel.SetActive(false);
-            AddObject<MediatorHandbrakeMaster>("MediatorHandbrakeMaster", handbrakePanel.transform);
         }
 
         /// <summary>A profile manager that imports the stored profiles at start and holds the given shipped defaults.</summary>

@@ -24,7 +24,7 @@ namespace Start
             var menu = new GameObject("PanelMenu", typeof(RectTransform));
             menu.transform.SetParent(canvas.transform, false);
             var entries = new List<ContentPanelActivatableObjectArray>();
-            var settings = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo, PanelTypes.SettingsGameSetup);
+            var settings = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.SETTINGS, PanelTypes.SettingsGeneral, PanelTypes.SettingsInfo, PanelTypes.SettingsGameSetup, PanelTypes.SettingsUpgradeDevice);
             var playground = ContentPanel(canvas.transform, menu.transform, entries, ContentPanelType.DEVPLAYGROUND, PanelTypes.DevPlaygroundDropdown, PanelTypes.DevPlaygroundButtons, PanelTypes.DevPlaygroundGameDataTest);
             Set(services.GetComponent<SceneHandlerHelper>(), "PanelAssociations", new List<SceneHandlerPanelAssociation> { settings, playground });
 

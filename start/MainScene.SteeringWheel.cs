@@ -144,11 +144,7 @@ namespace Start
         /// <summary>A radio button group with a button per mode, in the modes' order.</summary>
         private static RadioButtonGroup RadioGroup(string name, Transform parent, int count)
         {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            var group = go.AddComponent<RadioButtonGroup>();
-            group.radioButtons = Enumerable.Range(0, count).Select(i => AddObject<RadioButtonHandler>("Radio" + i, group.transform)).ToList();
-            return group;
+            return RadioGroup(name, parent, Enumerable.Range(0, count).Select(i => i.ToString()).ToArray());
         }
 
         /// <summary>A panel per identifier, of which the selector shows one.</summary>

@@ -92,6 +92,8 @@ namespace Start
             BuildPedals(services, canvas);
             BuildSteeringWheel(services, canvas);
             BuildWheelbase(services, canvas);
+            BuildHandbrake(services, canvas);
+            BuildShifter(services, canvas);
             // [main scene parts]
 
             // The overlays are drawn over every panel: the input locker, the start-up blackout, then the dialogs and notifications.
