@@ -14,7 +14,8 @@ namespace Start
         /// The services a connected device's screens and LEDs call: the device input service, the
         /// device upgrade mediator (asked for a pedal's class when it has overrides), the product
         /// graphics of the connected devices (an image and an LED image for the pedals, handbrake
-        /// and shifter, with a placeholder per class) and the 3D model's render camera, which
+        /// and shifter, with a placeholder per class, also for a device with its expansion, e.g. pedals
+        /// with their clutch) and the 3D model's render camera, which
         /// renders a frame when a device is found or a profile applied.
         /// </summary>
         private static void BuildDeviceServices(GameObject services, GameObject canvas)
@@ -37,7 +38,8 @@ namespace Start
             handlers.Add(new ProductGraphicsDataHandler<T>
             {
                 deviceType = type, deviceClass = deviceClass, deviceManufacturer = SimDeviceManufacturer.Calvelin,
-                sprite = PlaceholderSprite(), LEDSprite = PlaceholderSprite()
+                sprite = PlaceholderSprite(), LEDSprite = PlaceholderSprite(),
+                spriteWithExpansion = PlaceholderSprite(), LEDSpriteWithExpansion = PlaceholderSprite()
             });
         }
     }

@@ -30,8 +30,46 @@ namespace Start
             var update = services.AddComponent<SoftwareUpdateManager>();
             Set(update, "contentPanelHandler", canvas.GetComponentInChildren<ContentPanelHandler>(true));
             Add<SoftwareUpdateManager>(services);
+            foreach (var (field, text) in UpdateTexts)
+            {
+                Set(update, field, new LocalizedString("UI", text));
+            }
             AddObject<UpdateUIHandler>("UpdateUI", canvas.transform);
         }
+
+        /// <summary>The software update manager's texts; {0} is the device type where it is given one.</summary>
+        private static readonly (string, string)[] UpdateTexts =
+        {
+            ("firmwareUnsupportedOldTitle", "{0}: firmware too old"),
+            ("firmwareUnsupportedOldText", "The firmware of your {0} is too old for this version. Update it now?"),
+            ("firmwareUnsupportedOldNotUpdatableText", "The firmware of your {0} is too old for this version and cannot be updated from here."),
+            ("firmwareUnsupportedNewTitle", "{0}: firmware too new"),
+            ("firmwareUnsupportedNewText", "The firmware of your {0} is newer than this version knows. Please update RaceHub."),
+            ("firmwareUpdateOkButtonText", "Update {0}"),
+            ("firmwareUpdateCancelButtonText", "Not now"),
+            ("firmwareNewUpdateAvailableText", "New firmware available"),
+            ("firmwareUpdateTitle", "{0}: firmware update"),
+            ("firmwareUpdateDialogText", "New firmware is available for your {0}. Update it now?"),
+            ("bootloaderDeviceDialogTitle", "{0} in bootloader mode"),
+            ("bootloaderDeviceDialogText", "Your {0} is in bootloader mode. Install its firmware now?"),
+            ("bootloaderDeviceUnupdateableTitle", "{0} in bootloader mode"),
+            ("bootloaderDeviceUnupdateableText", "Your {0} is in bootloader mode and cannot be updated from here."),
+            ("firmwareUpdateDataInputLockerText", "Restoring the data of your {0}"),
+            ("firmwareUpdateDataErrorDialogText", "The data of your {0} could not be restored."),
+            ("firmwareUpdateDataErrorDialogTitle", "Restore failed"),
+            ("softwareUpdateDialogTitle", "RaceHub update available"),
+            ("softwareUpdateDialogText", "A new version of RaceHub is available. Download it now?"),
+            ("softwareUpdateOkButtonText", "Download"),
+            ("softwareUpdateCancelButtonText", "Later"),
+            ("softwareUpdateReadyButtonText", "Install update"),
+            ("softwareUpdateDownloading", "Downloading"),
+            ("softwareUpdateReadyDialogTitle", "Update downloaded"),
+            ("softwareUpdateReadyDialogText", "The update is ready. Install it now? RaceHub will close."),
+            ("softwareUpdateReadyOkButtonText", "Install"),
+            ("softwareUpdateReadyCancelButtonText", "Cancel"),
+            ("softwareDownloadFailedTitle", "Download failed"),
+            ("softwareDownloadFailedText", "The update could not be downloaded.")
+        };
 
         /// <summary>A blank 16x16 icon (32-bit, one image), written once.</summary>
         private static void PlaceholderIcon(string path)

@@ -33,6 +33,7 @@ namespace QuavaVex.Services.SoftwareUpdate
         private const string ChangelogFileName = "changelog.txt";
         private const string BootloaderFolder = "bootloader";
         private const int BootloaderWaitMilliseconds = 20000;
+        private const int DialogCloseMilliseconds = 500;
 
         public static bool IsUpdatingFirmware { get; private set; }
         public static Version OnlineVersion { get; private set; }
@@ -215,18 +216,20 @@ namespace QuavaVex.Services.SoftwareUpdate
         }
 
         /// <summary>
-        /// Sends the device into its bootloader, waits for it to come back as a bootloader device
-        /// of the same type, and flashes the newest firmware through that.
+        /// Sends the device into its bootloader once the asking dialog is gone (it is destroyed at
+        /// the end of its frame, and the device's removal must not find it), waits for it to come
+        /// back as a bootloader device of the same type, and flashes the newest firmware through that.
         /// </summary>
         public static void UpdateSimSportsDeviceFirmware(SimSportsDevice device)
         {
             var deviceType = device.GetDeviceIdentifier().DeviceType;
-            device.EnterBootloaderMode();
             IsUpdatingFirmware = true;
             Task.Run(() =>
             {
                 try
                 {
+                    Thread.Sleep(DialogCloseMilliseconds);
+                    device.EnterBootloaderMode();
                     var watch = Stopwatch.StartNew();
                     SimSportsBootloaderDevice bootloader;
                     while ((bootloader = GlobalDeviceManager.BootloaderDevices.Values.FirstOrDefault(x => x.GetDeviceIdentifier().DeviceType == deviceType)) == null &&
