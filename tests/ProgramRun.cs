@@ -25,7 +25,7 @@ namespace Tests
 
         /// <summary>
         /// The cloud storage is out of reach in tests (a closed port on 127.0.0.1) unless the
-        /// environment names one; no fake device is plugged in unless a test plugs one.
+        /// environment names one (the storage emulator, which gets the update blobs); no fake device is plugged in unless a test plugs one.
         /// </summary>
         static ProgramRun()
         {
@@ -37,6 +37,11 @@ namespace Tests
                 int port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 Environment.SetEnvironmentVariable("CLOUD_STORAGE_CONNECTION_STRING", $"BlobEndpoint=http://127.0.0.1:{port}/devstoreaccount1;SharedAccessSignature=sv=2019-12-12&sig=none");
+            }
+            else
+            {
+                // The program reads the online versions once a process, so the blobs go in before its first start.
+                UpdatesTests.PutBlobsIn();
             }
         }
 

@@ -1,7 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
+using MenuHandling.DialogBoxes;
+using Microsoft.Azure.Storage;
+using Microsoft.Azure.Storage.Blob;
+using Newtonsoft.Json;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices.Manager;
+using QuavaVex.Services.SoftwareUpdate;
+using ServicesAndManagers;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using WindowsNative;
@@ -13,7 +23,76 @@ namespace Tests
 {
     public class UpdatesTests
     {
+        private static readonly byte[] Installer = Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray();
+        private static readonly byte[] PedalFirmware = Enumerable.Range(0, 5000).Select(i => (byte)(i * 3)).ToArray();
+        private static readonly string[] Changelog = { "Faster pedal screen", "New wheel pictures" };
+        private static readonly VoucherInfo Voucher = new VoucherInfo
+        {
+            ShowVoucherDialog = true, VoucherTitle = "A voucher for you", VoucherHeader = "Ten percent off", VoucherText = "Use the code at the store.",
+            VoucherLink = "https://store.invalid/voucher", VoucherOkButtonText = "To the store", VoucherCancelButtonText = "No thanks", VoucherIconName = "VoucherIcon.png"
+        };
+
+        /// <summary>Dialogs of every start against the emulator that may stand before the one a test waits for, with the button that closes them.</summary>
+        private static readonly (string text, string button)[] Others = { ("RaceHub update available", "Later"), (Voucher.VoucherTitle, Voucher.VoucherCancelButtonText) };
+
+        /// <summary>
+        /// The storage emulator's blobs (the release folders, as the start is a release build): a newer program
+        /// with its changelog and installer, the voucher with its icon, the pedals' firmware and bootloader.
+        /// </summary>
+        public static void PutBlobsIn()
+        {
+            var client = CloudStorageAccount.Parse(AzureConnectionManager.AzureConnectionString).CreateCloudBlobClient();
+            var racehub = client.GetContainerReference(AzureConnectionManager.RACEHUB_URL_BASE_RELEASE.TrimEnd('/'));
+            racehub.CreateIfNotExists();
+            racehub.GetBlockBlobReference("9.9.0/changelog.txt").UploadText(string.Join(Environment.NewLine, Changelog));
+            racehub.GetBlockBlobReference("9.9.0/RaceHubSetup.exe").UploadFromByteArray(Installer, 0, Installer.Length);
+            racehub.GetBlockBlobReference("VoucherInformation.json").UploadText(JsonConvert.SerializeObject(Voucher));
+            using (var icon = new System.Drawing.Bitmap(8, 4))
+            using (var png = new MemoryStream())
+            {
+                icon.Save(png, ImageFormat.Png);
+                racehub.GetBlockBlobReference(Voucher.VoucherIconName).UploadFromByteArray(png.ToArray(), 0, (int)png.Length);
+            }
+            var firmware = client.GetContainerReference(AzureConnectionManager.FIRMWARE_URL_BASE_RELEASE.TrimEnd('/'));
+            firmware.CreateIfNotExists();
+            firmware.GetBlockBlobReference("Pedal/2.2.0.bin").UploadFromByteArray(PedalFirmware, 0, PedalFirmware.Length);
+            firmware.GetBlockBlobReference("Pedal/bootloader/1.0.0.bin").UploadText("bootloader");
+        }
+
         private static Transform Named(string name) => Object.FindObjectsOfType<Transform>(true).Single(t => t.name == name);
+
+        private static IEnumerable<string> Texts(Component frame) => frame.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text);
+
+        private static void Press(Component frame, string button) =>
+            frame.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<ButtonSerializedValues>()?.buttonText.text == button).onClick.Invoke();
+
+        /// <summary>Waits for the dialog shown with the text (closing the others in its way) and presses its button, if given.</summary>
+        private static UIBuilderFrame Answer(string text, string button = null)
+        {
+            UIBuilderFrame found = null;
+            Assert.True(Until(() =>
+            {
+                Transform dialogs = Object.FindObjectOfType<DialogBoxHandler>().dialogBoxConfirmationSpawnLocation;
+                foreach (var frame in dialogs.GetComponentsInChildren<UIBuilderFrame>().Where(f => f.transform.parent == dialogs))
+                {
+                    if (Texts(frame).Any(t => t.Contains(text)))
+                    {
+                        found = frame;
+                        return true;
+                    }
+                    var other = Others.FirstOrDefault(o => Texts(frame).Contains(o.text));
+                    if (other.button != null)
+                        Press(frame, other.button);
+                }
+                return false;
+            }, 1500), "no dialog with " + text);
+            if (button != null)
+            {
+                Press(found, button);
+                Engine.Step(2);
+            }
+            return found;
+        }
 
         /// <summary>
         /// Starts the program, plugs the pedals in and waits until the pedal screen has taken them;
@@ -52,6 +131,47 @@ namespace Tests
                 fake.Unplug();
                 Assert.True(Until(() => !image.gameObject.activeSelf), "the pedals' picture stayed");
             });
+        }
+    
+        [Fact, Trait("Storage", "Emulator")]
+        public void ANewerVersionIsDownloadedUnderTheLoadingScreenAndCancelHidesIt()
+        {
+            using (new ProgramRun())
+            {
+                Assert.True(Until(() => Named("softwareUpdateButton").gameObject.activeSelf, 1500), "no update button");
+                var dialog = Answer("RaceHub update available");
+                Assert.Contains(Texts(dialog), t => t.Contains(Changelog[1]));
+                Press(dialog, "Download");
+                string installer = Path.Combine(SoftwareUpdateService.GetWinUserDataPath(), "Updates", "RaceHubSetup.exe");
+                Answer("Update downloaded");
+                Transform loading = Object.FindObjectOfType<UpdateUIHandler>().transform.Find("loadingUI");
+                Assert.True(loading.gameObject.activeSelf);
+                Assert.Equal(Installer, File.ReadAllBytes(installer));
+                Answer("Update downloaded", "Cancel");
+                Assert.True(Until(() => !loading.gameObject.activeSelf), "the loading screen stayed");
+            }
+        }
+
+        [Fact, Trait("Storage", "Emulator")]
+        public void TheVoucherDialogShowsItsTextsAndIconOpensItsLinkAndStaysAwayAfterDontShowAgain()
+        {
+            using (new ProgramRun())
+            {
+                var dialog = Answer(Voucher.VoucherTitle);
+                Assert.Contains(Voucher.VoucherHeader, Texts(dialog));
+                Assert.Contains(Voucher.VoucherText, Texts(dialog));
+                Assert.Contains(dialog.GetComponentsInChildren<Image>(true), image => image.sprite?.texture.width == 8 && image.sprite.texture.height == 4);
+                dialog.GetComponentInChildren<ToggleButtonHandler>(true).SetButtonState(true);
+                Press(dialog, Voucher.VoucherOkButtonText);
+                Assert.Equal(Voucher.VoucherLink, Application.lastOpenedURL);
+            }
+            using (new ProgramRun())
+            {
+                Assert.True(Until(() => StartUpDialogsManager.Instance.VoucherDialogAvailable()), "the voucher was not read");
+                Engine.Step(20);
+                Transform dialogs = Object.FindObjectOfType<DialogBoxHandler>().dialogBoxConfirmationSpawnLocation;
+                Assert.DoesNotContain(Voucher.VoucherTitle, dialogs.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
+            }
         }
     }
 }
