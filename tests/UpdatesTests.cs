@@ -64,7 +64,11 @@ namespace Tests
         private static IEnumerable<string> Texts(Component frame) => frame.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text);
 
         private static void Press(Component frame, string button) =>
-            frame.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<ButtonSerializedValues>()?.buttonText.text == button).onClick.Invoke();
+            frame.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<ButtonSerializedValues>()?.buttonText.text.StartsWith(button) == true).onClick.Invoke();
+
+        /// <summary>The texts of the dialogs shown or waiting.</summary>
+        private static IEnumerable<string> DialogTexts() =>
+            Object.FindObjectOfType<DialogBoxHandler>().dialogBoxConfirmationSpawnLocation.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text);
 
         /// <summary>Waits for the dialog shown with the text (closing the others in its way) and presses its button, if given.</summary>
         private static UIBuilderFrame Answer(string text, string button = null)
@@ -169,8 +173,42 @@ namespace Tests
             {
                 Assert.True(Until(() => StartUpDialogsManager.Instance.VoucherDialogAvailable()), "the voucher was not read");
                 Engine.Step(20);
-                Transform dialogs = Object.FindObjectOfType<DialogBoxHandler>().dialogBoxConfirmationSpawnLocation;
-                Assert.DoesNotContain(Voucher.VoucherTitle, dialogs.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
+                Assert.DoesNotContain(Voucher.VoucherTitle, DialogTexts());
+            }
+        }
+    
+        [Fact, Trait("Storage", "Emulator")]
+        public void OutdatedPedalsAreFlashedOverDfuAndReturnUpToDateWhileTooNewOnesAreOnlyTold()
+        {
+            var fake = new FakePedals("PEDALSFW01");
+            WithPedals(fake, () =>
+            {
+                Answer("New firmware is available for your", "Update");
+                Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal?.FirmwareVersion.PresentableString == "2.2.0", 1500), "the pedals did not return updated");
+                Assert.Equal(PedalFirmware, fake.Bootloader.Segments[0x8008000]);
+                Engine.Step(50);
+                Assert.DoesNotContain(DialogTexts(), t => t.Contains("New firmware is available"));
+            });
+            var tooNew = new FakePedals("PEDALSFW02") { FirmwareVersion = new Version(2, 3, 0) };
+            WithPedals(tooNew, () => Answer("is newer than this version knows", "Ok"));
+            Assert.Null(tooNew.Bootloader);
+        }
+
+        [Fact, Trait("Storage", "Emulator")]
+        public void ADeviceInBootloaderModeIsFlashedButAnUnsafeBootloaderIsLeftAlone()
+        {
+            var bootloader = new FakeDfuBootloader(0x2433, 0xB100, "Pedals - DFU", "Calvelin SimSports", "BOOT000001");
+            var unsafeBootloader = new FakeDfuBootloader(0x0483, 0xDF11, "STM32 BOOTLOADER", "STMicroelectronics", "BOOT000002");
+            using (new ProgramRun())
+            {
+                bootloader.Plug();
+                Answer("is in bootloader mode. Install", "Update");
+                Assert.True(Until(() => bootloader.Segments.ContainsKey(0x8008000)), "the bootloader was not flashed");
+                unsafeBootloader.Plug();
+                Until(() => false, 150);
+                unsafeBootloader.Unplug();
+                Assert.DoesNotContain(DialogTexts(), t => t.Contains("bootloader mode"));
+                Assert.Empty(unsafeBootloader.Segments);
             }
         }
     }

@@ -54,7 +54,8 @@ namespace QuavaVex.Services.USBHandler
         /// <summary>Ten ASCII characters, as the program reads them.</summary>
         public string SerialNumber { get; }
 
-        public Version FirmwareVersion { get; } = new Version(2, 1, 0);
+        /// <summary>The firmware version the device reports; its major number is always 2 as the program reads it.</summary>
+        public Version FirmwareVersion { get; set; } = new Version(2, 1, 0);
         public Version BootloaderVersion { get; } = new Version(1, 0);
 
         public Guid ProfileGuid { get; set; }

@@ -9,7 +9,9 @@ namespace QuavaVex.Services.USBHandler
     /// clutch), whose gamepad report is id 1, then the three inputs little-endian. Besides the
     /// commands of FakeAnalogDevice it answers the hardware id (0x00 0x31), the mechanical
     /// overrides (0x34) and layout (0x35), the profile GUID (0x38), the clutch connection (0x42)
-    /// and the analog inputs (0x31 0x10 0x03).
+    /// and the analog inputs (0x31 0x10 0x03); a reboot into the bootloader (0x04) unplugs
+    /// them and plugs in their DFU bootloader (0x2433:0xB100), whose manifest replugs them at
+    /// FlashedFirmwareVersion.
     /// Values the code leaves open: hardware id Forte (1); no mechanical overrides; a detected
     /// layout of joined pedals, brake type undefined, brake variant default, full LEDs and no ABS;
     /// the clutch connected; the analog-inputs reply gives each pin's Input for every stage.
@@ -31,6 +33,12 @@ namespace QuavaVex.Services.USBHandler
         /// <summary>The overrides the set reports, as the device stores them: device type, brake variant, ABS overridden, ABS, brake type, LED layout.</summary>
         public byte[] MechOverrides { get; set; } = { 0, 0, 0, 0, 0, 0 };
 
+        /// <summary>The firmware version the pedals come back at after a flash over DFU.</summary>
+        public Version FlashedFirmwareVersion { get; set; } = new Version(2, 2, 0);
+
+        /// <summary>The bootloader the pedals rebooted into last, with what was written to it; null before.</summary>
+        public FakeDfuBootloader Bootloader { get; private set; }
+
         protected override byte[] GamepadReport() =>
             new byte[] { 1 }.Concat(Enumerable.Range(0, 3).SelectMany(i => BitConverter.GetBytes(Pin(i).Input))).ToArray();
 
@@ -38,6 +46,15 @@ namespace QuavaVex.Services.USBHandler
         {
             switch (packet[1])
             {
+                case 0x04: // reboot into the bootloader, which replugs the pedals after the flash
+                    Unplug();
+                    Bootloader = new FakeDfuBootloader(0x2433, 0xB100, "Pedals - DFU", "Calvelin SimSports", SerialNumber, () =>
+                    {
+                        FirmwareVersion = FlashedFirmwareVersion;
+                        Plug();
+                    });
+                    Bootloader.Plug();
+                    return null;
                 case 0x00 when packet[2] == 0x31: // hardware id
                     return Reply(HardwareIdForte);
                 case 0x34: // mech overrides

@@ -46,6 +46,17 @@ namespace MadWizard.WinUSBNet
                 list.Add(deviceInfo);
         }
 
+        /// <summary>
+        /// Takes a device plugged in with Plug away again.
+        /// </summary>
+        public static void Unplug(Guid guid, USBDeviceInfo deviceInfo)
+        {
+            if (!PluggedDevices.TryGetValue(guid, out var list))
+                return;
+            lock (list)
+                list.Remove(deviceInfo);
+        }
+
         internal void Transfer(byte[] data)
         {
             if (_disposed)
