@@ -202,7 +202,7 @@ namespace Tests
             using (new PedalsRun(fake))
             {
                 StandaloneFileBrowser.NextSavePath = exported;
-                Click("ButtonExportProfile");
+                Click("ContentPanelDEVICEPEDAL", "ButtonExportProfile");
                 var profile = XDocument.Load(exported);
                 Assert.Equal("RaceHubPedalProfile", profile.Root.Name.LocalName);
                 Assert.Equal("0", profile.Root.Element("Brake").Element("DeadzoneMinimum").Value);
@@ -211,7 +211,7 @@ namespace Tests
                 profile.Root.Element("PedalMapToggle").Value = "true";
                 profile.Save(edited);
                 StandaloneFileBrowser.NextOpenPaths = new[] { edited };
-                Click("ButtonImportProfile");
+                Click("ContentPanelDEVICEPEDAL", "ButtonImportProfile");
                 Assert.True(Until(() => Object.FindObjectsOfType<ButtonSerializedValues>().Any(b => b.buttonText.text == "Import")), "no import dialog");
                 Object.FindObjectsOfType<ButtonSerializedValues>().Single(b => b.buttonText.text == "Import").GetComponent<Button>().onClick.Invoke();
 
