@@ -108,21 +108,28 @@ namespace Start
                 panel.SetActive(index == 0);
                 panels.Add(panel);
 
-                var button = new GameObject("Button" + name, typeof(RectTransform), typeof(Image), typeof(Button));
-                button.transform.SetParent(panelMenu.transform, false);
+                var button = MenuButton("Button" + name, panelMenu.transform, menuButtons);
                 button.GetComponent<Button>().onClick.AddListener(() => handler.SelectPanel(index));
-                Add<PanelMenuButtonHandler>(button);
-                var menuButton = Add<LeftPanelButton>(button);
-                ButtonColors(menuButton);
-                menuButton.activated = true;
-                menuButton.toggleButton = true;
-                menuButtons.Add(menuButton);
             }
             handler.panels = panels.ToArray();
             panelMenu.panelMenuButtons = menuButtons.ToArray();
             contentHandler.activateableObjects = contentHandler.activateableObjects
                 .Append(new ContentPanelActivatableObjectArray { panelType = type, panelMenuHandler = panelMenu, ObjectsToActivate = new[] { content } }).ToArray();
             return panels.Select(p => p.transform).ToArray();
+        }
+
+        /// <summary>A panel menu's button, active and toggled on when its panel shows.</summary>
+        private static GameObject MenuButton(string name, Transform menu, List<LeftPanelButton> menuButtons)
+        {
+            var button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
+            button.transform.SetParent(menu, false);
+            Add<PanelMenuButtonHandler>(button);
+            var menuButton = Add<LeftPanelButton>(button);
+            ButtonColors(menuButton);
+            menuButton.activated = true;
+            menuButton.toggleButton = true;
+            menuButtons.Add(menuButton);
+            return button;
         }
 
         private static SceneHandlerPanelAssociation ContentPanel(Transform canvas, Transform menu, List<ContentPanelActivatableObjectArray> entries, ContentPanelType type, params PanelTypes[] panels)
@@ -140,15 +147,7 @@ namespace Start
                 panel.SetActive(false);
                 association.associations.Add(new SceneHandlerPanelAssociationType { panelType = panelType, panelObject = panel });
 
-                var button = new GameObject("Button" + panelType, typeof(RectTransform), typeof(Image), typeof(Button));
-                button.transform.SetParent(panelMenu.transform, false);
-                Set(Add<PanelSelectButton>(button), "panelType", panelType);
-                Add<PanelMenuButtonHandler>(button);
-                var menuButton = Add<LeftPanelButton>(button);
-                ButtonColors(menuButton);
-                menuButton.activated = true;
-                menuButton.toggleButton = true;
-                menuButtons.Add(menuButton);
+                Set(Add<PanelSelectButton>(MenuButton("Button" + panelType, panelMenu.transform, menuButtons)), "panelType", panelType);
             }
             panelMenu.panelMenuButtons = menuButtons.ToArray();
             entries.Add(new ContentPanelActivatableObjectArray { panelType = type, panelMenuHandler = panelMenu, ObjectsToActivate = new[] { content } });
