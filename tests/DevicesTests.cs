@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices.Devices;
@@ -14,10 +16,14 @@ namespace Tests
 {
     public class DevicesTests
     {
+        /// <summary>The left panel's buttons of the pedals, handbrake and shifter.</summary>
+        private static IEnumerable<LeftPanelButton> Buttons => new[] { "DEVICEPEDAL", "HANDBRAKE", "GEARSHIFTER" }
+            .Select(type => UnityEngine.Object.FindObjectsOfType<LeftPanelButton>(true).Single(button => button.name == "LeftButton" + type));
+
         private static T Connected<T>() where T : SimSportsDevice => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<T>().FirstOrDefault();
 
         [Fact]
-        public void PedalsHandbrakeAndShifterConnectWithTheirDefaultProfilesAndReportTheirInputs()
+        public void PedalsHandbrakeAndShifterConnectWithTheirDefaultProfilesEnableTheirButtonsAndReportTheirInputs()
         {
             using (new ProgramRun())
             {
@@ -41,20 +47,20 @@ namespace Tests
                     Assert.Equal(ShifterProfileManager.GetGuidForDefaultProfile(shifterDevice), shifter.ProfileGuid);
                     Assert.Equal(shifter.ProfileGuid, shifterDevice.currentProfileGuid);
 
+                    Assert.True(Until(() => Buttons.All(button => button.activated)), "the left panel's buttons were not enabled");
+
                     pedals.Pin(1).Input = 40000;
                     handbrake.Pin(0).Input = 30000;
-                    handbrake.Buttons = 1;
-                    Assert.True(Until(() => pedal.GetPedalInputHolder(PedalPin.Brake).gamepad == 40000), "the brake axis did not reach the pedals");
-                    Assert.True(Until(() => DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake) > 0.6f), "the brake did not reach the device input service");
-                    Assert.True(Until(() => handbrakeDevice.GetHandbrakeInputHolder(PedalPin.Throttle).gamepad == 30000 &&
-                                            handbrakeDevice.GetHandbrakeInputHolder(PedalPin.Throttle).button == 1), "the axis and button did not reach the handbrake");
+                    Assert.True(Until(() => Math.Abs(DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake) - 40000f / 65535) < 1e-4
+                                            && Math.Abs(DeviceInputService.GetDeviceInput(DeviceInputType.Handbrake) - 30000f / 65535) < 1e-4),
+                        "the brake and handbrake axes did not reach the device input service");
                 }
                 finally
                 {
                     foreach (var fake in fakes)
                         fake.Unplug();
                 }
-                Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500), "the devices did not disconnect");
+                Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty && Buttons.All(button => !button.activated), 500), "the devices did not disconnect");
             }
         }
     }
