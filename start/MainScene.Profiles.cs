@@ -33,7 +33,7 @@ namespace Start
             var rendering = new GameObject("DeviceRendering");
             Add<DeviceRenderingDirector>(rendering);
             Set(Add<CameraRenderer>(rendering), "cameras", RenderCameras(rendering.transform));
-            Add<MediatorDisplayMaster>(new GameObject("MediatorDisplayMaster"));
+            Add<MediatorDisplayMaster>(new GameObject("MediatorDisplayMaster")).TestDisplayRenderTransmission = true;
 
             var prefabs = new GameObject("ProfilePrefabs");
             prefabs.SetActive(false);
@@ -164,37 +164,6 @@ namespace Start
             subPanel.subPanel = panel;
             values?.Invoke(subPanel, panel.transform);
             WireFields(subPanel, panel);
-        }
-
-        /// <summary>The display screen: the layout mediator with its layouts, selector and unit settings.</summary>
-        private static void BuildDisplayPanel(Transform canvas, Transform prefabs)
-        {
-            var panel = new GameObject("DisplayPanel", typeof(RectTransform));
-            panel.transform.SetParent(canvas, false);
-            panel.SetActive(false);
-            var mediator = new GameObject("MediatorDisplayLayout").AddComponent<MediatorDisplayLayout>();
-            Add<DisplayNotificationHandler>(mediator.gameObject);
-
-            var selector = AddObject<DisplayLayoutSelector>("DisplayLayoutSelector", panel.transform);
-            Set(selector, "dropDownMenuHandler", Dropdown("DisplayLayoutDropdown", selector.transform, prefabs));
-            Set(mediator, "displayLayoutSelector", selector);
-            Set(mediator, "displayLayoutIdle", Layout("Idle", prefabs));
-            Set(mediator, "displayLayoutReady", Layout("Ready", prefabs));
-            Set(mediator, "displayLayoutOff", Layout("Off", prefabs));
-            Set(mediator, "displayLayoutSimhub", Layout("SimHub", prefabs));
-            Set(mediator, "displayLayouts", new List<DisplayLayout> { Layout("Race", prefabs), Layout("Practice", prefabs), Layout("Endurance", prefabs) });
-            Set(mediator, "brightnessSliders", new List<SliderHandler> { AddObject<SliderHandler>("Brightness", panel.transform) });
-            WireFields(mediator, mediator.gameObject);
-
-            var settings = (MediatorDisplaySettings)Field(mediator, "mediatorDisplaySettings");
-            settings.subPanel = panel;
-        }
-
-        private static DisplayLayout Layout(string name, Transform prefabs)
-        {
-            var layout = AddObject<DisplayLayout>("Layout" + name, prefabs);
-            Set(layout, "layoutName", name);
-            return layout;
         }
 
         /// <summary>A dropdown with its closed item list, buttons and item prefab.</summary>

@@ -20,7 +20,8 @@ namespace Start
         /// object with the wheel's content panel (button configuration and shift-light sub-panels,
         /// import and export buttons), the button configuration's wheel picture for the Forte
         /// Formula and its radio groups, LED palettes, calibration bars and sliders, and the wheel
-        /// LED mediator with the Forte Formula's LEDs placed in the RTTWheel texture.
+        /// LED mediator with the Forte Formula's LEDs placed in the RTTWheel texture. The Invicta
+        /// wheel with display shares the Forte Formula's picture and LED places.
         /// </summary>
         private static void BuildSteeringWheel(GameObject services, GameObject canvas)
         {
@@ -51,12 +52,17 @@ namespace Start
             var instantiator = AddObject<WheelButtonSelectorInstantiator>("WheelButtonSelectorInstantiator", masterObject.transform);
             Set(instantiator, "selectorParent", AddObject<RectTransform>("WheelPicture", panel));
             var selectorPrefab = instantiator.GetType().GetNestedType("WheelButtonSelectorPrefab", System.Reflection.BindingFlags.NonPublic);
-            var entry = Activator.CreateInstance(selectorPrefab);
-            Set(entry, "deviceClass", SimDeviceClass.Forte);
-            Set(entry, "deviceManufacturer", SimDeviceManufacturer.Calvelin);
-            Set(entry, "wheelType", SimDeviceWheelType.Formula);
-            Set(entry, "prefab", WheelSelectorPrefab(prefabs.transform));
-            ((System.Collections.IList)Field(instantiator, "wheelButtonSelectorPrefabs")).Add(entry);
+            var picture = WheelSelectorPrefab(prefabs.transform);
+            foreach (var (deviceClass, hasDisplay) in new[] { (SimDeviceClass.Forte, false), (SimDeviceClass.Invicta, true) })
+            {
+                var entry = Activator.CreateInstance(selectorPrefab);
+                Set(entry, "deviceClass", deviceClass);
+                Set(entry, "deviceManufacturer", SimDeviceManufacturer.Calvelin);
+                Set(entry, "wheelType", SimDeviceWheelType.Formula);
+                Set(entry, "hasDisplay", hasDisplay);
+                Set(entry, "prefab", picture);
+                ((System.Collections.IList)Field(instantiator, "wheelButtonSelectorPrefabs")).Add(entry);
+            }
             Set(buttons, "wheelButtonSelectorInstantiator", instantiator);
             foreach (string bar in new[] { "calibrationBarHandler", "calibrationBarHandlerSplitL", "calibrationBarHandlerSplitR" })
             {
@@ -107,6 +113,14 @@ namespace Start
                 {
                     wheelLayoutType = SimDeviceWheelType.Formula,
                     wheelTypes = new List<SimDeviceClass> { SimDeviceClass.Forte },
+                    wheelLedMap = Enumerable.Range(0, 40).Select(i => new Vector2Int(i, 0)).ToArray(),
+                    flagLedSimHubMap = new List<int>()
+                },
+                new SteeringWheelLayoutAndLedMap
+                {
+                    wheelLayoutType = SimDeviceWheelType.Formula,
+                    wheelTypes = new List<SimDeviceClass> { SimDeviceClass.Invicta },
+                    withDisplay = true,
                     wheelLedMap = Enumerable.Range(0, 40).Select(i => new Vector2Int(i, 0)).ToArray(),
                     flagLedSimHubMap = new List<int>()
                 }

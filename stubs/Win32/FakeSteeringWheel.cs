@@ -9,7 +9,8 @@ using System.Threading;
 namespace QuavaVex.Services.USBHandler
 {
     /// <summary>
-    /// A Forte Formula steering wheel (VID 0x2433, PID 0xF201) on its own USB ids, behind
+    /// A Forte Formula steering wheel (VID 0x2433, PID 0xF201) on its own USB ids, or with another
+    /// PID the Invicta wheel with display (0xF400, which also answers factory mode 0x73), behind
     /// Win32Native. In three-gamepad mode it has four HID collections: col01 (report 1: button
     /// bits 0-31, the two paddle axes), col02 (commands and replies, report 2), col03 (report 3:
     /// bits 32-63), col04 (report 4: bits 64-95, the hat); in one-gamepad mode col01 (report 1:
@@ -35,9 +36,12 @@ namespace QuavaVex.Services.USBHandler
         private BlockingCollection<byte[]> _replies = new BlockingCollection<byte[]>();
         private Endpoint[] _endpoints = new Endpoint[0];
 
-        public FakeSteeringWheel(string serialNumber)
+        private readonly int _pid;
+
+        public FakeSteeringWheel(string serialNumber, int pid = 0xF201)
         {
             SerialNumber = serialNumber;
+            _pid = pid;
         }
 
         /// <summary>Ten ASCII characters, as the program reads them.</summary>
@@ -108,7 +112,7 @@ namespace QuavaVex.Services.USBHandler
         }
 
         private string Path(int collection) =>
-            $@"\\?\hid#vid_2433&pid_f201&col{collection:00}#8&{SerialNumber.ToLowerInvariant()}&0&{collection - 1:0000}#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
+            $@"\\?\hid#vid_2433&pid_{_pid:x4}&col{collection:00}#8&{SerialNumber.ToLowerInvariant()}&0&{collection - 1:0000}#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
 
         private static byte[] Reply(params byte[] payload)
         {
@@ -151,6 +155,8 @@ namespace QuavaVex.Services.USBHandler
                     return Reply(Encoding.ASCII.GetBytes(SerialNumber));
                 case 0x02: // firmware version
                     return Reply(1, 0, 1, 0);
+                case 0x73: // factory mode: off
+                    return Reply(0x73, 0);
                 case 0x72: // HID descriptor type
                     return Reply(Convert.ToByte(OneGamepad));
                 case 0x71: // HID descriptor set: the wheel reboots with the other collection set

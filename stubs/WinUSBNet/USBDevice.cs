@@ -46,6 +46,16 @@ namespace MadWizard.WinUSBNet
                 list.Add(deviceInfo);
         }
 
+        /// <summary>
+        /// Takes the device with that path away; it is no longer listed.
+        /// </summary>
+        public static void Unplug(Guid guid, string devicePath)
+        {
+            if (PluggedDevices.TryGetValue(guid, out var list))
+                lock (list)
+                    list.RemoveAll(x => x.DevicePath == devicePath);
+        }
+
         internal void Transfer(byte[] data)
         {
             if (_disposed)
