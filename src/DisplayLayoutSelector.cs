@@ -8,17 +8,10 @@ using UnityEngine;
 public class DisplayLayoutSelector : MonoBehaviour
 {
     [SerializeField] private DropDownMenuHandler dropDownMenuHandler;
-    private bool keepStoredSelection;
 
     private void Awake()
     {
-        dropDownMenuHandler.AddDropdownActionSelected(index =>
-        {
-            if (!keepStoredSelection)
-            {
-                SettingsManager.SetIntSetting(RaceHubSettingsInt.DisplayLayoutSelected, index);
-            }
-        });
+        dropDownMenuHandler.AddDropdownActionSelected(index => SettingsManager.SetIntSetting(RaceHubSettingsInt.DisplayLayoutSelected, index));
     }
 
     public void AddLayoutNamesToDropdown()
@@ -54,22 +47,20 @@ public class DisplayLayoutSelector : MonoBehaviour
     }
 
     /// <summary>
-    /// Selects a layout and runs the selection actions; with keepStored (a profile being loaded)
-    /// the stored index is left as it was.
+    /// Selects a layout; with noAction (a profile being loaded) the selection actions do not run,
+    /// so nothing is spawned or stored.
     /// </summary>
-    public void SelectLayoutWithIndex(int index, bool keepStored)
+    public void SelectLayoutWithIndex(int index, bool noAction)
     {
-        keepStoredSelection = keepStored;
-        dropDownMenuHandler.SelectDropDownMenuItem(index);
-        keepStoredSelection = false;
+        dropDownMenuHandler.SelectDropDownMenuItem(index, noAction);
     }
 
-    public void SelectLayoutWithString(string layoutName, bool keepStored)
+    public void SelectLayoutWithString(string layoutName, bool noAction)
     {
         var index = MediatorDisplayLayout.GetLayoutNames().IndexOf(layoutName);
         if (index >= 0)
         {
-            SelectLayoutWithIndex(index, keepStored);
+            SelectLayoutWithIndex(index, noAction);
         }
     }
 

@@ -175,6 +175,14 @@ public class MediatorDisplayLayout : SingletonMonoBehaviour<MediatorDisplayLayou
     }
 
     /// <summary>
+    /// A mediator that is gone takes no more device events.
+    /// </summary>
+    private void OnDestroy()
+    {
+        GlobalDeviceManager.MediatorDeviceChangedEvent -= OnDeviceChangedEvent;
+    }
+
+    /// <summary>
     /// The mediator state is polled every frame. CheckAndUpdateMediatorState only respawns when the
     /// state actually changes.
     /// </summary>

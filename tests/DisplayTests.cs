@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
 using MadWizard.WinUSBNet;
+using Assets.Race_Hub_Scripts.Services.SimData;
 using Mediators.Display;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
+using StandInGames;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,18 +21,32 @@ namespace Tests
 
         private static void Click(string name) => Named(name).GetComponent<Button>().onClick.Invoke();
 
+        /// <summary>The name of the layout the display shows.</summary>
+        private static string Shown()
+        {
+            Transform render = Named("displayCanvasRender").transform;
+            return render.childCount == 0 ? null : render.GetChild(render.childCount - 1).GetComponent<DisplayLayout>().LayoutName;
+        }
+
+        private static ToggleButtonHandler Toggle(string name) => Named(name).GetComponent<ToggleButtonHandler>();
+
         /// <summary>Starts the program, plugs the wheel with display and the display, waits until the display master has the display, runs the test and unplugs both.</summary>
         private static void WithDisplay(string serial, Action<FakeDisplay> test)
         {
             var wheel = new FakeSteeringWheel("WHEEL" + serial, 0xF400);
             var fake = new FakeDisplay("DISPL" + serial);
+            Assert.NotNull(SettingsDirectory); // no fakes but the test's (ProgramRun's FAKE_DEVICES)
+            Start.Program.RegisterScenes(); // the profile folder is under the product's data path
+            string profiles = ProfileFolders.profileFolderAppdata + "/Display";
+            if (System.IO.Directory.Exists(profiles))
+                System.IO.Directory.Delete(profiles, true);
             using (new ProgramRun())
             {
                 wheel.Plug();
                 fake.Plug();
                 try
                 {
-                    Assert.True(Until(() => MediatorDisplayMaster.SimSportsDisplay != null && MediatorDisplayLayout.display != null, 600), "the display did not connect");
+                    Assert.True(Until(() => MediatorDisplayMaster.SimSportsDisplay != null && MediatorDisplayLayout.display == MediatorDisplayMaster.SimSportsDisplay, 600), "the display did not connect");
                     Until(() => false, 10); // a device connecting closes the open screen a frame later
                     test(fake);
                 }
@@ -39,7 +55,7 @@ namespace Tests
                     fake.Unplug();
                     wheel.Unplug();
                 }
-                Assert.True(Until(() => MediatorDisplayMaster.SimSportsDisplay == null, 500), "the display was not removed");
+                Assert.True(Until(() => MediatorDisplayMaster.SimSportsDisplay == null && !GlobalDeviceManager.ConnectedSimSportsDevices.Any(), 500), "not removed: " + MediatorDisplayMaster.SimSportsDisplay + " " + string.Join(",", GlobalDeviceManager.ConnectedSimSportsDevices.Values.Select(d => d.GetDeviceName())));
             }
         }
 
@@ -65,6 +81,45 @@ namespace Tests
             {
                 GlobalDeviceManager.MediatorDeviceChangedEvent -= onAdded;
             }
+        }
+    
+        [Fact]
+        public void TheDisplayGetsWholeFramesAndNoneWhileTheScreenIsOff()
+        {
+            WithDisplay("TEST02", fake =>
+            {
+                Assert.True(Until(() => fake.Frames >= 2), "no frames arrived");
+                Assert.Equal(Enumerable.Range(0, FakeDisplay.PacketCount).Select(i => i == 46 ? 1 : 0), fake.LastFlags.Select(x => (int)x));
+                Assert.True(fake.LastFrame.All(x => x == 0));
+
+                Toggle("ScreenOnOffToggle").button.onClick.Invoke();
+                Assert.True(Until(() => !fake.Backlight), "the backlight stayed on");
+                Until(() => false, 10);
+                int frames = fake.Frames;
+                Until(() => false, 25);
+                Assert.Equal(frames, fake.Frames);
+            });
+        }
+
+        [Fact]
+        public void TheDisplayShowsIdleReadyTheSelectedLayoutInGameAndIdleAfter()
+        {
+            WithDisplay("TEST03", fake =>
+            {
+                Assert.Equal("Idle", Shown());
+                using (var game = new StandInGame("GridAutosport", GlobalData.GetUDPinfo(Sim_ID.GridA).UDP_Port))
+                {
+                    Assert.True(Until(() => GlobalData.IsASimRunning && Shown() == "Ready", 500), $"{GlobalData.SimRunning} {Shown()}");
+                    var packet = new CodemastersPacket { Speed = 30, Rpm = 6500, Gear = 3 }.ToBytes();
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return Shown() == MediatorDisplayLayout.GetLayoutNames()[Named("DisplayLayoutSelector").GetComponent<DisplayLayoutSelector>().GetCurrentIndex()];
+                    }), Shown());
+                    game.Exit();
+                    Assert.True(Until(() => Shown() == "Idle", 500), Shown());
+                }
+            });
         }
     }
 }
