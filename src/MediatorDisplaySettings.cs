@@ -94,7 +94,8 @@ public class MediatorDisplaySettings : SubPanelMediatorBase
 
     /// <summary>
     /// Pushes the current profile's saved units into the dropdowns and into GlobalSimData.
-    /// Registered as the profile change action, so it reruns every time the profile switches.
+    /// Registered as the profile change action, so it reruns every time the profile switches;
+    /// the dropdowns are selected without their action, which would save the profile again.
     /// </summary>
     public override void GetSavedSettings()
     {
@@ -105,25 +106,25 @@ public class MediatorDisplaySettings : SubPanelMediatorBase
             switch (pair.Key)
             {
                 case DisplayDefaultSettings.SPEED:
-                    pair.Val.SelectDropDownMenuItem(od.DistanceUnit);
+                    pair.Val.SelectDropDownMenuItem(od.DistanceUnit, true);
                     GlobalSimData.ChangeSpeedUnit(GetBackEndEnumFromMap( unitMapSpeed, od.DistanceUnit));
                     break;
                 case DisplayDefaultSettings.FUEL:
-                    pair.Val.SelectDropDownMenuItem(od.FuelUnit);
+                    pair.Val.SelectDropDownMenuItem(od.FuelUnit, true);
                     GlobalSimData.ChangeFuelDisplayUnit(GetBackEndEnumFromMap(unitMapFuel, od.FuelUnit));
                     break;
                 case DisplayDefaultSettings.PRESSURE:
-                    pair.Val.SelectDropDownMenuItem(od.PressureUnit);
+                    pair.Val.SelectDropDownMenuItem(od.PressureUnit, true);
                     GlobalSimData.ChangePressureUnit(GetBackEndEnumFromMap(unitMapPressure, od.PressureUnit));
                     break;
                 case DisplayDefaultSettings.TEMPERATURE:
-                    pair.Val.SelectDropDownMenuItem(od.TemperatureUnit);
+                    pair.Val.SelectDropDownMenuItem(od.TemperatureUnit, true);
                     GlobalSimData.ChangeTemperatureUnit(GetBackEndEnumFromMap(unitMapTemperature, od.TemperatureUnit));
                     break;
                 // Time has no back-end map here, so only the dropdown selection is restored; live
                 // sim data is not told about it.
                 case DisplayDefaultSettings.TIME:
-                    pair.Val.SelectDropDownMenuItem(od.TimeUnit);
+                    pair.Val.SelectDropDownMenuItem(od.TimeUnit, true);
                     break;
             }
         }

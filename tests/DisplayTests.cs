@@ -6,6 +6,7 @@ using Mediators.Display;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
+using Race_Hub_Scripts.SimSportsDevices.XML;
 using StandInGames;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,17 +29,28 @@ namespace Tests
             return render.childCount == 0 ? null : render.GetChild(render.childCount - 1).GetComponent<DisplayLayout>().LayoutName;
         }
 
-        private static ToggleButtonHandler Toggle(string name) => Named(name).GetComponent<ToggleButtonHandler>();
+        private static void Press(string toggle) => Named(toggle).GetComponent<ToggleButtonHandler>().button.onClick.Invoke();
+
+        private static void Pick(string dropdown, string item) => Named(dropdown).GetComponent<DropDownMenuHandler>().dropDownItemSelector
+            .GetComponentsInChildren<DropDownMenuItem>(true).Single(x => x.menuItemTextString == item).button.onClick.Invoke();
+
+        private static DefaultDisplaySerializables Saved() => ProfileManagerHandler.Display.GetCurrentProfileSerializablesSingle();
+
+        private static void OpenScreen()
+        {
+            Click("LeftButtonDISPLAY");
+            Engine.Step(2);
+        }
 
         /// <summary>Starts the program, plugs the wheel with display and the display, waits until the display master has the display, runs the test and unplugs both.</summary>
-        private static void WithDisplay(string serial, Action<FakeDisplay> test)
+        private static void WithDisplay(string serial, Action<FakeDisplay> test, bool keepProfiles = false)
         {
             var wheel = new FakeSteeringWheel("WHEEL" + serial, 0xF400);
             var fake = new FakeDisplay("DISPL" + serial);
             Assert.NotNull(SettingsDirectory); // no fakes but the test's (ProgramRun's FAKE_DEVICES)
             Start.Program.RegisterScenes(); // the profile folder is under the product's data path
             string profiles = ProfileFolders.profileFolderAppdata + "/Display";
-            if (System.IO.Directory.Exists(profiles))
+            if (!keepProfiles && System.IO.Directory.Exists(profiles))
                 System.IO.Directory.Delete(profiles, true);
             using (new ProgramRun())
             {
@@ -92,7 +104,7 @@ namespace Tests
                 Assert.Equal(Enumerable.Range(0, FakeDisplay.PacketCount).Select(i => i == 46 ? 1 : 0), fake.LastFlags.Select(x => (int)x));
                 Assert.True(fake.LastFrame.All(x => x == 0));
 
-                Toggle("ScreenOnOffToggle").button.onClick.Invoke();
+                Press("ScreenOnOffToggle");
                 Assert.True(Until(() => !fake.Backlight), "the backlight stayed on");
                 Until(() => false, 10);
                 int frames = fake.Frames;
@@ -119,6 +131,72 @@ namespace Tests
                     game.Exit();
                     Assert.True(Until(() => Shown() == "Idle", 500), Shown());
                 }
+            });
+        }
+    
+        [Fact]
+        public void APickedLayoutShowsIsSavedAndIsSelectedAgainAfterARestart()
+        {
+            WithDisplay("TEST04", fake =>
+            {
+                OpenScreen();
+                Pick("DisplayLayoutDropdown", "Endurance");
+                Assert.True(Until(() => Shown() == "Endurance"), Shown());
+                Assert.Equal((2, "Endurance"), (Saved().layoutIndex, Saved().layoutName));
+            });
+            WithDisplay("TEST04", fake =>
+            {
+                OpenScreen();
+                Assert.True(Until(() => Shown() == "Endurance"), Shown());
+            }, true);
+        }
+
+        [Fact]
+        public void TheBrightnessSliderSetsTheDisplaysBrightnessAndItsDragEndSavesIt()
+        {
+            WithDisplay("TEST05", fake =>
+            {
+                OpenScreen();
+                var slider = Named("Brightness").GetComponent<SliderHandler>();
+                slider.slider.value = 0.25f;
+                Assert.True(Until(() => fake.Brightness > 240 && fake.Brightness < 260), fake.Brightness.ToString());
+                Assert.Equal(1f, Saved().displayBrightness);
+                slider.OnSliderValueChangedPointerUp();
+                Assert.Equal(0.25f, Saved().displayBrightness, 3);
+            });
+        }
+
+        [Fact]
+        public void TheScreenOffShowsTheOffLayoutTurnsTheBacklightOffAndOnBringsBackTheBrightnessAndLayout()
+        {
+            WithDisplay("TEST06", fake =>
+            {
+                OpenScreen();
+                Press("ScreenOnOffToggle");
+                Assert.True(Until(() => Shown() == "Off" && !fake.Backlight), Shown());
+                Assert.False(Saved().displayBacklightState);
+                Press("ScreenOnOffToggle");
+                Assert.True(Until(() => Shown() == "Race" && fake.Backlight && fake.Brightness == 1000), $"{Shown()} {fake.Brightness}");
+                Assert.True(Saved().displayBacklightState);
+            });
+        }
+
+        [Fact]
+        public void TheTogglesAreSavedAndANotificationTypeSwitchedOnShowsItsDemo()
+        {
+            WithDisplay("TEST07", fake =>
+            {
+                OpenScreen();
+                foreach (string toggle in new[] { "rotationalElementsToggle", "flagNotificationToggle", "CarAssistNotificationToggle" })
+                    Press(toggle);
+                Assert.Equal((false, false, false), (Saved().rotationalElements, Saved().flagNotifications, Saved().carAssistNotifications));
+                Transform demo = Named("displayCanvasRenderOverlayDemo").transform;
+                Engine.Step(1);
+                Assert.Equal(0, demo.childCount);
+                Press("CarAssistNotificationToggle");
+                Engine.Step(1);
+                Assert.Equal("Display Notification AbsActive", demo.GetChild(0).name);
+                Assert.True(Saved().carAssistNotifications);
             });
         }
     }
