@@ -32,7 +32,7 @@ namespace Start
             Set(mediator, "displayLayoutReady", Layout("Ready", prefabs));
             Set(mediator, "displayLayoutOff", Layout("Off", prefabs));
             Set(mediator, "displayLayoutSimhub", Layout("SimHub", prefabs));
-            Set(mediator, "displayLayouts", new List<DisplayLayout> { Layout("Race", prefabs), Layout("Practice", prefabs), Layout("Endurance", prefabs) });
+            Set(mediator, "displayLayouts", new[] { "Race", "Practice", "Endurance" }.Select(name => Elements(Layout(name, prefabs))).ToList());
             Set(mediator, "brightnessSliders", new List<SliderHandler> { AddObject<SliderHandler>("Brightness", panel) });
             // The back corner is the top left tenth of the display, the forward corner the top right.
             Set(mediator, "touchAreaBack", new Vector2(0.1f, 0.2f));
@@ -88,6 +88,31 @@ namespace Start
             Set(notification, "textDataValues", new List<TMPro.TextMeshProUGUI> { AddObject<TMPro.TextMeshProUGUI>("Value", go.transform) });
             Set(notification, "demo", new List<TweenPlaylist> { AddObject<TweenPlaylist>("Demo", go.transform) });
             return notification;
+        }
+
+        /// <summary>
+        /// A selectable layout's elements: the unit of each unit setting, a fast-car indicator
+        /// shown while the speed is above 50 and the wheel info.
+        /// </summary>
+        private static DisplayLayout Elements(DisplayLayout layout)
+        {
+            foreach (DisplayDefaultSettings unit in new[] { DisplayDefaultSettings.SPEED, DisplayDefaultSettings.FUEL, DisplayDefaultSettings.PRESSURE, DisplayDefaultSettings.TEMPERATURE })
+            {
+                var text = AddObject<TMPro.TextMeshProUGUI>("Unit" + unit, layout.transform);
+                Set(Add<DisplayUnitStringHandler>(text.gameObject), "unit", unit);
+            }
+            var indicator = new GameObject("FastIndicator", typeof(RectTransform));
+            indicator.transform.SetParent(layout.transform, false);
+            indicator.SetActive(false);
+            var state = AddObject<DisplayLayoutElementActiveState>("FastIndicatorState", layout.transform);
+            state.AddGameData(GameDataIdentifier.Speed);
+            Set(state, "defaultDesiredState", false);
+            Set(state, "objectsToSetStateOn", new List<GameObject> { indicator });
+            Set(state, "getBoolFromFloat", true);
+            Set(state, "floatLimit", 50f);
+            Set(state, "lookEveryFrame", true);
+            AddObject<WheelInfoElement>("WheelInfo", layout.transform);
+            return layout;
         }
 
         private static DisplayLayout Layout(string name, Transform prefabs)

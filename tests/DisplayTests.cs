@@ -3,6 +3,7 @@ using System.Linq;
 using MadWizard.WinUSBNet;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Mediators.Display;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
@@ -52,6 +53,7 @@ namespace Tests
             string profiles = ProfileFolders.profileFolderAppdata + "/Display";
             if (!keepProfiles && System.IO.Directory.Exists(profiles))
                 System.IO.Directory.Delete(profiles, true);
+            bool removed = false;
             using (new ProgramRun())
             {
                 wheel.Plug();
@@ -66,8 +68,10 @@ namespace Tests
                 {
                     fake.Unplug();
                     wheel.Unplug();
+                    // The next run starts without them, whether or not this one passed.
+                    removed = Until(() => MediatorDisplayMaster.SimSportsDisplay == null && !GlobalDeviceManager.ConnectedSimSportsDevices.Any(), 500);
                 }
-                Assert.True(Until(() => MediatorDisplayMaster.SimSportsDisplay == null && !GlobalDeviceManager.ConnectedSimSportsDevices.Any(), 500), "not removed: " + MediatorDisplayMaster.SimSportsDisplay + " " + string.Join(",", GlobalDeviceManager.ConnectedSimSportsDevices.Values.Select(d => d.GetDeviceName())));
+                Assert.True(removed, "the display was not removed");
             }
         }
 
@@ -197,6 +201,108 @@ namespace Tests
                 Engine.Step(1);
                 Assert.Equal("Display Notification AbsActive", demo.GetChild(0).name);
                 Assert.True(Saved().carAssistNotifications);
+            });
+        }
+    
+        [Fact]
+        public void AChosenUnitIsSavedSetsTheGamesUnitAndALayoutSpawnedAfterShowsIt()
+        {
+            WithDisplay("TEST08", fake =>
+            {
+                OpenScreen();
+                Click("ButtonDisplaySettings");
+                Pick("UnitsSPEED", "IMPERIAL");
+                Pick("UnitsFUEL", "GALLONS");
+                Pick("UnitsPRESSURE", "PSI");
+                Pick("UnitsTEMPERATURE", "FAHRENHEIT");
+                Assert.Equal((DisplaySettingDistanceUnits.IMPERIAL, DisplaySettingFuelUnits.GALLONS, DisplaySettingPressureUnits.PSI, DisplaySettingTemperatureUnits.FAHRENHEIT),
+                    (Saved().DistanceUnit, Saved().FuelUnit, Saved().PressureUnit, Saved().TemperatureUnit));
+                Func<string> units = () => string.Join(" ", new[] { KeyShort.Unit_SPD, KeyShort.Unit_Fuel, KeyShort.Unit_Press, KeyShort.Unit_Temp }
+                    .Select(key => GlobalSimData.GetValue_DataDictionary(key).ToString()));
+                Assert.True(Until(() => units() == "mph gal psi °F"), units());
+
+                Pick("DisplayLayoutDropdown", "Practice");
+                Engine.Step(2);
+                Transform render = Named("displayCanvasRender").transform;
+                Transform shown = render.GetChild(render.childCount - 1);
+                Assert.Equal("IMPERIAL GALLONS PSI FAHRENHEIT", string.Join(" ", new[] { "SPEED", "FUEL", "PRESSURE", "TEMPERATURE" }
+                    .Select(unit => shown.Find("Unit" + unit).GetComponent<TMPro.TMP_Text>().text)));
+            });
+        }
+
+        [Fact]
+        public void AFlagFromTheGameSpawnsAFlagNotificationOnlyWhileFlagNotificationsAreOn()
+        {
+            WithDisplay("TEST09", fake =>
+            {
+                Transform flags = Named("displayCanvasRenderOverlay").transform;
+                using (var game = new StandInGame("F1_2020", GlobalData.GetUDPinfo(Sim_ID.F1_2020).UDP_Port))
+                {
+                    var packets = new F1Packets { Format = 2020, Speed = 250, Rpm = 11000, Gear = 6 };
+                    Func<bool> play = () =>
+                    {
+                        foreach (byte[] packet in packets.Frame())
+                            game.Send(packet);
+                        packets.FrameId++;
+                        return GlobalData.ConnectionInfo == ConnectionState.Connected;
+                    };
+                    Assert.True(Until(play), "the game did not connect");
+                    Press("flagNotificationToggle");
+                    packets.Flag = 1;
+                    Assert.True(Until(() => play() && GameDataMediator.GetGameDataBool(GameDataIdentifier.FlagGreen)), "no green flag");
+                    Until(() => !play(), 10);
+                    Assert.Equal(0, flags.childCount);
+
+                    Press("flagNotificationToggle");
+                    Assert.True(Until(() => play() && flags.childCount == 1), "no flag notification");
+                    Assert.Equal("Display Notification FlagGreen", flags.GetChild(0).name);
+                }
+            });
+        }
+
+        [Fact]
+        public void ATapInTheForwardCornerGivesTheNextLayoutInTheBackCornerThePreviousAndALongPressShowsTheAreas()
+        {
+            WithDisplay("TEST10", fake =>
+            {
+                OpenScreen();
+                Action<ushort, ushort> tap = (x, y) =>
+                {
+                    fake.Touch(0x81, x, y);
+                    Until(() => false, 5);
+                    fake.Touch(0x82, x, y);
+                };
+                tap(760, 40);
+                Assert.True(Until(() => Shown() == "Practice"), Shown());
+                tap(40, 40);
+                Assert.True(Until(() => Shown() == "Race"), Shown());
+
+                fake.Touch(0x81, 400, 240);
+                Assert.True(Until(() => Named("TouchAreas").activeSelf, 400), "the touch areas did not show");
+                fake.Touch(0x82, 400, 240);
+                Assert.True(Until(() => !Named("TouchAreas").activeSelf), "the touch areas stayed");
+                Assert.Equal("Race", Shown());
+            });
+        }
+
+        [Fact]
+        public void AnActiveStateElementOfTheShownLayoutFollowsItsGameValue()
+        {
+            WithDisplay("TEST11", fake =>
+            {
+                using (var game = new StandInGame("GridAutosport", GlobalData.GetUDPinfo(Sim_ID.GridA).UDP_Port))
+                {
+                    var packet = new CodemastersPacket { Speed = 30, Rpm = 6500, Gear = 3 };
+                    Func<bool> fast = () =>
+                    {
+                        game.Send(packet.ToBytes());
+                        Transform indicator = Named("displayCanvasRender").transform.GetComponentsInChildren<Transform>().LastOrDefault(x => x.name == "FastIndicator");
+                        return Shown() == "Race" && indicator != null && indicator.gameObject.activeSelf;
+                    };
+                    Assert.True(Until(fast), "the indicator did not show at 108 km/h");
+                    packet.Speed = 5;
+                    Assert.True(Until(() => !fast()), "the indicator stayed at 18 km/h");
+                }
             });
         }
     }
