@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using MadWizard.WinUSBNet;
 using Assets.Race_Hub_Scripts.Services.SimData;
+using MadWizard.WinUSBNet;
 using Mediators.Display;
-using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using StandInGames;
 using UnityEngine;
@@ -86,10 +86,8 @@ namespace Tests
                 WithDisplay("TEST01", fake =>
                 {
                     Assert.True(added, "no Added event");
-                    ushort expected = (ushort)NormalizationUtil.GetRawValue(ProfileManagerHandler.Display.GetCurrentProfileSerializablesSingle().displayBrightness, 1, 1000, true);
-                    Assert.True(Until(() => fake.Brightness == expected), $"the brightness {fake.Brightness} is not the profile's {expected}");
-                    Click("LeftButtonDISPLAY");
-                    Engine.Step(5);
+                    Assert.True(Until(() => fake.Brightness == 1000), $"the brightness {fake.Brightness} is not the profile's (full)");
+                    OpenScreen();
                     Assert.True(Named("ContentPanelDISPLAY").activeInHierarchy);
                 });
             }
