@@ -1,4 +1,4 @@
-// Stand-in for a Forte Formula steering wheel (a device), written from the commands the project sends.
+// Stand-in for a Forte Formula steering wheel and the Invicta wheel with display (devices), written from the commands the project sends.
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
