@@ -14,9 +14,10 @@ namespace Start
     public static partial class Program
     {
         /// <summary>
-        /// The display screen: the layout mediator on its own object with the display's content
-        /// panel (the layout sub-panel with the selector, brightness and toggles, and the unit
-        /// settings sub-panel), its layouts and the notification handler.
+        /// The display screen: the layout mediator on its own object (with its toggles, render
+        /// parents and touch areas) with the display's content panel (the layout sub-panel with
+        /// the selector and brightness slider, and the unit settings sub-panel), its layouts and
+        /// the notification handler.
         /// </summary>
         private static void BuildDisplayPanel(Transform canvas, Transform prefabs)
         {
@@ -34,7 +35,7 @@ namespace Start
             Set(mediator, "displayLayoutSimhub", Layout("SimHub", prefabs));
             Set(mediator, "displayLayouts", new[] { "Race", "Practice", "Endurance" }.Select(name => Elements(Layout(name, prefabs))).ToList());
             Set(mediator, "brightnessSliders", new List<SliderHandler> { AddObject<SliderHandler>("Brightness", panel) });
-            // The back corner is the top left tenth of the display, the forward corner the top right.
+            // The back corner is the display's top left (a tenth across, a fifth down), the forward corner its top right.
             Set(mediator, "touchAreaBack", new Vector2(0.1f, 0.2f));
             Set(mediator, "touchAreaForward", new Vector2(0.9f, 0.2f));
             var touchAreas = AddObject<TouchAreaHandler>("TouchAreas", mediator.transform);
