@@ -129,7 +129,7 @@ namespace Tests
                     {
                         game.Send(packet);
                         return Shown() == MediatorDisplayLayout.GetLayoutNames()[Named("DisplayLayoutSelector").GetComponent<DisplayLayoutSelector>().GetCurrentIndex()];
-                    }), Shown());
+                    }, 500), Shown());
                     game.Exit();
                     Assert.True(Until(() => Shown() == "Idle", 500), Shown());
                 }
@@ -244,7 +244,7 @@ namespace Tests
                         packets.FrameId++;
                         return GlobalData.ConnectionInfo == ConnectionState.Connected;
                     };
-                    Assert.True(Until(play), "the game did not connect");
+                    Assert.True(Until(play, 500), "the game did not connect");
                     Press("flagNotificationToggle");
                     packets.Flag = 1;
                     Assert.True(Until(() => play() && GameDataMediator.GetGameDataBool(GameDataIdentifier.FlagGreen)), "no green flag");
@@ -297,7 +297,7 @@ namespace Tests
                         Transform indicator = Named("displayCanvasRender").transform.GetComponentsInChildren<Transform>().LastOrDefault(x => x.name == "FastIndicator");
                         return Shown() == "Race" && indicator != null && indicator.gameObject.activeSelf;
                     };
-                    Assert.True(Until(fast), "the indicator did not show at 108 km/h");
+                    Assert.True(Until(fast, 500), "the indicator did not show at 108 km/h");
                     packet.Speed = 5;
                     Assert.True(Until(() => !fast()), "the indicator stayed at 18 km/h");
                 }
