@@ -46,7 +46,7 @@ namespace QuavaVex.Services.USBHandler
 
         public void Unplug()
         {
-            USBDevice.Unplug(GuidDevinterfaceUsbDevice, _info);
+            USBDevice.Unplug(GuidDevinterfaceUsbDevice, _info.DevicePath);
             lock (UsbDevice.PluggedDevices)
                 UsbDevice.PluggedDevices.Remove(_registry);
         }

@@ -47,14 +47,13 @@ namespace MadWizard.WinUSBNet
         }
 
         /// <summary>
-        /// Takes a device plugged in with Plug away again.
+        /// Takes the device with that path away; it is no longer listed.
         /// </summary>
-        public static void Unplug(Guid guid, USBDeviceInfo deviceInfo)
+        public static void Unplug(Guid guid, string devicePath)
         {
-            if (!PluggedDevices.TryGetValue(guid, out var list))
-                return;
-            lock (list)
-                list.Remove(deviceInfo);
+            if (PluggedDevices.TryGetValue(guid, out var list))
+                lock (list)
+                    list.RemoveAll(x => x.DevicePath == devicePath);
         }
 
         internal void Transfer(byte[] data)
