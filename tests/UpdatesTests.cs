@@ -8,8 +8,10 @@ using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
 using Newtonsoft.Json;
 using QuavaVex.Services.USBHandler;
+using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
 using QuavaVex.Services.SoftwareUpdate;
+using Race_Hub_Scripts.SimSportsDevices.XML;
 using ServicesAndManagers;
 using TMPro;
 using UnityEngine;
@@ -25,6 +27,7 @@ namespace Tests
     {
         private static readonly byte[] Installer = Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray();
         private static readonly byte[] PedalFirmware = Enumerable.Range(0, 5000).Select(i => (byte)(i * 3)).ToArray();
+        private static readonly byte[] WheelbaseFirmware = Enumerable.Range(0, 4000).Select(i => (byte)(i * 5)).ToArray();
         private static readonly string[] Changelog = { "Faster pedal screen", "New wheel pictures" };
         private static readonly VoucherInfo Voucher = new VoucherInfo
         {
@@ -37,7 +40,8 @@ namespace Tests
 
         /// <summary>
         /// The storage emulator's blobs (the release folders, as the start is a release build): a newer program
-        /// with its changelog and installer, the voucher with its icon, the pedals' firmware and bootloader.
+        /// with its changelog and installer, the voucher with its icon, the pedals' firmware and bootloader, the wheelbase's firmware
+        /// (at the fake's version, so only a test's older base is outdated).
         /// </summary>
         public static void PutBlobsIn()
         {
@@ -57,6 +61,7 @@ namespace Tests
             firmware.CreateIfNotExists();
             firmware.GetBlockBlobReference("Pedal/2.2.0.bin").UploadFromByteArray(PedalFirmware, 0, PedalFirmware.Length);
             firmware.GetBlockBlobReference("Pedal/bootloader/1.0.0.bin").UploadText("bootloader");
+            firmware.GetBlockBlobReference("Wheelbase/1.4.2.bin").UploadFromByteArray(WheelbaseFirmware, 0, WheelbaseFirmware.Length);
         }
 
         private static Transform Named(string name) => Object.FindObjectsOfType<Transform>(true).Single(t => t.name == name);
@@ -209,6 +214,33 @@ namespace Tests
                 unsafeBootloader.Unplug();
                 Assert.DoesNotContain(DialogTexts(), t => t.Contains("bootloader mode"));
                 Assert.Empty(unsafeBootloader.Segments);
+            }
+        }
+
+        [Fact, Trait("Storage", "Emulator")]
+        public void AWheelbasesUserProfilesAreBackedUpAcrossTheFlashAndGoBackWithItsSettings()
+        {
+            var fake = new FakeWheelbase("WBFWUP0001") { FirmwareVersion = new Version(1, 4, 0) };
+            fake.SetRegister(6002, 3);
+            using (new ProgramRun())
+            {
+                string backups = Path.Combine(XMLImportExportService.GetDefaultDirectoryForDeviceType(SimDeviceType.Wheelbase), "Backup");
+                fake.Plug();
+                try
+                {
+                    Assert.True(Until(() => WheelbaseDataMediator.GetCurrentSimSportsWheelbase()?.Initialized == true, 1000), "the wheelbase did not connect");
+                    Answer("New firmware is available for your", "Update");
+                    Assert.Single(Directory.GetFiles(backups, "*.xml"));
+                    Assert.True(Until(() => fake.FirmwareVersion.ToString() == "1.4.2" && fake.Profiles.Count == 3 && !Directory.GetFiles(backups, "*.xml").Any(), 2000), "the profiles did not go back");
+                    Assert.Equal(WheelbaseFirmware, fake.Bootloader.Segments[0x90000000]);
+                    Assert.Equal("My preset", fake.Profiles[2].Name);
+                    Assert.True(Until(() => (fake.Registers[6002] & 3) == 3 && (fake.StatusBits & FakeWheelbase.UnsavedBit) == 0), "the settings did not go back");
+                }
+                finally
+                {
+                    fake.Unplug();
+                    Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
             }
         }
     }

@@ -18,7 +18,10 @@ namespace QuavaVex.Services.USBHandler
     /// then an empty read, reply 15) and write (13: 6001-6006 the hardware settings, 6070 the
     /// sound, 6071 the high-torque challenge answer or 0 to turn it off), 360 Hz (16), set centre
     /// here (17), reload from flash (18) and the LEDs (2: solid, 8-bit frames echoed on the last
-    /// packet, 16-bit frames answered with a status reply on the last packet; 3: get).
+    /// packet, 16-bit frames answered with a status reply on the last packet; 3: get). Entering
+    /// the bootloader (21) unplugs it and plugs in its DFU bootloader (0x2433:0xB300), whose
+    /// manifest replugs it at FlashedFirmwareVersion with the profile store's minor struct version
+    /// raised, only its two presets and the factory settings.
     /// A change to a profile, the count, the default or a hardware setting sets the unsaved bit;
     /// save stores them and clears it, reload puts the stored ones back.
     /// Values the code leaves open: firmware 1.4.2, bootloader 1.1.0; two read-only profiles
@@ -45,10 +48,12 @@ namespace QuavaVex.Services.USBHandler
         private readonly BlockingCollection<byte[]> _replies = new BlockingCollection<byte[]>();
         private readonly Random _random = new Random();
         private List<Profile> _profiles;
-        private Dictionary<int, int> _registers = new Dictionary<int, int>
+        private static readonly Dictionary<int, int> FactoryRegisters = new Dictionary<int, int>
         {
             { 6001, 23000 }, { 6002, 2 }, { 6003, 0 }, { 6004, 1 }, { 6005, 50 }, { 6006, 30 }
         };
+        private Dictionary<int, int> _registers = new Dictionary<int, int>(FactoryRegisters);
+        private byte _structVersionMinor;
         private (List<Profile> profiles, int count, int defaultProfile, Dictionary<int, int> registers) _flash;
         private int[] _pendingRead = new int[0];
         private uint _challenge;
@@ -67,6 +72,14 @@ namespace QuavaVex.Services.USBHandler
 
         /// <summary>Ten ASCII characters, as the program reads them.</summary>
         public string SerialNumber { get; }
+
+        public Version FirmwareVersion { get; set; } = new Version(1, 4, 2);
+
+        /// <summary>The firmware version the base comes back at after a flash over DFU.</summary>
+        public Version FlashedFirmwareVersion { get; set; } = new Version(1, 4, 2);
+
+        /// <summary>The bootloader the base rebooted into last, with what was written to it; null before.</summary>
+        public FakeDfuBootloader Bootloader { get; private set; }
 
         public byte SystemStatus { get; set; } = 1;
         public uint StatusBits { get; set; }
@@ -103,6 +116,16 @@ namespace QuavaVex.Services.USBHandler
                 {
                     return new Dictionary<int, int>(_registers);
                 }
+            }
+        }
+
+        /// <summary>Sets a register as stored on the device (e.g. a hardware setting before it is plugged in).</summary>
+        public void SetRegister(int address, int value)
+        {
+            lock (_lock)
+            {
+                _registers[address] = value;
+                Store();
             }
         }
 
@@ -169,8 +192,8 @@ namespace QuavaVex.Services.USBHandler
                     return SetLeds(packet);
                 case 3: // get LEDs: the solid colour of the first LED and the setting
                     return Reply(3, 1, 1, LedSetting, Leds[0].R, Leds[0].G, Leds[0].B);
-                case 4: // profile store header 1.0
-                    return Reply(4, 1, 0);
+                case 4: // profile store header 1.0, its minor version raised by each flash
+                    return Reply(4, 1, _structVersionMinor);
                 case 5: // get profile
                     int index = U16(packet, 2);
                     return index < ProfileCount ? Reply(new byte[] { 5 }.Concat(BitConverter.GetBytes((ushort)index)).Concat(_profiles[index].ToBytes()).ToArray()) : null;
@@ -200,7 +223,7 @@ namespace QuavaVex.Services.USBHandler
                     StatusBits &= ~UnsavedBit;
                     return null;
                 case 11: // firmware, bootloader, serial number
-                    return Reply(new byte[] { 12, 1, 4, 2, 1, 1, 0 }.Concat(Encoding.ASCII.GetBytes(SerialNumber)).ToArray());
+                    return Reply(new byte[] { 12, (byte)FirmwareVersion.Major, (byte)FirmwareVersion.Minor, (byte)FirmwareVersion.Build, 1, 1, 0 }.Concat(Encoding.ASCII.GetBytes(SerialNumber)).ToArray());
                 case 13: // register write
                     WriteRegisters(packet);
                     return null;
@@ -220,9 +243,31 @@ namespace QuavaVex.Services.USBHandler
                     ActiveProfile = Math.Min(ActiveProfile, ProfileCount - 1);
                     StatusBits &= ~UnsavedBit;
                     return null;
+                case 21: // enter the bootloader, which replugs the base after the flash
+                    Unplug();
+                    Bootloader = new FakeDfuBootloader(0x2433, 0xB300, "Wheelbase - DFU", "Calvelin SimSports", SerialNumber, Flashed);
+                    Bootloader.Plug();
+                    return null;
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The new firmware starts: a newer profile store holding only the presets, and the factory settings.</summary>
+        private void Flashed()
+        {
+            lock (_lock)
+            {
+                FirmwareVersion = FlashedFirmwareVersion;
+                _structVersionMinor++;
+                _profiles = _profiles.Take(ReadOnlyProfiles).Concat(Enumerable.Range(ReadOnlyProfiles, MaxProfiles - ReadOnlyProfiles).Select(i => new Profile())).ToList();
+                ProfileCount = ReadOnlyProfiles;
+                ActiveProfile = DefaultProfile = 0;
+                _registers = new Dictionary<int, int>(FactoryRegisters);
+                StatusBits &= ~UnsavedBit;
+                Store();
+            }
+            Plug();
         }
 
         private void Store()
