@@ -1,8 +1,13 @@
 using System.Collections.Generic;
+using System.Linq;
+using Assets.Race_Hub_Scripts.SimSportsDevices;
+using QuavaVex.Services.Analog;
 using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Devices.Pedals;
 using ServicesAndManagers;
 using UI.ProductGraphics.DeviceIdentifiers;
 using UnityEngine;
+using UnityEngine.Localization;
 using UnityEngine.UI;
 using static Start.SceneWiring;
 
@@ -28,12 +33,74 @@ namespace Start
             upgrade.menuButton = canvas.transform.Find("PanelMenu/PanelMenuSETTINGS/ButtonSettingsUpgradeDevice").gameObject;
             Set(upgrade, "contentHolder", upgrade.contentPanel.transform);
             Set(upgrade, "generalPanelButton", canvas.transform.Find("PanelMenu/PanelMenuSETTINGS/ButtonSettingsGeneral").GetComponent<Button>());
+            UpgradeTiers(upgrade);
             Add<DeviceUpgradeMediator>(upgrade.gameObject);
             var graphics = AddObject<PanelProductGraphicsHandler>("PanelProductGraphicsHandler", canvas.transform);
             ProductGraphics(graphics.pedalImageTargets, graphics.pedalProductGraphicsDataHandlers, graphics.transform, SimDeviceType.Pedal, SimDeviceClass.Forte);
             ProductGraphics(graphics.handbrakeImageTargets, graphics.HandbrakeProductGraphicsDataHandlers, graphics.transform, SimDeviceType.Handbrake, SimDeviceClass.Forte);
             ProductGraphics(graphics.shifterImageTargets, graphics.ShifterProductGraphicsDataHandlers, graphics.transform, SimDeviceType.GearShifter, SimDeviceClass.None);
             AddObject<RTT3DCameraUtil>("RTT3DCameraUtil");
+        }
+
+        /// <summary>
+        /// The upgrade panel's data: a setting explainer with a dropdown as the prefab of a device's
+        /// upgrade choice (kept under an inactive holder), the upgrade targets of the fakes' hardware
+        /// ids (Forte pedals can be set up as the Default set with hydraulic brake and ABS; a Forte
+        /// base can take La Prima's torque limits) with their overrides, and the texts; {0} is the
+        /// device or target name, {1} the target.
+        /// </summary>
+        private static void UpgradeTiers(DeviceUpgradeMediator upgrade)
+        {
+            var prefabs = new GameObject("UpgradePrefabs");
+            prefabs.SetActive(false);
+            var explainer = new GameObject("UpgradeExplainer", typeof(RectTransform)).AddComponent<SettingExplainerHandler>();
+            explainer.transform.SetParent(prefabs.transform, false);
+            explainer.dropdownObject = Dropdown("UpgradeDropdown", explainer.transform, prefabs.transform);
+            WireFields(explainer, explainer.gameObject);
+            Set(upgrade, "settingExplainerPrefab", explainer.gameObject);
+            Set(upgrade, "upgradablePedals", UpgradeChoice(SimDeviceType.Pedal, "pedals", SimSportsPedalHardwareId.Forte, SimSportsPedalHardwareId.Forte, SimSportsPedalHardwareId.Default));
+            Set(upgrade, "upgradableWheelbases", UpgradeChoice(SimDeviceType.Wheelbase, "wheelbase", WheelbaseHardwareType.Forte, WheelbaseHardwareType.Forte, WheelbaseHardwareType.LaPrima));
+            Set(upgrade, "upgradeOverridesPedalDefault", new PedalUpgradeOverride());
+            Set(upgrade, "upgradeOverridesPedal", new List<PedalUpgradeOverride>
+            {
+                new PedalUpgradeOverride { DeviceClass = SimDeviceClass.Forte, deviceEnum = SimSportsPedalHardwareId.Forte },
+                new PedalUpgradeOverride
+                {
+                    DeviceClass = SimDeviceClass.Forte, deviceEnum = SimSportsPedalHardwareId.Default, brakeVariant = PedalBrakeVariant.Default,
+                    brakeType = PedalBrakeType.BrakeTypeHydraulic, LedLayoutType = PedalLedLayoutType.LedLayoutFull, absCapable = true
+                }
+            });
+            Set(upgrade, "upgradeOverridesWheelbase", new List<WheelbaseUpgradeOverride>
+            {
+                new WheelbaseUpgradeOverride { DeviceClass = SimDeviceClass.LaPrima, deviceEnum = WheelbaseHardwareType.LaPrima, torquelimit_cont = 12000, torquelimit_peak = 20000, max_output_power = 600 }
+            });
+            Set(upgrade, "upgradeErrorTitle", new LocalizedString("UI", "Upgrade failed"));
+            Set(upgrade, "upgradeError", new LocalizedString("UI", "The upgrade could not be completed (code {0})."));
+            Set(upgrade, "upgradeNotificationSuccess", new LocalizedString("UI", "{0} upgraded to {1}"));
+            Set(upgrade, "upgradeNotificationSuccessRevert", new LocalizedString("UI", "{0} reverted"));
+            upgrade.noUpgradeString = new LocalizedString("UI", "No upgrade");
+        }
+
+        /// <summary>A device type's upgrade choice: the targets of one hardware id and the texts naming the device.</summary>
+        private static DeviceUpgradeUIHandler<T> UpgradeChoice<T>(SimDeviceType type, string device, T hardwareId, params T[] targets)
+        {
+            var restriction = new DeviceUpgradeRestriction<T>();
+            Set(restriction, "deviceEnum", hardwareId);
+            Set(restriction, "upgradableTo", targets.ToList());
+            var choice = new DeviceUpgradeUIHandler<T>
+            {
+                upgradeDescriptionTitle = new LocalizedString("UI", "Upgrade your " + device),
+                upgradeDescription = new LocalizedString("UI", "Set up your " + device + " as another model."),
+                upgradeResetWarningTitle = new LocalizedString("UI", "Revert to {0}?"),
+                upgradeResetWarning = new LocalizedString("UI", "Your " + device + " will be set back to {0} and restart."),
+                upgradeWarningTitle = new LocalizedString("UI", "Upgrade to {0}?"),
+                upgradeWarning = new LocalizedString("UI", "Your " + device + " will be set up as {0} and restart."),
+                upgradeYesButtonText = new LocalizedString("UI", "Upgrade"),
+                revertYesButtonText = new LocalizedString("UI", "Revert")
+            };
+            Set(choice, "deviceType", type);
+            Set(choice, "deviceUpgradeRestrictions", new List<DeviceUpgradeRestriction<T>> { restriction });
+            return choice;
         }
 
         /// <summary>A device type's image targets and the graphics of one of its classes.</summary>

@@ -243,5 +243,32 @@ namespace Tests
                 }
             }
         }
+
+        /// <summary>Waits for the settings' upgrade panel to list the target and picks it.</summary>
+        private static void PickUpgrade(string target)
+        {
+            DropDownMenuItem item = null;
+            Assert.True(Until(() => (item = DeviceUpgradeMediator.Instance.contentPanel.GetComponentsInChildren<DropDownMenuItem>(true)
+                .SingleOrDefault(i => i.menuItemText.text == target)) != null && DeviceUpgradeMediator.Instance.menuButton.activeSelf, 1000), "the upgrade panel does not list " + target);
+            item.button.onClick.Invoke();
+        }
+
+        private static bool Notified(string text) => Object.FindObjectsOfType<TMP_Text>(true).Any(t => t.text.Contains(text));
+
+        [Fact]
+        public void ConfirmingAPedalUpgradeSendsItsOverridesSavesRebootsAndTellsOfItsSuccess()
+        {
+            var fake = new FakePedals("PEDALSUP01");
+            WithPedals(fake, () =>
+            {
+                PickUpgrade("Default");
+                int saves = fake.SaveCount;
+                Answer("Upgrade to Default?", "Upgrade");
+                Assert.True(Until(() => Notified("upgraded to Default")), "no success notification");
+                // Brake variant default, ABS overridden and on, a hydraulic brake, full LEDs.
+                Assert.Equal(new byte[] { 0, 1, 1, 1, 1, 2 }, fake.MechOverrides);
+                Assert.Equal(saves + 1, fake.SaveCount);
+            });
+        }
     }
 }

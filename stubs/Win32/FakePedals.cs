@@ -8,7 +8,8 @@ namespace QuavaVex.Services.USBHandler
     /// A Forte pedal set (VID 0x2433, PID 0xF101, interface 2): three pins (throttle, brake,
     /// clutch), whose gamepad report is id 1, then the three inputs little-endian. Besides the
     /// commands of FakeAnalogDevice it answers the hardware id (0x00 0x31), the mechanical
-    /// overrides (0x34) and layout (0x35), the profile GUID (0x38), the clutch connection (0x42)
+    /// overrides (set 0x33: the property id, its value, then 1 for the ABS flag's "overridden";
+    /// get 0x34) and layout (0x35), a reboot (0x00 0xFF: it replugs), the profile GUID (0x38), the clutch connection (0x42)
     /// and the analog inputs (0x31 0x10 0x03); a reboot into the bootloader (0x04) unplugs
     /// them and plugs in their DFU bootloader (0x2433:0xB100), whose manifest replugs them at
     /// FlashedFirmwareVersion.
@@ -55,6 +56,15 @@ namespace QuavaVex.Services.USBHandler
                     });
                     Bootloader.Plug();
                     return null;
+                case 0x00 when packet[2] == 0xFF: // reboot
+                    Unplug();
+                    Plug();
+                    return null;
+                case 0x33 when packet[2] >= 1 && packet[2] <= 5: // set a mech override: device type, brake variant, ABS (with its flag), brake type, LED layout
+                    MechOverrides[packet[2] < 3 ? packet[2] - 1 : packet[2]] = packet[3];
+                    if (packet[2] == 3)
+                        MechOverrides[2] = packet[4];
+                    return Reply(packet.Skip(1).Take(4).ToArray());
                 case 0x00 when packet[2] == 0x31: // hardware id
                     return Reply(HardwareIdForte);
                 case 0x34: // mech overrides
