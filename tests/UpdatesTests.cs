@@ -270,5 +270,29 @@ namespace Tests
                 Assert.Equal(saves + 1, fake.SaveCount);
             });
         }
+
+        [Fact]
+        public void ConfirmingAWheelbaseUpgradeWritesItsLimitsInTestModeRestartsItAndTellsOfIt()
+        {
+            var fake = new FakeWheelbase("WBUPGR0001");
+            using (new ProgramRun())
+            {
+                fake.Plug();
+                try
+                {
+                    PickUpgrade("La Prima");
+                    Answer("Upgrade to La Prima?", "Upgrade");
+                    Assert.True(Until(() => Notified("upgraded to La Prima")), "no success notification");
+                    // Torque limits, output power and system control, written in test mode.
+                    Assert.Equal(new[] { 12000, 20000, 600, 1 }, new[] { 1030, 1031, 1032, 554 }.Select(r => fake.Registers[r]));
+                    Assert.Equal(1, fake.SystemStatus);
+                }
+                finally
+                {
+                    fake.Unplug();
+                    Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
+            }
+        }
     }
 }

@@ -17,7 +17,8 @@ namespace QuavaVex.Services.USBHandler
     /// activate (7), profile count (8), default (9), save (10), register read (14: the addresses,
     /// then an empty read, reply 15) and write (13: 6001-6006 the hardware settings, 6070 the
     /// sound, 6071 the high-torque challenge answer or 0 to turn it off), 360 Hz (16), set centre
-    /// here (17), reload from flash (18) and the LEDs (2: solid, 8-bit frames echoed on the last
+    /// here (17), reload from flash (18), test mode (19: system status 2), restart the drive (20:
+    /// it is gone for half a second and returns operational) and the LEDs (2: solid, 8-bit frames echoed on the last
     /// packet, 16-bit frames answered with a status reply on the last packet; 3: get). Entering
     /// the bootloader (21) unplugs it and plugs in its DFU bootloader (0x2433:0xB300), whose
     /// manifest replugs it at FlashedFirmwareVersion with the profile store's minor struct version
@@ -242,6 +243,14 @@ namespace QuavaVex.Services.USBHandler
                     _registers = new Dictionary<int, int>(_flash.registers);
                     ActiveProfile = Math.Min(ActiveProfile, ProfileCount - 1);
                     StatusBits &= ~UnsavedBit;
+                    return null;
+                case 19: // test mode
+                    SystemStatus = 2;
+                    return null;
+                case 20: // restart the drive: gone until it has started again
+                    Unplug();
+                    SystemStatus = 1;
+                    System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => Plug());
                     return null;
                 case 21: // enter the bootloader, which replugs the base after the flash
                     Unplug();
