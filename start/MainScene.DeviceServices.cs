@@ -46,7 +46,8 @@ namespace Start
         /// The upgrade panel's data: a setting explainer with a dropdown as the prefab of a device's
         /// upgrade choice (kept under an inactive holder), the upgrade targets of the fakes' hardware
         /// ids (Forte pedals can be set up as the Default set with hydraulic brake and ABS; a Forte
-        /// base can take La Prima's torque limits) with their overrides, and the texts; {0} is the
+        /// base can take La Prima's torque limits) with their overrides (the plain Forte entry has no
+        /// class, so it is only looked up by id and no pedal is matched to it), and the texts; {0} is the
         /// device or target name, {1} the target.
         /// </summary>
         private static void UpgradeTiers(DeviceUpgradeMediator upgrade)
@@ -63,7 +64,7 @@ namespace Start
             Set(upgrade, "upgradeOverridesPedalDefault", new PedalUpgradeOverride());
             Set(upgrade, "upgradeOverridesPedal", new List<PedalUpgradeOverride>
             {
-                new PedalUpgradeOverride { DeviceClass = SimDeviceClass.Forte, deviceEnum = SimSportsPedalHardwareId.Forte },
+                new PedalUpgradeOverride { DeviceClass = SimDeviceClass.None, deviceEnum = SimSportsPedalHardwareId.Forte },
                 new PedalUpgradeOverride
                 {
                     DeviceClass = SimDeviceClass.Forte, deviceEnum = SimSportsPedalHardwareId.Default, brakeVariant = PedalBrakeVariant.Default,
