@@ -3,7 +3,9 @@ using System.Linq;
 using Handlers.Handbrake;
 using Handlers.Pedals;
 using Mediators.Handbrake;
+using Mediators.LedRendering;
 using Mediators.Pedals;
+using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
@@ -61,6 +63,7 @@ namespace Start
             map.subPanel = panels[1].gameObject;
             Set(map, "handbrakeMapDataHandler", MapEditor("HandbrakeMapEditor", panels[1]));
             WireFields(map, panels[1].gameObject);
+            DeviceLeds<LedMediatorHandbrake>(canvas.transform, SimDeviceType.Handbrake);
         }
 
         /// <summary>A radio button group with one button per mode, named by the modes, in their order.</summary>

@@ -44,20 +44,21 @@ namespace Start
                 LeftButton(leftPanel.transform, contentHandler, ContentPanelType.HANDBRAKE, SimDeviceType.Handbrake),
                 LeftButton(leftPanel.transform, contentHandler, ContentPanelType.GEARSHIFTER, SimDeviceType.GearShifter),
                 LeftButton(leftPanel.transform, contentHandler, ContentPanelType.DISPLAY, SimDeviceType.Display),
+                LeftButton(leftPanel.transform, contentHandler, ContentPanelType.LEDCONFIG, SimDeviceType.Pedal, SimDeviceType.SteeringWheel, SimDeviceType.Wheelbase, SimDeviceType.Handbrake, SimDeviceType.GearShifter),
                 LeftButton(leftPanel.transform, contentHandler, ContentPanelType.SETTINGS, SimDeviceType.None)
             };
             Set(leftPanel, "alwaysActiveButtons", new List<ContentPanelType> { ContentPanelType.SETTINGS });
         }
 
-        /// <summary>A left panel button that opens its content panel.</summary>
-        private static LeftPanelButton LeftButton(Transform parent, ContentPanelHandler contentHandler, ContentPanelType type, SimDeviceType device)
+        /// <summary>A left panel button that opens its content panel, active while one of its devices is connected.</summary>
+        private static LeftPanelButton LeftButton(Transform parent, ContentPanelHandler contentHandler, ContentPanelType type, params SimDeviceType[] devices)
         {
             var go = new GameObject("LeftButton" + type, typeof(RectTransform), typeof(Image), typeof(Button));
             go.transform.SetParent(parent, false);
             var button = Add<LeftPanelButton>(go);
             ButtonColors(button);
             button.panelType = type;
-            button.deviceType = new List<SimDeviceType> { device };
+            button.deviceType = devices.ToList();
             button.toggleButton = true;
             button.button.onClick.AddListener(() => contentHandler.PanelActivateWithEnum(type));
             return button;

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using AwesomeCharts;
 using Handlers.Pedals;
+using Mediators.LedRendering;
 using Mediators.Pedals;
+using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Pedals;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
@@ -43,6 +45,7 @@ namespace Start
             PedalCalibrationPanel((MediatorPedalsCalibration)Field(master, "mediatorPedalsCalibration"), panels[(int)PedalPanels.CALIBRATION]);
             PedalMapsPanel((MediatorPedalMaps)Field(master, "mediatorPedalMaps"), panels[(int)PedalPanels.PEDAL_MAPS]);
             Set(panels[(int)PedalPanels.DEBUG].gameObject.AddComponent<PanelPedalDebugHandler>(), "pedalModelHandler", Field(master, "PedalsModel"));
+            DeviceLeds<LedMediatorPedals>(canvas.transform, SimDeviceType.Pedal);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using Mediators.Display;
 using Mediators.LED;
 using Mediators.LedRendering;
 using QuavaVex.SimSportsDevices;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using UnityEngine;
 using UnityEngine.UI;
@@ -76,15 +77,18 @@ namespace Start
             CameraRendererCameraIdentifier.RTTHandbrake
         };
 
-        /// <summary>The LED screen: its master mediator, the four sub-panels and the idle effects.</summary>
+        /// <summary>
+        /// The LED screen: its master mediator on its own active object, the LEDCONFIG content
+        /// panel with the four sub-panels in MenuPanel order (base, brightness, then car assists
+        /// and idle mode) and the idle effects.
+        /// </summary>
         private static void BuildLedPanel(Transform canvas, Transform prefabs)
         {
-            var panel = new GameObject("LedPanel", typeof(RectTransform));
-            panel.transform.SetParent(canvas, false);
-            panel.SetActive(false);
             var master = new GameObject("LedMediatorMaster").AddComponent<LedMediatorMaster>();
-            Set(master, "_contentPanelHandler", UnityEngine.Object.FindObjectOfType<ContentPanelHandler>(true) ?? AddObject<ContentPanelHandler>("ContentPanelHandler"));
+            Transform[] panels = DeviceContentPanel(canvas, ContentPanelType.LEDCONFIG, master.gameObject, "ledMediatorBase", "ledMediatorBrightness", "ledMediatorCarAssists", "ledMediatorIdleMode");
+            Set(master, "_contentPanelHandler", canvas.GetComponentInChildren<ContentPanelHandler>(true));
             Set(master, "ledRenderCameras", LedCameras.ToList());
+            Set(master, "deviceClassesLedAllowed", new List<SimDeviceClass> { SimDeviceClass.Forte, SimDeviceClass.None });
             var effects = new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>();
             foreach (DeviceIdleModeEffect effect in Enum.GetValues(typeof(DeviceIdleModeEffect)))
             {
@@ -95,7 +99,7 @@ namespace Start
             Set(master, "idleEffects", effects);
             WireFields(master, master.gameObject);
 
-            WireSubPanel(master, "ledMediatorBase", panel.transform, (ledBase, subPanel) =>
+            WireSubPanel(master, "ledMediatorBase", panels[0], (ledBase, subPanel) =>
             {
                 var toggles = AddObject<ToggleGroupHandler>("DeviceToggles", subPanel);
                 var buttons = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
@@ -110,7 +114,7 @@ namespace Start
                 Set(ledBase, "toggleButtonHandlers", buttons);
                 Set(ledBase, "objectHandlers", panels);
             });
-            WireSubPanel(master, "ledMediatorBrightness", panel.transform, (brightness, subPanel) =>
+            WireSubPanel(master, "ledMediatorBrightness", panels[1], (brightness, subPanel) =>
             {
                 var explainers = new List<SerializableKeyValuePair<BrightnessZone, SettingExplainerHandler>>();
                 foreach (BrightnessZone zone in Enum.GetValues(typeof(BrightnessZone)))
@@ -123,17 +127,16 @@ namespace Start
                 }
                 Set(brightness, "settingExplainerHandlers", explainers);
             });
-            WireSubPanel(master, "ledMediatorCarAssists", panel.transform, (carAssists, subPanel) =>
+            WireSubPanel(master, "ledMediatorCarAssists", panels[2], (carAssists, subPanel) =>
             {
-                var colors = new GameObject("ColorSelectorShifterOSP", typeof(RectTransform)).AddComponent<LEDSelectorGroup>();
-                colors.transform.SetParent(subPanel, false);
-                Set(colors, "layoutGroup", colors.gameObject.AddComponent<GridLayoutGroup>());
-                Set(colors, "groupSelectable", true);
-                Set(colors, "selectorHandlerPrefab", LedSelectorPrefab(prefabs));
-                WireFields(colors, colors.gameObject);
-                Set(carAssists, "colorSelectorShifterOSP", colors);
+                Set(carAssists, "colorSelectorShifterOSP", LedSelectorGroup("ColorSelectorShifterOSP", subPanel, prefabs));
+                var item = LedMenuItemPrefab(prefabs);
+                Set(AddObject<LedPrefabFactory>("LedPrefabFactory"), "LEDMenuItemPrefab", item.gameObject);
+                ((LedPrefabDataHandler)Field(carAssists, "ledPrefabDataHandler")).LedMenuItemHandlerMaster = new[] { DisplayLayoutElementType.LEDEFFECTCAR, DisplayLayoutElementType.LEDEFFECTFLAG }
+                    .Select(type => new SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler>(type, UnityEngine.Object.Instantiate(item, subPanel))).ToList();
+                LedEffects(master.transform);
             });
-            WireSubPanel(master, "ledMediatorIdleMode", panel.transform, (idle, subPanel) =>
+            WireSubPanel(master, "ledMediatorIdleMode", panels[3], (idle, subPanel) =>
             {
                 var explainer = new GameObject("IdleExplainer").AddComponent<SettingExplainerHandler>();
                 explainer.transform.SetParent(subPanel, false);
@@ -141,6 +144,65 @@ namespace Start
                 WireFields(explainer, explainer.gameObject);
                 Set(idle, "idlePanelSettingsExplainer", explainer);
             });
+        }
+
+        /// <summary>A group of colour selectors built from the selector prefab.</summary>
+        private static LEDSelectorGroup LedSelectorGroup(string name, Transform parent, Transform prefabs)
+        {
+            var colors = new GameObject(name, typeof(RectTransform)).AddComponent<LEDSelectorGroup>();
+            colors.transform.SetParent(parent, false);
+            Set(colors, "layoutGroup", colors.gameObject.AddComponent<GridLayoutGroup>());
+            Set(colors, "groupSelectable", true);
+            Set(colors, "selectorHandlerPrefab", LedSelectorPrefab(prefabs));
+            WireFields(colors, colors.gameObject);
+            return colors;
+        }
+
+        /// <summary>A car-assist menu item: its title, colours and a toggle per device, the first for all devices.</summary>
+        private static LedMenuItemHandler LedMenuItemPrefab(Transform prefabs)
+        {
+            var item = new GameObject("LedMenuItem", typeof(RectTransform)).AddComponent<LedMenuItemHandler>();
+            item.transform.SetParent(prefabs, false);
+            foreach (var device in new[] { SimDeviceType.None }.Concat(LedDevices))
+            {
+                item.listOfToggles.Add(new SerializableKeyValuePair<SimDeviceType, ToggleButtonHandler>(device, AddObject<ToggleButtonHandler>("Toggle" + device, item.transform)));
+            }
+            item.ledSelectorGroup = LedSelectorGroup("Colors", item.transform, prefabs);
+            WireFields(item, item.gameObject);
+            return item;
+        }
+
+        private static readonly SimDeviceType[] LedDevices =
+        {
+            SimDeviceType.SteeringWheel, SimDeviceType.Pedal, SimDeviceType.Wheelbase, SimDeviceType.Handbrake, SimDeviceType.GearShifter
+        };
+
+        /// <summary>
+        /// The LED effects the car-assist menu lists, each registered with the LED effect service:
+        /// ABS, traction control and the pit limiter per device, the green flag on the devices'
+        /// strips and on the wheel's flag lights.
+        /// </summary>
+        private static void LedEffects(Transform parent)
+        {
+            var effects = LedDevices.SelectMany(device => new[]
+                {
+                    (DisplayLayoutElementType.LEDEFFECTCAR, GameDataIdentifier.AbsActive, device, Color.yellow),
+                    (DisplayLayoutElementType.LEDEFFECTCAR, GameDataIdentifier.TractionControlActive, device, Color.blue),
+                    (DisplayLayoutElementType.LEDEFFECTCAR, GameDataIdentifier.PitLimiter, device, Color.white),
+                    (device == SimDeviceType.SteeringWheel ? DisplayLayoutElementType.LEDFLAGLIGHTS : DisplayLayoutElementType.LEDEFFECTFLAG, GameDataIdentifier.FlagGreen, device, Color.green)
+                });
+            foreach (var (type, data, device, color) in effects)
+            {
+                var element = new GameObject("LedEffect" + device + data).AddComponent<DisplayLayoutElementBase>();
+                element.transform.SetParent(parent, false);
+                Set(element, "registerAsLedEffect", true);
+                element.AddGameData(data);
+                var identifier = (DisplayLayoutElementIdentifier)Field(element, "identifier");
+                identifier.Serializables.SimDeviceType = device;
+                identifier.Serializables.DisplayLayoutElementType = type;
+                identifier.Serializables.name = data.ToString();
+                identifier.Serializables.Color = Enumerable.Repeat(color, 6).ToList();
+            }
         }
 
         private static GameObject LedSelectorPrefab(Transform prefabs)
@@ -156,14 +218,12 @@ namespace Start
         }
 
         /// <summary>Gives a sub-panel mediator its panel object and the UI its fields name.</summary>
-        private static void WireSubPanel(MonoBehaviour master, string field, Transform parent, Action<SubPanelMediatorBase, Transform> values = null)
+        private static void WireSubPanel(MonoBehaviour master, string field, Transform panel, Action<SubPanelMediatorBase, Transform> values = null)
         {
             var subPanel = (SubPanelMediatorBase)Field(master, field);
-            var panel = new GameObject(field, typeof(RectTransform));
-            panel.transform.SetParent(parent, false);
-            subPanel.subPanel = panel;
-            values?.Invoke(subPanel, panel.transform);
-            WireFields(subPanel, panel);
+            subPanel.subPanel = panel.gameObject;
+            values?.Invoke(subPanel, panel);
+            WireFields(subPanel, panel.gameObject);
         }
 
         /// <summary>The display screen: the layout mediator with its layouts, selector and unit settings.</summary>

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mediators.Handlers.Shifter;
+using Mediators.LedRendering;
 using Mediators.Shifter;
+using QuavaVex.SimSportsDevices;
 using UnityEngine;
 using static Start.SceneWiring;
 
@@ -26,6 +28,7 @@ namespace Start
             Set(shifter, "SequentialShifter", ShifterGraphic("Sequential", panel, new[] { "Up", "Down" }));
             Set(shifter, "inputModeRadioButtonGroup", RadioGroup("InputModes", panel, "HPattern", "Sequential"));
             WireFields(shifter, panel.gameObject);
+            DeviceLeds<LedMediatorShifter>(canvas.transform, SimDeviceType.GearShifter);
         }
 
         /// <summary>A shifter graphic with an object per gear, in the order of the shifter's buttons, none shown in neutral.</summary>

@@ -159,26 +159,19 @@ namespace Start
         }
 
         /// <summary>
-        /// The wheelbase LED mediator, built inactive and activated once its colour picker (whose
-        /// Awake reads its brightness slider), toggle, default-colour button and preview materials
-        /// are set; it sends 16-bit colours, whose last packet brings back the base's status.
+        /// The wheelbase LED mediator with its LED sub-panel's controls and preview materials; it
+        /// sends 16-bit colours, whose last packet brings back the base's status.
         /// </summary>
         private static void BuildWheelbaseLeds(Transform canvas)
         {
-            var panel = canvas.Find("LedPanel/ledMediatorBase/Panel" + SimDeviceType.Wheelbase);
-            var go = new GameObject("LedMediatorWheelbase");
-            go.SetActive(false);
-            var led = go.AddComponent<LedMediatorWheelbase>();
-            Set(led, "_colorPickerHSV", AddObject<LEDColorPickerHSV>("WheelbaseColorPicker", panel));
-            Set(led, "_toggleButtonHandler", AddObject<ToggleButtonHandler>("WheelbaseLedToggle", panel));
-            Set(led, "_defaultColorButton", AddObject<Button>("WheelbaseDefaultColor", panel));
-            foreach (string side in new[] { "Left", "Top", "Right" })
+            DeviceLeds<LedMediatorWheelbase>(canvas, SimDeviceType.Wheelbase, led =>
             {
-                Set(led, "materialrenderVizualization" + side, new Material((Shader)null));
-            }
-            Set(led, "use16BitColors", true);
-            Add<LedMediatorWheelbase>(go);
-            go.SetActive(true);
+                foreach (string side in new[] { "Left", "Top", "Right" })
+                {
+                    Set(led, "materialrenderVizualization" + side, new Material((Shader)null));
+                }
+                Set(led, "use16BitColors", true);
+            });
         }
     }
 }

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using Mediators.LedRendering;
+using QuavaVex.Services.USBHandler;
+using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Manager;
+using UnityEngine;
+using UnityEngine.UI;
+using WindowsNative;
+using Xunit;
+using static Tests.ProgramRun;
+using DrawingColor = System.Drawing.Color;
+
+namespace Tests
+{
+    public class LedTests
+    {
+        private static T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>(true).Single(c => c.name == name);
+
+        private static void DeleteProfiles()
+        {
+            string path = ProfileFolders.profileFolderAppdata + "/LED";
+            if (Directory.Exists(path))
+            {
+                Directory.Delete(path, true);
+            }
+        }
+
+        /// <summary>Whether every LED frame sent so far holds the colour.</summary>
+        private static bool AllLeds(DrawingColor[] leds, int r, int g, int b) =>
+            leds.Length > 0 && leds.All(c => Math.Abs(c.R - r) <= 2 && Math.Abs(c.G - g) <= 2 && Math.Abs(c.B - b) <= 2);
+
+        /// <summary>Starts the program, plugs the fake devices in, waits until they connect and opens the LED screen.</summary>
+        private static void Run(Action during, params FakeAnalogDevice[] fakes)
+        {
+            using (new ProgramRun())
+            {
+                User32.Window.Foreground = true;
+                foreach (var fake in fakes)
+                {
+                    fake.Plug();
+                }
+                try
+                {
+                    Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.Count == fakes.Length
+                        && Find<LeftPanelButton>("LeftButtonLEDCONFIG").activated, 1000), "the devices did not connect");
+                    Find<Button>("LeftButtonLEDCONFIG").onClick.Invoke();
+                    Assert.True(Until(() => Find<Transform>("ContentPanelLEDCONFIG").gameObject.activeInHierarchy), "the LED screen did not open");
+                    during();
+                }
+                finally
+                {
+                    foreach (var fake in fakes)
+                    {
+                        fake.Unplug();
+                    }
+                    Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePedalColourReachesTheFramesAndThePedalsAndIsKeptAcrossAStart()
+        {
+            DeleteProfiles();
+            var fake = new FakePedals("LEDPEDALS01");
+            Run(() =>
+            {
+                Assert.True(Until(() => AllLeds(fake.Leds, 255, 123, 0)), "no frames in the base colour");
+                var picker = Find<LEDColorPickerHSV>("PedalColorPicker");
+                picker.SetColorAndPickerPositionFromRGB(Color.blue, false, 0.5f);
+                picker.OnPointerUp(null);
+                Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 128)), "no blue frames");
+                Assert.True(Until(() => fake.Rgb == DrawingColor.FromArgb(0, 0, 128)), "the pedals' colour was not set");
+                Assert.Equal(Color.blue, ProfileManagerHandler.LED.GetCurrentProfileSerializablesSingle().deviceDefaultColor.Single(c => c.Key == SimDeviceType.Pedal).Val);
+
+                Find<ToggleButtonHandler>("PedalLedToggle").SetButtonState(false);
+                Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 0)));
+                Find<ToggleButtonHandler>("PedalLedToggle").SetButtonState(true);
+                Find<Button>("PedalDefaultColor").onClick.Invoke();
+                Assert.True(Until(() => AllLeds(fake.Leds, 255, 123, 0)));
+                picker.SetColorAndPickerPositionFromRGB(Color.blue, false, 0.5f);
+                picker.OnPointerUp(null);
+                Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 128)));
+            }, fake);
+            var again = new FakePedals("LEDPEDALS01");
+            Run(() => Assert.True(Until(() => AllLeds(again.Leds, 0, 0, 128)), "the colour was not kept"), again);
+        }
+    }
+}
