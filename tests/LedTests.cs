@@ -32,14 +32,14 @@ namespace Tests
             leds.Length > 0 && leds.All(c => Math.Abs(c.R - r) <= 2 && Math.Abs(c.G - g) <= 2 && Math.Abs(c.B - b) <= 2);
 
         /// <summary>Starts the program, plugs the fake devices in, waits until they connect and opens the LED screen.</summary>
-        private static void Run(Action during, params FakeAnalogDevice[] fakes)
+        private static void Run(Action during, params object[] fakes)
         {
             using (new ProgramRun())
             {
                 User32.Window.Foreground = true;
                 foreach (var fake in fakes)
                 {
-                    fake.Plug();
+                    fake.GetType().GetMethod("Plug").Invoke(fake, null);
                 }
                 try
                 {
@@ -53,7 +53,7 @@ namespace Tests
                 {
                     foreach (var fake in fakes)
                     {
-                        fake.Unplug();
+                        fake.GetType().GetMethod("Unplug").Invoke(fake, null);
                     }
                     Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
                 }
@@ -86,6 +86,25 @@ namespace Tests
             }, fake);
             var again = new FakePedals("LEDPEDALS01");
             Run(() => Assert.True(Until(() => AllLeds(again.Leds, 0, 0, 128)), "the colour was not kept"), again);
+        }
+
+        [Fact]
+        public void TheHandbrakeShowsItsInputBarAndTheWheelbaseStripsTheBaseColour()
+        {
+            DeleteProfiles();
+            var handbrake = new FakeHandbrake("LEDHANDBRAKE1");
+            var wheelbase = new FakeWheelbase("LEDWHEELBASE1");
+            Run(() =>
+            {
+                Assert.True(Until(() => wheelbase.Leds.All(c => c.R >= 248 && Math.Abs(c.G - 123) <= 8 && c.B < 8)), "the wheelbase strips are not in the base colour");
+                Assert.True(Until(() => AllLeds(handbrake.Leds, 255, 123, 0)), "the handbrake is not in the base colour");
+
+                Find<ToggleButtonHandler>("toggleHandbrakeInput").SetButtonState(true);
+                handbrake.Pin(0).Input = ushort.MaxValue;
+                Assert.True(Until(() => AllLeds(handbrake.Leds, 255, 0, 0)), "the input bar is not full");
+                handbrake.Pin(0).Input = 0;
+                Assert.True(Until(() => AllLeds(handbrake.Leds, 0, 0, 0)), "the input bar is not empty");
+            }, handbrake, wheelbase);
         }
     }
 }

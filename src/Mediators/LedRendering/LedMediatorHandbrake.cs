@@ -209,6 +209,8 @@ namespace Mediators.LedRendering
 		private void OnDeviceChanged(object sender, DeviceChangedEventArgs deviceChangedEventArgs)
 		{
 			if (deviceChangedEventArgs.deviceIdentifier.DeviceType != SimDeviceType.Handbrake) return;
+			// As for the pedals, the handbrake camera only renders while a handbrake is connected.
+			CameraRenderer.SetRenderAllowedStateForCamera(CameraRendererCameraIdentifier.RTTHandbrake, deviceChangedEventArgs.eventType == DeviceChangedEventType.Added);
 
 			switch (deviceChangedEventArgs.eventType)
 			{

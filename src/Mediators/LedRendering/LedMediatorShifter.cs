@@ -238,6 +238,8 @@ namespace Mediators.LedRendering
         {
             if (deviceChangedEventArgs.deviceIdentifier.DeviceType != SimDeviceType.GearShifter)
                 return;
+            // As for the pedals, the shifter camera only renders while a shifter is connected.
+            CameraRenderer.SetRenderAllowedStateForCamera(CameraRendererCameraIdentifier.RTTShifter, deviceChangedEventArgs.eventType == DeviceChangedEventType.Added);
 
             if (deviceChangedEventArgs.eventType == DeviceChangedEventType.Added)
             {
