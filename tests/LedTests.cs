@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Mediators.LedRendering;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
+using StandInGames;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using WindowsNative;
@@ -84,6 +88,8 @@ namespace Tests
                 picker.OnPointerUp(null);
                 Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 128)));
             }, fake);
+            // A new process starts with the pedals' first base colour.
+            LedMediatorPedals.BaseColor = new Color(1f, 123f / 255f, 0f);
             var again = new FakePedals("LEDPEDALS01");
             Run(() => Assert.True(Until(() => AllLeds(again.Leds, 0, 0, 128)), "the colour was not kept"), again);
         }
@@ -105,6 +111,40 @@ namespace Tests
                 handbrake.Pin(0).Input = 0;
                 Assert.True(Until(() => AllLeds(handbrake.Leds, 0, 0, 0)), "the input bar is not empty");
             }, handbrake, wheelbase);
+        }
+
+        /// <summary>Chooses the idle effect in the idle sub-panel's dropdown.</summary>
+        private static void ChooseIdle(DeviceIdleModeEffect effect) =>
+            Find<DropDownMenuHandler>("IdleDropdown").GetComponentsInChildren<DropDownMenuItem>(true)
+                .Single(i => i.GetComponentInChildren<TMP_Text>(true).text == effect.ToString()).button.onClick.Invoke();
+
+        [Fact]
+        public void TheIdleEffectAndAGameSetTheLedStates()
+        {
+            var fake = new FakePedals("LEDPEDALS02");
+            Run(() =>
+            {
+                Assert.True(Until(() => LedMediatorMaster.MediatorStateCurrent == LedMediatorState.IdleNoEffects && fake.Leds.Length > 0));
+                var baseColour = fake.Leds[0];
+                Find<Button>("ButtonledMediatorIdleMode").onClick.Invoke();
+                Engine.Step(2);
+                ChooseIdle(DeviceIdleModeEffect.SideColors);
+                Assert.Equal(DeviceIdleModeEffect.SideColors, SettingsManager.GetEnumSetting<DeviceIdleModeEffect>(RaceHubSettingsEnum.LedIdleMode));
+                Assert.True(Until(() => LedMediatorMaster.MediatorStateCurrent == LedMediatorState.Idle && Find<Transform>("IdleEffectSideColors").gameObject.activeSelf));
+                ChooseIdle(DeviceIdleModeEffect.None);
+                Assert.True(Until(() => LedMediatorMaster.MediatorStateCurrent == LedMediatorState.IdleNoEffects && !Find<Transform>("IdleEffectSideColors").gameObject.activeSelf));
+
+                using (var game = new StandInGame("gridlegends", GlobalData.GetUDPinfo(Sim_ID.GridL).UDP_Port))
+                {
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(new CodemastersPacket { Speed = 20, Rpm = 3000, Gear = 2 }.ToBytes());
+                        return LedMediatorMaster.MediatorStateCurrent == LedMediatorState.Game;
+                    }, 1000), "no game state");
+                    Assert.True(Until(() => AllLeds(fake.Leds, baseColour.R, baseColour.G, baseColour.B)));
+                    game.Exit();
+                }
+            }, fake);
         }
     }
 }
