@@ -146,5 +146,32 @@ namespace Tests
                 }
             }, fake);
         }
+
+        [Fact]
+        public void TheSelectorSwitchesTheDevicePanelsAndTheBrightnessRowsFollowTheDevices()
+        {
+            var pedals = new FakePedals("LEDPEDALS03");
+            var wheelbase = new FakeWheelbase("LEDWHEELBASE2");
+            Run(() =>
+            {
+                Find<ToggleButtonDataHandler>("TogglePedal").toggleButton.isOn = true;
+                Assert.True(Until(() => Find<Transform>("PanelPedal").gameObject.activeSelf && !Find<Transform>("PanelWheelbase").gameObject.activeSelf));
+                Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
+                Assert.True(Until(() => Find<Transform>("PanelWheelbase").gameObject.activeSelf && !Find<Transform>("PanelPedal").gameObject.activeSelf));
+
+                Find<Button>("ButtonledMediatorBrightness").onClick.Invoke();
+                Assert.True(Until(() => Find<Transform>("BrightnessPEDALS").gameObject.activeSelf && Find<Transform>("BrightnessWHEELBASE").gameObject.activeSelf
+                    && !Find<Transform>("BrightnessHANDBRAKE").gameObject.activeSelf && !Find<Transform>("BrightnessSTEERINGWHEEL_BUTTONS").gameObject.activeSelf));
+                var slider = Find<Transform>("BrightnessPEDALS").GetComponentInChildren<SliderHandler>(true);
+                slider.SetSliderValue(1f);
+                Assert.True(Until(() => pedals.Leds.Length > 0 && LedMediatorPedals.BrightnessLeds == 1f));
+                Engine.Step(5);
+                var full = pedals.Leds[0];
+                slider.SetSliderValue(0.5f);
+                float scale = LedMediatorPedals.BrightnessLeds;
+                Assert.True(scale < 1f);
+                Assert.True(Until(() => AllLeds(pedals.Leds, (int)(full.R * scale), (int)(full.G * scale), (int)(full.B * scale))));
+            }, pedals, wheelbase);
+        }
     }
 }
