@@ -130,6 +130,9 @@ namespace Start
             WireSubPanel(master, "ledMediatorCarAssists", panels[2], (carAssists, subPanel) =>
             {
                 Set(carAssists, "colorSelectorShifterOSP", LedSelectorGroup("ColorSelectorShifterOSP", subPanel, prefabs));
+                Set(carAssists, "defaultColorGroup", new List<Color> { Color.blue, Color.green, Color.red });
+                Set(carAssists, "ledFlagsRadioButtonGroup", RadioGroup("FlagModes", subPanel, Enum.GetNames(typeof(FlagModeStates))));
+                Set(carAssists, "radioButtonGroupShifterOSP", RadioGroup("ShifterOSP", subPanel, "OSPOff", "OSPOn"));
                 var item = LedMenuItemPrefab(prefabs);
                 Set(AddObject<LedPrefabFactory>("LedPrefabFactory"), "LEDMenuItemPrefab", item.gameObject);
                 ((LedPrefabDataHandler)Field(carAssists, "ledPrefabDataHandler")).LedMenuItemHandlerMaster = new[] { DisplayLayoutElementType.LEDEFFECTCAR, DisplayLayoutElementType.LEDEFFECTFLAG }

@@ -154,6 +154,9 @@ namespace Tests
             var wheelbase = new FakeWheelbase("LEDWHEELBASE2");
             Run(() =>
             {
+                // Whichever device shows first, the wheelbase is selected, then the pedals, then the wheelbase again.
+                Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
+                Engine.Step(2);
                 Find<ToggleButtonDataHandler>("TogglePedal").toggleButton.isOn = true;
                 Assert.True(Until(() => Find<Transform>("PanelPedal").gameObject.activeSelf && !Find<Transform>("PanelWheelbase").gameObject.activeSelf));
                 Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
@@ -172,6 +175,37 @@ namespace Tests
                 Assert.True(scale < 1f);
                 Assert.True(Until(() => AllLeds(pedals.Leds, (int)(full.R * scale), (int)(full.G * scale), (int)(full.B * scale))));
             }, pedals, wheelbase);
+        }
+
+        [Fact]
+        public void TheCarAssistMenuIsSavedInTheLedProfileAndKeptAcrossAStart()
+        {
+            DeleteProfiles();
+            var profile = new Func<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, Display.Profile.DefaultLEDSerializables>>(() => ProfileManagerHandler.LED.GetCurrentProfile());
+            var abs = new Func<LedMenuItemHandler>(() => Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
+                .Single(i => i.gameDataIdentifier == Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.AbsActive));
+            var toggle = new Func<ToggleButtonHandler>(() => abs().listOfToggles.Single(t => t.Key == SimDeviceType.Pedal).Val);
+            Run(() =>
+            {
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                toggle().SetButtonState(true);
+                Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
+                Find<ToggleButtonHandler>("toggleHandbrakeInput").SetButtonState(true);
+                Find<LEDSelectorGroup>("ColorSelectorShifterOSP").GetComponentsInChildren<LEDSelectorHandler>(true)[2].GetComponent<Button>().onClick.Invoke();
+                // The effect toggles reach the profile with its next update, here a colour picked.
+                Find<LEDColorPickerHSV>("PedalColorPicker").OnPointerUp(null);
+                Engine.Step(2);
+            }, new FakePedals("LEDPEDALS04"));
+            Run(() =>
+            {
+                Assert.Equal((int)FlagModeStates.AllLeds, profile().TryGetIntKey<CarAssistMenuStates>(CarAssistMenuStates.FLAGLEDMODEALL));
+                Assert.True(profile().GetBoolKey<CarAssistMenuStates>(CarAssistMenuStates.HANDBRAKEINPUT));
+                Assert.Equal(2, profile().TryGetIntKey<CarAssistMenuStates>(CarAssistMenuStates.SHIFTEROSPCOLOR));
+                Assert.True(Until(() => toggle().GetButtonState()));
+                Assert.True(Find<ToggleButtonHandler>("toggleHandbrakeInput").GetButtonState());
+                Assert.Equal((int)FlagModeStates.AllLeds, Find<RadioButtonGroup>("FlagModes").GetCurrentIndex());
+            }, new FakePedals("LEDPEDALS04"));
         }
     }
 }
