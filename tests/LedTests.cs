@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.SimSportsDevices;
+using Mediators.LedRendering;
+using QuavaVex.Services.USBHandler;
+using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Manager;
+using StandInGames;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using WindowsNative;
+using Xunit;
+using static Tests.ProgramRun;
+using DrawingColor = System.Drawing.Color;
+
+namespace Tests
+{
+    public class LedTests
+    {
+        private static T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>(true).Single(c => c.name == name);
+
+        private static void DeleteProfiles()
+        {
+            string path = ProfileFolders.profileFolderAppdata + "/LED";
+            if (Directory.Exists(path))
+            {
+                Directory.Delete(path, true);
+            }
+        }
+
+        /// <summary>Whether every LED frame sent so far holds the colour.</summary>
+        private static bool AllLeds(DrawingColor[] leds, int r, int g, int b) =>
+            leds.Length > 0 && leds.All(c => Math.Abs(c.R - r) <= 2 && Math.Abs(c.G - g) <= 2 && Math.Abs(c.B - b) <= 2);
+
+        /// <summary>Starts the program, plugs the fake devices in, waits until they connect and opens the LED screen.</summary>
+        private static void Run(Action during, params object[] fakes)
+        {
+            using (new ProgramRun())
+            {
+                User32.Window.Foreground = true;
+                foreach (var fake in fakes)
+                {
+                    fake.GetType().GetMethod("Plug").Invoke(fake, null);
+                }
+                try
+                {
+                    Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.Count == fakes.Length
+                        && Find<LeftPanelButton>("LeftButtonLEDCONFIG").activated, 1000), "the devices did not connect");
+                    Find<Button>("LeftButtonLEDCONFIG").onClick.Invoke();
+                    Assert.True(Until(() => Find<Transform>("ContentPanelLEDCONFIG").gameObject.activeInHierarchy), "the LED screen did not open");
+                    during();
+                }
+                finally
+                {
+                    foreach (var fake in fakes)
+                    {
+                        fake.GetType().GetMethod("Unplug").Invoke(fake, null);
+                    }
+                    Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePedalColourReachesTheFramesAndThePedalsAndIsKeptAcrossAStart()
+        {
+            DeleteProfiles();
+            var fake = new FakePedals("LEDPEDALS01");
+            Run(() =>
+            {
+                Assert.True(Until(() => AllLeds(fake.Leds, 255, 123, 0)), "no frames in the base colour");
+                var picker = Find<LEDColorPickerHSV>("PedalColorPicker");
+                picker.SetColorAndPickerPositionFromRGB(Color.blue, false, 0.5f);
+                picker.OnPointerUp(null);
+                Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 128)), "no blue frames");
+                Assert.True(Until(() => fake.Rgb == DrawingColor.FromArgb(0, 0, 128)), "the pedals' colour was not set");
+                Assert.Equal(Color.blue, ProfileManagerHandler.LED.GetCurrentProfileSerializablesSingle().deviceDefaultColor.Single(c => c.Key == SimDeviceType.Pedal).Val);
+
+                Find<ToggleButtonHandler>("PedalLedToggle").SetButtonState(false);
+                Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 0)));
+                Find<ToggleButtonHandler>("PedalLedToggle").SetButtonState(true);
+                Find<Button>("PedalDefaultColor").onClick.Invoke();
+                Assert.True(Until(() => AllLeds(fake.Leds, 255, 123, 0)));
+                picker.SetColorAndPickerPositionFromRGB(Color.blue, false, 0.5f);
+                picker.OnPointerUp(null);
+                Assert.True(Until(() => AllLeds(fake.Leds, 0, 0, 128)));
+            }, fake);
+            // A new process starts with the pedals' first base colour.
+            LedMediatorPedals.BaseColor = new Color(1f, 123f / 255f, 0f);
+            var again = new FakePedals("LEDPEDALS01");
+            Run(() => Assert.True(Until(() => AllLeds(again.Leds, 0, 0, 128)), "the colour was not kept"), again);
+        }
+
+        [Fact]
+        public void TheHandbrakeShowsItsInputBarAndTheWheelbaseStripsTheBaseColour()
+        {
+            DeleteProfiles();
+            var handbrake = new FakeHandbrake("LEDHANDBRAKE1");
+            var wheelbase = new FakeWheelbase("LEDWHEELBASE1");
+            Run(() =>
+            {
+                Assert.True(Until(() => wheelbase.Leds.All(c => c.R >= 248 && Math.Abs(c.G - 123) <= 8 && c.B < 8)), "the wheelbase strips are not in the base colour");
+                Assert.True(Until(() => AllLeds(handbrake.Leds, 255, 123, 0)), "the handbrake is not in the base colour");
+
+                Find<ToggleButtonHandler>("toggleHandbrakeInput").SetButtonState(true);
+                handbrake.Pin(0).Input = ushort.MaxValue;
+                Assert.True(Until(() => AllLeds(handbrake.Leds, 255, 0, 0)), "the input bar is not full");
+                handbrake.Pin(0).Input = 0;
+                Assert.True(Until(() => AllLeds(handbrake.Leds, 0, 0, 0)), "the input bar is not empty");
+            }, handbrake, wheelbase);
+        }
+
+        /// <summary>Chooses the idle effect in the idle sub-panel's dropdown.</summary>
+        private static void ChooseIdle(DeviceIdleModeEffect effect) =>
+            Find<DropDownMenuHandler>("IdleDropdown").GetComponentsInChildren<DropDownMenuItem>(true)
+                .Single(i => i.GetComponentInChildren<TMP_Text>(true).text == effect.ToString()).button.onClick.Invoke();
+
+        [Fact]
+        public void TheIdleEffectAndAGameSetTheLedStates()
+        {
+            var fake = new FakePedals("LEDPEDALS02");
+            Run(() =>
+            {
+                Assert.True(Until(() => LedMediatorMaster.MediatorStateCurrent == LedMediatorState.IdleNoEffects && fake.Leds.Length > 0));
+                var baseColour = fake.Leds[0];
+                Find<Button>("ButtonledMediatorIdleMode").onClick.Invoke();
+                Engine.Step(2);
+                ChooseIdle(DeviceIdleModeEffect.SideColors);
+                Assert.Equal(DeviceIdleModeEffect.SideColors, SettingsManager.GetEnumSetting<DeviceIdleModeEffect>(RaceHubSettingsEnum.LedIdleMode));
+                Assert.True(Until(() => LedMediatorMaster.MediatorStateCurrent == LedMediatorState.Idle && Find<Transform>("IdleEffectSideColors").gameObject.activeSelf));
+                ChooseIdle(DeviceIdleModeEffect.None);
+                Assert.True(Until(() => LedMediatorMaster.MediatorStateCurrent == LedMediatorState.IdleNoEffects && !Find<Transform>("IdleEffectSideColors").gameObject.activeSelf));
+
+                using (var game = new StandInGame("gridlegends", GlobalData.GetUDPinfo(Sim_ID.GridL).UDP_Port))
+                {
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(new CodemastersPacket { Speed = 20, Rpm = 3000, Gear = 2 }.ToBytes());
+                        return LedMediatorMaster.MediatorStateCurrent == LedMediatorState.Game;
+                    }, 1000), "no game state");
+                    Assert.True(Until(() => AllLeds(fake.Leds, baseColour.R, baseColour.G, baseColour.B)));
+                    game.Exit();
+                }
+            }, fake);
+        }
+
+        [Fact]
+        public void TheSelectorSwitchesTheDevicePanelsAndTheBrightnessRowsFollowTheDevices()
+        {
+            var pedals = new FakePedals("LEDPEDALS03");
+            var wheelbase = new FakeWheelbase("LEDWHEELBASE2");
+            Run(() =>
+            {
+                // Whichever device shows first, the wheelbase is selected, then the pedals.
+                Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
+                Engine.Step(2);
+                Find<ToggleButtonDataHandler>("TogglePedal").toggleButton.isOn = true;
+                Assert.True(Until(() => Find<Transform>("PanelPedal").gameObject.activeSelf && !Find<Transform>("PanelWheelbase").gameObject.activeSelf));
+
+                Find<Button>("ButtonledMediatorBrightness").onClick.Invoke();
+                Assert.True(Until(() => Find<Transform>("BrightnessPEDALS").gameObject.activeSelf && Find<Transform>("BrightnessWHEELBASE").gameObject.activeSelf
+                    && !Find<Transform>("BrightnessHANDBRAKE").gameObject.activeSelf && !Find<Transform>("BrightnessSTEERINGWHEEL_BUTTONS").gameObject.activeSelf));
+                var slider = Find<Transform>("BrightnessPEDALS").GetComponentInChildren<SliderHandler>(true);
+                slider.SetSliderValue(1f);
+                Assert.True(Until(() => pedals.Leds.Length > 0 && LedMediatorPedals.BrightnessLeds == 1f));
+                Engine.Step(5);
+                var full = pedals.Leds[0];
+                slider.SetSliderValue(0.5f);
+                float scale = LedMediatorPedals.BrightnessLeds;
+                Assert.True(scale < 1f);
+                Assert.True(Until(() => AllLeds(pedals.Leds, (int)(full.R * scale), (int)(full.G * scale), (int)(full.B * scale))));
+            }, pedals, wheelbase);
+        }
+
+        [Fact]
+        public void TheCarAssistMenuIsSavedInTheLedProfileAndKeptAcrossAStart()
+        {
+            DeleteProfiles();
+            var profile = new Func<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, Display.Profile.DefaultLEDSerializables>>(() => ProfileManagerHandler.LED.GetCurrentProfile());
+            var abs = new Func<LedMenuItemHandler>(() => Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
+                .Single(i => i.gameDataIdentifier == Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.AbsActive));
+            var toggle = new Func<ToggleButtonHandler>(() => abs().listOfToggles.Single(t => t.Key == SimDeviceType.Pedal).Val);
+            Run(() =>
+            {
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                toggle().SetButtonState(true);
+                Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
+                Find<ToggleButtonHandler>("toggleHandbrakeInput").SetButtonState(true);
+                Find<LEDSelectorGroup>("ColorSelectorShifterOSP").GetComponentsInChildren<LEDSelectorHandler>(true)[2].GetComponent<Button>().onClick.Invoke();
+                // The effect toggles reach the profile with its next update, here a colour picked.
+                Find<LEDColorPickerHSV>("PedalColorPicker").OnPointerUp(null);
+                Engine.Step(2);
+            }, new FakePedals("LEDPEDALS04"));
+            Run(() =>
+            {
+                Assert.Equal((int)FlagModeStates.AllLeds, profile().TryGetIntKey<CarAssistMenuStates>(CarAssistMenuStates.FLAGLEDMODEALL));
+                Assert.True(profile().GetBoolKey<CarAssistMenuStates>(CarAssistMenuStates.HANDBRAKEINPUT));
+                Assert.Equal(2, profile().TryGetIntKey<CarAssistMenuStates>(CarAssistMenuStates.SHIFTEROSPCOLOR));
+                Assert.True(Until(() => toggle().GetButtonState()));
+                Assert.True(Find<ToggleButtonHandler>("toggleHandbrakeInput").GetButtonState());
+                Assert.Equal((int)FlagModeStates.AllLeds, Find<RadioButtonGroup>("FlagModes").GetCurrentIndex());
+            }, new FakePedals("LEDPEDALS04"));
+        }
+    }
+}
