@@ -111,6 +111,8 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
 
 	private void Start()
 	{
+		// A save coroutine ends with the master that ran it, so a new master starts with none.
+		IsSaving = false;
 		StartCoroutine(GetActivePedal());
 		StartCoroutine(PeriodicClutchConnectionCheck());
 
