@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Race_Hub_Scripts.Services.SimData;
 using Mediators;
 using Mediators.LedRendering;
 using QuavaVex.SimSportsDevices;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.SimSportsDevices.XML;
 using ServicesAndManagers;
@@ -126,6 +128,9 @@ namespace Start
                 }
             });
             WireFields(leds, leds.gameObject);
+            // The RPM lights read the RPM's share of the maximum.
+            ((List<SerializableEnumPair<GameDataIdentifier, KeyShort>>)Field(services.GetComponent<GameDataMediator>(), "listKeyShortMap"))
+                .Add(Pair(GameDataIdentifier.RpmNormalized, KeyShort.RPM_Bar));
         }
 
         /// <summary>

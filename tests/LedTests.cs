@@ -6,6 +6,7 @@ using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Mediators.LedRendering;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Devices.Wheel;
 using QuavaVex.SimSportsDevices.Manager;
 using StandInGames;
 using TMPro;
@@ -204,6 +205,92 @@ namespace Tests
                 Assert.True(Find<ToggleButtonHandler>("toggleHandbrakeInput").GetButtonState());
                 Assert.Equal((int)FlagModeStates.AllLeds, Find<RadioButtonGroup>("FlagModes").GetCurrentIndex());
             }, new FakePedals("LEDPEDALS04"));
+        }
+
+        private static string WheelProfilePath => Race_Hub_Scripts.SimSportsDevices.XML.XMLImportExportService.GetDefaultBaseDirectoryForDeviceType(SimDeviceType.SteeringWheel)
+                                                     .Replace('\\', Path.DirectorySeparatorChar) + "/Forte Formula Steering Wheel Profile.xml";
+
+        /// <summary>Starts the program with the fake wheel plugged in and waits until the wheel LED mediator has it.</summary>
+        private static void WithWheel(FakeSteeringWheel fake, Action during, bool warningAnswered = true)
+        {
+            using (new ProgramRun(warningAnswered: warningAnswered))
+            {
+                User32.Window.Foreground = true;
+                fake.Plug();
+                try
+                {
+                    Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<SimSportsSteeringWheel>().Any()
+                        && MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel() != null, 1000), "the wheel did not connect");
+                    during();
+                }
+                finally
+                {
+                    fake.Unplug();
+                    Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
+            }
+        }
+
+        /// <summary>Whether the wheel's LEDs show each RPM light lit in its active colour when the value reaches its limit, else off.</summary>
+        private static bool RpmLights(FakeSteeringWheel fake, float rpm)
+        {
+            var leds = fake.Leds;
+            var wheel = MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel();
+            // The preset and game-controlled modes light the wheel's own limits, the colour mode the profile's.
+            var lights = LedMediatorSteeringWheel.RpmLedControlMode == QuavaVex.Services.SteeringWheel.RpmLedControlMode.Color ? wheel.HIODevice.LEDsRPM : wheel.LedDataHolder.GetRpmLedGroupAutoControl();
+            return lights.Any(l => rpm >= l.ActiveLimit) && lights.Any(l => rpm < l.ActiveLimit) && lights.All(l => l.HIO_LEDs.All(led =>
+            {
+                var expected = rpm >= l.ActiveLimit ? (Color32)l.ColorActive : new Color32(0, 0, 0, 255);
+                var c = leds[led.IndexInternal];
+                return Math.Abs(c.R - expected.r) <= 8 && Math.Abs(c.G - expected.g) <= 8 && Math.Abs(c.B - expected.b) <= 8;
+            }));
+        }
+
+        [Fact]
+        public void TheWheelRpmLightsFollowTheGameOnceTheWarningIsAccepted()
+        {
+            if (!File.Exists(WheelProfilePath))
+            {
+                WithWheel(new FakeSteeringWheel("LEDWHEEL01"), () => { });
+            }
+            // The default profile's shift lights are black: the first colour of each (its active colour) becomes red.
+            File.WriteAllText(WheelProfilePath, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(WheelProfilePath),
+                "(<RpmLeds>.*?<r>)0(</r>.*?<a>)0(</a>)", "${1}1${2}1${3}", System.Text.RegularExpressions.RegexOptions.Singleline));
+            var fake = new FakeSteeringWheel("LEDWHEEL02");
+            WithWheel(fake, () =>
+            {
+                // Unanswered: the saved answer of an earlier start is taken back.
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, false);
+                using (var game = new StandInGame("grid2", GlobalData.GetUDPinfo(Sim_ID.Grid2).UDP_Port))
+                {
+                    var packet = new CodemastersPacket { Speed = 30, Rpm = 6000, Gear = 3 }.ToBytes();
+                    float Rpm() => Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataMediator.GetGameDataFloat(
+                        Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.RpmNormalized);
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return LedMediatorMaster.MediatorStateCurrent == LedMediatorState.Game && Rpm() > 0.5f;
+                    }, 1000), "no game state " + LedMediatorMaster.MediatorStateCurrent + " " + Rpm() + " " + GlobalData.IsASimRunning);
+                    Engine.Step(20);
+                    Assert.True(fake.Leds.All(c => c.R + c.G + c.B == 0), "a wheel frame was sent before the warning was accepted");
+
+                    var ok = UnityEngine.Object.FindObjectsOfType<ButtonSerializedValues>().SingleOrDefault(b => b.buttonText.text == "Ok");
+                    if (ok != null)
+                    {
+                        ok.GetComponent<Button>().onClick.Invoke();
+                    }
+                    else
+                    {
+                        SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+                    }
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return RpmLights(fake, Rpm());
+                    }, 500), "the RPM lights do not follow the game");
+                    game.Exit();
+                }
+            }, false);
         }
     }
 }
