@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Mediators.LedRendering;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
@@ -291,6 +292,47 @@ namespace Tests
                     game.Exit();
                 }
             }, false);
+        }
+
+        [Fact]
+        public void AFlagFromTheGameLightsTheWheelsSixFlagLedsInTheItemsColours()
+        {
+            DeleteProfiles();
+            var fake = new FakeSteeringWheel("LEDWHEEL03");
+            WithWheel(fake, () =>
+            {
+                Find<Button>("LeftButtonLEDCONFIG").onClick.Invoke();
+                Assert.True(Until(() => Find<Transform>("ContentPanelLEDCONFIG").gameObject.activeInHierarchy), "the LED screen did not open");
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                var item = Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
+                    .Single(i => i.gameDataIdentifier == GameDataIdentifier.FlagGreen && i.listOfToggles.Any(t => t.Key == SimDeviceType.SteeringWheel));
+                item.listOfToggles.Single(t => t.Key == SimDeviceType.SteeringWheel).Val.SetButtonState(true);
+                var colours = item.colorsToSet.Select(c => (Color32)c).ToList();
+                // The flag mode rebuilds the menu, which gives the wheel the flag items that are on.
+                Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
+                Assert.NotEmpty(colours);
+
+                using (var game = new StandInGame("F1_2020", GlobalData.GetUDPinfo(Sim_ID.F1_2020).UDP_Port))
+                {
+                    var packets = new F1Packets { Format = 2020, Speed = 250, Rpm = 5000, Gear = 6, Flag = 1 };
+                    var flagLeds = MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel().HIODevice.LEDsFlag;
+                    Assert.Equal(6, flagLeds.Count);
+                    Assert.True(Until(() =>
+                    {
+                        foreach (byte[] packet in packets.Frame())
+                        {
+                            game.Send(packet);
+                        }
+                        packets.FrameId++;
+                        var leds = fake.Leds;
+                        return GameDataMediator.GetGameDataBool(GameDataIdentifier.FlagGreen) && flagLeds.Select((flag, i) => (flag, colour: colours[i % colours.Count]))
+                            .All(x => x.flag.HIO_LEDs.All(led => Math.Abs(leds[led.IndexInternal].R - x.colour.r) <= 8
+                                && Math.Abs(leds[led.IndexInternal].G - x.colour.g) <= 8 && Math.Abs(leds[led.IndexInternal].B - x.colour.b) <= 8));
+                    }, 500), "the flag LEDs do not show the green flag");
+                    game.Exit();
+                }
+            });
         }
     }
 }

@@ -140,6 +140,8 @@ namespace Mediators.LedRendering
         {
             lastBoolVal = GameDataMediator.GetGameDataBool(identifierGameData, DictEnums.DEFAULT);
             IsActive    = invertBoolValue ? !lastBoolVal : lastBoolVal;
+            // As for device input: without a tween (flag LEDs) the on/off state is the multiplier.
+            lastFloatVal = IsActive ? 1 : 0;
         }
 
         private float lastFloatVal;
