@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using QuavaVex.SimSportsDevices;
 using UnityEngine;
@@ -30,6 +31,13 @@ namespace Start
                 {
                     field.SetValue(led, new Material((Shader)null));
                 }
+            }
+            if (led is Mediators.LedRendering.LedMediatorShifter)
+            {
+                // The shifter's OSP fills its whole strip, as the handbrake's input does.
+                Set(led, "programmedLedEffect", Mediators.LedRendering.PedalProgrammedLedEffect.InputFullStrip);
+                // Its OSP colours are built and coloured by the car-assist mediator.
+                canvas.GetComponentsInChildren<LEDSelectorGroup>(true).Single(g => g.name == "ColorSelectorShifterOSP").rebuildOnStart = false;
             }
             values?.Invoke(led);
             Add<T>(go);

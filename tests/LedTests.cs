@@ -334,5 +334,34 @@ namespace Tests
                 }
             });
         }
+
+        [Fact]
+        public void TheShifterShowsTheOspColourAtTheWheelsShiftPoint()
+        {
+            DeleteProfiles();
+            var wheel = new FakeSteeringWheel("LEDWHEEL04");
+            var shifter = new FakeShifter("LEDSHIFTER1");
+            Run(() =>
+            {
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                var colours = Find<LEDSelectorGroup>("ColorSelectorShifterOSP");
+                colours.GetComponentsInChildren<LEDSelectorHandler>(true)[2].GetComponent<Button>().onClick.Invoke();
+                var osp = (Color32)colours.GetAllSelectedHandlers().Single().GetCurrentColor();
+                Assert.True(osp.r + osp.g + osp.b > 0, "no OSP colour");
+                Assert.True(Until(() => AllLeds(shifter.Leds, 255, 123, 0)), "the shifter is not in the base colour");
+                using (var game = new StandInGame("grid2", GlobalData.GetUDPinfo(Sim_ID.Grid2).UDP_Port))
+                {
+                    // The maximum RPM in a gear below the top one is the wheel's shift point.
+                    var packet = new CodemastersPacket { Speed = 30, Rpm = 8000, Gear = 3 }.ToBytes();
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return AllLeds(shifter.Leds, osp.r, osp.g, osp.b);
+                    }, 500), "the shifter does not show the OSP colour");
+                    game.Exit();
+                }
+            }, wheel, shifter);
+        }
     }
 }
