@@ -4,8 +4,10 @@ using System.Linq;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Mediators.LedRendering;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
+using QuavaVex.SimSportsDevices.Devices.Wheel;
 using QuavaVex.SimSportsDevices.Manager;
 using StandInGames;
 using TMPro;
@@ -204,6 +206,162 @@ namespace Tests
                 Assert.True(Find<ToggleButtonHandler>("toggleHandbrakeInput").GetButtonState());
                 Assert.Equal((int)FlagModeStates.AllLeds, Find<RadioButtonGroup>("FlagModes").GetCurrentIndex());
             }, new FakePedals("LEDPEDALS04"));
+        }
+
+        private static string WheelProfilePath => Race_Hub_Scripts.SimSportsDevices.XML.XMLImportExportService.GetDefaultBaseDirectoryForDeviceType(SimDeviceType.SteeringWheel)
+                                                     .Replace('\\', Path.DirectorySeparatorChar) + "/Forte Formula Steering Wheel Profile.xml";
+
+        /// <summary>Starts the program with the fake wheel plugged in and waits until the wheel LED mediator has it.</summary>
+        private static void WithWheel(FakeSteeringWheel fake, Action during, bool warningAnswered = true)
+        {
+            using (new ProgramRun(warningAnswered: warningAnswered))
+            {
+                User32.Window.Foreground = true;
+                fake.Plug();
+                try
+                {
+                    Assert.True(Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.Values.OfType<SimSportsSteeringWheel>().Any()
+                        && MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel() != null, 1000), "the wheel did not connect");
+                    during();
+                }
+                finally
+                {
+                    fake.Unplug();
+                    Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
+            }
+        }
+
+        /// <summary>Whether the wheel's LEDs show each RPM light lit in its active colour when the value reaches its limit, else off.</summary>
+        private static bool RpmLights(FakeSteeringWheel fake, float rpm)
+        {
+            var leds = fake.Leds;
+            var wheel = MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel();
+            // The preset and game-controlled modes light the wheel's own limits, the colour mode the profile's.
+            var lights = LedMediatorSteeringWheel.RpmLedControlMode == QuavaVex.Services.SteeringWheel.RpmLedControlMode.Color ? wheel.HIODevice.LEDsRPM : wheel.LedDataHolder.GetRpmLedGroupAutoControl();
+            return lights.Any(l => rpm >= l.ActiveLimit) && lights.Any(l => rpm < l.ActiveLimit) && lights.All(l => l.HIO_LEDs.All(led =>
+            {
+                var expected = rpm >= l.ActiveLimit ? (Color32)l.ColorActive : new Color32(0, 0, 0, 255);
+                var c = leds[led.IndexInternal];
+                return Math.Abs(c.R - expected.r) <= 8 && Math.Abs(c.G - expected.g) <= 8 && Math.Abs(c.B - expected.b) <= 8;
+            }));
+        }
+
+        [Fact]
+        public void TheWheelRpmLightsFollowTheGameOnceTheWarningIsAccepted()
+        {
+            if (!File.Exists(WheelProfilePath))
+            {
+                WithWheel(new FakeSteeringWheel("LEDWHEEL01"), () => { });
+            }
+            // The default profile's shift lights are black: the first colour of each (its active colour) becomes red.
+            File.WriteAllText(WheelProfilePath, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(WheelProfilePath),
+                "(<RpmLeds>.*?<r>)0(</r>.*?<a>)0(</a>)", "${1}1${2}1${3}", System.Text.RegularExpressions.RegexOptions.Singleline));
+            var fake = new FakeSteeringWheel("LEDWHEEL02");
+            WithWheel(fake, () =>
+            {
+                // Unanswered: the saved answer of an earlier start is taken back.
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, false);
+                using (var game = new StandInGame("grid2", GlobalData.GetUDPinfo(Sim_ID.Grid2).UDP_Port))
+                {
+                    var packet = new CodemastersPacket { Speed = 30, Rpm = 6000, Gear = 3 }.ToBytes();
+                    float Rpm() => Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataMediator.GetGameDataFloat(
+                        Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.RpmNormalized);
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return LedMediatorMaster.MediatorStateCurrent == LedMediatorState.Game && Rpm() > 0.5f;
+                    }, 1000), "no game state " + LedMediatorMaster.MediatorStateCurrent + " " + Rpm() + " " + GlobalData.IsASimRunning);
+                    Engine.Step(20);
+                    Assert.True(fake.Leds.All(c => c.R + c.G + c.B == 0), "a wheel frame was sent before the warning was accepted");
+
+                    var ok = UnityEngine.Object.FindObjectsOfType<ButtonSerializedValues>().SingleOrDefault(b => b.buttonText.text == "Ok");
+                    if (ok != null)
+                    {
+                        ok.GetComponent<Button>().onClick.Invoke();
+                    }
+                    else
+                    {
+                        SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+                    }
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return RpmLights(fake, Rpm());
+                    }, 500), "the RPM lights do not follow the game");
+                    game.Exit();
+                }
+            }, false);
+        }
+
+        [Fact]
+        public void AFlagFromTheGameLightsTheWheelsSixFlagLedsInTheItemsColours()
+        {
+            DeleteProfiles();
+            var fake = new FakeSteeringWheel("LEDWHEEL03");
+            WithWheel(fake, () =>
+            {
+                Find<Button>("LeftButtonLEDCONFIG").onClick.Invoke();
+                Assert.True(Until(() => Find<Transform>("ContentPanelLEDCONFIG").gameObject.activeInHierarchy), "the LED screen did not open");
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                var item = Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
+                    .Single(i => i.gameDataIdentifier == GameDataIdentifier.FlagGreen && i.listOfToggles.Any(t => t.Key == SimDeviceType.SteeringWheel));
+                item.listOfToggles.Single(t => t.Key == SimDeviceType.SteeringWheel).Val.SetButtonState(true);
+                var colours = item.colorsToSet.Select(c => (Color32)c).ToList();
+                // The flag mode rebuilds the menu, which gives the wheel the flag items that are on.
+                Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
+                Assert.NotEmpty(colours);
+
+                using (var game = new StandInGame("F1_2020", GlobalData.GetUDPinfo(Sim_ID.F1_2020).UDP_Port))
+                {
+                    var packets = new F1Packets { Format = 2020, Speed = 250, Rpm = 5000, Gear = 6, Flag = 1 };
+                    var flagLeds = MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel().HIODevice.LEDsFlag;
+                    Assert.Equal(6, flagLeds.Count);
+                    Assert.True(Until(() =>
+                    {
+                        foreach (byte[] packet in packets.Frame())
+                        {
+                            game.Send(packet);
+                        }
+                        packets.FrameId++;
+                        var leds = fake.Leds;
+                        return GameDataMediator.GetGameDataBool(GameDataIdentifier.FlagGreen) && flagLeds.Select((flag, i) => (flag, colour: colours[i % colours.Count]))
+                            .All(x => x.flag.HIO_LEDs.All(led => Math.Abs(leds[led.IndexInternal].R - x.colour.r) <= 8
+                                && Math.Abs(leds[led.IndexInternal].G - x.colour.g) <= 8 && Math.Abs(leds[led.IndexInternal].B - x.colour.b) <= 8));
+                    }, 500), "the flag LEDs do not show the green flag");
+                    game.Exit();
+                }
+            });
+        }
+
+        [Fact]
+        public void TheShifterShowsTheOspColourAtTheWheelsShiftPoint()
+        {
+            DeleteProfiles();
+            var wheel = new FakeSteeringWheel("LEDWHEEL04");
+            var shifter = new FakeShifter("LEDSHIFTER1");
+            Run(() =>
+            {
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                var colours = Find<LEDSelectorGroup>("ColorSelectorShifterOSP");
+                colours.GetComponentsInChildren<LEDSelectorHandler>(true)[2].GetComponent<Button>().onClick.Invoke();
+                var osp = (Color32)colours.GetAllSelectedHandlers().Single().GetCurrentColor();
+                Assert.True(osp.r + osp.g + osp.b > 0, "no OSP colour");
+                Assert.True(Until(() => AllLeds(shifter.Leds, 255, 123, 0)), "the shifter is not in the base colour");
+                using (var game = new StandInGame("grid2", GlobalData.GetUDPinfo(Sim_ID.Grid2).UDP_Port))
+                {
+                    // The maximum RPM in a gear below the top one is the wheel's shift point.
+                    var packet = new CodemastersPacket { Speed = 30, Rpm = 8000, Gear = 3 }.ToBytes();
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return AllLeds(shifter.Leds, osp.r, osp.g, osp.b);
+                    }, 500), "the shifter does not show the OSP colour");
+                    game.Exit();
+                }
+            }, wheel, shifter);
         }
     }
 }
