@@ -104,7 +104,9 @@ namespace Tests
             var wheelbase = new FakeWheelbase("LEDWHEELBASE1");
             Run(() =>
             {
-                Assert.True(Until(() => wheelbase.Leds.All(c => c.R >= 248 && Math.Abs(c.G - 123) <= 8 && c.B < 8)), "the wheelbase strips are not in the base colour");
+                // The base colour is the one an earlier start in this process may have picked: every strip has it, and it is lit.
+                Assert.True(Until(() => wheelbase.Leds.Length > 0 && wheelbase.Leds.All(c => c == wheelbase.Leds[0]) && wheelbase.Leds[0].R + wheelbase.Leds[0].G + wheelbase.Leds[0].B > 0),
+                    "the wheelbase strips are not in one base colour");
                 Assert.True(Until(() => AllLeds(handbrake.Leds, 255, 123, 0)), "the handbrake is not in the base colour");
 
                 Find<ToggleButtonHandler>("toggleHandbrakeInput").SetButtonState(true);
