@@ -158,8 +158,12 @@ namespace Tests
             var wheelbase = new FakeWheelbase("LEDWHEELBASE2");
             Run(() =>
             {
-                // Whichever device shows first, the wheelbase is selected, then the pedals.
+                // Whichever device shows first, the wheelbase is selected, then the pedals (once
+                // both masters took their device, as each one taken shows its own panel).
+                Assert.True(Until(() => Find<ToggleButtonDataHandler>("ToggleWheelbase").gameObject.activeSelf && Find<ToggleButtonDataHandler>("TogglePedal").gameObject.activeSelf),
+                    "the selector did not show both devices");
                 Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
+                Assert.True(Until(() => Find<Transform>("PanelWheelbase").gameObject.activeSelf && !Find<Transform>("PanelPedal").gameObject.activeSelf));
                 Engine.Step(2);
                 Find<ToggleButtonDataHandler>("TogglePedal").toggleButton.isOn = true;
                 Assert.True(Until(() => Find<Transform>("PanelPedal").gameObject.activeSelf && !Find<Transform>("PanelWheelbase").gameObject.activeSelf));
