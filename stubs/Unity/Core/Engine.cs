@@ -487,6 +487,12 @@ namespace UnityEngine
                 if (y is IEnumerator nested)
                 {
                     co.Stack.Push(nested);
+                    // The engine asks a yield instruction (WaitUntil, WaitWhile…) each frame after Update, first on the next frame.
+                    if (y is CustomYieldInstruction)
+                    {
+                        co.Waiting = NextFrame;
+                        return;
+                    }
                     continue;
                 }
                 if (y is WaitForSeconds ws)
