@@ -156,31 +156,46 @@ namespace Tests
         {
             var pedals = new FakePedals("LEDPEDALS03");
             var wheelbase = new FakeWheelbase("LEDWHEELBASE2");
-            Run(() =>
+            var taken = new System.Collections.Concurrent.ConcurrentDictionary<SimDeviceType, bool>();
+            EventHandler<DeviceChangedEventArgs> onTaken = (s, e) => taken[e.deviceIdentifier.DeviceType] = e.eventType == DeviceChangedEventType.Added;
+            GlobalDeviceManager.MediatorDeviceChangedEvent += onTaken;
+            try
             {
-                // Whichever device shows first, the wheelbase is selected, then the pedals (once
-                // both masters took their device, as each one taken shows its own panel).
-                Assert.True(Until(() => Find<ToggleButtonDataHandler>("ToggleWheelbase").gameObject.activeSelf && Find<ToggleButtonDataHandler>("TogglePedal").gameObject.activeSelf),
-                    "the selector did not show both devices");
-                Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
-                Assert.True(Until(() => Find<Transform>("PanelWheelbase").gameObject.activeSelf && !Find<Transform>("PanelPedal").gameObject.activeSelf));
-                Engine.Step(2);
-                Find<ToggleButtonDataHandler>("TogglePedal").toggleButton.isOn = true;
-                Assert.True(Until(() => Find<Transform>("PanelPedal").gameObject.activeSelf && !Find<Transform>("PanelWheelbase").gameObject.activeSelf));
+                Run(() =>
+                {
+                    // Whichever device shows first, the wheelbase is selected, then the pedals, once both
+                    // masters took their device (each one taken shows its own panel). The selector counts
+                    // the devices with LEDs as its panel opens, so it is opened again once both are known.
+                    Assert.True(Until(() => taken.TryGetValue(SimDeviceType.Wheelbase, out bool w) && w && taken.TryGetValue(SimDeviceType.Pedal, out bool p) && p
+                        && WheelbaseDataMediator.GetCurrentSimSportsWheelbase().HasLEDs() && MediatorPedalsMaster.CurrentPedal.HasLEDs()), "the masters did not take both devices");
+                    Find<Button>("ButtonledMediatorBrightness").onClick.Invoke();
+                    Engine.Step(2);
+                    Find<Button>("ButtonledMediatorBase").onClick.Invoke();
+                    Engine.Step(2);
+                    Find<ToggleButtonDataHandler>("ToggleWheelbase").toggleButton.isOn = true;
+                    Assert.True(Until(() => Find<Transform>("PanelWheelbase").gameObject.activeSelf && !Find<Transform>("PanelPedal").gameObject.activeSelf));
+                    Engine.Step(2);
+                    Find<ToggleButtonDataHandler>("TogglePedal").toggleButton.isOn = true;
+                    Assert.True(Until(() => Find<Transform>("PanelPedal").gameObject.activeSelf && !Find<Transform>("PanelWheelbase").gameObject.activeSelf));
 
-                Find<Button>("ButtonledMediatorBrightness").onClick.Invoke();
-                Assert.True(Until(() => Find<Transform>("BrightnessPEDALS").gameObject.activeSelf && Find<Transform>("BrightnessWHEELBASE").gameObject.activeSelf
-                    && !Find<Transform>("BrightnessHANDBRAKE").gameObject.activeSelf && !Find<Transform>("BrightnessSTEERINGWHEEL_BUTTONS").gameObject.activeSelf));
-                var slider = Find<Transform>("BrightnessPEDALS").GetComponentInChildren<SliderHandler>(true);
-                slider.SetSliderValue(1f);
-                Assert.True(Until(() => pedals.Leds.Length > 0 && LedMediatorPedals.BrightnessLeds == 1f));
-                Engine.Step(5);
-                var full = pedals.Leds[0];
-                slider.SetSliderValue(0.5f);
-                float scale = LedMediatorPedals.BrightnessLeds;
-                Assert.True(scale < 1f);
-                Assert.True(Until(() => AllLeds(pedals.Leds, (int)(full.R * scale), (int)(full.G * scale), (int)(full.B * scale))));
-            }, pedals, wheelbase);
+                    Find<Button>("ButtonledMediatorBrightness").onClick.Invoke();
+                    Assert.True(Until(() => Find<Transform>("BrightnessPEDALS").gameObject.activeSelf && Find<Transform>("BrightnessWHEELBASE").gameObject.activeSelf
+                        && !Find<Transform>("BrightnessHANDBRAKE").gameObject.activeSelf && !Find<Transform>("BrightnessSTEERINGWHEEL_BUTTONS").gameObject.activeSelf));
+                    var slider = Find<Transform>("BrightnessPEDALS").GetComponentInChildren<SliderHandler>(true);
+                    slider.SetSliderValue(1f);
+                    Assert.True(Until(() => pedals.Leds.Length > 0 && LedMediatorPedals.BrightnessLeds == 1f));
+                    Engine.Step(5);
+                    var full = pedals.Leds[0];
+                    slider.SetSliderValue(0.5f);
+                    float scale = LedMediatorPedals.BrightnessLeds;
+                    Assert.True(scale < 1f);
+                    Assert.True(Until(() => AllLeds(pedals.Leds, (int)(full.R * scale), (int)(full.G * scale), (int)(full.B * scale))));
+                }, pedals, wheelbase);
+            }
+            finally
+            {
+                GlobalDeviceManager.MediatorDeviceChangedEvent -= onTaken;
+            }
         }
 
         [Fact]
