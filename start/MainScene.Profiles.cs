@@ -229,7 +229,7 @@ namespace Start
             WireFields(subPanel, panel.gameObject);
         }
 
-        /// <summary>A dropdown with its closed item list, buttons and item prefab.</summary>
+        /// <summary>A dropdown with its closed item list, item prefab and its add, edit and trash buttons wired to the handler.</summary>
         private static DropDownMenuHandler Dropdown(string name, Transform parent, Transform prefabs)
         {
             var dropdown = new GameObject(name, typeof(RectTransform)).AddComponent<DropDownMenuHandler>();
@@ -244,6 +244,9 @@ namespace Start
             item.button.gameObject.AddComponent<ToolTipInstantiator>();
             dropdown.dropDownMenuItemPrefab = item.gameObject;
             WireFields(dropdown, dropdown.gameObject);
+            dropdown.dropDownAddButton.onClick.AddListener(dropdown.MenuItemAddStart);
+            dropdown.dropDownEditButton.onClick.AddListener(() => dropdown.MenuItemRenameStart(-1));
+            dropdown.dropDownTrashButton.onClick.AddListener(dropdown.MenuItemTrash);
             OpenButton(dropdown);
             return dropdown;
         }
