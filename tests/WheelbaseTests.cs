@@ -96,8 +96,12 @@ namespace Tests
 
                 fake.StatusBits |= FakeWheelbase.StandbyBit;
                 Assert.True(Until(() => Mediator.leftPanelStatusText.text == "Standby"), Mediator.leftPanelStatusText.text);
+                Func<string> warnings = () => Mediator.warningUIHandler.GetComponentInChildren<TMP_Text>(true).text;
+                fake.MotorFaults = 2;
+                Assert.True(Until(() => warnings().Contains("SERVO_STANDBY_BIT") && warnings().Contains("FLT_PSTAGE_FORCED_OFF")), warnings());
+                fake.StatusBits &= ~FakeWheelbase.StandbyBit;
                 fake.MotorFaults = 1;
-                Assert.True(Until(() => Mediator.warningUIHandler.GetComponentInChildren<TMP_Text>(true).text.Contains("FLT_FOLLOWERROR")));
+                Assert.True(Until(() => warnings() == "FLT_FOLLOWERROR"), warnings());
             });
         }
     
@@ -109,20 +113,20 @@ namespace Tests
                 Assert.Equal(new[] { "Comfort", "Race", "My preset" }, Presets().Select(i => i.menuItemTextString));
                 Assert.Equal(new[] { false, false, true }, Presets().Select(i => i.canEdit));
 
-                Find<DropDownMenuHandler>("WheelbasePresets").MenuItemRename(2, "Wet");
+                Find<DropDownMenuHandler>("WheelbasePresets").dropDownEditButton.onClick.Invoke();
+                Answer("OK", "Wet");
                 Assert.True(Until(() => fake.Profiles[2].Name == "Wet"));
                 Find<Button>("ButtonSaveAs").onClick.Invoke();
                 Answer("OK", "Dry");
                 Assert.True(Until(() => fake.ProfileCount == 4 && fake.Profiles[3].Name == "Dry" && fake.ActiveProfile == 3 && Presets().Length == 4));
+                Find<DropDownMenuHandler>("WheelbasePresets").dropDownTrashButton.onClick.Invoke();
+                Assert.True(Until(() => fake.ProfileCount == 3 && Presets().Length == 3));
 
                 Find<DropDownMenuHandler>("WheelbasePresets").SelectDropDownMenuItem(1);
                 Assert.True(Until(() => fake.ActiveProfile == 1 && wheelbase.CurrentProfile == 1));
                 Show(PanelTypes.WheelbaseTorque);
                 Find<RadioButtonHandler>("DefaultPresetRadio").button.onClick.Invoke();
                 Assert.True(Until(() => fake.DefaultProfile == 1));
-
-                Presets()[3].MenuItemTrash();
-                Assert.True(Until(() => fake.ProfileCount == 3 && fake.ActiveProfile == 1));
             });
         }
 
