@@ -7,6 +7,7 @@ using QuavaVex.Services;
 using QuavaVex.Services.SoftwareUpdate;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Manager;
+using Assets.Race_Hub_Scripts.Services.Wheelbase;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects.StatusHolders;
 using Assets.Race_Hub_Scripts.SimSportsDevices.DataObjects.Wheelbase;
@@ -86,6 +87,7 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
     public Button buttonAddProfileAsOverride;
     public Button buttonAddProfileAsNew;
     public Button buttonExportProfile;
+    public Button buttonDownloadPresets;
 
     public Text PanelMenuTitleText;
     public TMP_Text textFirmwareVersion;
@@ -1361,6 +1363,7 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
         buttonAddProfileAsNew.onClick.AddListener(OnButtonAddProfileAsNew);
         buttonAddProfileAsOverride.onClick.AddListener(OnButtonAddProfileAsOverride);
         buttonExportProfile.onClick.AddListener(OnButtonExportProfile);
+        buttonDownloadPresets.onClick.AddListener(OnButtonDownloadPresets);
     }
 
     void SetDefaultProfileToCurrentSelected(int index)
@@ -2214,6 +2217,7 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
 
     private void OnButtonDownloadPresets()
     {
+        WheelbasePresetDownloadService.DownloadWheelbasePresets(simSportsWheelbase.GetWheelbaseHardwareType());
     }
 
     private void CheckButtonAddProfileState()

@@ -78,6 +78,7 @@ namespace Start
             mediator.buttonAddProfileAsNew = ActionButton("ButtonImportAsNew", torque, null);
             mediator.buttonAddProfileAsOverride = ActionButton("ButtonImportAsOverride", torque, null);
             mediator.buttonExportProfile = ActionButton("ButtonExport", torque, null);
+            mediator.buttonDownloadPresets = ActionButton("ButtonDownloadPresets", torque, null);
 
             // The safety sliders: hands-off level 0..3, centring strength 0..100 and the safe mode's presets.
             Set(mediator, "sliderDataHandlerSafetySettings", ((SafetySliderSetting[])Enum.GetValues(typeof(SafetySliderSetting)))

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Race_Hub_Scripts.Services.Wheelbase;
 using Assets.Race_Hub_Scripts.SimSportsDevices;
 using Assets.Race_Hub_Scripts.SimSportsDevices.Devices.Wheelbase;
 using Microsoft.Azure.Storage;
@@ -252,9 +251,10 @@ namespace Tests
     
         /// <summary>Runs in .ci/run's pass against the storage emulator, which the cloud storage setting names.</summary>
         [Fact, Trait("Storage", "Emulator")]
-        public void ThePresetDownloadZipsTheBlobsOfTheBaseTypesPresetFolder()
+        public void ThePresetDownloadButtonZipsTheBaseTypesPresetsAndOneImportedReachesTheBase()
         {
             string zip = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wheelbase-presets.zip");
+            string preset = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GT.xml");
             System.IO.File.Delete(zip);
             Run((fake, wheelbase) =>
             {
@@ -262,14 +262,20 @@ namespace Tests
                     .GetContainerReference(AzureConnectionManager.RACEHUB_URL_BASE.TrimEnd('/'));
                 container.CreateIfNotExists();
                 foreach (string blob in new[] { "SimSportsWheelbaseForte/Drift.xml", "SimSportsWheelbaseForte/GT.xml", "SimSportsWheelbaseInitium/Rally.xml" })
-                    container.GetBlockBlobReference("CalvelinWheelbasePresets/" + blob).UploadText("<RaceHubWheelbaseProfile/>");
+                    container.GetBlockBlobReference("CalvelinWheelbasePresets/" + blob).UploadText($"<RaceHubWheelbaseProfile><Name>{blob.Split('/', '.')[1]}</Name></RaceHubWheelbaseProfile>");
 
                 StandaloneFileBrowser.NextSavePath = zip;
-                WheelbasePresetDownloadService.DownloadWheelbasePresets(wheelbase.GetWheelbaseHardwareType());
+                Find<Button>("ButtonDownloadPresets").onClick.Invoke();
                 Assert.True(Until(() => System.IO.File.Exists(zip)));
                 using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                {
                     Assert.Equal(new[] { "Drift.xml", "GT.xml" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
-            }, false);
+                    System.IO.Compression.ZipFileExtensions.ExtractToFile(archive.GetEntry("GT.xml"), preset, true);
+                }
+                StandaloneFileBrowser.NextOpenPaths = new[] { preset };
+                Find<Button>("ButtonImportAsNew").onClick.Invoke();
+                Assert.True(Until(() => fake.ProfileCount == 4 && fake.Profiles[3].Name == "GT"));
+            });
         }
     }
 }
