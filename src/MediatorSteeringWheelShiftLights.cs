@@ -40,7 +40,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
 
     public override void GetSavedSettings()
     {
-        sliderBrightness.SetSliderValue(LedMediatorSteeringWheel.brightnessRpmLeds, true);
+        sliderBrightness.SetSliderValue(NormalizationUtil.GetNormalizedValue(LedMediatorSteeringWheel.brightnessRpmLeds, brightnessMinFactor, 1f), true);
     }
 
     public void SetSliderBrightness(float value)

@@ -11,14 +11,17 @@ using UnityEngine;
 /// </summary>
 public class WheelButtonSelectorHandler : MonoBehaviour
 {
-    public List<SelectorButtonHandler> SelectorButtons { get; private set; } = new List<SelectorButtonHandler>();
+    private List<SelectorButtonHandler> selectorButtons;
+    /// <summary>
+    /// Found when first read: the picture may sit under a closed screen, where Awake has not run yet.
+    /// </summary>
+    public List<SelectorButtonHandler> SelectorButtons => selectorButtons ??= GetComponentsInChildren<SelectorButtonHandler>(true).ToList();
     public List<SelectorButtonHandler> SelectorButtonsSelected { get; } = new List<SelectorButtonHandler>();
 
     private readonly List<Action<WheelButtonType>> groupSelectionActions = new List<Action<WheelButtonType>>();
 
     private void Awake()
     {
-        SelectorButtons = GetComponentsInChildren<SelectorButtonHandler>(true).ToList();
         foreach (SelectorButtonHandler selector in SelectorButtons)
         {
             selector.ClickedEvent += OnSelectorClicked;

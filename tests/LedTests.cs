@@ -229,9 +229,6 @@ namespace Tests
             }, new FakePedals("LEDPEDALS04"));
         }
 
-        private static string WheelProfilePath => Race_Hub_Scripts.SimSportsDevices.XML.XMLImportExportService.GetDefaultBaseDirectoryForDeviceType(SimDeviceType.SteeringWheel)
-                                                     .Replace('\\', Path.DirectorySeparatorChar) + "/Forte Formula Steering Wheel Profile.xml";
-
         /// <summary>Starts the program with the fake wheel plugged in and waits until the wheel LED mediator has it.</summary>
         private static void WithWheel(FakeSteeringWheel fake, Action during, bool warningAnswered = true)
         {
@@ -271,13 +268,6 @@ namespace Tests
         [Fact]
         public void TheWheelRpmLightsFollowTheGameOnceTheWarningIsAccepted()
         {
-            if (!File.Exists(WheelProfilePath))
-            {
-                WithWheel(new FakeSteeringWheel("LEDWHEEL01"), () => { });
-            }
-            // The default profile's shift lights are black: the first colour of each (its active colour) becomes red.
-            File.WriteAllText(WheelProfilePath, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(WheelProfilePath),
-                "(<RpmLeds>.*?<r>)0(</r>.*?<a>)0(</a>)", "${1}1${2}1${3}", System.Text.RegularExpressions.RegexOptions.Singleline));
             var fake = new FakeSteeringWheel("LEDWHEEL02");
             WithWheel(fake, () =>
             {
@@ -310,6 +300,12 @@ namespace Tests
                         game.Send(packet);
                         return RpmLights(fake, Rpm());
                     }, 500), "the RPM lights do not follow the game");
+                    packet = new CodemastersPacket { Speed = 30, Rpm = 8000, Gear = 3 }.ToBytes();
+                    Assert.True(Until(() =>
+                    {
+                        game.Send(packet);
+                        return fake.Leds.Take(15).All(c => c.R + c.G + c.B > 0);
+                    }, 500), "the RPM lights are not all lit at the game's maximum RPM");
                     game.Exit();
                 }
             }, false);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.SimSportsDevices;
 using QuavaVex.SimSportsDevices.Devices.Wheel;
@@ -33,6 +32,8 @@ namespace Tests
             .First(x => x.gameObject.activeInHierarchy && x.selectorType == type && x.buttonIndex == index);
 
         private static bool ShowsPressed(WheelButtonType type, int index) => Selector(type, index).transform.Find("pressedIndicator").gameObject.activeSelf;
+
+        private static bool ShowsLatched(WheelButtonType type, int index) => Selector(type, index).transform.Find("latchedIndicator").gameObject.activeSelf;
 
         /// <summary>Selects a control on the wheel picture, then presses a radio button of a mode group.</summary>
         private static void SetMode(WheelButtonType type, int index, string group, int mode)
@@ -118,6 +119,9 @@ namespace Tests
             var fake = new FakeSteeringWheel("WHEELTEST3");
             WithWheel(fake, () =>
             {
+                Selector(WheelButtonType.BUTTON, 0).GetComponent<Button>().onClick.Invoke();
+                Named("LEDGroupButtons").GetComponentsInChildren<LEDSelectorHandler>()[1].GetComponent<Button>().onClick.Invoke(); // green
+                Selector(WheelButtonType.BUTTON, 0).GetComponent<Button>().onClick.Invoke();
                 SetMode(WheelButtonType.BUTTON, 0, "ButtonModes", (int)SteeringWheelButtonModes.Constant);
                 Assert.True(Until(() => fake.ButtonModes[0] == 1), "button 0 did not become a toggle");
                 Assert.True(Until(() => File.ReadAllText(ProfilePath).Contains("<Mode>Toggle</Mode>")), "the profile did not keep button 0's mode");
@@ -127,7 +131,13 @@ namespace Tests
             });
 
             var replugged = new FakeSteeringWheel("WHEELTEST3");
-            WithWheel(replugged, () => Assert.True(Until(() => replugged.ButtonModes[0] == 1 && replugged.RockerModes[0] == 1), "the modes were not applied again"), false);
+            WithWheel(replugged, () =>
+            {
+                Assert.True(Until(() => replugged.ButtonModes[0] == 1 && replugged.RockerModes[0] == 1), "the modes were not applied again");
+                Assert.True(ShowsLatched(WheelButtonType.BUTTON, 0) && ShowsLatched(WheelButtonType.ROCKERSWITCH, 0));
+                Assert.False(ShowsLatched(WheelButtonType.BUTTON, 1) || ShowsLatched(WheelButtonType.ROCKERSWITCH, 1));
+                Assert.Equal(Color.green, Selector(WheelButtonType.BUTTON, 0).GetComponent<Image>().color);
+            });
         }
 
         [Fact]
@@ -169,10 +179,6 @@ namespace Tests
         public void TheShiftLightBrightnessSliderRunsThePreviewOnTheRpmLeds()
         {
             var fake = new FakeSteeringWheel("WHEELTEST6");
-            if (!File.Exists(ProfilePath))
-                WithWheel(new FakeSteeringWheel("WHEELTES10"), () => { }, false);
-            // The default profile's shift lights are black: the first colour of each (its active colour) becomes red.
-            File.WriteAllText(ProfilePath, Regex.Replace(File.ReadAllText(ProfilePath), "(<RpmLeds>.*?<r>)0(</r>.*?<a>)0(</a>)", "${1}1${2}1${3}", RegexOptions.Singleline));
             WithWheel(fake, () =>
             {
                 Named("BrightnessSTEERINGWHEEL_SHIFTLIGHTS").transform.Find("Slider").GetComponent<SliderHandler>().SetSliderValue(0.5f);
@@ -182,6 +188,20 @@ namespace Tests
             }, false);
         }
     
+        [Fact]
+        public void TheShiftLightSliderShowsItsValueWhenTheSubPanelOpensAgain()
+        {
+            WithWheel(new FakeSteeringWheel("WHEELTES11"), () =>
+            {
+                Click("ButtonWheelShiftLights");
+                var slider = Named("ShiftLightBrightness").GetComponent<SliderHandler>().slider;
+                slider.value = 0.5f;
+                Click("ButtonWheelButtonConfiguration");
+                Click("ButtonWheelShiftLights");
+                Assert.Equal(0.5f, slider.value, 3);
+            });
+        }
+
         [Fact]
         public void TheHidModeToggleReplugsTheWheelWithOneGamepad()
         {

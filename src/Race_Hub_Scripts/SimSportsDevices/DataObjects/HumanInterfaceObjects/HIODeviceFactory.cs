@@ -16,7 +16,8 @@ namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
     /// 3 rotaries with 12 positions [16-51] and minus/plus pulses [52-57], 2 thumb encoders
     /// [58-61], a kinky switch with middle button [62], encoder [63-64] and HID hat 0, 2 clutch
     /// paddles on axes 0 and 1 with buttons [65-66]. LEDs by index: 15 RPM lights 0-14, 6 flag
-    /// lights 15-20, push buttons 21-32, rocker switch sides 33-36, rotaries 37-39.
+    /// lights 15-20, push buttons 21-32, rocker switch sides 33-36, rotaries 37-39. The RPM lights
+    /// come on green, red and blue in blocks of five and blink blue at the shift point.
     /// </summary>
     public static class HIODeviceFactory
     {
@@ -43,7 +44,10 @@ namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
             for (int i = 0; i < 15; i++)
             {
                 HIO_LED led = AddLed(children, i, new Vector3(-105f + i * 15f, 80f, 0f));
-                children.Add(new HIO_RPMLED(0f, led.Position, new SimDeviceVisualMapping(SimDeviceVisualType.LEDRPM, i), new List<HIO_LED> { led }));
+                HIO_RPMLED rpmLed = new HIO_RPMLED(0f, led.Position, new SimDeviceVisualMapping(SimDeviceVisualType.LEDRPM, i), new List<HIO_LED> { led });
+                rpmLed.SetColorActive(i < 5 ? Color.green : i < 10 ? Color.red : Color.blue);
+                rpmLed.SetColorBlink(Color.blue);
+                children.Add(rpmLed);
             }
 
             for (int i = 0; i < 6; i++)
