@@ -287,7 +287,7 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
 		CurrentPedal.ApplyProfile(profileXML);
 
 		yield return new WaitUntil(() => profileIsApplying == false);
-		PedalProfileManager.GetDefaultProfileForPedal(CurrentPedal).SetSettingsFromPedal(CurrentPedal);
+		PedalProfileManager.SetSettingsToProfileAndSave(PedalProfileManager.GetGuidForDefaultProfile(CurrentPedal), CurrentPedal);
 
 		RTT3DCameraUtil.instance.HandleRender1Frame();
 		OnPanelEnable();

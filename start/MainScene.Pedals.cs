@@ -105,8 +105,8 @@ namespace Start
         }
 
         /// <summary>
-        /// The pedal-map sub-panel: a response-curve editor per pedal, in PedalPin order, whose
-        /// chart area has a size to drag points in, and the maps' on/off toggle.
+        /// The pedal-map sub-panel: a response-curve editor per pedal, in PedalPin order side by
+        /// side, whose chart area has a size to drag points in, and the maps' on/off toggle.
         /// </summary>
         private static void PedalMapsPanel(MediatorPedalMaps maps, Transform panel)
         {
@@ -116,6 +116,7 @@ namespace Start
             {
                 var map = new GameObject("PedalMap" + pin, typeof(RectTransform));
                 map.transform.SetParent(panel, false);
+                map.transform.localPosition = new Vector3(250 * (int)pin, 0);
                 var chartArea = AddObject<RectTransform>("ChartArea", map.transform);
                 chartArea.sizeDelta = new Vector2(200, 200);
                 var chart = map.AddComponent<LineChartWrapper>();

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using AwesomeCharts;
 using MenuHandling.DialogBoxes;
 using Mediators.Handbrake;
 using QuavaVex.Services.USBHandler;
@@ -83,6 +82,14 @@ namespace Tests
                 calibrate.onClick.Invoke();
                 Assert.True(Until(() => handbrake.Pin(0).CalibrationMin == 1065 && handbrake.Pin(0).CalibrationMax == 59935 && !handbrake.CalibrationInProgress),
                     $"calibrated {handbrake.Pin(0).CalibrationMin}..{handbrake.Pin(0).CalibrationMax}");
+                Assert.Equal("Calibrate", Find(screen, "calibrationButtonText").GetComponent<TMP_Text>().text);
+
+                // Calibrate again and Cancel: the calibration starts anew and the range stays.
+                calibrate.onClick.Invoke();
+                Assert.True(Until(() => handbrake.CalibrationInProgress), "the calibration did not start again");
+                Find(screen, "cancelButton").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Until(() => !handbrake.CalibrationInProgress), "the calibration was not cancelled");
+                Assert.Equal((1065, 59935), (handbrake.Pin(0).CalibrationMin, handbrake.Pin(0).CalibrationMax));
 
                 // Deadzones: a drag of each slider sets the pin; the end of the drag saves the profile.
                 foreach (var (slider, value) in new[] { ("valueSlider", 0.1f), ("valueSliderTop", 0.05f) })
@@ -94,7 +101,7 @@ namespace Tests
                 Assert.True(Until(() => handbrake.Pin(0).DeadzoneMin == 10 && handbrake.Pin(0).DeadzoneMax == 5), "the deadzones were not set");
                 Assert.True(Until(() => SavedProfile().Contains("<DeadzoneMinimum>10</DeadzoneMinimum>")), "the deadzones were not saved");
 
-                // Map: switched on, then a point dragged from (40%, 40%) to (40%, 80%) of the 400 x 400 chart.
+                // Map: switched on, then the mouse drags a point from (40%, 40%) to (40%, 80%) of the 400 x 400 chart.
                 Named("ButtonHandbrakeMap").GetComponent<Button>().onClick.Invoke();
                 Engine.Step();
                 var toggle = Find(screen, "toggleButton").GetComponent<ToggleButtonHandler>();
@@ -103,11 +110,13 @@ namespace Tests
                     toggle.button.onClick.Invoke();
                 }
                 Assert.True(Until(() => handbrake.Pin(0).ResponseCurveActive), "the map was not switched on");
-                var chart = screen.GetComponentInChildren<LineChartWrapper>();
-                chart.GraphPointSetterStart(2);
+                Input.SetMousePosition(new Vector3(-40, -40));
+                Engine.Step(2);
+                Input.PressMouseButton(0);
+                Engine.Step(2);
                 Input.SetMousePosition(new Vector3(-40, 120));
-                Engine.Step();
-                chart.ResetDataPointsState();
+                Engine.Step(2);
+                Input.ReleaseMouseButton(0);
                 Assert.True(Until(() => handbrake.Pin(0).ResponseCurve[40] == 80), "the curve was not set: " + handbrake.Pin(0).ResponseCurve[40]);
 
                 // Profiles: the export holds the handbrake's settings; an edited copy imported sets them.
@@ -124,9 +133,17 @@ namespace Tests
                 ButtonSerializedValues accept = null;
                 Assert.True(Until(() => (accept = Object.FindObjectsOfType<ButtonSerializedValues>().FirstOrDefault(b => b.buttonText.text == "Import")) != null), "no import dialog");
                 accept.GetComponent<Button>().onClick.Invoke();
-                Assert.True(Until(() => handbrake.Pin(0).DeadzoneMin == 20), "the imported profile was not applied");
+                Assert.True(Until(() => handbrake.Pin(0).DeadzoneMin == 20 && DeadzoneText(screen) == "20%"), "the imported profile was not applied");
+            });
+
+            // The program started again: the handbrake connecting takes the imported profile, and the screen shows it.
+            OnHandbrakeScreen("HBCALIB001", (handbrake, screen) =>
+            {
+                Assert.True(Until(() => handbrake.Pin(0).DeadzoneMin == 20 && DeadzoneText(screen) == "20%"), "the imported profile was not kept");
             });
         }
+
+        private static string DeadzoneText(Transform screen) => Find(screen, "CalibrationBar").transform.Find("valueSlider/sliderValueText").GetComponent<TMP_Text>().text;
 
         [Fact]
         public void TheInputModeRadioSetsTheHandbrakeAndSavesAndAModeChangedOnTheHandbrakeMovesIt()

@@ -39,6 +39,19 @@ namespace Tests
             Engine.Step(3);
         }
 
+        /// <summary>Presses a mouse button over a screen position, moves the mouse to another and lets the button go there.</summary>
+        private static void Mouse(int button, Vector3 from, Vector3 to)
+        {
+            Input.SetMousePosition(from);
+            Engine.Step(2);
+            Input.PressMouseButton(button);
+            Engine.Step(2);
+            Input.SetMousePosition(to);
+            Engine.Step(2);
+            Input.ReleaseMouseButton(button);
+            Engine.Step(2);
+        }
+
         /// <summary>
         /// The settings reach the pedals' memory a minute (of fixed updates) after a change; the
         /// save ends before the run does, as its flag outlives the run.
@@ -140,7 +153,17 @@ namespace Tests
                 Assert.True(Part<Button>("CalibrationBarBrake", "calibrationButton").interactable, "the sweep did not complete");
                 Click("CalibrationBarBrake", "calibrationButton");
                 Assert.True(Until(() => brake.CalibrationMin == 5065 && brake.CalibrationMax == 59935), $"calibrated {brake.CalibrationMin}..{brake.CalibrationMax}");
+                Assert.True(Until(() => Text("CalibrationBarBrake", "calibrationButtonText") == "Calibrate" && !Named("CalibrationBarBrake").Find("cancelButton").gameObject.activeSelf),
+                    "the brake's bar stayed in calibration");
                 AssertSaved(fake, saves);
+
+                // The next pedal's Calibrate starts its own calibration; Cancel leaves its range as it was.
+                var clutch = fake.Pin((int)PedalPin.Clutch);
+                Click("CalibrationBarClutch", "calibrationButton");
+                Assert.True(Until(() => Text("CalibrationBarClutch", "calibrationButtonText") == "Complete"), "the clutch's calibration did not start");
+                Click("CalibrationBarClutch", "cancelButton");
+                Engine.Step(10);
+                Assert.Equal((0, 65535), (clutch.CalibrationMin, clutch.CalibrationMax));
             }
         }
 
@@ -174,14 +197,16 @@ namespace Tests
                 Click("PEDAL_MAPS", "toggleButton/button");
                 Assert.True(Until(() => throttle.ResponseCurveActive), "the toggle did not turn the maps on");
 
-                // The curve's last point (100% in, 100% out) is dragged down to 50% out.
-                var chart = Named("PedalMapThrottle").GetComponent<LineChartWrapper>();
-                chart.GraphPointSetterStart(5);
-                Input.SetMousePosition(Part<RectTransform>("PedalMapThrottle", "ChartArea").position + new Vector3(100, 0));
-                Engine.Step(2);
-                chart.ResetDataPointsState();
+                // The mouse drags the curve's last point (100% in, 100% out) down to 50% out on the 200 x 200 chart area.
+                var area = Part<RectTransform>("PedalMapThrottle", "ChartArea").position;
+                Mouse(0, area + new Vector3(100, 100), area + new Vector3(100, 0));
                 Assert.True(Until(() => throttle.ResponseCurve[100] == 50 && throttle.ResponseCurve[90] == 65), "the curve was not set");
+                Assert.Equal(0.5f, Named("PedalMapThrottle").GetComponent<LineChartWrapper>().GetLineChartEntries().Last().Value, 2);
                 AssertSaved(fake, saves);
+
+                // A right click deletes the point at 80%: the curve runs straight from 60% to the last point.
+                Mouse(1, area + new Vector3(60, 60), area + new Vector3(60, 60));
+                Assert.True(Until(() => throttle.ResponseCurve[80] == 55), "the point was not deleted");
             }
             using (new PedalsRun(fake, keepProfiles: true))
             {
@@ -218,6 +243,13 @@ namespace Tests
                 Assert.True(Until(() => fake.Pin(1).DeadzoneMin == 12 && fake.Pin(0).ResponseCurveActive), "the profile was not applied to the pedals");
                 Assert.True(Until(() => Text("CalibrationBarBrake", "valueSlider/sliderValueText") == "12%"
                     && Part<ToggleButtonHandler>("PEDAL_MAPS", "toggleButton").GetButtonState()), "the screen does not show the profile");
+            }
+            using (new PedalsRun(fake, keepProfiles: true))
+            {
+                Click("ButtonCALIBRATION");
+                Engine.Step(10);
+                Assert.True(fake.Pin(1).DeadzoneMin == 12 && fake.Pin(0).ResponseCurveActive, "the pedals lost the imported profile");
+                Assert.Equal("12%", Text("CalibrationBarBrake", "valueSlider/sliderValueText"));
             }
         }
 

@@ -21,6 +21,8 @@ namespace AwesomeCharts
         private RectTransform chartArea;
         [SerializeField]
         private Text coordinateText;
+        [SerializeField]
+        private Vector2 pointSize = new Vector2(10, 10);
 
         private int draggedIndex = -1;
 
@@ -85,6 +87,32 @@ namespace AwesomeCharts
             entries[draggedIndex].Position = Mathf.Clamp((local.x - rect.xMin) / rect.width, minX, maxX);
             entries[draggedIndex].Value = Mathf.Clamp01((local.y - rect.yMin) / rect.height);
             OnValuesUpdated();
+        }
+
+        /// <summary>
+        /// Gives each point its marker when the points were set anew (markers answer the mouse
+        /// through their MouseOverUI) and keeps the markers on their points.
+        /// </summary>
+        private void LateUpdate()
+        {
+            if (indicatorList.Count != entries.Count || indicatorList.Exists(pair => pair.Val.entry != entries[pair.Key]))
+            {
+                indicatorList.ForEach(pair => Destroy(pair.Val.gameObject));
+                indicatorList.Clear();
+                for (int i = 0; i < entries.Count; i++)
+                {
+                    var marker = new GameObject("DataPoint" + i, typeof(RectTransform), typeof(Image), typeof(Button), typeof(LineEntryIdicator), typeof(MouseOverUI));
+                    marker.transform.SetParent(chartArea, false);
+                    ((RectTransform)marker.transform).sizeDelta = pointSize;
+                    var indicator = marker.GetComponent<LineEntryIdicator>();
+                    indicator.button = marker.GetComponent<Button>();
+                    indicator.entry = entries[i];
+                    marker.GetComponent<MouseOverUI>().CoroutineInformation(this, indicator, i);
+                }
+            }
+
+            var rect = chartArea.rect;
+            indicatorList.ForEach(pair => pair.Val.transform.localPosition = new Vector3(rect.xMin + pair.Val.entry.Position * rect.width, rect.yMin + pair.Val.entry.Value * rect.height));
         }
     }
 }

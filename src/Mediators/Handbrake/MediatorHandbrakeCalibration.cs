@@ -464,8 +464,8 @@ namespace Mediators.Handbrake
             }
             else
             {
-                // The device has already left calibration, so only the recorded range is written
-                // and saved here.
+                // The device has already left calibration; the recorded range is written and
+                // saved, and the screen leaves calibration mode.
                 yield return CO_HandleCompletedCalibration(pin);
             }
         }
@@ -536,6 +536,7 @@ namespace Mediators.Handbrake
             pedalHandler.SetMaxCalibrationSubTitleText(false);
 
             MediatorHandbrakeMaster.SaveSettingsToCurrentHandbrakeAfterDummyCommand();
+            UnSetCalibrationModeInUi(pin);
         }
 
         void OnCancelCalibrationButtonClick(PedalPin pin)

@@ -332,8 +332,7 @@ namespace Mediators.Handbrake
             // the default profile below never happens.
             yield return new WaitUntil(() => profileIsApplying == false);
 
-            var defaultProfile = HandbrakeProfileManager.GetDefaultProfileForHandbrake(CurrentHandbrake);
-            defaultProfile.SetSettingsFromHandbrake(CurrentHandbrake);
+            HandbrakeProfileManager.SetSettingsToProfileAndSave(HandbrakeProfileManager.GetGuidForDefaultProfile(CurrentHandbrake), CurrentHandbrake);
             RTT3DCameraUtil.instance.HandleRender1Frame();
             // Reloads the UI from the newly applied profile.
             OnPanelEnable();

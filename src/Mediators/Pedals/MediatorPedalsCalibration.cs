@@ -446,6 +446,7 @@ namespace Mediators.Pedals
             MediatorPedalsMaster.CurrentPedal.analogService.SetCalibrationMax((int)pin, calibratedMax);
             handler.SetMaxCalibrationSubTitleText(false);
             MediatorPedalsMaster.SaveSettingsToCurrentPedalAfterDummyCommand();
+            UnSetCalibrationModeInUi(pin);
         }
 
         private void OnCancelCalibrationButtonClick(PedalPin pin)
