@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using Assets.Race_Hub_Scripts.SimSportsDevices;
 using MenuHandling.DialogBoxes;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
@@ -123,6 +124,21 @@ namespace Tests
                     fake.Unplug();
                     Until(() => GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
                 }
+            }
+        }
+
+        [Fact]
+        public void TheSteeringWheelShowsItsPictureUntilUnplugged()
+        {
+            var fake = new FakeSteeringWheel("WHEELPG001");
+            using (new ProgramRun())
+            {
+                var graphics = PanelProductGraphicsHandler.Instance;
+                Image image = graphics.steeringWheelImageTargets.productImages[0];
+                fake.Plug();
+                Assert.True(Until(() => image.gameObject.activeSelf && image.sprite == graphics.SteeringWheelProductGraphicsDataHandlers[0].sprite), "the wheel's picture did not show");
+                fake.Unplug();
+                Assert.True(Until(() => !image.gameObject.activeSelf), "the wheel's picture stayed");
             }
         }
 
@@ -272,20 +288,25 @@ namespace Tests
         }
 
         [Fact]
-        public void ConfirmingAWheelbaseUpgradeWritesItsLimitsInTestModeRestartsItAndTellsOfIt()
+        public void ConfirmingAWheelbaseUpgradeWritesItsLimitsInTestModeRestartsItAtTheNewTierAndOffersTheRevert()
         {
-            var fake = new FakeWheelbase("WBUPGR0001");
+            var fake = new FakeWheelbase("WBUPGR0001", 0xF303);
             using (new ProgramRun())
             {
                 fake.Plug();
                 try
                 {
-                    PickUpgrade("La Prima");
-                    Answer("Upgrade to La Prima?", "Upgrade");
-                    Assert.True(Until(() => Notified("upgraded to La Prima")), "no success notification");
+                    PickUpgrade("La Prima Plus");
+                    Answer("Upgrade to La Prima Plus?", "Upgrade");
+                    Assert.True(Until(() => Notified("upgraded to La Prima Plus")), "no success notification");
                     // Torque limits, output power and system control, written in test mode.
                     Assert.Equal(new[] { 12000, 20000, 600, 1 }, new[] { 1030, 1031, 1032, 554 }.Select(r => fake.Registers[r]));
                     Assert.Equal(1, fake.SystemStatus);
+                    // Back from its restart, the base reports the new tier; the panel shows it and offers the way back.
+                    Assert.True(Until(() => DeviceUpgradeMediator.Instance.contentPanel.GetComponentInChildren<DropDownMenuHandler>(true)?.currentMenuItemText.text == "La Prima Plus"), "the panel does not show La Prima Plus");
+                    Assert.Equal(WheelbaseHardwareType.LaPrimaPlus, WheelbaseDataMediator.GetCurrentSimSportsWheelbase().GetWheelbaseHardwareType());
+                    PickUpgrade("No upgrade");
+                    Answer("Revert to La Prima?", "Cancel");
                 }
                 finally
                 {

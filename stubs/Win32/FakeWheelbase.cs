@@ -1,4 +1,4 @@
-// Stand-in for a Forte wheelbase (a device), written from the commands the project sends.
+// Stand-in for a wheelbase (a device: a Forte, or by its product id a La Prima or Initium), written from the commands the project sends.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -9,7 +9,8 @@ using System.Text;
 namespace QuavaVex.Services.USBHandler
 {
     /// <summary>
-    /// A Forte wheelbase (VID 0x2433, PID 0xF301) behind Win32Native: one HID path, no gamepad
+    /// A Forte wheelbase (VID 0x2433, PID 0xF301; with PID 0xF303 a La Prima, with 0xF304 an
+    /// Initium, as the code's classes name them) behind Win32Native: one HID path, no gamepad
     /// collections, 61-byte reports. Commands come in report 107 (command byte, then its values,
     /// little-endian, packed), replies go out in report 108; a command read that gets no reply
     /// within 100 ms ends empty, as with a read timeout. It answers the status (0, reply 1), the
@@ -18,7 +19,8 @@ namespace QuavaVex.Services.USBHandler
     /// then an empty read, reply 15) and write (13: 6001-6006 the hardware settings, 6070 the
     /// sound, 6071 the high-torque challenge answer or 0 to turn it off), 360 Hz (16), set centre
     /// here (17), reload from flash (18), test mode (19: system status 2), restart the drive (20:
-    /// it is gone for half a second and returns operational) and the LEDs (2: solid, 8-bit frames echoed on the last
+    /// it is gone for half a second and returns operational, its max motor current at the peak
+    /// torque limit written to register 1031, if one was) and the LEDs (2: solid, 8-bit frames echoed on the last
     /// packet, 16-bit frames answered with a status reply on the last packet; 3: get). Entering
     /// the bootloader (21) unplugs it and plugs in its DFU bootloader (0x2433:0xB300), whose
     /// manifest replugs it at FlashedFirmwareVersion with the profile store's minor struct version
@@ -27,7 +29,8 @@ namespace QuavaVex.Services.USBHandler
     /// save stores them and clears it, reload puts the stored ones back.
     /// Values the code leaves open: firmware 1.4.2, bootloader 1.1.0; two read-only profiles
     /// ("Comfort", "Race") and one user profile ("My preset", active and default), each 900
-    /// degrees, gain 50 %, slew rate 6700, no end-stop offset; max motor current 23000 mA,
+    /// degrees, gain 50 %, slew rate 6700, no end-stop offset; max motor current 23000 mA (a La
+    /// Prima 15000, below its upgrade's 16000; an Initium 6000, below its upgrade's 9000),
     /// hands-off level 2, audible notifications on, centring 50, safe mode 30; LEDs dark.
     /// </summary>
     public class FakeWheelbase : IFakeHidDevice
@@ -49,19 +52,21 @@ namespace QuavaVex.Services.USBHandler
         private readonly BlockingCollection<byte[]> _replies = new BlockingCollection<byte[]>();
         private readonly Random _random = new Random();
         private List<Profile> _profiles;
-        private static readonly Dictionary<int, int> FactoryRegisters = new Dictionary<int, int>
-        {
-            { 6001, 23000 }, { 6002, 2 }, { 6003, 0 }, { 6004, 1 }, { 6005, 50 }, { 6006, 30 }
-        };
-        private Dictionary<int, int> _registers = new Dictionary<int, int>(FactoryRegisters);
+        private static readonly Dictionary<int, int> MaxMotorCurrent = new Dictionary<int, int> { { 0xF301, 23000 }, { 0xF303, 15000 }, { 0xF304, 6000 } };
+        private readonly int _pid;
+        private readonly Dictionary<int, int> _factoryRegisters;
+        private Dictionary<int, int> _registers;
         private byte _structVersionMinor;
         private (List<Profile> profiles, int count, int defaultProfile, Dictionary<int, int> registers) _flash;
         private int[] _pendingRead = new int[0];
         private uint _challenge;
 
-        public FakeWheelbase(string serialNumber)
+        public FakeWheelbase(string serialNumber, int pid = 0xF301)
         {
             SerialNumber = serialNumber;
+            _pid = pid;
+            _factoryRegisters = new Dictionary<int, int> { { 6001, MaxMotorCurrent[pid] }, { 6002, 2 }, { 6003, 0 }, { 6004, 1 }, { 6005, 50 }, { 6006, 30 } };
+            _registers = new Dictionary<int, int>(_factoryRegisters);
             _profiles = Enumerable.Range(0, MaxProfiles).Select(i => new Profile()).ToList();
             _profiles[0].Name = "Comfort";
             _profiles[1].Name = "Race";
@@ -140,7 +145,7 @@ namespace QuavaVex.Services.USBHandler
 
         public bool HighTorque => (StatusBits & HighTorqueBit) != 0;
 
-        private string Path => $@"\\?\hid#vid_2433&pid_f301#8&{SerialNumber.ToLowerInvariant()}&0&0000#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
+        private string Path => $@"\\?\hid#vid_2433&pid_{_pid:x4}#8&{SerialNumber.ToLowerInvariant()}&0&0000#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
 
         public void Plug()
         {
@@ -250,6 +255,8 @@ namespace QuavaVex.Services.USBHandler
                 case 20: // restart the drive: gone until it has started again
                     Unplug();
                     SystemStatus = 1;
+                    if (_registers.TryGetValue(1031, out int peak))
+                        _flash.registers[6001] = _registers[6001] = peak;
                     System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => Plug());
                     return null;
                 case 21: // enter the bootloader, which replugs the base after the flash
@@ -272,7 +279,7 @@ namespace QuavaVex.Services.USBHandler
                 _profiles = _profiles.Take(ReadOnlyProfiles).Concat(Enumerable.Range(ReadOnlyProfiles, MaxProfiles - ReadOnlyProfiles).Select(i => new Profile())).ToList();
                 ProfileCount = ReadOnlyProfiles;
                 ActiveProfile = DefaultProfile = 0;
-                _registers = new Dictionary<int, int>(FactoryRegisters);
+                _registers = new Dictionary<int, int>(_factoryRegisters);
                 StatusBits &= ~UnsavedBit;
                 Store();
             }
