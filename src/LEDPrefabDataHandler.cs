@@ -47,7 +47,7 @@ public class LedPrefabDataHandler
         List<LedMenuItemAttributes> ledMenuItemAttributesList,
         List<SerializableKeyValuePair<GameDataIdentifier, LocalizedString>> ledMenuItemTooltips,
         Transform parentTransform,
-        bool hideMenuItems
+        bool hideMenuItems = false
     )
     {
         // The factory fills LedMenuItemsList and gets IsMasterToggled, which reports whether a

@@ -307,7 +307,7 @@ namespace Mediators.LedRendering
             // hold items built from the current profile.
             ledPrefabDataHandler.DestroyOldMenuItems();
             ledPrefabDataHandler.InstantiateMenuItems(ledMenuItemAttributesListCarEffect, ledMenuItemTooltips,
-                carAssistParentLedMenuItem, true);
+                carAssistParentLedMenuItem);
             ledPrefabDataHandler.InstantiateMenuItems(ledMenuItemAttributesListFlagEffect, ledMenuItemTooltips,
                 flagsParentLedMenuItem, flagPageFoldoutMenuButton.GetFoldOutState());
 
