@@ -49,15 +49,23 @@ public class DisplayLayoutElementBase : MonoBehaviour
     }
 
     /// <summary>
-    /// Wires the identifier's actions to this element and registers it with the LED effect service
-    /// under its identifier.
+    /// Wires the identifier's actions to this element (a state or colours set tell the service of
+    /// the change) and registers it with the LED effect service under its identifier.
     /// </summary>
     public void RegisterSelf()
     {
         identifier.Serializables.GameDataIdentifiers = data;
-        identifier.setStateAction = state => identifier.Serializables.state = state;
+        identifier.setStateAction = state =>
+        {
+            identifier.Serializables.state = state;
+            LEDEffectService.EffectUpdated();
+        };
         identifier.setStateTempAction = state => identifier.Serializables.tempState = state;
-        identifier.setColorAction = colors => identifier.Serializables.Color = colors;
+        identifier.setColorAction = colors =>
+        {
+            identifier.Serializables.Color = colors;
+            LEDEffectService.EffectUpdated();
+        };
         identifier.overrideDataAction = (state, time) =>
         {
             overrideData = state;

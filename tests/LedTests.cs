@@ -206,20 +206,25 @@ namespace Tests
             var abs = new Func<LedMenuItemHandler>(() => Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
                 .Single(i => i.gameDataIdentifier == Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.AbsActive));
             var toggle = new Func<ToggleButtonHandler>(() => abs().listOfToggles.Single(t => t.Key == SimDeviceType.Pedal).Val);
+            // Whether the LED profile file holds the pedals' ABS effect on.
+            var saved = new Func<bool>(() => Directory.GetFiles(ProfileFolders.profileFolderAppdata + "/LED", "*.json").Any(f =>
+                JsonUtility.FromJson<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, Display.Profile.DefaultLEDSerializables>>(File.ReadAllText(f))
+                    .GetSerializables().Any(s => s.GameDataIdentifiers[0] == GameDataIdentifier.AbsActive && s.SimDeviceType == SimDeviceType.Pedal && s.state)));
             Run(() =>
             {
                 Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
                 Engine.Step(2);
-                toggle().SetButtonState(true);
+                Assert.True(toggle().gameObject.activeInHierarchy && toggle().button.interactable && !toggle().GetButtonState(), "the ABS item's pedal toggle is not shown off");
+                toggle().button.onClick.Invoke();
+                Assert.True(Until(saved), "the LED profile file does not hold the ABS effect on");
                 Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
-                Find<ToggleButtonHandler>("toggleHandbrakeInput").SetButtonState(true);
+                Find<ToggleButtonHandler>("toggleHandbrakeInput").button.onClick.Invoke();
                 Find<LEDSelectorGroup>("ColorSelectorShifterOSP").GetComponentsInChildren<LEDSelectorHandler>(true)[2].GetComponent<Button>().onClick.Invoke();
-                // The effect toggles reach the profile with its next update, here a colour picked.
-                Find<LEDColorPickerHSV>("PedalColorPicker").OnPointerUp(null);
                 Engine.Step(2);
             }, new FakePedals("LEDPEDALS04"));
             Run(() =>
             {
+                Assert.True(saved());
                 Assert.Equal((int)FlagModeStates.AllLeds, profile().TryGetIntKey<CarAssistMenuStates>(CarAssistMenuStates.FLAGLEDMODEALL));
                 Assert.True(profile().GetBoolKey<CarAssistMenuStates>(CarAssistMenuStates.HANDBRAKEINPUT));
                 Assert.Equal(2, profile().TryGetIntKey<CarAssistMenuStates>(CarAssistMenuStates.SHIFTEROSPCOLOR));
@@ -316,7 +321,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AFlagFromTheGameLightsTheWheelsSixFlagLedsInTheItemsColours()
+        public void AFlagFromTheGameLightsTheWheelsSixFlagLedsInTheItemsColoursOnlyWhileItsToggleIsOn()
         {
             DeleteProfiles();
             var fake = new FakeSteeringWheel("LEDWHEEL03");
@@ -326,20 +331,32 @@ namespace Tests
                 Assert.True(Until(() => Find<Transform>("ContentPanelLEDCONFIG").gameObject.activeInHierarchy), "the LED screen did not open");
                 Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
                 Engine.Step(2);
-                var item = Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
-                    .Single(i => i.gameDataIdentifier == GameDataIdentifier.FlagGreen && i.listOfToggles.Any(t => t.Key == SimDeviceType.SteeringWheel));
-                item.listOfToggles.Single(t => t.Key == SimDeviceType.SteeringWheel).Val.SetButtonState(true);
-                var colours = item.colorsToSet.Select(c => (Color32)c).ToList();
-                // The flag mode rebuilds the menu, which gives the wheel the flag items that are on.
                 Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
+                Engine.Step(5);
+                // The wheel's green-flag item and toggle, found again as each change rebuilds the menu, and its effect's state.
+                var item = new Func<LedMenuItemHandler>(() => Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
+                    .Single(i => i.gameDataIdentifier == GameDataIdentifier.FlagGreen && i.listOfToggles.Any(t => t.Key == SimDeviceType.SteeringWheel)));
+                var toggle = new Func<ToggleButtonHandler>(() => item().listOfToggles.Single(t => t.Key == SimDeviceType.SteeringWheel).Val);
+                var effect = new Func<bool>(() => LEDEffectService.GetLEDEffectIdentifiers().Single(x => x.Serializables.DisplayLayoutElementType == DisplayLayoutElementType.LEDFLAGLIGHTS
+                    && x.Serializables.SimDeviceType == SimDeviceType.SteeringWheel && x.Serializables.GameDataIdentifiers[0] == GameDataIdentifier.FlagGreen).Serializables.state);
+                Assert.True(toggle().gameObject.activeInHierarchy && toggle().button.interactable && !toggle().GetButtonState(), "the green-flag toggle is not shown off");
+                toggle().button.onClick.Invoke();
+                Engine.Step(5);
+                var colours = item().colorsToSet.Select(c => (Color32)c).ToList();
                 Assert.NotEmpty(colours);
+                // The brightness sub-panel shows the flag lights on while open and puts their state back as it is left.
+                Find<Button>("ButtonledMediatorBrightness").onClick.Invoke();
+                Engine.Step(2);
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Assert.True(Until(() => toggle().GetButtonState() && effect()), "the green-flag toggle does not show its effect's state");
 
                 using (var game = new StandInGame("F1_2020", GlobalData.GetUDPinfo(Sim_ID.F1_2020).UDP_Port))
                 {
                     var packets = new F1Packets { Format = 2020, Speed = 250, Rpm = 5000, Gear = 6, Flag = 1 };
                     var flagLeds = MediatorSteeringWheelMaster.GetCurrentSimSportsSteeringWheel().HIODevice.LEDsFlag;
                     Assert.Equal(6, flagLeds.Count);
-                    Assert.True(Until(() =>
+                    // Whether the game's green flag shows on the six flag LEDs in the item's colours.
+                    bool Lit()
                     {
                         foreach (byte[] packet in packets.Frame())
                         {
@@ -347,10 +364,14 @@ namespace Tests
                         }
                         packets.FrameId++;
                         var leds = fake.Leds;
-                        return GameDataMediator.GetGameDataBool(GameDataIdentifier.FlagGreen) && flagLeds.Select((flag, i) => (flag, colour: colours[i % colours.Count]))
+                        return flagLeds.Select((flag, i) => (flag, colour: colours[i % colours.Count]))
                             .All(x => x.flag.HIO_LEDs.All(led => Math.Abs(leds[led.IndexInternal].R - x.colour.r) <= 8
                                 && Math.Abs(leds[led.IndexInternal].G - x.colour.g) <= 8 && Math.Abs(leds[led.IndexInternal].B - x.colour.b) <= 8));
-                    }, 500), "the flag LEDs do not show the green flag");
+                    }
+                    bool Green() => GameDataMediator.GetGameDataBool(GameDataIdentifier.FlagGreen);
+                    Assert.True(Until(() => Lit() && Green(), 500), "the flag LEDs do not show the green flag");
+                    toggle().button.onClick.Invoke();
+                    Assert.True(Until(() => !Lit() && Green() && !effect(), 500), "the flag LEDs show the green flag with its toggle off");
                     game.Exit();
                 }
             });
