@@ -67,7 +67,7 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
         public static float RpmLedDemoVal;
         public static bool RpmLedDemoPitLimiter;
         public static FlagLightSetupItemHandler FlagLedDemoItemHandler;
-        public static FIA_Flags FlagLedDemoIdentifier;
+        public static FIA_Flags FlagLedDemoIdentifier = FIA_Flags.Max;
 
         public static float brightnessRpmLeds = 1f;
         public static float brightnessButtonLeds = 1f;
