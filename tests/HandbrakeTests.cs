@@ -110,13 +110,7 @@ namespace Tests
                     toggle.button.onClick.Invoke();
                 }
                 Assert.True(Until(() => handbrake.Pin(0).ResponseCurveActive), "the map was not switched on");
-                Input.SetMousePosition(new Vector3(-40, -40));
-                Engine.Step(2);
-                Input.PressMouseButton(0);
-                Engine.Step(2);
-                Input.SetMousePosition(new Vector3(-40, 120));
-                Engine.Step(2);
-                Input.ReleaseMouseButton(0);
+                Mouse(0, new Vector3(-40, -40), new Vector3(-40, 120));
                 Assert.True(Until(() => handbrake.Pin(0).ResponseCurve[40] == 80), "the curve was not set: " + handbrake.Pin(0).ResponseCurve[40]);
 
                 // Profiles: the export holds the handbrake's settings; an edited copy imported sets them.

@@ -39,19 +39,6 @@ namespace Tests
             Engine.Step(3);
         }
 
-        /// <summary>Presses a mouse button over a screen position, moves the mouse to another and lets the button go there.</summary>
-        private static void Mouse(int button, Vector3 from, Vector3 to)
-        {
-            Input.SetMousePosition(from);
-            Engine.Step(2);
-            Input.PressMouseButton(button);
-            Engine.Step(2);
-            Input.SetMousePosition(to);
-            Engine.Step(2);
-            Input.ReleaseMouseButton(button);
-            Engine.Step(2);
-        }
-
         /// <summary>
         /// The settings reach the pedals' memory a minute (of fixed updates) after a change; the
         /// save ends before the run does, as its flag outlives the run.

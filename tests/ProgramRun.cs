@@ -76,6 +76,19 @@ namespace Tests
             }
         }
 
+        /// <summary>Presses a mouse button over a screen position, moves the mouse to another and lets the button go there.</summary>
+        public static void Mouse(int button, Vector3 from, Vector3 to)
+        {
+            Input.SetMousePosition(from);
+            Engine.Step(2);
+            Input.PressMouseButton(button);
+            Engine.Step(2);
+            Input.SetMousePosition(to);
+            Engine.Step(2);
+            Input.ReleaseMouseButton(button);
+            Engine.Step(2);
+        }
+
         /// <summary>Steps frames, about 50 a second, until the condition holds or the frames (5 seconds by default) passed.</summary>
         public static bool Until(Func<bool> condition, int frames = 250)
         {
