@@ -906,8 +906,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 result = -2;
             else if (temp < optimalTemperature.lowOptimal)
                 result = (((double)temp - optimalTemperature.min) / (optimalTemperature.lowOptimal - optimalTemperature.min)) - 2;
-            else if (temp < optimalTemperature.highOptimal)
+            else if (temp < optimalTemperature.optimal)
                 result = (((double)temp - optimalTemperature.lowOptimal) / (optimalTemperature.optimal - optimalTemperature.lowOptimal)) - 1;
+            else if (temp < optimalTemperature.highOptimal)
+                result = ((double)temp - optimalTemperature.optimal) / (optimalTemperature.highOptimal - optimalTemperature.optimal);
             else if (temp < optimalTemperature.max)
                 result = (((double)temp - optimalTemperature.highOptimal) / (optimalTemperature.max - optimalTemperature.highOptimal)) + 1;
             else
@@ -1717,9 +1719,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 Data.maxTorque = BitConverter.ToSingle(buffer, Pos); Pos = Pos + 4;
                 Data.maxPower = BitConverter.ToSingle(buffer, Pos); Pos = Pos + 4;
                 Data.maxRpm = BitConverter.ToInt32(buffer, Pos); Pos = Pos + 4;
-                // The field is declared as float, but it is read here as a 4-byte integer and then
-                // converted.
-                Data.maxFuel = BitConverter.ToInt32(buffer, Pos); Pos = Pos + 4;
+                // The field is declared as float, and it is read here as a 4-byte float.
+                Data.maxFuel = BitConverter.ToSingle(buffer, Pos); Pos = Pos + 4;
                 // This skips 8 floats (32 bytes): four suspension max travel values followed by
                 // four tyre radius values.
                 Pos = Pos + 32; //suspensionMaxTravel_4x4, tyreRadius_4x4
