@@ -2000,7 +2000,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 {
                     // The finish is only judged when the session has a lap count greater than
                     // zero.
-                    if (Grafic.Data.completedLaps > Grafic.Data.numberOfLaps)
+                    if (Grafic.Data.completedLaps >= Grafic.Data.numberOfLaps)
                     {
                         Finished = true;
                     }
