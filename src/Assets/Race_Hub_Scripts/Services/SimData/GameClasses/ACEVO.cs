@@ -168,6 +168,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
 					if (newData)
 					{
+						ProcessPassiv();
+						ProcessGrafic();
 						ProcessPhysic();
 
 						if (refreshLCD)
