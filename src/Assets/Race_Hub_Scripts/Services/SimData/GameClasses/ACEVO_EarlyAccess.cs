@@ -1513,6 +1513,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // Physics is read before graphics, and playback reads them back in the same order.
                 byte[] bufferPhysic = Physic.ReadFile_2_Buffer(800);
                 byte[] bufferGrafic = Grafic.ReadFile_2_Buffer(304);
+                if (bufferPhysic == null || bufferGrafic == null)
+                {
+                    return;
+                }
 
                 using (FileStream ms2 = File.Open(RecordFolder + datestring_Rec + "_" + "PhysX_GFX" + ".bin", FileMode.Append))
                 {
