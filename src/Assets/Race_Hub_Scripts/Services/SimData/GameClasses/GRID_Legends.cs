@@ -302,7 +302,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddLap(driverIndex, new CustomTimes(data.LastLapTime, false, 3), Convert.ToInt32(data.LapsCompleted), Confirmed.LapAndFinalSectorConfirmed);
 
                 // Once the completed laps reach the total, the race counts as finished.
-                if (data.LapsCompleted >= data.LapsTotal)
+                if (data.LapsTotal > 0 && data.LapsCompleted >= data.LapsTotal)
                     Finished = true;
             }
             else if (playerLapCount != goalLap)
