@@ -732,7 +732,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                 {
                                     if (packetParticipantRaceState.m_currentSector > 0 && packetParticipantRaceState.m_currentSector < packetParticipantRaceState.m_sectorTimes.Count)
                                     {
-                                        sectorTimesToAdd.Add(driverID, packetParticipantRaceState.m_currentSector);
+                                        sectorTimesToAdd[driverID] = packetParticipantRaceState.m_currentSector;
                                     }
                                 }
                                 if (sectorTimesToAdd.ContainsKey(driverID))
