@@ -468,7 +468,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         r3edata.DriverData[driverid_slot.Value].DriverInfo.ClassId.ToString()
             );
                 
-                var driverName = Misc.UTF8_Array_2_String(r3edata.DriverData[driverid_slot.Value].DriverInfo.Name, 0, 0);
+                var driverName = Misc.UTF8_Array_2_String(r3edata.DriverData[driverid_slot.Value].DriverInfo.Name, 0,
+                    r3edata.DriverData[driverid_slot.Value].DriverInfo.Name.Length);
                 string driverClass;
                 if (CarClasses.ContainsKey(r3edata.DriverData[driverid_slot.Value].DriverInfo.ClassId))
                 {
