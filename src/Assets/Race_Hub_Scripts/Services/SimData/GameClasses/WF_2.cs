@@ -118,18 +118,20 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses {
                     return;
                 }
 
-                // Either clock running backwards means a new session or a restart, so all cached
-                // packets, pending laps and driver data are dropped. Reset_All_Data returns early
-                // while isReset is still set, so repeated rewinds before the next accepted Main
-                // packet clear only once.
-                if (header.sessionTime < lastSessionTime || header.raceTime < lastRaceTime) {
+                // Either clock running backwards between Main packets means a new session or a
+                // restart, so all cached packets, pending laps and driver data are dropped.
+                // Reset_All_Data returns early while isReset is still set, so repeated rewinds
+                // before the next accepted Main packet clear only once.
+                if (header.packetType == PacketType.PACKET_TYPE_MAIN && (header.sessionTime < lastSessionTime || header.raceTime < lastRaceTime)) {
                     Reset_All_Data();
                 }
 
-                // The clocks are stored after the rewind check so the next packet compares against
-                // this one; storing them first would hide every rewind.
-                lastSessionTime = header.sessionTime;
-                lastRaceTime = header.raceTime;
+                // The clocks are stored after the rewind check so the next Main packet compares
+                // against this one; storing them first would hide every rewind.
+                if (header.packetType == PacketType.PACKET_TYPE_MAIN) {
+                    lastSessionTime = header.sessionTime;
+                    lastRaceTime = header.raceTime;
+                }
 
                 // Paused, replay, spectate and not-in-race all set isPaused and stop here, so no
                 // packet type is parsed in those states. The receive loop then reports Paused for
@@ -319,7 +321,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses {
                 }
                 else {
                     // Non-race modes run on eventLength instead of a lap count.
-                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(main.session.eventLength, false, 3, false, TimeType.Milliseconds)));
+                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(main.session.eventLength * 1000, false, 3, false, TimeType.Milliseconds)));
                 }
 
                 isReset = false;
