@@ -3450,7 +3450,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             // Speed in metres per second implied by the change in lap progress
                             // since the last valid sample. For example, a track of 4000 m, a
                             // progress change of 0.01 and 0.5 s gives 80 m/s.
-                            double dif = (TrackSize * LapDistPctDif) / (Elapsedtime - lastValidCarData[driverIndex].elapsedTime);
+                            double sampleInterval = Elapsedtime - lastValidCarData[driverIndex].elapsedTime;
+                            double dif = (sampleInterval != 0) ? (TrackSize * LapDistPctDif) / sampleInterval : 0;
 
                             // Over 110 m/s in either direction is taken as a teleport (tow, reset
                             // or wrap glitch) rather than driving. The lap gets flagged invalid.
