@@ -30,6 +30,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
 		private static bool isPaused = false;
 		
 		private static BackgroundWorker worker;
+		
+		private static readonly ManualResetEvent workerDone = new ManualResetEvent(true);
 
 		private struct FrameProperty
 		{
@@ -41,12 +43,16 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
 		private static Stopwatch stopWatch;
 		
 		/// <summary>
-		/// stopWatch is created only by the worker, so calling Stop before the worker has started
-		/// throws here.
+		/// Cancels the worker and waits for it to end. It runs again from the worker's completion,
+		/// after the worker has ended, when stopWatch is already null.
 		/// </summary>
 		public static void Stop()
 		{
-			stopWatch.Stop();
+			if(worker != null)
+				worker.CancelAsync();
+			workerDone.WaitOne();
+			
+			stopWatch?.Stop();
 			stopWatch = null;
 			ZipFilePath = "";
 			BinFile = "";
@@ -145,6 +151,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
 			
 			CurrentFrame = 0;
 			
+			workerDone.Reset();
 			worker = new BackgroundWorker();
 			worker.DoWork += DoWorkHandler;
 			worker.RunWorkerCompleted += WorkCompletedHandler;
@@ -233,6 +240,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
 			}
 			catch(Exception)
 			{
+			}
+			finally
+			{
+				workerDone.Set();
 			}
 			#endregion
 		}
