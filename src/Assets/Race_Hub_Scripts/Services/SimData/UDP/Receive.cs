@@ -29,6 +29,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
 
         private static BackgroundWorker bkgrdWorkerReceive;
         private static bool stopBkgdWorker;
+        private static readonly object syncLock = new object();
 
         static Receive()
         {
@@ -65,8 +66,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
 
         public static void Stop()
         {
-            stopBkgdWorker = true;
-            bkgrdWorkerReceive.CancelAsync();
+            lock (syncLock)
+            {
+                stopBkgdWorker = true;
+                bkgrdWorkerReceive.CancelAsync();
+            }
         }
 
         /// <summary>
@@ -75,27 +79,30 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
         /// </summary>
         public static List<byte[]> GetData()
         {
-            if (receiveBuffers[writeIdx].Count > 0)
+            lock (syncLock)
             {
-                // The index is flipped before the old list is taken, so the worker starts writing
-                // into the other list while this one is handed out.
-                int swapIdx = writeIdx;
-                if (writeIdx == 0)
+                if (receiveBuffers[writeIdx].Count > 0)
                 {
-                    writeIdx = 1;
-                }
-                else
-                {
-                    writeIdx = 0;
-                }
+                    // The index is flipped before the old list is taken, so the worker starts writing
+                    // into the other list while this one is handed out.
+                    int swapIdx = writeIdx;
+                    if (writeIdx == 0)
+                    {
+                        writeIdx = 1;
+                    }
+                    else
+                    {
+                        writeIdx = 0;
+                    }
 
-                List<byte[]> data = receiveBuffers[swapIdx];
-                // A fresh list replaces the handed-out one, so the caller owns the returned list
-                // and it is never reused.
-                receiveBuffers[swapIdx] = new List<byte[]>();
-                return data;
+                    List<byte[]> data = receiveBuffers[swapIdx];
+                    // A fresh list replaces the handed-out one, so the caller owns the returned list
+                    // and it is never reused.
+                    receiveBuffers[swapIdx] = new List<byte[]>();
+                    return data;
+                }
+                return null;
             }
-            return null;
         }
 
 
@@ -106,7 +113,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
 
         public static void AddData(byte[] data)
         {
-            receiveBuffers[writeIdx].Add(data);
+            lock (syncLock)
+            {
+                receiveBuffers[writeIdx].Add(data);
+            }
         }
 
         /// <summary>
@@ -135,8 +145,15 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
             }
 
             GlobalData.SetConnectionState(ConnectionState.Initializing);
-            // Cleared here so a run that gets past setup is restarted after a non-requested exit.
-            stopBkgdWorker = false; 
+            // Cleared here, unless a stop is pending, so a run that gets past setup is restarted
+            // after a non-requested exit.
+            lock (syncLock)
+            {
+                if (!bkgrdWorkerReceive.CancellationPending)
+                {
+                    stopBkgdWorker = false;
+                }
+            }
             UdpClient udpClient;
             IPEndPoint ipEndPoint;
 
@@ -260,7 +277,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
                         }
 
                         // Written directly rather than through AddData, with the same effect.
-                        receiveBuffers[writeIdx].Add(receivedData);
+                        lock (syncLock)
+                        {
+                            receiveBuffers[writeIdx].Add(receivedData);
+                        }
                         packageReceiveTime = DateTime.Now;
 
                         // PMR is also never marked connected here, only left in whatever state it
