@@ -477,8 +477,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             // pause of the queue between them.
             while (ProfilesCountTooLow() && count < 3)
             {
-                // A failed pass appends profiles on top of the ones already fetched, because the
-                // list is not cleared between passes.
+                // Each pass starts from an empty list, so profiles are never appended twice.
+                _wheelbase.Profiles.Clear();
                 for (ushort i = 0; i < profileCount; i++)
                 {
                     // Retry a few times if failure.
@@ -710,9 +710,11 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             }
             else // If it is the last profile and the active profile is set on index after end of array
             {
-                // Deleting the last slot moves the active profile back one slot even if a
-                // different profile was active.
-                SetActiveProfile(profileIndex - 1);
+                // Deleting the last slot moves the active profile back one slot when it was active.
+                if (_wheelbase.CurrentProfile == profileIndex)
+                {
+                    SetActiveProfile(profileIndex - 1);
+                }
             }
             
             SetNumberOfProfiles(profileCount - 1); // Update number of profiles
