@@ -747,14 +747,16 @@ namespace Assets.Race_Hub_Scripts.SimSportsDevices
         {
             _ = Task.Run(() =>
             {
-                // A pending save with more than 5 queued commands clears the queue and re-queues a
-                // single save, so the save is still sent before shutdown. A pending save with a
-                // short queue is left to drain as it is.
+                // A pending save with more than 5 queued commands clears the queue and re-queues
+                // the editable profiles and a single save, so the save is still sent before
+                // shutdown. A pending save with a short queue is left to drain as it is.
                 if (SaveCommandInQueue && deviceCommunicator.QueueCount() > 5)
                 {
                     deviceCommunicator.ClearQueue();
                     SaveCommandInQueue = false;
-                    SaveSettings(ignoreUnsavedSettingsFlag: false);
+                    for (int i = latestPacket.Item1.defaultProfilesCount; i < Profiles.Count; i++)
+                        Profiles[i].Dirty = true;
+                    SaveSettings(ignoreUnsavedSettingsFlag: true);
                 }
                 else if (!SaveCommandInQueue) //bumping queue and retrying could cause infinite loop here - don't do that
                 {
