@@ -154,10 +154,16 @@ namespace Assets.Race_Hub_Scripts.Utils
         }
 
         /// <summary>
-        /// Reads the dictionary without taking the lock, so it can race with writers on other
+        /// Reads the dictionary under the lock, so it is safe alongside writers on other
         /// threads.
         /// </summary>
-        public bool ContainsCommand(TK key) => _dictionary.ContainsKey(key);
+        public bool ContainsCommand(TK key)
+        {
+            lock (_lockObj)
+            {
+                return _dictionary.ContainsKey(key);
+            }
+        }
 
         public bool DequeueCommandIfExists(TK key, out T element)
         {
