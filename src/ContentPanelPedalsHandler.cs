@@ -134,23 +134,26 @@ public class ContentPanelPedalsHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops at the first entry listing the index, leaving later entries untouched; entries checked
-    /// before it are switched off.
+    /// Shows the object of the first entry listing the index; the objects of all other entries are
+    /// switched off.
     /// </summary>
     private void SetRelevantGameobject(int index)
     {
+        GameObject selected = null;
         foreach (var item in ItemsToSetActive)
         {
-            foreach (int val in item.Key)
+            if (selected == null && item.Key.Contains(index))
             {
-                if (index == val)
-                {
-                    item.Val.SetActive(true);
-                    return;
-                }
-
-                item.Val.SetActive(false);
+                selected = item.Val;
+                continue;
             }
+
+            item.Val.SetActive(false);
+        }
+
+        if (selected != null)
+        {
+            selected.SetActive(true);
         }
     }
     
