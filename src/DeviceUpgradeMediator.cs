@@ -375,6 +375,10 @@ public class DeviceUpgradeMediator : SingletonMonoBehaviour<DeviceUpgradeMediato
 		if (watch.ElapsedMilliseconds >= 300)
 		{
 			watch.Stop();
+			upgradedDeviceSerial = string.Empty;
+			upgradedWheelbaseExpectedClass = WheelbaseHardwareType.None;
+			ErrorInformer.AddErrorWithTrace("Wheelbase upgrade flow failed. Wheelbase did not enter test mode. Code 3");
+			SpawnUpgradeErrorDialog(3);
 			yield break;
 		}
 
