@@ -70,5 +70,6 @@ public class DisplayLayoutElementDeviceInputPosition : DisplayLayoutElementDevic
 
         // Captured once at setup; moving the object later does not change the start point.
         initialPostiton = positionObject.transform.position;
+        currentPos = initialPostiton;
     }
 }
