@@ -74,11 +74,10 @@ public class DisplayLayoutElementDeviceInputRotate : DisplayLayoutElementDeviceI
         }
 
         // Set default rotation
-        newRotX = 0;
-        // Unselected axes, and all axes when rotational mode is off, are set to 0 rather than
-        // their original angle.
-        newRotY = 0;
-        newRotZ = 0;
+        newRotX = originalRotation.x;
+        // Unselected axes, and all axes when rotational mode is off, keep their original angle.
+        newRotY = originalRotation.y;
+        newRotZ = originalRotation.z;
 
         if (!onlyIfRotationalElementsEnabled || MediatorDisplayLayout.GetRotationalModeEnabled())
         {
