@@ -57,6 +57,7 @@ public class DisplayLayoutMediator : SingletonMonoBehaviour<DisplayLayoutMediato
 		else
 			newLayout = Instantiate(layout,Instance.displayCanvasRender);
 
+		Instance.currentDisplayLayout = layout;
 		return newLayout;
 	}
 
