@@ -245,7 +245,7 @@ public class DropDownMenuHandler : MonoBehaviour
         bool sortItems = true, List<LocalizedString> tooltipTexts = null)
     {
         //If we are over max amount items and there is a limit, return with error
-        if (dropDownMenuItems.Count + itemText.Count >= maxMenuItems && maxMenuItems > 0)
+        if (dropDownMenuItems.Count + itemText.Count > maxMenuItems && maxMenuItems > 0)
         {
             ErrorInformer.AddErrorMessage("Attempted to add DropDownMenuItems, but total amount of items exceeded maxMenuItems. This is not allowed.");
             return false;
@@ -582,7 +582,7 @@ public class DropDownMenuHandler : MonoBehaviour
     {
         // Only one add dialog is allowed: a new one is not spawned while textEnterFrame is set.
         if (textEnterFrame != null) return;
-        if (maxMenuItems <= dropDownMenuItems.Count)
+        if (maxMenuItems > 0 && maxMenuItems <= dropDownMenuItems.Count)
         {
             TooManyItemsError();
             return;
@@ -756,7 +756,7 @@ public class DropDownMenuHandler : MonoBehaviour
             new List<KeyControl>(){Keyboard.current.leftCtrlKey, Keyboard.current.upArrowKey});
         KeyboardShortcutManager.RunActionWithKeyCombination(() =>
             {
-                if (GetSelectedIndex() < maxMenuItems)
+                if (GetSelectedIndex() < GetDropDownMenuItemMaxIndex())
                 {
                     SelectDropDownMenuItem(GetSelectedIndex() + 1);
                 }
