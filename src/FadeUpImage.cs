@@ -9,6 +9,7 @@ public class FadeUpImage : MonoBehaviour
     public bool fadeActive = true;
     public float fadeTime;
     private float fadeTimeCurrent;
+    private bool fadeFinished;
 
     [SerializeField]
     private bool useList = false;
@@ -45,6 +46,12 @@ public class FadeUpImage : MonoBehaviour
     // Start is called before the first frame update
     void OnEnable()
     {
+        if (fadeFinished)
+        {
+            fadeActive = true;
+            fadeFinished = false;
+        }
+
         if (fadeType == FadeType.FadeOut)
         {
             foreach (Image img in imagesToFade.Value)
@@ -123,6 +130,7 @@ public class FadeUpImage : MonoBehaviour
             // Disabling the component stops Update; it has to be enabled again to fade another
             // time.
             fadeActive = false;
+            fadeFinished = true;
             enabled = false;
         }
     }
@@ -162,6 +170,7 @@ public class FadeUpImage : MonoBehaviour
             }
 
             fadeActive = false;
+            fadeFinished = true;
             enabled = false;
         }
     }
