@@ -52,7 +52,7 @@ public class KeyboardShortcutManager : SingletonMonoBehaviour<KeyboardShortcutMa
         
         if (inputCheckActions.Count > 0)
         {
-            foreach (var action in inputCheckActions)
+            foreach (var action in inputCheckActions.ToArray())
             {
                 // A null entry stops all later checks for this frame, not just this one.
                 if(action == null) return;
@@ -64,8 +64,7 @@ public class KeyboardShortcutManager : SingletonMonoBehaviour<KeyboardShortcutMa
 
     private void RemoveInputCheckAction(Action action)
     {
-        // Removal waits for the end of the frame. Removing during the foreach in Update would
-        // invalidate the enumerator.
+        // Removal waits for the end of the frame, after the checks in Update have run.
         StartCoroutine(RemoveInputCheckActionAtEndOfframe(action));
     }
 
