@@ -296,9 +296,9 @@ public class LEDEffectService : SingletonMonoBehaviour<LEDEffectService>, IProfi
     {
         foreach (var identifier in GetLEDEffectIdentifiers())
         {
-            // With None every effect stops; otherwise only effects whose device type differs from
+            // With None every effect stops; otherwise only effects whose device type matches
             // the given type are stopped.
-            if(deviceType == QuavaVex.SimSportsDevices.SimDeviceType.None || identifier.Serializables.SimDeviceType != deviceType)
+            if(deviceType == QuavaVex.SimSportsDevices.SimDeviceType.None || identifier.Serializables.SimDeviceType == deviceType)
             {
                 identifier.stopEffectAction.Invoke();
             }  
