@@ -362,9 +362,10 @@ public class LedPrefabDataHandler
                 foreach (var item in keyValuePair.Val)
                 {
                     int listIndex = 4;
-                    // Appends each time this runs, so repeated calls add the same flag items
-                    // again.
-                    LedMenuItemsList[listIndex].Val.Add(item);
+                    // Items already present are skipped, so repeated calls keep one entry per flag
+                    // item.
+                    if (!LedMenuItemsList[listIndex].Val.Contains(item))
+                        LedMenuItemsList[listIndex].Val.Add(item);
                 }
             }
         }
