@@ -232,6 +232,7 @@ public class LEDSelectorVariant
     public void UpdateSelectorImageWithSprite(Image LEDSelectorImage, Image LEDSelectorFillImage)
     {
         LEDSelectorImage.sprite = LEDSelectorVariantSprite;
-        LEDSelectorFillImage.sprite = LEDSelectorVariantFillSprite;
+        if (LEDSelectorFillImage != null)
+            LEDSelectorFillImage.sprite = LEDSelectorVariantFillSprite;
     }
 }
