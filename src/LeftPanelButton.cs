@@ -104,14 +104,15 @@ public class LeftPanelButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
     }
 
     /// <summary>
-    /// buttonState is left as it was, and the default colours are painted directly instead of
-    /// through UpdateGraphics.
+    /// buttonState is worked out again from the flags, and the colours are painted through
+    /// UpdateGraphics.
     /// </summary>
     public void ButtonActivate()
     {
         activated = true;
         button.interactable = true;
-        ButtonActiveDefault();
+        CheckState();
+        UpdateGraphics();
     }
 
     public void ButtonDeactivate()
