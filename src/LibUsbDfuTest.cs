@@ -41,25 +41,32 @@ public class LibUsbDfuTest : MonoBehaviour {
             return;
         }
 
-        var paths = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
-        // A cancelled dialog returns nothing, and the device opened above is then left open.
-        if (paths == null || paths.Length == 0) {
-            return;
+        try {
+            var paths = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
+            // A cancelled dialog returns nothing, and the device opened above is then closed below.
+            if (paths == null || paths.Length == 0) {
+                return;
+            }
+
+            var sourceBytes = File.ReadAllBytes(paths[0]);
+
+            Segment segment = new Segment(StartAddressWheelbase, sourceBytes);
+
+            RawMemory rawMemory = new RawMemory();
+            rawMemory.TryAddSegment(segment);
+            device.DownloadProgressChanged += OnDownloadFileProgress;
+            device.DownloadFirmware(rawMemory);
+            // Manifest follows the download so the device applies the written image before the handle
+            // is closed.
+            device.Manifest();
         }
-
-        var sourceBytes = File.ReadAllBytes(paths[0]);
-
-        Segment segment = new Segment(StartAddressWheelbase, sourceBytes);
-
-        RawMemory rawMemory = new RawMemory();
-        rawMemory.TryAddSegment(segment);
-        device.DownloadProgressChanged += OnDownloadFileProgress;
-        device.DownloadFirmware(rawMemory);
-        // Manifest follows the download so the device applies the written image before the handle
-        // is closed.
-        device.Manifest();
-        device.Close();
-        device.Dispose();
+        catch (Exception e) {
+            ErrorInformer.AddException(e);
+        }
+        finally {
+            device.Close();
+            device.Dispose();
+        }
     }
 
     public void OnDownloadFileProgress(object sender, ProgressChangedEventArgs eventArgs) {
