@@ -802,7 +802,8 @@ public class MediatorDisplayLayout : SingletonMonoBehaviour<MediatorDisplayLayou
     {
         for (var i = 0; i < Instance.displayLayouts.Count; i++)
         {
-            if (Instance.currentDisplayLayout == Instance.displayLayouts[i])
+            if (Instance.currentDisplayLayout != null &&
+                Instance.currentDisplayLayout.LayoutName == Instance.displayLayouts[i].LayoutName)
                 return i;
         }
 
@@ -1065,8 +1066,9 @@ public class MediatorDisplayLayout : SingletonMonoBehaviour<MediatorDisplayLayou
             lowerHandlerPriority.PlayResumeState();
         }
         
-        // The layout shifts back only when no notifications remain.
-        if (Instance.currentNotifications.Count == 0)
+        // Ended notifications stay listed, so a flag that comes back plays its ended instance
+        // again. The layout shifts back once every listed notification has ended.
+        if (Instance.currentNotifications.All(n => n.Val.currentState == LayoutNotificationStates.END))
         {
             Instance.playlistShiftLayoutDown.Stop();
             Instance.playlistShiftLayoutOriginal.Play();
