@@ -430,6 +430,7 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
 		}
 
 		CurrentPedal = simSportsPedals[0];
+		CurrentPedal.PropertyChangedEvent -= OnPedalPropertyChangedEvent;
 		CurrentPedal.PropertyChangedEvent += OnPedalPropertyChangedEvent;
 		alreadyGettingPedal = false;
 		pedalFound = true;
