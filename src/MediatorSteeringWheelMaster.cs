@@ -646,12 +646,11 @@ public class MediatorSteeringWheelMaster : SingletonMonoBehaviour<MediatorSteeri
         // If the queue never runs the dummy callback, this wait never ends and saveRoutineRunning
         // stays true, which blocks later saves and pauses status polling.
         yield return new WaitUntil(() => dummy);
-        // If the wheel is lost during the wait, the routine exits without clearing
-        // saveRoutineRunning.
-        if (simSportsSteeringWheel == null) yield break; // we were disconnected.
+        // If the wheel is lost during the wait, the routine clears saveRoutineRunning and exits.
+        if (simSportsSteeringWheel == null) { saveRoutineRunning = false; yield break; } // we were disconnected.
         
         // This always saves to the default profile of the wheel, whatever profileGuid was passed
-        // in.
+        // in: the wheel takes that profile when it connects, so an applied profile is kept there.
         SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(simSportsSteeringWheel), simSportsSteeringWheel);
         saveRoutineRunning = false;
     }
