@@ -37,6 +37,18 @@ namespace Mediators.Handbrake
             
         }
 
+        public HandbrakeCalibrationRangeInfo(HandbrakeCalibrationValuesContainer calibrationValuesContainer)
+        {
+            CalibrationRangeMin            = calibrationValuesContainer.CalibrationRangeMin;
+            CalibrationRangeMax            = calibrationValuesContainer.CalibrationRangeMax;
+            CalibrationRangeNeeded         = calibrationValuesContainer.CalibrationRangeNeeded;
+            
+            CalibrationPaddingMinVal       = calibrationValuesContainer.CalibrationPaddingMinVal;
+            CalibrationPaddingMaxVal       = calibrationValuesContainer.CalibrationPaddingMaxVal;
+            
+            CalibrationStartRangeScale     = calibrationValuesContainer.CalibrationStartRangeScale;
+        }
+
         /// <summary>
         /// This constructor reads CalibrationValuesContainer, not
         /// HandbrakeCalibrationValuesContainer, and leaves out the pedal position.
