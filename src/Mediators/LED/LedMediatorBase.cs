@@ -164,8 +164,11 @@ namespace Mediators.LED
                 UpdateUI();
 
                 // Make sure we update the correct panel
-                _toggleGroupHandler.SetToggleEnumEnabled(deviceChangedEventArgs.deviceIdentifier.DeviceType, false);
-                SetPossibleDevicesState(deviceChangedEventArgs.deviceIdentifier.DeviceType);
+                if (deviceTypeHasLeds.TryGetValue(deviceChangedEventArgs.deviceIdentifier.DeviceType, out var eventDeviceHasLeds) && eventDeviceHasLeds)
+                {
+                    _toggleGroupHandler.SetToggleEnumEnabled(deviceChangedEventArgs.deviceIdentifier.DeviceType, false);
+                    SetPossibleDevicesState(deviceChangedEventArgs.deviceIdentifier.DeviceType);
+                }
                 
                 CheckPedalState();
             }
