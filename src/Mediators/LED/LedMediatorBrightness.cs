@@ -82,7 +82,11 @@ namespace Mediators.LED
             // leave the flag demo forced on.
             LedMediatorMaster.Instance.SetFlagDemoState(greenFlagState);
             if (shiftlightDemo != null)
+            {
                 CoroutineHandler.StopCoroutineExternal(shiftlightDemo);
+                MediatorSteeringWheelMaster.GetShiftLightsMediator().StopAutoRpm();
+                shiftlightDemo = null;
+            }
 
             if (idleModeDemo != null)
                 CoroutineHandler.StopCoroutineExternal(idleModeDemo);
