@@ -198,6 +198,10 @@ namespace Mediators.LedRendering
                 SetSimhubStateOnSteeringWheelEffects();
                 simhubMode = true;
             }
+            else if (checkButtonState == FlagModeStates.AllLeds || checkButtonState == FlagModeStates.None)
+            {
+                simhubMode = false;
+            }
             
             RebuildMenu();
         }
