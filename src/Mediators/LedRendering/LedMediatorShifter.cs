@@ -255,7 +255,7 @@ namespace Mediators.LedRendering
 
         public void OnClickDefaultColorButton()
         {
-            Color c = ConverterUtil.ConvertSystemColorToUnityColor(shifter.DefaultSolidColor);
+            Color c = shifter != null ? ConverterUtil.ConvertSystemColorToUnityColor(shifter.DefaultSolidColor) : defaultOrangeColor;
 
             _colorPickerHSV.SetColorAndPickerPositionFromRGB(c,
                 false,
