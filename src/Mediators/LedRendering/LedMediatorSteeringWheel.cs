@@ -279,7 +279,7 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
             Instance.usingDebugWheel = false;
             Instance._ledColorBuffer = Instance._ledColorDoubleBuffer.GetBuffer();
 
-            Instance.indexMap = Instance.currentWheelLedMaps.indexMap;
+            Instance.indexMap = Instance.currentWheelLedMaps?.indexMap ?? Instance.indexMap;
 
             // Add events and OnUpdate functionality
             Instance.steeringWheel.LedDataHolder.RpmModeChangedEvent += Instance.OnSteeringWheelRpmModeChanged;
@@ -663,18 +663,20 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
                 var gameDataPrioritiesList = Instance._dictGameDataPriorities[composite];
 
                 // Check if we can just replace an existing one
+                bool replaced = false;
                 for (int j = 0; j < gameDataPrioritiesList.Count; j++) {
-                    // The return on replace also skips the remaining flag LEDs and the re-sort, so
-                    // an existing entry is only replaced on the first LED.
+                    // An existing entry is replaced in place and the list is still re-sorted.
                     if (gameDataPrioritiesList[j]._tweenDataHandler.identifierGameData == gameDataId) {
                         gameDataPrioritiesList[j] = CreateFlagLedLedPriorityHandler(flagColors[i],
                             gameDataId, priorityLevel + 150); // add 150 for flag leds
-                        return;
+                        replaced = true;
+                        break;
                     }
                 }
 
-                gameDataPrioritiesList.Add(CreateFlagLedLedPriorityHandler(flagColors[i],
-                    gameDataId, priorityLevel + 150));
+                if (!replaced)
+                    gameDataPrioritiesList.Add(CreateFlagLedLedPriorityHandler(flagColors[i],
+                        gameDataId, priorityLevel + 150));
 
                 SortGameDataPrioritiesList(gameDataPrioritiesList);
             }
@@ -902,8 +904,8 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
 
         /// <summary>
         /// Copies rendered colours to every other connected wheel. The buffer for each wheel is
-        /// shared by all wheels with the same type, class and display. The lookups below throw if a
-        /// type has no layout entry.
+        /// shared by all wheels with the same type, class and display. A type with no layout entry
+        /// gets a buffer that is not rendered into.
         /// </summary>
         private void RenderToAllOtherWheels() {
             List<SimSportsSteeringWheel> allDevicesOfType =
@@ -952,10 +954,13 @@ public class LedMediatorSteeringWheel : SingletonMonoBehaviour<LedMediatorSteeri
                 if (!dictDoubleBuffersRenderOnly.ContainsKey(idHashRecord))
                     dictDoubleBuffersRenderOnly[idHashRecord] = new LedColorDoubleBuffer(wheel.HIODevice.LEDs);
 
+                if (!dictWheelMaps.TryGetValue(idHashRecord, out var extraWheelMap))
+                    continue;
+
                 SetColorsFromRenderTextures(
                     idleMode: true,
                     doubleBuffer: dictDoubleBuffersRenderOnly[idHashRecord],
-                    wheelMap: dictWheelMaps[idHashRecord],
+                    wheelMap: extraWheelMap,
                     useBaseLayerColor: false,
                     steeringWheel: wheel);
 
