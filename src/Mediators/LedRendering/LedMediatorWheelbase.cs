@@ -243,9 +243,9 @@ namespace Mediators.LedRendering
             if (!_hasSavedColor)
             {
                 // With no saved profile color, the picker and base layer take the device's own
-                // default solid color, and the picker's brightness argument is 0.
+                // default solid color, and the picker takes the current LED brightness.
                 _colorPickerHSV.SetColorAndPickerPositionFromRGB(
-                    ConverterUtil.ConvertSystemColorToUnityColor(wheelbase.DefaultSolidColor), true, 0);
+                    ConverterUtil.ConvertSystemColorToUnityColor(wheelbase.DefaultSolidColor), true, BrightnessLeds);
                 SetBaseColor(ConverterUtil.ConvertSystemColorToUnityColor(wheelbase.DefaultSolidColor));
             }
         }
