@@ -142,6 +142,7 @@ namespace Mediators.Shifter
         // The removal is announced with the previous shifter, which can be null.
         GlobalDeviceManager.OnMediatorDeviceChangedEvent(CurrentShifter, DeviceChangedEventType.Removed);
 
+        if (CurrentShifter != null) CurrentShifter.PropertyChangedEvent -= OnShifterPropertyChangedEvent;
         CurrentShifter = null;
         ShifterFound = false;
 
@@ -160,6 +161,7 @@ namespace Mediators.Shifter
       }
 
       // With several shifters connected, the first one listed is used.
+      if (CurrentShifter != null) CurrentShifter.PropertyChangedEvent -= OnShifterPropertyChangedEvent;
       CurrentShifter = shifters[0];
       ShifterFound = true;
       CurrentShifter.PropertyChangedEvent += OnShifterPropertyChangedEvent;
