@@ -140,7 +140,7 @@ public class MousePositionScaler : MonoBehaviour
 			{
 				if (dragging)
 				{
-					SendOnPointerDragEnd(objectFound);
+					SendOnPointerDragEnd(objectFoundClick);
 				}
 
 				SendOnPointerUp();
@@ -181,16 +181,12 @@ public class MousePositionScaler : MonoBehaviour
 		m_PointerEventData.dragging = true;
 		m_PointerEventData.pointerDrag = gameObjectToSendFrom;
 		m_PointerEventData.pressPosition = m_PointerEventData.position;
-		// Runs just after pressPosition was set to position, so the difference here is always
-		// zero.
-		m_PointerEventData.position = m_PointerEventData.pressPosition - m_PointerEventData.position; //subtract the mouse movement in screen space
 		gameObjectToSendFrom.SendMessageUpwards("OnBeginDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
 		gameObjectToSendFrom.SendMessageUpwards("OnMouseDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
 	}
 	void SendOnPointerDrag(GameObject gameObjectToSendFrom)
 	{
 		ErrorInformer.AddMessage("Dragging: " + gameObjectToSendFrom.name);
-		m_PointerEventData.position = m_PointerEventData.pressPosition - m_PointerEventData.position; //subtract the mouse movement in screen space
 		gameObjectToSendFrom.SendMessageUpwards("OnDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
 		gameObjectToSendFrom.SendMessageUpwards("OnMouseDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
 	}
@@ -199,7 +195,6 @@ public class MousePositionScaler : MonoBehaviour
 		ErrorInformer.AddMessage("Drag end: " + gameObjectToSendFrom.name);
 		m_PointerEventData.dragging = false;
 		m_PointerEventData.pointerDrag = null;
-		m_PointerEventData.position = m_PointerEventData.pressPosition - m_PointerEventData.position; //subtract the mouse movement in screen space
 		gameObjectToSendFrom.SendMessageUpwards("OnEndDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
 	}
 	/// <summary>
