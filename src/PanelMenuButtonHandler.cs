@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public class PanelMenuButtonHandler : MonoBehaviour
+public class PanelMenuButtonHandler : MonoBehaviour, IPointerEnterHandler
 {
 	[SerializeField] public ColorStyleNames lineActiveColor;
 	[SerializeField] public ColorStyleNames lineHoverColor;
