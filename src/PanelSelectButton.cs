@@ -33,7 +33,15 @@ public class PanelSelectButton : PanelSelect
 			}
 		}
 
-		// Added on every enable without being removed, so each re-enable adds another listener.
+		// Added on every enable and removed again on disable.
 		button.onClick.AddListener(new UnityEngine.Events.UnityAction(SelectPanel));
+	}
+
+	private void OnDisable()
+	{
+		if (button != null)
+		{
+			button.onClick.RemoveListener(new UnityEngine.Events.UnityAction(SelectPanel));
+		}
 	}
 }
