@@ -70,9 +70,8 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             byte[] data = GeneralFunctionsUtilPIC.SetProductSerial(serialBytes);
             byte[] result = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            // result is indexed without a null check, so a null reply from SendDataWithReturn
-            // throws inside the queued action.
-            if (result[0] != (byte)USBHandler.CommunicationResult.Success)
+            // A null reply from SendDataWithReturn is reported the same way as a failed send.
+            if (result == null || result[0] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddMessageWithTrace("Error while sending serial number", Environment.StackTrace);
             }
@@ -174,7 +173,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var result = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(package, DeviceCollection.General);
             // Success also requires byte 1 to echo Get_Factory_Default, which rejects a reply that
             // belongs to some other command.
-            if (result[0] == (byte)USBHandler.CommunicationResult.Success &&
+            if (result != null && result[0] == (byte)USBHandler.CommunicationResult.Success &&
                 result[1] == (byte)PedalSubFunctions.Get_Factory_Default)
             {
                 // The hardware id is read from the HwID1 index of the reply and stored as the
@@ -182,7 +181,8 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
                 pedal.MechOverridesContainer.HwIdActual = (SimSportsPedalHardwareId)result[(int)Analogidx.HwID1];
             }
             else
-                ErrorInformer.AddErrorWithTrace($"GetHardwareId - communication was not successful. Result is {(USBHandler.CommunicationResult)result[(int)Analogidx.AbsState]}");
+                ErrorInformer.AddErrorWithTrace(result != null ? $"GetHardwareId - communication was not successful. Result is {(USBHandler.CommunicationResult)result[(int)Analogidx.AbsState]}"
+                                                               : "GetHardwareId - communication was not successful. return was null");
         });
     }
 
