@@ -74,7 +74,7 @@ public class PipGuideDisplayElement : MonoBehaviour
 
                 if (totalPipits > 0)
                 {
-                    int remainder = pipAmountData % totalPipits;
+                    int remainder = pipAmountData % (pipGuideHandler.SubPipPerPip + 1);
                     if (remainder != 0)
                     {
                         pipAmountData = pipAmountData - remainder + pipGuideHandler.SubPipPerPip + 1;
