@@ -32,17 +32,17 @@ public class ProfileManagerProfile<T, K> where T : class where K : class
     /// Serialized profile bools saved. This holds the different bool keys and their values.
     /// </summary>
     [SerializeField]
-    public List<SerializableKeyValuePair<string, bool>> boolKeys;
+    public List<SerializableKeyValuePair<string, bool>> boolKeys = new List<SerializableKeyValuePair<string, bool>>();
     /// <summary>
     /// Serialized profile int saved. This holds the different int keys and their values.
     /// </summary>
     [SerializeField]
-    public List<SerializableKeyValuePair<string, int>> intKeys;
+    public List<SerializableKeyValuePair<string, int>> intKeys = new List<SerializableKeyValuePair<string, int>>();
     /// <summary>
     /// Serialized profile string saved. This holds the different string keys and their values.
     /// </summary>
     [SerializeField]
-    public List<SerializableKeyValuePair<string, string>> stringKeys;
+    public List<SerializableKeyValuePair<string, string>> stringKeys = new List<SerializableKeyValuePair<string, string>>();
     /// <summary>
     /// Profile serializables saved.
     /// </summary>
@@ -111,8 +111,7 @@ public class ProfileManagerProfile<T, K> where T : class where K : class
     public void AddOrUpdateBoolKey<T0>(T0 identifier, bool state) where T0 : Enum
     {
         string idString = identifier.ToString();
-        // A key is the enum member name, so renaming an enum member orphans its stored value. The
-        // key lists must be non-null before use.
+        // A key is the enum member name, so renaming an enum member orphans its stored value.
         foreach (var item in boolKeys)
         {
             if (item.Key == idString)
