@@ -248,7 +248,14 @@ namespace QuavaVex.Services.DAO
 				// UnsetExecuteSpecifiedAction is called. No queue is served in the meantime.
 				while (_executeSpecifiedAction)
 				{
-					_specifiedAction.Invoke();
+					try
+					{
+						_specifiedAction.Invoke();
+					}
+					catch (Exception e)
+					{
+						ErrorInformer.AddException(e);
+					}
 				}
 
 
@@ -292,17 +299,29 @@ namespace QuavaVex.Services.DAO
 			// isSendingFromQueue is polled by SetSyncing and IsQueueEmptyAndTasksDone to tell
 			// whether a command is in flight.
 			isSendingFromQueue = true;
-			currentCommunicatorToExecuteFrom.UniqueReplacementQueue.Dequeue()?.Invoke();
-			isSendingFromQueue = false;
+			try
+			{
+				currentCommunicatorToExecuteFrom.UniqueReplacementQueue.Dequeue()?.Invoke();
+			}
+			finally
+			{
+				isSendingFromQueue = false;
+			}
 		}
 
 		protected void ExecutePrimaryQueueAction()
 		{
 			if (disposePending || Device?.connected == false) return;
 			isSendingFromQueue = true;
-			if (currentCommunicatorToExecuteFrom.Queue.TryDequeue(out Action action) && action != null)
-				action.Invoke();
-			isSendingFromQueue = false;
+			try
+			{
+				if (currentCommunicatorToExecuteFrom.Queue.TryDequeue(out Action action) && action != null)
+					action.Invoke();
+			}
+			finally
+			{
+				isSendingFromQueue = false;
+			}
 		}
 
 		private void ExecuteLedAction()
@@ -322,9 +341,9 @@ namespace QuavaVex.Services.DAO
 			var readTaskStatus = readTask?.Status;
 
 			//if task is done or does not exist - it counts as done
-			if (sendTask == null || sendTaskStatus == TaskStatus.RanToCompletion)
-				if (sendAndReceiveTask == null || sendAndReceiveTaskStatus == TaskStatus.RanToCompletion)
-					if (readTask == null || readTaskStatus == TaskStatus.RanToCompletion)
+			if (sendTask == null || sendTaskStatus == TaskStatus.RanToCompletion || sendTaskStatus == TaskStatus.Faulted || sendTaskStatus == TaskStatus.Canceled)
+				if (sendAndReceiveTask == null || sendAndReceiveTaskStatus == TaskStatus.RanToCompletion || sendAndReceiveTaskStatus == TaskStatus.Faulted || sendAndReceiveTaskStatus == TaskStatus.Canceled)
+					if (readTask == null || readTaskStatus == TaskStatus.RanToCompletion || readTaskStatus == TaskStatus.Faulted || readTaskStatus == TaskStatus.Canceled)
 						return true;
 
 			return false;
