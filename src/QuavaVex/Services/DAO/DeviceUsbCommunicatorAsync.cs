@@ -410,6 +410,10 @@ namespace QuavaVex.Services.DAO
             if (writeSuccess)
                 return true;
 
+            // The result code goes into a private copy so the caller's array keeps its contents.
+            if (ReplaceCommunicationBufferOnWrite && communicationThread.Buffer == outBytes)
+                communicationThread.Buffer = (byte[]) outBytes.Clone();
+
             SetCommunicationResult(communicationThread, communicationThread.ValidationFunc);
             return false;
         }
