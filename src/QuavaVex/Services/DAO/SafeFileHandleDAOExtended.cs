@@ -458,7 +458,8 @@ namespace QuavaVex.Services.DAO
 				        ref bytesRead, IntPtr.Zero))
 			        {
 				        inBuffer[0] = 2;
-				        _stopwatch.Stop();
+				        if (inBuffer[1] == expectedIncomingReportId)
+					        _stopwatch.Stop();
 			        }
 			        else
 			        {
