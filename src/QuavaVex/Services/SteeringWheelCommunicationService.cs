@@ -308,7 +308,12 @@ namespace QuavaVex.Services
             byte[] buffer = StructUtil.Serialize(command, (uint)deviceUsbCommunicator.UBufferSize);
             
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General);
-            // Here bytes is used without a null check, unlike in GetFirmwareVersion.
+            // A missing reply is reported the same way as in GetFirmwareVersion.
+            if (bytes == null)
+            {
+                ErrorInformer.AddMessageWithTrace("GetAbsoluteRotaryMode - didn't get return message");
+                return;
+            }
             if (bytes[0] == (byte)DeviceCollection.General)
             { //Succesfull
                 var modeResponse = StructUtil.Deserialize<USB_SET_ROTARY_STATE_TYPE>(bytes, 1);
@@ -354,6 +359,11 @@ namespace QuavaVex.Services
             byte[] buffer = StructUtil.Serialize(command, (uint)deviceUsbCommunicator.UBufferSize);
             
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General);
+            if (bytes == null)
+            {
+                ErrorInformer.AddMessageWithTrace("SetAbsoluteRotaryMode - didn't get return message");
+                return;
+            }
             if (bytes[0] == (byte)DeviceCollection.General)
             { //Succesfull
                 if (aac.HIODevice.AbsoluteEncoders[rotaryIndex].SetMode(mode))
@@ -416,6 +426,11 @@ namespace QuavaVex.Services
             byte[] buffer = StructUtil.Serialize(command, (uint)deviceUsbCommunicator.UBufferSize);
             
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General);
+            if (bytes == null)
+            {
+                ErrorInformer.AddMessageWithTrace("SetPushButtonMode - didn't get return message");
+                return;
+            }
             if (bytes[0] == (byte)DeviceCollection.General)
             { //Succesfull
                 // The local state changes only after the wheel confirms the command. The event
@@ -467,6 +482,11 @@ namespace QuavaVex.Services
             byte[] buffer = StructUtil.Serialize(command, (uint)deviceUsbCommunicator.UBufferSize);
             
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General);
+            if (bytes == null)
+            {
+                ErrorInformer.AddMessageWithTrace("SetRockerSwitchMode - didn't get return message");
+                return;
+            }
             if (bytes[0] == (byte)DeviceCollection.General)
             { //Succesfull
                 if (hioRockerSwitch.SetMode(mode))
@@ -584,6 +604,11 @@ namespace QuavaVex.Services
             byte[] buffer = StructUtil.Serialize(command, (uint)deviceUsbCommunicator.UBufferSize);
             
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General);
+            if (bytes == null)
+            {
+                ErrorInformer.AddMessage("Overall Led state was not read - didn't get return message");
+                return;
+            }
             if (bytes[0] == (byte)DeviceCollection.General)
             { //Succesfull
                 var overAllStateResponse = StructUtil.Deserialize<USB_SET_LED_OVERALL_STATE_TYPE>(bytes, 1);
