@@ -135,10 +135,10 @@ namespace QuavaVex.SimSportsDevices.DataObjects
                 {
                     DeadzoneMaxPercent = 0;
                 }
-                else
+                else if (calibratedRange != 0)
                 {
-                    // Example: deadzone 125 with range 2500 gives 5%. A nonzero value with range 0
-                    // divides a float by zero before the int cast.
+                    // Example: deadzone 125 with range 2500 gives 5%. With range 0 the percentage
+                    // keeps its previous value.
                     DeadzoneMaxPercent = (int)Math.Round(100f * deadzoneMax / calibratedRange, 0, MidpointRounding.AwayFromZero);
                 }
 
@@ -160,7 +160,7 @@ namespace QuavaVex.SimSportsDevices.DataObjects
                 {
                     DeadzoneMinPercent = 0;
                 }
-                else
+                else if (calibratedRange != 0)
                 {
                     DeadzoneMinPercent = (int)Math.Round(100f * deadzoneMin / calibratedRange, 0, MidpointRounding.AwayFromZero);
                 }
