@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MadWizard.WinUSBNet;
 using Race_Hub_Scripts.SimSportsDevices.DataObjects;
+using QuavaVex.Services;
 using QuavaVex.Services.DAO;
 
 namespace QuavaVex.SimSportsDevices.Devices.BootloaderDevices
@@ -37,7 +38,15 @@ namespace QuavaVex.SimSportsDevices.Devices.BootloaderDevices
         {
             Task.Run(() =>
             {
-                CheckBootloader();
+                try
+                {
+                    CheckBootloader();
+                }
+                catch (Exception e)
+                {
+                    ErrorInformer.AddException(e);
+                    UnsafeFlag = true;
+                }
                 base.Initialize();
             });
         }
