@@ -152,10 +152,10 @@ namespace QuavaVex.SimSportsDevices.Devices.Display
                     {
                         ReadyToTransmitImages = true;
                     }
-                    // Runs for every display, so when no wheel was ever set this line throws and
-                    // the catch disposes the display.
-                    _ = SteeringWheelWithDisplay.CommunicationService.GetFactoryModeWithAction();
-                    SteeringWheelWithDisplay.DeviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
+                    // Runs for every display that has a wheel; a standalone display without one
+                    // skips the factory mode read.
+                    _ = SteeringWheelWithDisplay?.CommunicationService.GetFactoryModeWithAction();
+                    SteeringWheelWithDisplay?.DeviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
                     LogDisplayType();
                     ErrorInformer.AddMessage("Done Initializing " + GetDeviceName());
                     GlobalDeviceManager.MoveFromInitializingToConnected(this);
