@@ -379,10 +379,10 @@ namespace QuavaVex.SimSportsDevices.Devices.Handbrake
             ApplyResponseCurveFromProfileToAxis(profileXML.throttleMapData, PedalPin.Throttle);
 
             // Calibration max is taken from the profile only when it was saved for the same device
-            // class. It is written to pin 1, unlike the other settings, which go to pin 0.
+            // class. It is written to pin 0, like the other settings.
             if (GetDeviceIdentifier().DeviceClass == profileXML.DeviceClass)
             {
-                analogService.SetCalibrationMax(1, profileXML.brakeCalibrationMax);
+                analogService.SetCalibrationMax(0, profileXML.brakeCalibrationMax);
             }
             
             // Queued after the profile commands, so the applying flag clears only once they have
