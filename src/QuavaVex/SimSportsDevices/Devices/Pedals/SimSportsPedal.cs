@@ -191,6 +191,7 @@ namespace QuavaVex.SimSportsDevices.Devices.Pedals
         LedService.GetRGB();
 
       analogService.GetPedalCalibrationModeWithAction();
+      deviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
       // Automatic calibration is forced back to manual when the pedal supports it but the
       // app-level setting for it is off.
       if (SupportedFeatures[PedalFeatureType.CalibrationModeAutomatic] && !FeatureManagementService.GetSetting(RaceHubFeatureType.PedalAutocalibrationMode))
