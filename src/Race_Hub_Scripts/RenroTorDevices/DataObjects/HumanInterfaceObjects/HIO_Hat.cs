@@ -62,9 +62,12 @@ namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.HumanInterfaceObjects
                     {
                         totalOrientation += orientation;
                     }
-                    // Plain mean of angles, e.g. 0 and 90 give 45. Angles that wrap round, such as
-                    // 315 and 45, average to 180, not 0.
+                    // Mean of the angles, as fractions of a turn, e.g. 0 and 0.25 give 0.125. Angles
+                    // that wrap round, such as 0.875 and 0.125, are brought together first so they
+                    // average to 0.
+                    if (orientations.Count == 2 && Mathf.Abs(orientations[0] - orientations[1]) > 0.5f) totalOrientation += 1;
                     totalOrientation /= orientations.Count;
+                    totalOrientation %= 1;
                     
                     HatDirection = DirectionUtil.AngleToHatDirection(totalOrientation);
                     break;
