@@ -46,6 +46,7 @@ namespace Race_Hub_Scripts.Services.SimData.SimClasses.AC.Udp
             }
             try
             {
+                _cts = new CancellationTokenSource();
                 _udpClient = new UdpClient();
                 // Connect here only fixes the default peer for Send and filters Receive; UDP sends
                 // no packet on connect.
@@ -165,7 +166,8 @@ namespace Race_Hub_Scripts.Services.SimData.SimClasses.AC.Udp
             // Cancel before Dispose so the resulting SocketException is treated as a normal
             // shutdown.
             _cts.Cancel();
-            if (_udpClient.Client.Connected)
+            SetupComplete = false;
+            if (_udpClient?.Client != null && _udpClient.Client.Connected)
             {
                 if (IsListening)
                 {
@@ -188,7 +190,7 @@ namespace Race_Hub_Scripts.Services.SimData.SimClasses.AC.Udp
             }
             // Waits at most one second; a thread still running after that is only logged, not
             // aborted.
-            if (_thread.IsAlive && !_thread.Join(1000))
+            if (_thread != null && _thread.IsAlive && !_thread.Join(1000))
             {
                 ErrorInformer.AddMessage("AC UDP thread did not stop in time");
             }
