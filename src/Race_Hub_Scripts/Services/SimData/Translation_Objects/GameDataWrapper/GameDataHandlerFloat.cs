@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Assets.Race_Hub_Scripts.Services.SimData;
 
 namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
@@ -41,8 +42,8 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         protected virtual float GetUiString()
         {
-            // Throws on null or text that is not a number; parsing follows the current culture.
-            return float.Parse(GameDataString);
+            // Throws on null or text that is not a number; parsing uses the invariant culture.
+            return float.Parse(GameDataString, CultureInfo.InvariantCulture);
         }
 
         protected float GetUiTime()
