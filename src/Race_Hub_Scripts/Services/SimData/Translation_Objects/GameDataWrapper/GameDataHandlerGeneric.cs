@@ -262,14 +262,13 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
         }
 
         /// <summary>
-        /// Replaces the base handler: the time is stored with dec set to 3 and subscribers are not
-        /// notified here.
+        /// Sets dec to 3 on the time, then passes it to the base handler, which stores it and
+        /// notifies subscribers.
         /// </summary>
         public override void HandleNewTime(CustomTimes newTime)
         {
-            GameDataTime = newTime;
-            GameDataTime.dec = 3;
-            DataChangedThisFrame = true;
+            newTime.dec = 3;
+            base.HandleNewTime(newTime);
         }
         
         
