@@ -911,8 +911,8 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
             gameDataHandler.AddActionToSubscriptionList(action);
 
-            // A handler is added to a polling list only once. When it is already listed, this
-            // returns false, even though the action was still attached to the handler.
+            // A handler is added to a polling list only once. When it is already listed, the
+            // action is still attached to the handler and this returns true.
             if (driverId == IDriverSpecificSimData.PLAYER_ID
                 && !Instance._gameDataHandlersWithSubscriptions.Contains(gameDataHandler))
             {
@@ -933,7 +933,7 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
                 return true;
             }
 
-            return false;
+            return true;
         }
 
         private static bool RemoveSubscriptionFromGameDataHandler<T>(GameDataIdentifier identifier,
