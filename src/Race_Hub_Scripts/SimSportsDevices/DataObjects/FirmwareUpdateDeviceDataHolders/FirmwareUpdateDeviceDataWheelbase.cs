@@ -163,7 +163,8 @@ namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.FirmwareUpdateDeviceData
                 yield return _waitForEndOfFrame;
             }
 
-            // On a timeout the input locker stays enabled and the routine flag stays set.
+            // On a timeout the input locker stays enabled and the routine flag stays set; the
+            // failure callback's owner releases the locker and drops this instance.
             if (!_profilesSent)
             {
                 successCallback.Invoke(false);
@@ -260,14 +261,14 @@ namespace Race_Hub_Scripts.SimSportsDevices.DataObjects.FirmwareUpdateDeviceData
                     // is skipped as over the limit, no command passes true.
                     wheelbase.CommunicationService.AddProfileWithAction(_profiles[profileIndex], false, i == totalProfiles - 1);
 
-                    // _defaultProfileIndex is compared against a user-profile index, not a device
-                    // slot index.
-                    if (profileIndex == _defaultProfileIndex)
+                    // _defaultProfileIndex is compared against the device slot index, not a
+                    // user-profile index.
+                    if (i == _defaultProfileIndex)
                     {
                         // check if default profile was set
                         if (statusReplyPacket.defaultProfileIndex != _defaultProfileIndex)
                         {
-                            wheelbase.CommunicationService.SetDefaultProfileWithAction(profileIndex);
+                            wheelbase.CommunicationService.SetDefaultProfileWithAction(i);
                         }
                     }
                 }
