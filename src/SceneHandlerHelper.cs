@@ -29,7 +29,10 @@ public class SceneHandlerHelper : SingletonMonoBehaviour<SceneHandlerHelper>
                 {
                     currentContentPanelType = association.contentPanelType;
                     panelAssociation.panelObject.SetActive(true);
-                    association.contentPanel.SetActive(true);
+                    if (association.contentPanel != null)
+                    {
+                        association.contentPanel.SetActive(true);
+                    }
                     retPanel = panelAssociation.panelObject;
                     // Matches do not stop the scan, so several associations can share a panel
                     // type.
