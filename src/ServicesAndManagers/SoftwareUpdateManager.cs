@@ -310,6 +310,8 @@ namespace ServicesAndManagers
             if (deviceArgs.ExpectedFirmwareVersion == null)
             {
                 ErrorInformer.AddErrorMessage("No expected firmware could be found! There may be a file missing for this RaceHub version.");
+                BootloaderDevicesToUpdate.Remove(pair);
+                _currentlyUpdatingDeviceArgs = null;
                 return;
             }
 
