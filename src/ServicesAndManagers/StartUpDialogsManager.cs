@@ -138,6 +138,11 @@ namespace ServicesAndManagers
         {
             // VoucherIconName comes from the downloaded JSON; the caller guarantees _voucherInfo
             // is non-null here.
+            if (_voucherInfo.VoucherIconName == null)
+            {
+                yield break;
+            }
+
             var blob = AzureConnectionManager.GetAllBlobsInRaceHubContainer().FirstOrDefault(x => x.Uri.AbsoluteUri.Contains(_voucherInfo.VoucherIconName)) as Microsoft.Azure.Storage.Blob.CloudBlockBlob;
 
             if (blob == null)
