@@ -40,8 +40,8 @@ public class SliderDataHandler<T> where T : Enum
 
     public string ConvertValueToHumanFriendlyString()
     {
-        // The display text uses the uninverted position, even when invertValue is set.
-        var normalizedValue = slider.sliderValue;
+        // The display text uses the inverted position when invertValue is set.
+        var normalizedValue = GetSliderValueNormalized();
         
         if (useHumanFriendlyArray)
         { 
