@@ -24,9 +24,9 @@ public class SliderDataHandlerMulti<T> where T : Enum
         
         if (usePresetArray)
         {
-            // The index scales across 0 to Length-1, e.g. 4 presets at 0.5 gives 1.5, which the
-            // cast cuts down to 1; an empty array makes the index throw.
-            int index = (int) NormalizationUtil.GetRawValue(value, 0, presets.Length - 1);
+            // The index scales across 0 to Length-1, e.g. 4 presets at 0.5 gives 1.5, which is
+            // rounded to the nearest index; an empty array makes the index throw.
+            int index = Mathf.RoundToInt(NormalizationUtil.GetRawValue(value, 0, presets.Length - 1));
             returnValue = presets[index];
         }
         else
