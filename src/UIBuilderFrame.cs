@@ -86,9 +86,9 @@ public class UIBuilderFrame : MonoBehaviour
     public void SetStretchOffset(int offsetTop, int offsetRight, int offsetBottom, int offsetLeft)
     {
         SetAnchor(UIBuilderAnchorX.Stretch,UIBuilderAnchorY.Stretch);
-        // offsetMax takes right and top, offsetMin takes left and bottom; a positive top keeps its
-        // sign, so that edge extends upward.
-        var offsetMax = new Vector2(offsetRight,offsetTop);
+        // offsetMax takes right and top, offsetMin takes left and bottom; right and top are negated
+        // so positive values inset every edge inward.
+        var offsetMax = new Vector2(-offsetRight,-offsetTop);
         var offsetMin = new Vector2(offsetLeft,offsetBottom);
         rectTransform.offsetMax = offsetMax;
         rectTransform.offsetMin = offsetMin;
