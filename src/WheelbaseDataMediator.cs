@@ -311,8 +311,9 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
 
         RePopulateDropDownProfiles();
 
-        // Unsubscribe happens in OnPanelDisable and before re-setup after a reset. Calling this
-        // twice without either would attach the handlers twice.
+        // Unsubscribe happens in OnPanelDisable, after a reset, and right here before subscribing,
+        // so repeated calls never attach the handlers twice.
+        UnsubscribeFromWheelbase();
         simSportsWheelbase.ProfileChangedEvent += OnProfileChanged;
         simSportsWheelbase.HighTorqueModeChangedEvent += OnHighTorqueChangedEvent;
         simSportsWheelbase.PropertyChangedEvent += OnPropertyChangedEvent;
@@ -1042,7 +1043,7 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
         if (simSportsWheelbase != null && simSportsWheelbase.CurrentProfile < wheelbaseDefaultProfilesCount)
         {
             ErrorInformer.AddMessage("Mode change isn't possible with a read-only profile.");
-            ToggleAdvancedTorqueSettings(state);
+            toggleButtonAdvancedTorque.SetToggleState(!GetCurrentWheelbaseProfile().IsSimple, true);
             return;
         }
 
@@ -1189,8 +1190,8 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
             if (currentProfile != index)
             {
                 // Workaround: the wheelbase sets the current profile index to '0' after deleting a profile,
-                // so the original index is set back here.
-                simSportsWheelbase.CommunicationService.SetActiveProfileWithAction(currentProfile);
+                // so the previously active profile is selected again here, at its shifted index.
+                simSportsWheelbase.CommunicationService.SetActiveProfileWithAction(index < currentProfile ? currentProfile - 1 : currentProfile);
             }
 
             CheckAddAllowedState();
@@ -1466,7 +1467,7 @@ public class WheelbaseDataMediator : SingletonMonoBehaviour<WheelbaseDataMediato
             maxTorqueNm = simSportsWheelbase.MaxTorqueNm;
             // Fallback when the base reports no maximum current. The current is derived back from
             // the nominal maximum torque, so the percent maths below still has a divisor.
-            maxMotorCurrent = simSportsWheelbase.MaxTorqueNm / wbTorqueConstant * 1000.0f;
+            maxMotorCurrent = simSportsWheelbase.MaxTorqueNm / wbTorqueConstant;
         }
 
         // Converts the minimum torque into a percent of the maximum motor current. Example: 2 Nm
