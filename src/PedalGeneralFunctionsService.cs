@@ -91,7 +91,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
 
             // Analogidx.AbsState is used here as the index of the status byte. The other methods
             // compare the same byte as result[0], so it should equal 0.
-            if (result[(int)Analogidx.AbsState] == (byte)USBHandler.CommunicationResult.Success)
+            if (result != null && result[(int)Analogidx.AbsState] == (byte)USBHandler.CommunicationResult.Success)
             {
                 // Bytes 2 to 11 hold the 10-character serial; the range end 12 is exclusive. Byte
                 // 1 is skipped, probably an echoed command.
@@ -225,7 +225,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var data = StructUtil.Serialize(package);
             var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+            if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddErrorWithTrace("Error while sending Mech Override");
             }
@@ -245,7 +245,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var data = StructUtil.Serialize(package);
             var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+            if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddMessageWithTrace("Error while getting Mech Override");
                 return;
@@ -283,7 +283,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var data = StructUtil.Serialize(package);
             var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+            if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddMessageWithTrace("Error while getting Mech Override");
                 return;
@@ -320,9 +320,9 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
         var data = StructUtil.Serialize(package);
         var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-        if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+        if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
         {
-            ErrorInformer.AddErrorWithTrace($"Error when setting ABS on Pedals: {(USBHandler.CommunicationResult)returnData[(int)Analogidx.AbsState]}");
+            ErrorInformer.AddErrorWithTrace($"Error when setting ABS on Pedals: {(USBHandler.CommunicationResult?)returnData?[(int)Analogidx.AbsState]}");
         }
     }
 
@@ -341,6 +341,11 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
 
         var data = StructUtil.Serialize(package);
         var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
+        if (returnData == null)
+        {
+            ErrorInformer.AddErrorWithTrace("Error when getting ABS on Pedals: return buffer null");
+            return;
+        }
 
         // The reply is deserialized before its status is checked, so AbsActive is set from the
         // reply bytes even when the device reports failure.
