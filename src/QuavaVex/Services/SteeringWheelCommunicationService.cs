@@ -116,7 +116,7 @@ namespace QuavaVex.Services
 
                 
                  // The first byte of the reply is read as a CommunicationResult.
-                 var result = (CommunicationResult) deviceUsbCommunicator.SendDataWithReturn(buffer, UInt32.MaxValue)[0];
+                 var result = (CommunicationResult?) deviceUsbCommunicator.SendDataWithReturn(buffer, UInt32.MaxValue)?[0];
                 if (result != CommunicationResult.Success)
                 {
                     ErrorInformer.AddMessageWithTrace($"Factory Default not set - communication error: {result}");
@@ -178,7 +178,7 @@ namespace QuavaVex.Services
                 byte[] buffer = GeneralFunctionsUtilPIC.SetProductSerial(serialBytes);
                 var data = deviceUsbCommunicator.SendDataWithReturn(buffer, UInt32.MaxValue);
 
-                if (data[0] != (byte)DeviceCollection.General)
+                if (data == null || data[0] != (byte)DeviceCollection.General)
                 {
                     ErrorInformer.AddMessageWithTrace($"Error while sending serial number");
                 }
@@ -535,7 +535,7 @@ namespace QuavaVex.Services
             command.Data.FixedElementField = unitIndex;
             byte[] buffer = StructUtil.Serialize(command, (uint)deviceUsbCommunicator.UBufferSize);
 
-            var result = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General)[0];
+            var result = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(buffer, DeviceCollection.General)?[0];
         }
         // Set the connection state, mode and bite point value (in raw bytes)
         public void SetClutchSettingsWithAction(int clutchIndex, ANALOG_CONNECTION connectionState, PaddleMode mode, byte bitePoint)
@@ -578,7 +578,7 @@ namespace QuavaVex.Services
             // This overload is called without a validation function or a timeout.
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn(buffer);
 
-            if (bytes[0] == (byte)DeviceCollection.General)  // Return code is correct
+            if (bytes != null && bytes[0] == (byte)DeviceCollection.General)  // Return code is correct
             {
                 // The local clutch is updated only after the wheel confirms, in the order
                 // connection, mode, then bite point.
@@ -590,7 +590,7 @@ namespace QuavaVex.Services
             }
 
             ErrorInformer.AddMessage("Clutch settings were not set. " +
-                                     $"Communication result was: {(CommunicationResult) bytes[0]}");
+                                     $"Communication result was: {(CommunicationResult?) bytes?[0]}");
         }
         
         /// <summary>
@@ -640,7 +640,7 @@ namespace QuavaVex.Services
             byte[] bytes = deviceUsbCommunicator.SendDataWithReturn(buffer, 
                 FuncUtil.CreateUsbValidationFunc(DeviceCollection.General));
             // The cached state changes only on a confirmed reply. A failed reply is not reported.
-            if (bytes[0] == (byte)DeviceCollection.General)
+            if (bytes != null && bytes[0] == (byte)DeviceCollection.General)
             { //Successful
                 aac.LedOverallState = state;
             }
