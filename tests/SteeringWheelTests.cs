@@ -243,5 +243,25 @@ namespace Tests
                 Assert.True(Until(() => fake.RotaryModes.All(x => x == 1) && fake.ClutchModes[0] == (byte)PaddleMode.Split), "the imported modes were not applied");
             }, false);
         }
+
+        [Fact]
+        public void AnImportedProfileIsAppliedAgainWhenTheWheelIsPluggedInAgain()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "imported wheel profile.xml");
+            WithWheel(new FakeSteeringWheel("WHEELTESTA"), () =>
+            {
+                SFB.StandaloneFileBrowser.NextSavePath = path;
+                Click("ExportButton");
+                Assert.True(Until(() => File.Exists(path)), "nothing was exported");
+                File.WriteAllText(path, File.ReadAllText(path).Replace("<RotaryModes>Incremental</RotaryModes>", "<RotaryModes>Absolute</RotaryModes>"));
+                SFB.StandaloneFileBrowser.NextOpenPaths = new[] { path };
+                Click("ImportButton");
+                Accept();
+                Assert.True(Until(() => File.ReadAllText(ProfilePath).Contains("<RotaryModes>Absolute</RotaryModes>")), "the imported profile was not kept");
+            });
+
+            var replugged = new FakeSteeringWheel("WHEELTESTA");
+            WithWheel(replugged, () => Assert.True(Until(() => replugged.RotaryModes.All(x => x == 1)), "the imported modes were not applied again"), false);
+        }
     }
 }
