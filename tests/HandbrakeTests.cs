@@ -157,5 +157,25 @@ namespace Tests
                 Assert.True(Until(() => SavedProfile().Contains("<inputMode>Analog</inputMode>")), "the mode was not saved");
             });
         }
+
+        [Fact]
+        public void AnImportedProfileSetsTheCalibrationMaximumOfTheHandbrakesPin()
+        {
+            OnHandbrakeScreen("HBCALMAX01", (handbrake, screen) =>
+            {
+                string exported = Path.Combine(Path.GetTempPath(), "handbrake-calmax.xml");
+                StandaloneFileBrowser.NextSavePath = exported;
+                Find(screen, "ButtonExportProfile").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Until(() => File.Exists(exported)), "nothing was exported");
+                File.WriteAllText(exported, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(exported),
+                    "<BrakeCalibrationMax>\\d+<", "<BrakeCalibrationMax>50000<"));
+                StandaloneFileBrowser.NextOpenPaths = new[] { exported };
+                Find(screen, "ButtonImportProfile").GetComponent<Button>().onClick.Invoke();
+                ButtonSerializedValues accept = null;
+                Assert.True(Until(() => (accept = Object.FindObjectsOfType<ButtonSerializedValues>().FirstOrDefault(b => b.buttonText.text == "Import")) != null), "no import dialog");
+                accept.GetComponent<Button>().onClick.Invoke();
+                Assert.True(Until(() => handbrake.Pin(0).CalibrationMax == 50000), "the calibration maximum was not set: " + handbrake.Pin(0).CalibrationMax);
+            });
+        }
     }
 }
