@@ -233,7 +233,7 @@ namespace Mediators.LedRendering
 		/// </summary>
 		public void OnClickDefaultColorButton()
         {
-			Color color = ConverterUtil.ConvertSystemColorToUnityColor(handbrake.DefaultSolidColor);
+			Color color = handbrake != null ? ConverterUtil.ConvertSystemColorToUnityColor(handbrake.DefaultSolidColor) : defaultOrangeColor;
 			// The default colour is shown at full brightness in the picker, but BrightnessLeds
 			// itself is left unchanged.
 			_colorPickerHSV.SetColorAndPickerPositionFromRGB(color, false, 1);
