@@ -199,6 +199,30 @@ namespace Tests
         }
 
         [Fact]
+        public void PedalsWithoutLedsLeaveTheWheelbasePanelShown()
+        {
+            var pedals = new FakePedals("LEDPEDALS05") { MechOverrides = new byte[] { 0, 0, 0, 0, 0, (byte)QuavaVex.SimSportsDevices.Devices.Pedals.PedalLedLayoutType.LedLayoutNone } };
+            try
+            {
+                Run(() =>
+                {
+                    Find<Button>("ButtonledMediatorBase").onClick.Invoke();
+                    Assert.True(Until(() => Find<Transform>("PanelWheelbase").gameObject.activeSelf), "the wheelbase panel is not shown");
+                    pedals.Plug();
+                    Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal != null && MediatorPedalsMaster.CurrentPedal.connected, 1000), "the pedals did not connect");
+                    Engine.Step(10);
+                    Assert.False(MediatorPedalsMaster.CurrentPedal.HasLEDs());
+                    Assert.True(Find<Transform>("PanelWheelbase").gameObject.activeSelf && !Find<Transform>("PanelPedal").gameObject.activeSelf,
+                        "the pedals without LEDs took the wheelbase's panel");
+                }, new FakeWheelbase("LEDWHEELBASE3"));
+            }
+            finally
+            {
+                pedals.Unplug();
+            }
+        }
+
+        [Fact]
         public void TheCarAssistMenuIsSavedInTheLedProfileAndKeptAcrossAStart()
         {
             DeleteProfiles();
@@ -370,6 +394,28 @@ namespace Tests
                     Assert.True(Until(() => !Lit() && Green() && !effect(), 500), "the flag LEDs show the green flag with its toggle off");
                     game.Exit();
                 }
+            });
+        }
+
+        [Fact]
+        public void AfterSimHubModeTheAllLedsModeLeavesTheWheelsFlagTogglesClickable()
+        {
+            DeleteProfiles();
+            var fake = new FakeSteeringWheel("LEDWHEEL05");
+            WithWheel(fake, () =>
+            {
+                Find<Button>("LeftButtonLEDCONFIG").onClick.Invoke();
+                Assert.True(Until(() => Find<Transform>("ContentPanelLEDCONFIG").gameObject.activeInHierarchy), "the LED screen did not open");
+                Find<Button>("ButtonledMediatorCarAssists").onClick.Invoke();
+                Engine.Step(2);
+                Find<RadioButtonHandler>("RadioSimHub").button.onClick.Invoke();
+                Engine.Step(5);
+                Find<RadioButtonHandler>("RadioAllLeds").button.onClick.Invoke();
+                Engine.Step(5);
+                var toggle = Find<Transform>("ledMediatorCarAssists").GetComponentsInChildren<LedMenuItemHandler>(true)
+                    .Single(i => i.gameDataIdentifier == GameDataIdentifier.FlagGreen && i.listOfToggles.Any(t => t.Key == SimDeviceType.SteeringWheel))
+                    .listOfToggles.Single(t => t.Key == SimDeviceType.SteeringWheel).Val;
+                Assert.True(toggle.gameObject.activeInHierarchy && toggle.button.interactable, "the green-flag toggle stays locked after SimHub mode");
             });
         }
 
