@@ -123,6 +123,42 @@ namespace Tests
         }
 
         [Fact]
+        public void CtrlDownSelectsTheNextItemOfADropdownWithoutALimit()
+        {
+            var pedals = new QuavaVex.Services.USBHandler.FakePedals("INPUTIDLE01");
+            using (new ProgramRun())
+            {
+                User32.Window.Foreground = true;
+                pedals.Plug();
+                try
+                {
+                    var ledButton = Named("LeftButtonLEDCONFIG");
+                    Assert.True(ProgramRun.Until(() => ledButton.GetComponent<LeftPanelButton>().activated, 1000), "the pedals did not connect");
+                    ledButton.GetComponent<Button>().onClick.Invoke();
+                    Engine.Step(2);
+                    Named("ButtonledMediatorIdleMode").GetComponent<Button>().onClick.Invoke();
+                    Engine.Step(2);
+                    var idle = Named("IdleDropdown").GetComponent<DropDownMenuHandler>();
+                    Assert.Equal(0, idle.maxMenuItems);
+                    var items = idle.dropDownItemSelector.GetComponentsInChildren<DropDownMenuItem>(true).OrderBy(item => item.buttonIndex).ToArray();
+                    items[0].button.onClick.Invoke();
+                    Engine.Step(2);
+
+                    Keyboard.current.Press(Key.LeftCtrl);
+                    Tap(Key.DownArrow);
+                    Keyboard.current.Release(Key.LeftCtrl);
+                    Engine.Step(2);
+                    Assert.Equal(items[1].menuItemText.text, idle.currentMenuItemText.text);
+                }
+                finally
+                {
+                    pedals.Unplug();
+                    ProgramRun.Until(() => QuavaVex.SimSportsDevices.Manager.GlobalDeviceManager.ConnectedSimSportsDevices.IsEmpty, 500);
+                }
+            }
+        }
+
+        [Fact]
         public void VersionLabelShowsTheVersionWhileF11CopiesItAndF12TheBuildNumber()
         {
             using (new ProgramRun())

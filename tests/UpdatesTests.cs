@@ -234,6 +234,28 @@ namespace Tests
         }
 
         [Fact, Trait("Storage", "Emulator")]
+        public void ABootloaderWithNoFirmwareOnlineLeavesTheNextBootloaderItsDialog()
+        {
+            var unknown = new FakeDfuBootloader(0x2433, 0xB800, "Handbrake / Shifter - DFU", "Calvelin SimSports", "BOOT000003");
+            var pedals = new FakeDfuBootloader(0x2433, 0xB100, "Pedals - DFU", "Calvelin SimSports", "BOOT000004");
+            using (new ProgramRun())
+            {
+                unknown.Plug();
+                try
+                {
+                    Until(() => false, 150);
+                    pedals.Plug();
+                    Answer("is in bootloader mode. Install", "Not now");
+                }
+                finally
+                {
+                    pedals.Unplug();
+                    unknown.Unplug();
+                }
+            }
+        }
+
+        [Fact, Trait("Storage", "Emulator")]
         public void AWheelbasesUserProfilesAreBackedUpAcrossTheFlashAndGoBackWithItsSettings()
         {
             var fake = new FakeWheelbase("WBFWUP0001") { FirmwareVersion = new Version(1, 4, 0) };
