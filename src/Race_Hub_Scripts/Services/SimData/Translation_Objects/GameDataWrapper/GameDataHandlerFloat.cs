@@ -74,10 +74,10 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         public override void HandleNewTime(CustomTimes newTime)
         {
-            GameDataTime = newTime;
-            // Forces 3 decimals, which overrides whatever precision the source supplied.
-            GameDataTime.dec = 3;
-            DataChangedThisFrame = true;
+            // Forces 3 decimals, which overrides whatever precision the source supplied; the base
+            // handler stores the time and notifies subscribers.
+            newTime.dec = 3;
+            base.HandleNewTime(newTime);
         }
     }
 }
