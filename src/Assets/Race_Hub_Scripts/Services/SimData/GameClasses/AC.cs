@@ -468,9 +468,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // count falls behind, so the same lap is never added twice.
                 if (driversLC < LapCount)
                 {
-                    // Finished needs more completed laps than the race length, not an equal
-                    // number.
-                    if (Grafic.Data.numberOfLaps > 0 && Grafic.Data.completedLaps > Grafic.Data.numberOfLaps) Finished = true;
+                    // Finished is set once the completed laps reach the race length.
+                    if (Grafic.Data.numberOfLaps > 0 && Grafic.Data.completedLaps >= Grafic.Data.numberOfLaps) Finished = true;
 
                     GlobalSimData.AddLap(id, new CustomTimes(Grafic.Data.iLastTime, false, 3), new CustomTimes(Grafic.Data.lastSectorTime, false, 3), Grafic.Data.completedLaps, Confirmed.LapAndFinalSectorConfirmed);
                 }
