@@ -490,9 +490,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 				// so repeated frames on the same lap add nothing.
 				if (drLapCount < iLap)
 				{
-					// The finish is flagged once completed laps exceed the set lap count. With
+					// The finish is flagged once completed laps reach the set lap count. With
 					// unlimited laps (0) it is never set here.
-					if (Grafic.Data.numberOfLaps > 0 && Grafic.Data.completedLaps > Grafic.Data.numberOfLaps)
+					if (Grafic.Data.numberOfLaps > 0 && Grafic.Data.completedLaps >= Grafic.Data.numberOfLaps)
 						Finished = true;
 
 					GlobalSimData.AddLap(id, new CustomTimes(Grafic.Data.iLastTime), new CustomTimes(Grafic.Data.lastSectorTime), Grafic.Data.completedLaps);
