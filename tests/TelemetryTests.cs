@@ -50,6 +50,40 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A circuit whose packets give no lap total (GRID 2019 names it by its length): after the
+        /// first completed lap the lap clock goes on counting.
+        /// </summary>
+        [Theory]
+        [InlineData("Grid_dx12", Sim_ID.GRID19)]
+        [InlineData("gridlegends", Sim_ID.GridL)]
+        public void WithoutALapTotalTheLapClockRunsOnAfterTheFirstLap(string processName, Sim_ID id)
+        {
+            using (new ProgramRun())
+            using (var game = new StandInGame(processName, GlobalData.GetUDPinfo(id).UDP_Port))
+            {
+                var packet = new CodemastersPacket { Speed = 30, Rpm = 6500, Gear = 3, LapsTotal = 0, LapTime = 5 };
+                Assert.True(Until(() =>
+                {
+                    game.Send(packet.ToBytes());
+                    return GameDataMediator.GetGameDataFloat(GameDataIdentifier.LapTimeCurrent) == 5000;
+                }), $"{GlobalData.SimRunning} {GameDataMediator.GetGameDataFloat(GameDataIdentifier.LapTimeCurrent)}");
+                if (id == Sim_ID.GRID19)
+                {
+                    Assert.Equal("3000", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
+                }
+
+                packet.LapTime = 2;
+                byte[] nextLap = packet.ToBytes();
+                BitConverter.GetBytes(1f).CopyTo(nextLap, 59 * sizeof(float)); // laps completed
+                Assert.True(Until(() =>
+                {
+                    game.Send(nextLap);
+                    return GameDataMediator.GetGameDataFloat(GameDataIdentifier.LapTimeCurrent) == 2000;
+                }), $"{GameDataMediator.GetGameDataFloat(GameDataIdentifier.LapTimeCurrent)}");
+            }
+        }
+
         [Fact]
         public void APacketOfTheRunningGameIsForwarded()
         {
