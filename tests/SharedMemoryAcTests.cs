@@ -18,14 +18,14 @@ namespace Tests
     {
         /// <summary>
         /// The program detects the game by its process, its class reads the game's maps and the
-        /// mediator shows the values the class publishes (ACEVO, ACEVO_EarlyAccess and
-        /// ACR_EarlyAccess process the physics map only: no laps, fuel only from ACEVO_EarlyAccess);
+        /// mediator shows the values the class publishes (ACEVO_EarlyAccess and ACR_EarlyAccess
+        /// process the physics map only: no laps, fuel only from ACEVO_EarlyAccess);
         /// when the process ends the class's reader returns and the state goes back.
         /// </summary>
         [Theory]
         [InlineData("acs", typeof(AC), "ACPhysics_New", "acpmf", Sim_ID.AC, true, true)]
         [InlineData("AC2-Win64-Shipping", typeof(ACC), "ACC_Physics_New", "acpmf", Sim_ID.ACC, true, true)]
-        [InlineData("AssettoCorsaEVO", typeof(ACEVO), "ACPhysics_New", "acpmf", Sim_ID.ACEVO, false, false)]
+        [InlineData("AssettoCorsaEVO", typeof(ACEVO), "ACPhysics_New", "acpmf", Sim_ID.ACEVO, true, true)]
         [InlineData("AssettoCorsaEVO_EarlyAccess", typeof(ACEVO_EarlyAccess), "ACPhysics_New", "acevo_pmf", Sim_ID.ACEVO, true, false)]
         [InlineData("AssettoCorsaRally", typeof(ACR_EarlyAccess), "ACPhysics_New", "acpmf", Sim_ID.ACR, false, false)]
         public void AGameIsDetectedAndTheValuesOfItsMapsReachTheMediator(string processName, Type game, string physics, string maps, Sim_ID id, bool fuel, bool laps)
@@ -81,7 +81,8 @@ namespace Tests
         /// <summary>
         /// AC reads the car's data from the unpacked data folder in the game's install folder: the
         /// names, the tank, the gear count, the TC levels by slip ratio and the tyres' optimal
-        /// temperatures. A car whose data is only packed has none: its model and raw values show.
+        /// temperatures. A car whose data is only packed has none: its model and raw values show,
+        /// and the fuel bar follows the tank the game gives.
         /// </summary>
         [Fact]
         public void AcShowsTheCarDataOfTheGamesInstallFolder()
@@ -112,6 +113,7 @@ namespace Tests
                 Write(running, typeof(AC), "ACPhysics_New", "acpmf", 4, "ks_packed");
                 Assert.True(Until(() => "ks_packed".Equals(GlobalSimData.GetValue_DataDictionary(KeyShort.Car))
                                         && GlobalSimData.GetValue_DataDictionary(KeyShort.TC) is CustomDouble tc && Math.Abs(tc.val - 12) < 0.001));
+                Assert.Equal(0.85, (double)GlobalSimData.GetValue_DataDictionary(KeyShort.Fuel_Bar), 3);
             }
         }
 
@@ -119,8 +121,8 @@ namespace Tests
         /// Writes the game's three maps in the layout its class reads: the physics map is the
         /// class's own physics struct, the graphics and static maps hold the fields at their offsets
         /// in the game's page files. The car runs live in a practice session after two laps, at
-        /// 108 km/h and 6500 RPM in third gear (raw 4) with 42.5 l of fuel, TC at slip ratio 0.12
-        /// and tyres at 70 °C on compound M.
+        /// 108 km/h and 6500 RPM in third gear (raw 4) with 42.5 l of fuel in a 50 l tank, TC at
+        /// slip ratio 0.12 and tyres at 70 °C on compound M.
         /// </summary>
         private static void Write(SharedMemoryGame running, Type game, string physicsStruct, string maps, int packetId, string carModel)
         {
@@ -159,6 +161,7 @@ namespace Tests
             Encoding.Unicode.GetBytes("monza").CopyTo(statics, 134);
             Put(statics, 400, 3);       // sectorCount
             Put(statics, 412, 8000);    // maxRpm
+            BitConverter.GetBytes(50f).CopyTo(statics, 416); // maxFuel, l
             running.Write($"Local\\{maps}_static", statics);
         }
 
