@@ -66,6 +66,21 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// RaceRoom registers each driver with the name the game gives.
+        /// </summary>
+        [Fact]
+        public void RaceRoomShowsTheDriversName()
+        {
+            var frame = new R3EFrame { Rpm = 5000 };
+            using (new ProgramRun())
+            using (var game = new SharedMemoryGame("RRRE64"))
+            {
+                Assert.True(Play(game, frame, () => "Stand-in Driver".Equals(GlobalSimData.GetValue_Player_InfoDict(KeyShort.Name))),
+                    $"{GlobalData.SimRunning} {GlobalSimData.GetValue_Player_InfoDict(KeyShort.Name)}");
+            }
+        }
+
         private static float Value(GameDataIdentifier id)
         {
             return GameDataMediator.GetGameDataFloat(id);
