@@ -281,13 +281,12 @@ namespace QuavaVex.Services.GeneralFunctions
             var resultByteArray = deviceUsbCommunicator.SendDataWithReturn(setAnalogOptions, validationCriteria, 5, 1000);
 
 
-            // Unlike the other reads this one has no null check, so a missing reply throws here.
-            if (!((CommunicationResult)resultByteArray[0]).Equals(CommunicationResult.Success))
+            if (resultByteArray == null || !((CommunicationResult)resultByteArray[0]).Equals(CommunicationResult.Success))
             {
                 ErrorInformer.AddErrorMessage(
                     $"Set Shifter Input Mode in progress call failed in device " +
                     $"{shifter.GetDeviceName()} with result: " +
-                    $"{Enum.GetName(typeof(CommunicationResult), resultByteArray[0])}");
+                    $"{(CommunicationResult?)resultByteArray?[0]}");
                 return;
             }
 
@@ -331,13 +330,12 @@ namespace QuavaVex.Services.GeneralFunctions
             var resultByteArray = deviceUsbCommunicator.SendDataWithReturn(setAnalogOptions, validationCriteria, 5, 1000);
 
 
-            // No null check here either, so a missing reply throws.
-            if (!((CommunicationResult)resultByteArray[0]).Equals(CommunicationResult.Success))
+            if (resultByteArray == null || !((CommunicationResult)resultByteArray[0]).Equals(CommunicationResult.Success))
             {
                 ErrorInformer.AddErrorMessage(
                     $"Get Shifter Input Mode call failed in device " +
                     $"{shifter.GetDeviceName()} with result: " +
-                    $"{Enum.GetName(typeof(CommunicationResult), resultByteArray[0])}");
+                    $"{(CommunicationResult?)resultByteArray?[0]}");
                 return;
             }
 
