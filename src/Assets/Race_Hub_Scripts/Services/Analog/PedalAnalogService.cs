@@ -136,9 +136,9 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             byte[] returnBuffer = DAO.SendDataWithReturn(serializedOutputBuffer, FuncUtil.CreateUsbValidationFunc(DeviceCollection.General, PedalSubFunctions.Get_Pedal_Position));
 
             // Byte 0 carries the communication result; 0x02 is what this code treats as success.
-            if (returnBuffer[0] != 0x02)
+            if (returnBuffer == null || returnBuffer[0] != 0x02)
             {
-                ErrorInformer.AddMessageWithTrace($"Error while getting Pedal Position: {(CommunicationResult)returnBuffer[0]}");
+                ErrorInformer.AddMessageWithTrace($"Error while getting Pedal Position: {(CommunicationResult?)returnBuffer?[0]}");
                 return;
             }
 
@@ -152,8 +152,6 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             byte[] packageInput = AnalogUtilPIC.CreateGetAnalogInputsDataPackage();
             byte[] data = DAO.SendDataWithReturn(packageInput);
 
-            // Only this path checks for a null reply; the other reads index into the reply
-            // directly.
             if (data is null) return;
             ((SimSportsPedal)device).SetAnalogInputs(data);
         }
@@ -164,7 +162,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
 
             // Byte 0 is the result code; a non-success reply leaves the previous analog values
             // unchanged.
-            if (data[0] != 0x02)
+            if (data == null || data[0] != 0x02)
             {
                 ErrorInformer.AddErrorMessage("Failed to get pedal analog inputs");
                 return;
@@ -222,6 +220,11 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
                     buffer[3] = MSB;
                     buffer[4] = LSB;
                     byte[] data = DAO.SendDataWithReturn(buffer);
+                    if (data == null)
+                    {
+                        ErrorInformer.AddErrorMessage("Read flash call failed in device " + device.GetDeviceName() + ": return was null");
+                        return;
+                    }
                     // Byte 2 of each reply is taken as the flash byte at that address.
                     l.Add(data[2]);
                 }
@@ -237,7 +240,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
                 byte[] packageInput = AnalogUtilPIC.CreateGetPeripheralConnectionStateDataPackage();
                 byte[] data = DAO.SendDataWithReturn(packageInput, PeripheralConnectionPackageValidationFunc);
 
-                if (data[0] == (int)CommunicationResult.Success)
+                if (data != null && data[0] == (int)CommunicationResult.Success)
                 {
                     // There is a chance for the connection state to be not correct due to the timing of the processor and the USB interface.
                     // In this case, the second return will be correct.
@@ -247,6 +250,11 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
                     if (pedal.ClutchConnected != connectedState)
                     {
                         data = DAO.SendDataWithReturn(packageInput, PeripheralConnectionPackageValidationFunc);
+                        if (data == null)
+                        {
+                            ErrorInformer.AddErrorMessage($"Peripheral connection state call failed in device {pedal.GetDeviceHashId()}: return was null");
+                            return;
+                        }
                         // The second read treats any nonzero byte as connected, while the first
                         // requires exactly 1.
                         connectedState = BitConverter.ToBoolean(data, 2);
@@ -258,7 +266,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
                 }
                 else
                 {
-                    ErrorInformer.AddErrorMessage($"Peripheral connection state call failed in device {pedal.GetDeviceHashId()} with result: {Enum.GetName(typeof(CommunicationResult), data[0])}");
+                    ErrorInformer.AddErrorMessage($"Peripheral connection state call failed in device {pedal.GetDeviceHashId()} with result: {(CommunicationResult?)data?[0]}");
                 }
             });
         }
@@ -301,9 +309,9 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             // Calibration-mode requests get a 1000 ms timeout instead of the default.
             byte[] data = DAO.SendDataWithReturn(package, FuncUtil.CreateUsbValidationFunc(DeviceCollection.General, PedalSubFunctions.Get_Analog_Options, GetAnalogOptions.Get_Calibration_Mode), timeout: 1000);
 
-            if (!((CommunicationResult)data[0]).Equals(CommunicationResult.Success))
+            if (data == null || !((CommunicationResult)data[0]).Equals(CommunicationResult.Success))
             {
-                ErrorInformer.AddErrorMessage($"Get Pedal Calibration Mode call failed in device {device.GetDeviceHashId()} with result: {Enum.GetName(typeof(CommunicationResult), data[0])}");
+                ErrorInformer.AddErrorMessage($"Get Pedal Calibration Mode call failed in device {device.GetDeviceHashId()} with result: {(CommunicationResult?)data?[0]}");
                 return;
             }
 
@@ -349,9 +357,9 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             byte[] package = StructUtil.Serialize(outputPacket);
             byte[] data = DAO.SendDataWithReturn(package, FuncUtil.CreateUsbValidationFunc(DeviceCollection.General, PedalSubFunctions.Set_Analog_Options, SetAnalogOptions.Set_Calibration_Mode), timeout: 1000);
 
-            if (!((CommunicationResult)data[0]).Equals(CommunicationResult.Success))
+            if (data == null || !((CommunicationResult)data[0]).Equals(CommunicationResult.Success))
             {
-                ErrorInformer.AddErrorMessage("Set Pedal Calibration Mode call failed in device " + device.GetDeviceName() + " with result: " + Enum.GetName(typeof(CommunicationResult), data[0]));
+                ErrorInformer.AddErrorMessage("Set Pedal Calibration Mode call failed in device " + device.GetDeviceName() + " with result: " + (CommunicationResult?)data?[0]);
                 return;
             }
 
@@ -395,9 +403,9 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             byte[] package = StructUtil.Serialize(outputPacket, 4);
             byte[] data = DAO.SendDataWithReturn(package, FuncUtil.CreateUsbValidationFunc(DeviceCollection.General, PedalSubFunctions.Set_Analog_Options, SetAnalogOptions.Set_Calibration_In_Progress), timeout: 1000);
 
-            if (!((CommunicationResult)data[0]).Equals(CommunicationResult.Success))
+            if (data == null || !((CommunicationResult)data[0]).Equals(CommunicationResult.Success))
             {
-                ErrorInformer.AddErrorMessage("Set Pedal Calibration in progress call failed in device " + device.GetDeviceName() + " with result: " + Enum.GetName(typeof(CommunicationResult), data[0]));
+                ErrorInformer.AddErrorMessage("Set Pedal Calibration in progress call failed in device " + device.GetDeviceName() + " with result: " + (CommunicationResult?)data?[0]);
                 return;
             }
 
