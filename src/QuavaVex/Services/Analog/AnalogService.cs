@@ -41,6 +41,11 @@ namespace QuavaVex.Services.Analog
             var pin = GetAnalogPin(pinNum);
 
             var result = DAO.SendDataWithReturn(CreateGetCalibrationMaxDataPackage(pinNum));
+            if (result == null)
+            {
+                ErrorInformer.AddErrorWithTrace("GetCalibrationMax - didn't get return message");
+                return -1;
+            }
             // The value is big-endian in bytes 2 and 3 of the reply, e.g. 0x03, 0xE8 gives 1000.
             var calibrationMax = (result[2] << 8) | (result[3] & 0xFF);
             if (expectedValue != -1 && expectedValue != calibrationMax)
@@ -84,6 +89,11 @@ namespace QuavaVex.Services.Analog
             var pin = GetAnalogPin(pinNum);
 
             var result = DAO.SendDataWithReturn(CreateGetCalibrationMinDataPackage(pinNum));
+            if (result == null)
+            {
+                ErrorInformer.AddErrorWithTrace("GetCalibrationMin - didn't get return message");
+                return -1;
+            }
             var calibrationMax = (result[2] << 8) | (result[3] & 0xFF);
             if (expectedValue != -1 && expectedValue != calibrationMax)
             {
@@ -121,6 +131,11 @@ namespace QuavaVex.Services.Analog
             var pin = GetAnalogPin(pinNum);
 
             var result = DAO.SendDataWithReturn(CreateGetDeadzoneMaxDataPackage(pinNum));
+            if (result == null)
+            {
+                ErrorInformer.AddErrorWithTrace("GetDeadzoneMax - didn't get return message");
+                return -1;
+            }
             var deadzoneMax = (result[2] << 8) | (result[3] & 0xFF);
             // The expected-value check runs on the raw percentage, before scaling, because that is
             // the unit that was written.
@@ -164,6 +179,11 @@ namespace QuavaVex.Services.Analog
         {
             var pin = GetAnalogPin(pinNum);
             var result = DAO.SendDataWithReturn(CreateGetDeadzoneMinDataPackage(pinNum));
+            if (result == null)
+            {
+                ErrorInformer.AddErrorWithTrace("GetDeadzoneMin - didn't get return message");
+                return -1;
+            }
             var deadzoneMin = (result[2] << 8) | (result[3] & 0xFF);
             if (expectedValue != -1 && expectedValue != deadzoneMin)
             {
@@ -208,6 +228,11 @@ namespace QuavaVex.Services.Analog
             var pin = GetAnalogPin(pinNum);
             // The reply is accepted only if it passes CalibrationAndDeadzonePackageValidationFunc.
             var result = DAO.SendDataWithReturn(CreateGetCalibrationsAndDeadzonesDataPackage(pinNum), CalibrationAndDeadzonePackageValidationFunc);
+            if (result == null)
+            {
+                ErrorInformer.AddErrorWithTrace("GetCalibrationsAndDeadzones - didn't get return message");
+                return pin.GetCalibrationsAndDeadzone();
+            }
             var calibrationMax = (result[2] << 8) | (result[3] & 0xFF);
             var calibrationMin = (result[4] << 8) | (result[5] & 0xFF);
             var deadzoneMax = (result[6] << 8) | (result[7] & 0xFF);
@@ -374,6 +399,11 @@ namespace QuavaVex.Services.Analog
         {
             var pin = GetAnalogPin(pinNum);
             var result = DAO.SendDataWithReturn(CreateGetResponseCurveActiveStateDataPackage(pinNum));
+            if (result == null)
+            {
+                ErrorInformer.AddErrorWithTrace("GetResponseCurveActiveState - didn't get return message");
+                return pin.ResponseCurveActive;
+            }
             var response = Convert.ToBoolean(result[2]);
             if (result[0] == 2 && response == expected)
             {
@@ -396,7 +426,7 @@ namespace QuavaVex.Services.Analog
             // A reply status of 2 means success, and the mode is then in byte 2; any other status
             // gives -1.
             var result = DAO.SendDataWithReturn(CreateGetAnalogmodeDataPackage(pinNum), DeviceCollection.Pedals);
-            if (result[0] == 2)
+            if (result != null && result[0] == 2)
             {
                 return result[2];
             }
