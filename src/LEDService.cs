@@ -70,6 +70,11 @@ public partial class LEDService
             if (deviceType == SimDeviceType.Pedal)
             {
                 byte[] data = deviceUsbCommunicator.SendDataWithReturn(LEDUtilPIC.CreateSetRGBDataPackage(color, onlySaveRGB ? 1 : 0));
+                if (data == null)
+                {
+                    ErrorInformer.AddMessageWithTrace("Pedal RGB was not set - didn't get return message", Environment.StackTrace);
+                    return;
+                }
                 bool success = Color.FromArgb(data[2], data[3], data[4]).Equals(color);
 
                 if (deviceType == SimDeviceType.Pedal)
@@ -87,6 +92,11 @@ public partial class LEDService
                 return;
 
             byte[] data = deviceUsbCommunicator.SendDataWithReturn(LEDUtilPIC.CreateGetRGBBrightnessDataPackage());
+            if (data == null)
+            {
+                ErrorInformer.AddMessageWithTrace(device.GetDeviceName() + " RGB was not read - didn't get return message", Environment.StackTrace);
+                return;
+            }
             // Bytes 2 to 4 of the reply are R, G and B; alpha defaults to 255.
             Color foundColor = Color.FromArgb(data[2], data[3], data[4]);
 
