@@ -760,7 +760,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             for(var i = 0; i < 5; i++)
             {
                 driveParams = DAO.SendDataWithReturn(StructUtil.Serialize(packet, bufferSize), WheelbaseReportIDs.incoming, 5);
-                if (driveParams[0] == 2 && driveParams[2] == (byte)WheelbaseUsbCommand.reply_drive_params)
+                if (driveParams != null && driveParams[0] == 2 && driveParams[2] == (byte)WheelbaseUsbCommand.reply_drive_params)
                 {
                     //confirm correct reply
                     break;
@@ -769,10 +769,10 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
             // Re-checks after the loop, because the loop also ends after five failed tries and
             // driveParams then holds the last bad reply.
-            if (driveParams[0] != 2 || driveParams[2] != (byte)WheelbaseUsbCommand.reply_drive_params)
+            if (driveParams == null || driveParams[0] != 2 || driveParams[2] != (byte)WheelbaseUsbCommand.reply_drive_params)
             {
                 ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - Activate High Force Feedback command failed during read of parameters" +
-                $"\nExpected {(byte) WheelbaseUsbCommand.reply_drive_params} but got {driveParams[2]}"); //Cannot proceed.
+                $"\nExpected {(byte) WheelbaseUsbCommand.reply_drive_params} but got {driveParams?[2]}"); //Cannot proceed.
                 return;
             }
             
@@ -929,7 +929,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 retries);
 
             // Byte 0 of the reply is the communication result; only Success gets parsed.
-            var resultCommunication = (USBHandler.CommunicationResult)profileResult[0];
+            var resultCommunication = (USBHandler.CommunicationResult?)profileResult?[0];
             if (resultCommunication != USBHandler.CommunicationResult.Success) //test if the hid write and hid read were successful.
             {
                 ErrorInformer.AddErrorWithTrace($"Getting profile store header for wheelbase failed. Com result: {resultCommunication}");
@@ -1135,9 +1135,9 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             // are sent without reading a reply.
             if (packet.ledLightSequence.refreshLeds == 1)
             {
-                var result = (USBHandler.CommunicationResult)DAO.SendDataWithReturn(outputReport,//sending of primary packet (LEDs to hid device)
+                var result = (USBHandler.CommunicationResult?)DAO.SendDataWithReturn(outputReport,//sending of primary packet (LEDs to hid device)
                     FuncUtil.CreateUsbValidationFunc(WheelbaseReportIDs.incoming, WheelbaseUsbCommand.set_all_leds),
-                    5)[0];
+                    5)?[0];
                 
                 if(result == USBHandler.CommunicationResult.Success)
                     return true;
@@ -1357,6 +1357,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 // requested registers.
                 Thread.Sleep(5);
                 driveParams = DAO.SendDataWithReturn(StructUtil.Serialize(packet, bufferSize), WheelbaseReportIDs.incoming, 5);
+                if (driveParams == null) continue;
                 challengeRequestPacket = StructUtil.Deserialize<WheelbaseSetSettingsDataPacket>(driveParams, 1);
 
                 var registersMatch = ValidateReturnedSmpRegisters(registersToReadList, challengeRequestPacket.addrs);
@@ -1371,10 +1372,10 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
             // A reply can still be returned when the addresses never matched, because this final
             // check ignores registersMatch.
-            if (driveParams[0] != 2 || driveParams[2] != (byte)WheelbaseUsbCommand.reply_drive_params)
+            if (driveParams == null || driveParams[0] != 2 || driveParams[2] != (byte)WheelbaseUsbCommand.reply_drive_params)
             {
                 ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.GetSMPRegisters - Get SMP Registers command failed during read of parameters" +
-                $"\nExpected {(byte) WheelbaseUsbCommand.reply_drive_params} but got {driveParams[2]}"); //Cannot proceed.
+                $"\nExpected {(byte) WheelbaseUsbCommand.reply_drive_params} but got {driveParams?[2]}"); //Cannot proceed.
                 return null;
             }
             
