@@ -70,9 +70,8 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             byte[] data = GeneralFunctionsUtilPIC.SetProductSerial(serialBytes);
             byte[] result = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            // result is indexed without a null check, so a null reply from SendDataWithReturn
-            // throws inside the queued action.
-            if (result[0] != (byte)USBHandler.CommunicationResult.Success)
+            // A null reply from SendDataWithReturn is reported the same way as a failed send.
+            if (result == null || result[0] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddMessageWithTrace("Error while sending serial number", Environment.StackTrace);
             }
@@ -92,7 +91,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
 
             // Analogidx.AbsState is used here as the index of the status byte. The other methods
             // compare the same byte as result[0], so it should equal 0.
-            if (result[(int)Analogidx.AbsState] == (byte)USBHandler.CommunicationResult.Success)
+            if (result != null && result[(int)Analogidx.AbsState] == (byte)USBHandler.CommunicationResult.Success)
             {
                 // Bytes 2 to 11 hold the 10-character serial; the range end 12 is exclusive. Byte
                 // 1 is skipped, probably an echoed command.
@@ -174,7 +173,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var result = deviceUsbCommunicator.SendDataWithReturn<DeviceCollection>(package, DeviceCollection.General);
             // Success also requires byte 1 to echo Get_Factory_Default, which rejects a reply that
             // belongs to some other command.
-            if (result[0] == (byte)USBHandler.CommunicationResult.Success &&
+            if (result != null && result[0] == (byte)USBHandler.CommunicationResult.Success &&
                 result[1] == (byte)PedalSubFunctions.Get_Factory_Default)
             {
                 // The hardware id is read from the HwID1 index of the reply and stored as the
@@ -182,7 +181,8 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
                 pedal.MechOverridesContainer.HwIdActual = (SimSportsPedalHardwareId)result[(int)Analogidx.HwID1];
             }
             else
-                ErrorInformer.AddErrorWithTrace($"GetHardwareId - communication was not successful. Result is {(USBHandler.CommunicationResult)result[(int)Analogidx.AbsState]}");
+                ErrorInformer.AddErrorWithTrace(result != null ? $"GetHardwareId - communication was not successful. Result is {(USBHandler.CommunicationResult)result[(int)Analogidx.AbsState]}"
+                                                               : "GetHardwareId - communication was not successful. return was null");
         });
     }
 
@@ -225,7 +225,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var data = StructUtil.Serialize(package);
             var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+            if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddErrorWithTrace("Error while sending Mech Override");
             }
@@ -245,7 +245,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var data = StructUtil.Serialize(package);
             var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+            if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddMessageWithTrace("Error while getting Mech Override");
                 return;
@@ -283,7 +283,7 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
             var data = StructUtil.Serialize(package);
             var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-            if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+            if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
             {
                 ErrorInformer.AddMessageWithTrace("Error while getting Mech Override");
                 return;
@@ -320,9 +320,9 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
         var data = StructUtil.Serialize(package);
         var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
 
-        if (returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
+        if (returnData == null || returnData[(int)Analogidx.AbsState] != (byte)USBHandler.CommunicationResult.Success)
         {
-            ErrorInformer.AddErrorWithTrace($"Error when setting ABS on Pedals: {(USBHandler.CommunicationResult)returnData[(int)Analogidx.AbsState]}");
+            ErrorInformer.AddErrorWithTrace($"Error when setting ABS on Pedals: {(USBHandler.CommunicationResult?)returnData?[(int)Analogidx.AbsState]}");
         }
     }
 
@@ -341,6 +341,11 @@ public partial class PedalGeneralFunctionsService : ICommunicationService, IDisp
 
         var data = StructUtil.Serialize(package);
         var returnData = deviceUsbCommunicator.SendDataWithReturn(data);
+        if (returnData == null)
+        {
+            ErrorInformer.AddErrorWithTrace("Error when getting ABS on Pedals: return buffer null");
+            return;
+        }
 
         // The reply is deserialized before its status is checked, so AbsActive is set from the
         // reply bytes even when the device reports failure.

@@ -468,9 +468,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // count falls behind, so the same lap is never added twice.
                 if (driversLC < LapCount)
                 {
-                    // Finished needs more completed laps than the race length, not an equal
-                    // number.
-                    if (Grafic.Data.numberOfLaps > 0 && Grafic.Data.completedLaps > Grafic.Data.numberOfLaps) Finished = true;
+                    // Finished is set once the completed laps reach the race length.
+                    if (Grafic.Data.numberOfLaps > 0 && Grafic.Data.completedLaps >= Grafic.Data.numberOfLaps) Finished = true;
 
                     GlobalSimData.AddLap(id, new CustomTimes(Grafic.Data.iLastTime, false, 3), new CustomTimes(Grafic.Data.lastSectorTime, false, 3), Grafic.Data.completedLaps, Confirmed.LapAndFinalSectorConfirmed);
                 }
@@ -906,8 +905,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 result = -2;
             else if (temp < optimalTemperature.lowOptimal)
                 result = (((double)temp - optimalTemperature.min) / (optimalTemperature.lowOptimal - optimalTemperature.min)) - 2;
-            else if (temp < optimalTemperature.highOptimal)
+            else if (temp < optimalTemperature.optimal)
                 result = (((double)temp - optimalTemperature.lowOptimal) / (optimalTemperature.optimal - optimalTemperature.lowOptimal)) - 1;
+            else if (temp < optimalTemperature.highOptimal)
+                result = ((double)temp - optimalTemperature.optimal) / (optimalTemperature.highOptimal - optimalTemperature.optimal);
             else if (temp < optimalTemperature.max)
                 result = (((double)temp - optimalTemperature.highOptimal) / (optimalTemperature.max - optimalTemperature.highOptimal)) + 1;
             else
@@ -1717,9 +1718,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 Data.maxTorque = BitConverter.ToSingle(buffer, Pos); Pos = Pos + 4;
                 Data.maxPower = BitConverter.ToSingle(buffer, Pos); Pos = Pos + 4;
                 Data.maxRpm = BitConverter.ToInt32(buffer, Pos); Pos = Pos + 4;
-                // The field is declared as float, but it is read here as a 4-byte integer and then
-                // converted.
-                Data.maxFuel = BitConverter.ToInt32(buffer, Pos); Pos = Pos + 4;
+                // The field is declared as float, and it is read here as a 4-byte float.
+                Data.maxFuel = BitConverter.ToSingle(buffer, Pos); Pos = Pos + 4;
                 // This skips 8 floats (32 bytes): four suspension max travel values followed by
                 // four tyre radius values.
                 Pos = Pos + 32; //suspensionMaxTravel_4x4, tyreRadius_4x4

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Assets.Race_Hub_Scripts.Services.SimData;
 
 namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
@@ -41,8 +42,8 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         protected virtual float GetUiString()
         {
-            // Throws on null or text that is not a number; parsing follows the current culture.
-            return float.Parse(GameDataString);
+            // Throws on null or text that is not a number; parsing uses the invariant culture.
+            return float.Parse(GameDataString, CultureInfo.InvariantCulture);
         }
 
         protected float GetUiTime()
@@ -73,10 +74,10 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         public override void HandleNewTime(CustomTimes newTime)
         {
-            GameDataTime = newTime;
-            // Forces 3 decimals, which overrides whatever precision the source supplied.
-            GameDataTime.dec = 3;
-            DataChangedThisFrame = true;
+            // Forces 3 decimals, which overrides whatever precision the source supplied; the base
+            // handler stores the time and notifies subscribers.
+            newTime.dec = 3;
+            base.HandleNewTime(newTime);
         }
     }
 }
