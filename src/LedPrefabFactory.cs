@@ -26,7 +26,7 @@ public class LedPrefabFactory : SingletonMonoBehaviour<LedPrefabFactory>
         List<LedMenuItemAttributes> itemList,
         List<SerializableKeyValuePair<GameDataWrapper.GameDataIdentifier, LocalizedString>> ledMenuItemTooltips,
         Transform parent,
-        bool setActive,
+        bool hideMenuItems,
         List<SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>>> ledMenuItemsList,
         Func<bool> isMasterAllToggled)
     {
@@ -35,12 +35,12 @@ public class LedPrefabFactory : SingletonMonoBehaviour<LedPrefabFactory>
             var ledMenuItemTooltipForThisLedMenuItem = ledMenuItemTooltips.FirstOrDefault(x => x.Key == menuItem.gameDataIdentifier);
             if (ledMenuItemTooltipForThisLedMenuItem != null)
             {
-                InstantiateMenuItem(menuItem, menuItem.title, menuItem.ItemColor, parent, setActive,
+                InstantiateMenuItem(menuItem, menuItem.title, menuItem.ItemColor, parent, hideMenuItems,
                     ledMenuItemsList, isMasterAllToggled, true, ledMenuItemTooltipForThisLedMenuItem.Val);
             }
             else
             {
-                InstantiateMenuItem(menuItem, menuItem.title, menuItem.ItemColor, parent, setActive,
+                InstantiateMenuItem(menuItem, menuItem.title, menuItem.ItemColor, parent, hideMenuItems,
                     ledMenuItemsList, isMasterAllToggled);
             }
         }
@@ -102,7 +102,7 @@ public class LedPrefabFactory : SingletonMonoBehaviour<LedPrefabFactory>
         return list;
     }
 
-    public static void InstantiateMenuItem(LedMenuItemAttributes menuItemAttributes, string title, List<Color> color, Transform parent, bool setActive, List<SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>>> existingItemHandlers, Func<bool> isMasterAllToggled, bool tooltip = false, LocalizedString tooltipText = null)
+    public static void InstantiateMenuItem(LedMenuItemAttributes menuItemAttributes, string title, List<Color> color, Transform parent, bool hideMenuItem, List<SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>>> existingItemHandlers, Func<bool> isMasterAllToggled, bool tooltip = false, LocalizedString tooltipText = null)
     {
         foreach (var itemHandlerList in existingItemHandlers)
         {
@@ -130,8 +130,8 @@ public class LedPrefabFactory : SingletonMonoBehaviour<LedPrefabFactory>
             }
         }
         var menuItem = Instantiate(Instance.LEDMenuItemPrefab, parent);
-        // The prefab starts active exactly when setActive is false.
-        menuItem.SetActive(!setActive);
+        // A hidden menu item starts inactive.
+        menuItem.SetActive(!hideMenuItem);
         var ledMenuItemHandler = menuItem.GetComponent<LedMenuItemHandler>();
         ledMenuItemHandler.gameDataIdentifier = menuItemAttributes.gameDataIdentifier;
         ledMenuItemHandler.menuItemTitle.text = title;
