@@ -122,10 +122,19 @@ namespace Tests
         /// class's own physics struct, the graphics and static maps hold the fields at their offsets
         /// in the game's page files. The car runs live in a practice session after two laps, at
         /// 108 km/h and 6500 RPM in third gear (raw 4) with 42.5 l of fuel in a 50 l tank, TC at
-        /// slip ratio 0.12 and tyres at 70 °C on compound M.
+        /// slip ratio 0.12 and tyres at 70 °C on compound M. The static map comes first, so a new car
+        /// is in it before the live packets that follow it.
         /// </summary>
         private static void Write(SharedMemoryGame running, Type game, string physicsStruct, string maps, int packetId, string carModel)
         {
+            byte[] statics = new byte[820];
+            Encoding.Unicode.GetBytes(carModel).CopyTo(statics, 68);
+            Encoding.Unicode.GetBytes("monza").CopyTo(statics, 134);
+            Put(statics, 400, 3);       // sectorCount
+            Put(statics, 412, 8000);    // maxRpm
+            BitConverter.GetBytes(50f).CopyTo(statics, 416); // maxFuel, l
+            running.Write($"Local\\{maps}_static", statics);
+
             Type type = game.GetNestedType(physicsStruct, BindingFlags.NonPublic);
             object physics = Activator.CreateInstance(type);
             Set(physics, "packetId", packetId);
@@ -155,14 +164,6 @@ namespace Tests
             Put(graphics, 140, 30000);  // iCurrentTime, ms
             Encoding.Unicode.GetBytes("M").CopyTo(graphics, 176);
             running.Write($"Local\\{maps}_graphics", graphics);
-
-            byte[] statics = new byte[820];
-            Encoding.Unicode.GetBytes(carModel).CopyTo(statics, 68);
-            Encoding.Unicode.GetBytes("monza").CopyTo(statics, 134);
-            Put(statics, 400, 3);       // sectorCount
-            Put(statics, 412, 8000);    // maxRpm
-            BitConverter.GetBytes(50f).CopyTo(statics, 416); // maxFuel, l
-            running.Write($"Local\\{maps}_static", statics);
         }
 
         private static void Set(object structure, string field, object value)
