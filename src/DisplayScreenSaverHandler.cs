@@ -37,13 +37,6 @@ public class DisplayScreenSaverHandler : MonoBehaviour
 
         initialized = true;
         
-        // The screen saver is enabled before the original position and colour are read, so those
-        // values are taken after the playlists start.
-        if (enableScreenSaverOnStart)
-        {
-            EnableScreenSaver();
-        }
-        
         // Stores the starting position and colour so RestartScreenSaver can put the graphic back
         // before replaying.
         if (graphicToMove)
@@ -71,6 +64,13 @@ public class DisplayScreenSaverHandler : MonoBehaviour
         if (imageToFade)
         {
             SetImageInPlaylist();
+        }
+
+        // Enabled last, so the playlists start with their tweens bound and the original position
+        // and colour already read.
+        if (enableScreenSaverOnStart)
+        {
+            EnableScreenSaver();
         }
     }
 
