@@ -51,9 +51,7 @@ public void AddColorChangedDragEndAction(Action<Color> action)
 
 public void AddBrightnessDragAction(Action<float> action)
 {
-    // Both brightness methods register on drag end, so this action fires only when the drag ends,
-    // not while dragging.
-    colorPicker.brightnessSliderHandler.AddToSliderDelegateDragEnd(delegate(float value) { action.Invoke(value); return default; });
+    colorPicker.brightnessSliderHandler.AddToSliderDelegate(delegate(float value) { action.Invoke(value); return default; });
 }
 
 public void AddBrightnessDragEndAction(Action<float> action)
