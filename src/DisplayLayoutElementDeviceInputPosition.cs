@@ -50,9 +50,7 @@ public class DisplayLayoutElementDeviceInputPosition : DisplayLayoutElementDevic
                 break;
         }
 
-        // Slerp interpolates the positions as direction vectors, so paths around the world origin
-        // arc instead of running straight.
-        return Vector3.Slerp(initialPostiton, positionTarget.position, tweenedValue);
+        return Vector3.Lerp(initialPostiton, positionTarget.position, tweenedValue);
     }
 
     protected override void Setup()
