@@ -37,7 +37,7 @@ namespace QuavaVex.Services.DAO {
 		/// </summary>
 		private  Thread thread;
 		/// <summary>
-		/// Shared between callers and the worker thread with no lock around Enqueue or Dequeue.
+		/// Shared between callers and the worker thread; Enqueue, Dequeue and Clear lock on it.
 		/// </summary>
 		public  Queue<Action> queue;
 		protected  Task sendTask;
@@ -99,7 +99,8 @@ namespace QuavaVex.Services.DAO {
 							break;
 						}
 						try {
-							Action action = queue.Dequeue();
+							Action action;
+							lock (queue) action = queue.Count > 0 ? queue.Dequeue() : null;
 							action?.Invoke();
 						}
 						catch (Exception e) {
@@ -474,7 +475,7 @@ namespace QuavaVex.Services.DAO {
 					// Setting the flag and clearing the queue lets the worker leave its loop;
 					// pending actions are dropped.
 					disposePending = true;
-					queue.Clear();
+					lock (queue) queue.Clear();
 					// Waits up to 1200 ms for the worker to stop before aborting it.
 					thread.Join(1200);
 					if(thread.IsAlive)

@@ -86,7 +86,7 @@ namespace QuavaVex.Services.DAO
                 ErrorInformer.AddMessageWithTrace($"DAO queue is over 500 long - action was not added to avoid queue overload - count {queue.Count}\n " + "Device: " + _device.GetDeviceUSBPath(), Environment.StackTrace);
                 return;
             }
-            queue.Enqueue(action);
+            lock (queue) queue.Enqueue(action);
             if (queue.Count > 100)
             {
                 ErrorInformer.AddMessageWithTrace($"DAO queue is over 100 long - something might be spamming too much - count {queue.Count}", Environment.StackTrace);
@@ -313,7 +313,9 @@ namespace QuavaVex.Services.DAO
                 return;
 
             isSendingFromQueue = true;
-            queue.Dequeue()?.Invoke();
+            Action action;
+            lock (queue) action = queue.Count > 0 ? queue.Dequeue() : null;
+            action?.Invoke();
             isSendingFromQueue = false;
         }
         
