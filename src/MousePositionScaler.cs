@@ -113,7 +113,8 @@ public class MousePositionScaler : MonoBehaviour
 			// test Dragging
 			if(Input.GetMouseButton(0) && clicked)
 			{
-				if (!dragging)
+				// A drag begins only once the pointer has moved away from where it was pressed.
+				if (!dragging && m_PointerEventData.position != m_PointerEventData.pressPosition)
 				{
 					SendOnPointerDragBegin(objectFound);
 					dragging = true;
@@ -169,6 +170,7 @@ public class MousePositionScaler : MonoBehaviour
 		// Remembered so that drag and pointer-up messages go to the pressed object even after the
 		// pointer moves elsewhere.
 		objectFoundClick = gameObjectToSendFrom;
+		m_PointerEventData.pressPosition = m_PointerEventData.position;
 		// Down and click are sent together on press, so a click fires before the button is
 		// released.
 		gameObjectToSendFrom.SendMessageUpwards("OnPointerDown", m_PointerEventData, SendMessageOptions.DontRequireReceiver); 
