@@ -30,8 +30,8 @@ namespace ServicesAndManagers
         private static List<KeyValuePair<string, DeviceToUpdate>> DevicesToUpdate = new();
         private static List<KeyValuePair<int, DeviceToUpdate>> BootloaderDevicesToUpdate = new();
 
-        private static readonly ConcurrentBag<DeviceChangedEventArgs> DeviceChangedEventArgsIncoming = new();
-        private static readonly ConcurrentBag<DeviceChangedEventArgs> BootloaderDeviceChangedEventArgsIncoming = new();
+        private static readonly ConcurrentQueue<DeviceChangedEventArgs> DeviceChangedEventArgsIncoming = new();
+        private static readonly ConcurrentQueue<DeviceChangedEventArgs> BootloaderDeviceChangedEventArgsIncoming = new();
 
         private class DeviceToUpdate
         {
@@ -133,8 +133,8 @@ namespace ServicesAndManagers
             updateDownloadingString = softwareUpdateDownloading.GetLocalizedString();
         }
 
-        private static void OnDeviceAddedEvent(object sender, DeviceChangedEventArgs args) { DeviceChangedEventArgsIncoming.Add(args); }
-        static void OnBootloaderDeviceAddedEvent(object sender, DeviceChangedEventArgs args) { BootloaderDeviceChangedEventArgsIncoming.Add(args); }
+        private static void OnDeviceAddedEvent(object sender, DeviceChangedEventArgs args) { DeviceChangedEventArgsIncoming.Enqueue(args); }
+        static void OnBootloaderDeviceAddedEvent(object sender, DeviceChangedEventArgs args) { BootloaderDeviceChangedEventArgsIncoming.Enqueue(args); }
 
         public static void UpdateDeviceFirmware(SimSportsDevice device)
         {
@@ -149,7 +149,7 @@ namespace ServicesAndManagers
                 firmwareIdentifiers = device.GetFirmwareIdentifiers(),
             };
 
-            DeviceChangedEventArgsIncoming.Add(args);
+            DeviceChangedEventArgsIncoming.Enqueue(args);
         }
 
         void Update()
@@ -171,7 +171,7 @@ namespace ServicesAndManagers
 
             while (BootloaderDeviceChangedEventArgsIncoming.Count != 0)
             {
-                if (!BootloaderDeviceChangedEventArgsIncoming.TryTake(out var b))
+                if (!BootloaderDeviceChangedEventArgsIncoming.TryDequeue(out var b))
                     return;
 
                 switch (b.eventType)
@@ -188,7 +188,7 @@ namespace ServicesAndManagers
             }
             while (DeviceChangedEventArgsIncoming.Count != 0)
             {
-                if (!DeviceChangedEventArgsIncoming.TryTake(out var a))
+                if (!DeviceChangedEventArgsIncoming.TryDequeue(out var a))
                     return;
 
                 switch (a.eventType)
