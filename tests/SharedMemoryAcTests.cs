@@ -118,14 +118,39 @@ namespace Tests
         }
 
         /// <summary>
+        /// ACR shows the top gear it has learned for the car (kept in the car data folder) once the
+        /// car is in, and a session restart with the same car (the packet id starts lower) keeps it:
+        /// a lower gear reached after the restart neither shows as the top gear nor replaces it.
+        /// </summary>
+        [Fact]
+        public void AcrShowsTheLearnedTopGearOfTheCarAndKeepsItOverARestart()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Calvelin SimSports", "RaceHub", "CarData", "ACR_EarlyAccess");
+            string ini = Path.Combine(Directory.CreateDirectory(folder).FullName, "MaxGear.ini");
+            File.WriteAllText(ini, "[MaxGear]\nks_rally=6\n");
+            using (new ProgramRun())
+            using (var running = new SharedMemoryGame("AssettoCorsaRally"))
+            {
+                Write(running, typeof(ACR_EarlyAccess), "ACPhysics_New", "acpmf", 2, "ks_rally");
+                Assert.True(Until(() => GlobalData.ConnectionInfo == ConnectionState.Connected && GameDataMediator.GetGameDataFloat(GameDataIdentifier.Gear) == 3));
+                Assert.Equal(6, GlobalSimData.GetMaxGear());
+
+                Write(running, typeof(ACR_EarlyAccess), "ACPhysics_New", "acpmf", 1, "ks_rally", 6);
+                Assert.True(Until(() => GameDataMediator.GetGameDataFloat(GameDataIdentifier.Gear) == 5));
+                Assert.Equal(6, GlobalSimData.GetMaxGear());
+                Assert.Contains("ks_rally=6", File.ReadAllText(ini).Replace(" ", ""));
+            }
+        }
+
+        /// <summary>
         /// Writes the game's three maps in the layout its class reads: the physics map is the
         /// class's own physics struct, the graphics and static maps hold the fields at their offsets
         /// in the game's page files. The car runs live in a practice session after two laps, at
-        /// 108 km/h and 6500 RPM in third gear (raw 4) with 42.5 l of fuel in a 50 l tank, TC at
-        /// slip ratio 0.12 and tyres at 70 °C on compound M. The static map comes first, so a new car
-        /// is in it before the live packets that follow it.
+        /// 108 km/h and 6500 RPM in third gear (raw 4, unless another is given) with 42.5 l of fuel
+        /// in a 50 l tank, TC at slip ratio 0.12 and tyres at 70 °C on compound M. The static map
+        /// comes first, so a new car is in it before the live packets that follow it.
         /// </summary>
-        private static void Write(SharedMemoryGame running, Type game, string physicsStruct, string maps, int packetId, string carModel)
+        private static void Write(SharedMemoryGame running, Type game, string physicsStruct, string maps, int packetId, string carModel, int gear = 4)
         {
             byte[] statics = new byte[820];
             Encoding.Unicode.GetBytes(carModel).CopyTo(statics, 68);
@@ -139,7 +164,7 @@ namespace Tests
             object physics = Activator.CreateInstance(type);
             Set(physics, "packetId", packetId);
             Set(physics, "fuel", 42.5f);
-            Set(physics, "gear", 4);
+            Set(physics, "gear", gear);
             Set(physics, "rpms", 6500);
             Set(physics, "speedKmh", 108f);
             if (game == typeof(AC))

@@ -1251,7 +1251,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
         }
         /// <summary>
-        /// On a car model change, loads that car's learned max gear and flags a reset.
+        /// On a car model change, loads that car's learned max gear, sends it to the hub and flags
+        /// a reset.
         /// </summary>
         void ProcessPassiv()
         {
@@ -1260,6 +1261,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 CarName = Passive.Data.carModel_char_x33;
 
                 maxGear = Load_MaxGear();
+                GlobalSimData.SetMaxGear(maxGear);
 
                 reset = true;
             }
@@ -1285,8 +1287,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             Session = "Unknown";
 
-            // Fallback gear count and RPM limit until the car's data raises them.
-            maxGear = 4;
+            // Fallback gear count (the loaded car's learned one, so a restart keeps it) and RPM
+            // limit until the car's data raises them.
+            maxGear = CarName == "" ? 4 : Load_MaxGear();
             GlobalSimData.SetMaxGear(maxGear);
             GlobalSimData.SetMaxRPM(4000.0);
             refreshLCD = false;
