@@ -810,8 +810,8 @@ public class GameSettingMediator : SingletonMonoBehaviour<GameSettingMediator>
     }
 
     /// <summary>
-    /// Returns true when devices are still missing or the file could not be read, backed up or
-    /// parsed, and false when every known id is present or has just been added. With
+    /// Returns true when devices are still missing or the file could not be read, backed up,
+    /// parsed or saved, and false when every known id is present or has just been added. With
     /// addMissingDevices false nothing is added, but a rename can still be saved when
     /// adjustNamesIfChanged is true.
     /// </summary>
@@ -940,7 +940,7 @@ public class GameSettingMediator : SingletonMonoBehaviour<GameSettingMediator>
         {
             if (codemastersDevicesRenamed)
             {
-                SaveXDocument(defineFilePath, deviceDefinesDoc);
+                return !SaveXDocument(defineFilePath, deviceDefinesDoc);
             }
             return false;
         }
@@ -975,26 +975,25 @@ public class GameSettingMediator : SingletonMonoBehaviour<GameSettingMediator>
             root.Add(newDeviceElement);
         }
         
-        SaveXDocument(defineFilePath, deviceDefinesDoc);
-
-        return false;
+        return !SaveXDocument(defineFilePath, deviceDefinesDoc);
     }
     
-    private static void SaveXDocument(string fullPath, XDocument deviceDefinesDoc)
+    private static bool SaveXDocument(string fullPath, XDocument deviceDefinesDoc)
     {
         Exception streamWriterException;
 
         using TextWriter xmlStreamWriter = StreamWriterWrapper.GetStreamWriter(param => new StreamWriter(param), fullPath, out streamWriterException);
         if (streamWriterException != null)
         {
-            // The exception leaves this method and the calling check without being caught there,
-            // unlike the read-side failures, which return true.
-            throw streamWriterException;
+            // The wrapper has logged the exception; false reports the file as not saved, so the
+            // calling check returns true as it does for the read-side failures.
+            return false;
         }
         
         deviceDefinesDoc.Save(xmlStreamWriter);
         xmlStreamWriter.Close();
         xmlStreamWriter.Dispose();
+        return true;
     }
     
     private string FormatDeviceNameForDeviceDefines(string deviceName)

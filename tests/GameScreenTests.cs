@@ -276,6 +276,50 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Device files the game holds open, so they cannot be written: the one whose wheelbases
+        /// only need their new names still offers the patch, and the patch of it and of one that
+        /// lacks the wheelbases shows the failure dialog. (Mono empties a file whose opening for
+        /// writing then fails on the share mode, so what is left in the files is not checked.)
+        /// </summary>
+        [Fact]
+        public void ADeviceFileThatCannotBeWrittenIsReportedAsNotPatched()
+        {
+            string[] ids = GlobalDeviceManager.SimSportsDeviceIdsDict.Where(pair => typeof(SimSportsWheelbase).IsAssignableFrom(pair.Key))
+                .SelectMany(pair => pair.Value.deviceIds).Select(id => $"{{{id.Pid:X4}{id.Vid:X4}-0000-0000-0000-504944564944}}").Distinct().ToArray();
+            string gridL = Path.Combine(Path.GetTempPath(), "gridl-" + Guid.NewGuid().ToString("N"));
+            string dirt4 = Path.Combine(Path.GetTempPath(), "dirt4-" + Guid.NewGuid().ToString("N"));
+            string gridLFile = DeviceFile(gridL, string.Join("\n", ids.Select(id => $"<device id=\"{id}\" name=\"old name\" />")));
+            string dirt4File = DeviceFile(dirt4, "<device id=\"{0001AAAA-0000-0000-0000-504944564944}\" name=\"tm_tx\" />");
+            try
+            {
+                using (new ProgramRun())
+                {
+                    GlobalData.SetSimInstallationPath(Sim_ID.GridL, gridL);
+                    GlobalData.SetSimInstallationPath(Sim_ID.Dirt4, dirt4);
+                }
+                using (new FileStream(gridLFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (new FileStream(dirt4File, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (new ProgramRun())
+                {
+                    foreach (Sim_ID id in new[] { Sim_ID.GridL, Sim_ID.Dirt4 })
+                    {
+                        Assert.True(Item(id).buttonPatch.gameObject.activeSelf);
+                        Item(id).buttonPatch.onClick.Invoke();
+                        Engine.Step(2);
+                    }
+                    Assert.Equal(2, DialogTexts().Count(text => text == "gamePatchFailTitle"));
+                    Assert.DoesNotContain("gamePatchSuccessTitle", DialogTexts());
+                }
+            }
+            finally
+            {
+                Delete(gridL);
+                Delete(dirt4);
+                Delete(Path.Combine(UserData, "Game_Config"));
+            }
+        }
+
         private static string DeviceFile(string gameFolder, string devices)
         {
             string folder = Path.Combine(gameFolder, "input", "devices");
