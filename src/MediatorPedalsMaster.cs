@@ -782,13 +782,14 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
 		CurrentPedal.PedalGeneralFunctionsService.SaveAllSettingsWithAction();
 
 		// The firmware-version query and the dummy command are queued after the save. The dummy
-		// callback fires once the queue has reached it, and that marks the end of the save.
+		// callback fires once the queue has reached it, and that marks the end of the save; pedals
+		// that went away (their queue with them) end it too.
 		yield return new WaitForSecondsRealtime(0.5f);
 		bool savingToPedals = true;
-		CurrentPedal.PedalGeneralFunctionsService.GetFirmwareVersionWithAction(1000);
-		CurrentPedal.analogService.AddDummyCommandToQueue(() => { savingToPedals = false; });
+		CurrentPedal?.PedalGeneralFunctionsService.GetFirmwareVersionWithAction(1000);
+		CurrentPedal?.analogService.AddDummyCommandToQueue(() => { savingToPedals = false; });
 
-		yield return new WaitWhile(() => savingToPedals);
+		yield return new WaitWhile(() => savingToPedals && CurrentPedal != null);
 		ErrorInformer.AddMessage("Pedal Settings Saved");
 
 		IsSaving = false;

@@ -159,6 +159,28 @@ namespace Tests
         }
 
         [Fact]
+        public void AHandbrakeUnpluggedWhileItsSettingsAreSavedTakesTheNextSaveWhenPluggedInAgain()
+        {
+            OnHandbrakeScreen("HBSAVE0001", (handbrake, screen) =>
+            {
+                // The settings reach the handbrake's memory a minute (of fixed updates) after a change.
+                int saves = handbrake.SaveCount;
+                Find(screen, "RadioButton").GetComponent<RadioButtonHandler>().button.onClick.Invoke();
+                Assert.True(Engine.StepUntil(() => handbrake.SaveCount > saves, 4000), "the first save did not start");
+                handbrake.Unplug();
+                Assert.True(Until(() => MediatorHandbrakeMaster.CurrentHandbrake == null, 500), "the handbrake was not let go");
+                handbrake.Plug();
+                Assert.True(Until(() => MediatorHandbrakeMaster.CurrentHandbrake?.SerialNumber == "HBSAVE0001", 500), "the handbrake did not come back");
+                Engine.Step(50);
+
+                saves = handbrake.SaveCount;
+                Find(screen, "RadioAnalog").GetComponent<RadioButtonHandler>().button.onClick.Invoke();
+                Assert.True(Until(() => handbrake.InputMode == 0), "the mode was not set");
+                Assert.True(Engine.StepUntil(() => handbrake.SaveCount > saves, 4000), "the new setting was not saved on the handbrake");
+            });
+        }
+
+        [Fact]
         public void AnImportedProfileSetsTheCalibrationMaximumOfTheHandbrakesPin()
         {
             OnHandbrakeScreen("HBCALMAX01", (handbrake, screen) =>

@@ -172,6 +172,32 @@ namespace Tests
         }
 
         [Fact]
+        public void PedalsUnpluggedWhileTheirSettingsAreSavedTakeTheNextSaveWhenPluggedInAgain()
+        {
+            var fake = new FakePedals("PEDALS0007");
+            using (new PedalsRun(fake))
+            {
+                Click("ButtonCALIBRATION");
+                int saves = fake.SaveCount;
+                var slider = Part<SliderHandler>("CalibrationBarThrottle", "valueSlider");
+                slider.slider.value = 0.1f;
+                slider.OnSliderValueChangedPointerUp();
+                Assert.True(Engine.StepUntil(() => fake.SaveCount > saves, 4000), "the first save did not start");
+                fake.Unplug();
+                Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal == null, 500), "the pedals were not let go");
+                fake.Plug();
+                Assert.True(Until(() => MediatorPedalsMaster.CurrentPedal?.connected == true, 500), "the pedals did not come back");
+                Engine.Step(50);
+
+                saves = fake.SaveCount;
+                slider.slider.value = 0.2f;
+                slider.OnSliderValueChangedPointerUp();
+                Assert.True(Until(() => fake.Pin(0).DeadzoneMin == 20), "the deadzone was not set");
+                AssertSaved(fake, saves);
+            }
+        }
+
+        [Fact]
         public void AnEditedCurveAndTheMapsToggleSetThePedalsAndSurviveARestart()
         {
             var fake = new FakePedals("PEDALS0004");

@@ -309,12 +309,13 @@ namespace Mediators.Handbrake
             bool savingToPedals = true;
             // Queued after the save command so the dummy below completes only after the device has
             // answered both.
-            CurrentHandbrake.HandbrakeGeneralFunctions.GetFirmwareVersionWithAction(1000);
+            CurrentHandbrake?.HandbrakeGeneralFunctions.GetFirmwareVersionWithAction(1000);
             
-            CurrentHandbrake.analogService.AddDummyCommandToQueue(delegate { savingToPedals = false; });
+            CurrentHandbrake?.analogService.AddDummyCommandToQueue(delegate { savingToPedals = false; });
             // IsSaving stays true until the device has cleared its queue, so saves requested
-            // meanwhile only change saveDelay.
-            yield return new WaitWhile(() => savingToPedals);
+            // meanwhile only change saveDelay; a handbrake that went away (its queue with it) ends
+            // the wait.
+            yield return new WaitWhile(() => savingToPedals && CurrentHandbrakeIsValid());
             ErrorInformer.AddMessage("Handbrake Settings Saved");
             IsSaving = false;
         }
