@@ -152,7 +152,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             byte[] packageInput = AnalogUtilPIC.CreateGetAnalogInputsDataPackage();
             byte[] data = DAO.SendDataWithReturn(packageInput);
 
-            if (data is null) return;
+            if (data is null || deviceType != SimDeviceType.Pedal) return;
             ((SimSportsPedal)device).SetAnalogInputs(data);
         }
         private unsafe void GetAnalogInputsExtended()
@@ -289,7 +289,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
         private unsafe void GetPedalCalibrationMode()
         {
             // Without calibration-mode support, pedals and handbrakes are set to Manual locally
-            // with no USB call; a shifter still sends the request below.
+            // with no USB call; a shifter, which has no calibration mode, is left as it is.
             if (!IsFeatureSupported(PedalFeatureType.CalibrationModes))
             {
                 // Workaround, for pedal manual calibration is default state and don't need to be supported also if feature not exist, actual abspos just worked
@@ -303,6 +303,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
                     ((SimSportsHandbrake)device).SetCalibrationType(PedalCalibrationModeType.Manual);
                     return;
                 }
+                return;
             }
 
             byte[] package = StructUtil.Serialize(new UsbCommandPacketHid() { id = 2, usbCommand = 0x31, subCommand = 0x12 });
@@ -320,13 +321,12 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             // cast.
             PedalCalibrationModeType calibrationMode = (PedalCalibrationModeType)responseUsbCommand.data[0];
 
-            // Any non-pedal type lands here and is cast to SimSportsHandbrake, so a shifter would
-            // fail the cast.
+            // A shifter has no calibration mode to keep.
             if (deviceType == SimDeviceType.Pedal)
             {
                 ((SimSportsPedal)device).SetCalibrationType(calibrationMode);
             }
-            else
+            else if (deviceType == SimDeviceType.Handbrake)
             {
                 ((SimSportsHandbrake)device).SetCalibrationType(calibrationMode);
             }
@@ -378,7 +378,7 @@ namespace Assets.Race_Hub_Scripts.Services.Analog
             {
                 ((SimSportsPedal)device).SetCalibrationType(mode);
             }
-            else
+            else if (deviceType == SimDeviceType.Handbrake)
             {
                 ((SimSportsHandbrake)device).SetCalibrationType(mode);
             }
