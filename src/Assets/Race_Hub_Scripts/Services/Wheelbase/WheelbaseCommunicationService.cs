@@ -788,8 +788,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             challengeRequestPacket.addrs[0] = 6071;
             challengeRequestPacket.values[0] = (int)number;
 
-            //Check if device High Force feedback mode is active, otherwise send the challenge response again.
-            while (_wheelbase[WheelbaseValravoStatusBits.HIGH_TORQUE_MODE_BIT].Status == false)
+            //Check if device High Force feedback mode is active, otherwise send the challenge response again, up to five times.
+            for (var i = 0; i < 5 && _wheelbase[WheelbaseValravoStatusBits.HIGH_TORQUE_MODE_BIT].Status == false; i++)
             {
                 //Send myDataRequest and complete handshake procedure.
                 success = DAO.SendDataNoRead(StructUtil.Serialize(challengeRequestPacket, bufferSize), 5);
@@ -801,6 +801,11 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 {
                     ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - Sending Challenge response failed");
                 }
+            }
+
+            if (_wheelbase[WheelbaseValravoStatusBits.HIGH_TORQUE_MODE_BIT].Status == false)
+            {
+                ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - High Force Feedback mode is not active after five challenge responses");
             }
         }
         
